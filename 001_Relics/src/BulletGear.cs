@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base Bullet behaviour unchanged.
+/// </summary>
+public class BulletGear : Bullet
+{
+}

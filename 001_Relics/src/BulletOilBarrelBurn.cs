@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour.
+/// </summary>
+public class BulletOilBarrelBurn : MonoBehaviour {
+    #region Methods
+    
+    void Start () {
+        
+    }
+    
+    void Update () {
+        
+    }
+    #endregion
+}

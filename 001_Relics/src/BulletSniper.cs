@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the shared Bullet behaviour unchanged.
+/// </summary>
+public class BulletSniper : Bullet
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to WeaponBase.
+/// </summary>
+public class Gun : WeaponBase
+{
+
+}

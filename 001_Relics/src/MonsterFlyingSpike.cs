@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class MonsterFlyingSpike : Monster
+{
+    /// <summary>
+    /// Keeps the base movement unchanged.
+    /// </summary>
+    public override void MovingLogic()
+    {
+        base.MovingLogic();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base monster behaviour unchanged.
+/// </summary>
+public class MonsterWalker : Monster
+{
+}
