@@ -30,6 +30,7 @@ public sealed class AdGiftPanel : MonoBehaviour
     public static void ConfigureEntry(TitleCanvas title)
     {
         if (!OutpostAds.AdsEnabled) return;
+        AddEntry(title, title.basePanel.transform);
     }
 
     static void AddEntry(TitleCanvas title, Transform parent)

@@ -105,7 +105,7 @@ public sealed class BaseRelicVisual : MonoBehaviour
         // menu; pulse timers do not advance while hidden.
         bool show = visible && owner && owner.lifeCurrent > 0 && owner.baseSpriteRenderer &&
                     owner.baseSpriteRenderer.enabled && GameManager.instance &&
-                    GameManager.instance.thisGameState != GameState.mainMenu;
+                    GameManager.instance.thisGameState != GameManager.GameState.Title;
         surface.SetActive(show);
         if (!show) return;
         float shield = UpdateFx();

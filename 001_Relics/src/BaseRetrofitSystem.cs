@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Outpost4.Relics;
-using TapSDK.Core;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -109,6 +108,22 @@ public static partial class BaseRetrofit {
     }
 
     /// <summary>
+    /// Draws from the researched styles (null means BaseRetrofitResearch.UnlockedIds) whose weapon
+    /// category can appear this run; Fortress, Evolution and Logistics always qualify. The first
+    /// offer favours an owned category. Only the free 4 and 6 researched gives a choice of two.
+    /// </summary>
+    public static List<int> RollOffers(HashSet<int> owned, HashSet<int> unlocked, HashSet<int> research) {
+        research = research ?? BaseRetrofitResearch.UnlockedIds();
+        var pool = new List<int>(); var favoured = new List<int>(); var result = new List<int>();
+        for (int id = Bio; id <= Logistics; id++)
+            if (research.Contains(id) && (Category(id) < 0 || unlocked.Contains(Category(id))))
+                (owned.Contains(Category(id)) ? favoured : pool).Add(id);
+        Pick(favoured, result);
+        pool.AddRange(favoured);
+        while (result.Count < (research.Count > 2 ? 3 : 2) && pool.Count > 0) Pick(pool, result);
+        return result;
+    }
+    /// <summary>
     /// Takes one random element out of pool so repeated calls never return duplicates; an empty
     /// pool adds nothing.
     /// </summary>
@@ -210,10 +225,10 @@ public static partial class BaseRetrofit {
             TheBase.instance.Repair(TheBase.instance.lifeMax * .05f);
         bool lastWave = !game.currentPlanetDataSO.endlessLevel && wave >= game.waveTotal;
         // Extra supply fires only when the count hits exactly 10 or 20, so at most two per run;
-        // skipped on the final wave and outside the Game playing state, where the event would not
+        // skipped on the final wave and outside the Playing state, where the event would not
         // be processed.
         if (id == Evolution && (data.retrofitCompletedWaves == 10 || data.retrofitCompletedWaves == 20) &&
-            !lastWave && game.thisGamePlayingState == GameManager.GamePlayingState.Game)
+            !lastWave && game.thisGamePlayingState == GameManager.GamePlayingState.Playing)
             game.toDoEventList.Add(ToDoEventType.weaponChoose);
     }
 }

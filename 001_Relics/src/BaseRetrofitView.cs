@@ -328,7 +328,7 @@ public sealed class BaseRetrofitConstructionFx : MaskableGraphic
         }
         float fold = Mathf.Repeat(progress * 2.2f, 1f);
         float sweepY = Mathf.Lerp(-height * 0.43f, height * 0.52f, fold);
-        var left = new Vector2(-width * 0.58f, sweepY), right = new Vector2(width * 0.58f, sweepY);
+        Vector2 left = new Vector2(-width * 0.58f, sweepY), right = new Vector2(width * 0.58f, sweepY);
         Line(mesh, left, right, 18f, alpha * 0.07f);
         Line(mesh, left, right, 6f, alpha * 0.18f);
         Line(mesh, left, right, 1.5f, alpha * 0.85f);

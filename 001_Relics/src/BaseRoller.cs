@@ -25,7 +25,7 @@ public sealed class BaseRoller : MonoBehaviour
         }
 
         if (RelicManager.instance && RelicManager.instance.EffectCopies("rollers") > 0 &&
-            !gameManager.paused && gameManager.thisGamePlayingState == GameManager.PlayState.Normal &&
+            !gameManager.paused && gameManager.thisGamePlayingState == GameManager.GamePlayingState.Playing &&
             (gameManager.thisGameState == GameManager.GameState.Fighting || gameManager.thisGameState == GameManager.GameState.Mining))
         {
             float direction = (Input.GetKey(KeyCode.D) || Input.GetKey(KeyCode.RightArrow) ? 1 : 0) -
@@ -66,9 +66,9 @@ public sealed class BaseRoller : MonoBehaviour
             dragging = false;
         }
 
-        // At Home the base returns to zero while the stored offset is kept. The offset is
-        // reapplied once the state leaves Home.
-        float target = gameManager.thisGameState == GameManager.GameState.Home ? 0f : data.rollerOffset;
+        // At Title the base returns to zero while the stored offset is kept. The offset is
+        // reapplied once the state leaves Title.
+        float target = gameManager.thisGameState == GameManager.GameState.Title ? 0f : data.rollerOffset;
         // Only the change since last frame is applied, so other movement of the transform is
         // preserved. appliedOffset must always match what has already been added.
         var delta = Vector3.right * (target - appliedOffset);

@@ -306,9 +306,9 @@ public class BgManager : MonoBehaviour
     void Update()
     {
         GameManager gm = GameManager.instance;
-        // Leaving endless mode or the Null state reverts the material at once.
+        // Leaving endless mode or returning to the title reverts the material at once.
         if (!gm || !gm.currentPlanetDataSO || !gm.currentPlanetDataSO.endlessLevel ||
-            gm.thisGameState == GameState.Null)
+            gm.thisGameState == GameManager.GameState.Title)
         {
             RestorePlanetMaterial();
             return;

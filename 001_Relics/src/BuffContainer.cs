@@ -128,7 +128,7 @@ public class BuffContainer : MonoBehaviour
                 RelicInstance _machineLearningRelic = RelicManager.instance.GetModularRelic("machineLearning");
                 foreach (var _weaponBase in _weaponBaseList)
                 {
-                    if (_weaponBase.currentBulletType == bulletType.normalBullet)
+                    if (_weaponBase.currentBulletType == Bullet.BulletType.Bullet)
                     {
                         // Per weapon: value times that weapon's kill counter, capped at 2 (200%).
                         // Counters are keyed by the weapon's instance ID.
@@ -145,7 +145,7 @@ public class BuffContainer : MonoBehaviour
                 {
                     // Filters on the weapon data's bullet type, not currentBulletType as the other
                     // per-weapon rows do.
-                    if (_weaponBase.weaponDataSO.thisBulletType == bulletType.normalBullet)
+                    if (_weaponBase.weaponDataSO.thisBulletType == Bullet.BulletType.Bullet)
                     {
                         RelicInstance _lubricantRelic = RelicManager.instance.GetModularRelic("lubricant");
                         // Outside the Fighting state every weapon shows 0. In a fight the attack
@@ -222,7 +222,7 @@ public class BuffContainer : MonoBehaviour
                 string _riflingPolishText = "";
                 foreach (WeaponBase _weaponBase in _allWeapons)
                 {
-                    if (_weaponBase.currentBulletType == bulletType.normalBullet)
+                    if (_weaponBase.currentBulletType == Bullet.BulletType.Bullet)
                     {
                         // Crit bonus per weapon = value * upgrade count for that weapon, e.g. 0.02
                         // * 3 = 6%.

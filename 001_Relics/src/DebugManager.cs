@@ -78,7 +78,7 @@ public class DebugManager : MonoBehaviour
 
         GameCanvas gameCanvas = GameCanvas.instance;
         if (!gameCanvas || !gameCanvas.isActiveAndEnabled
-            || !GameManager.instance || GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Fighting)
+            || !GameManager.instance || GameManager.instance.thisGameState != GameManager.GameState.Fighting)
         {
             return;
         }

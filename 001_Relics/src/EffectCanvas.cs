@@ -97,7 +97,7 @@ public class EffectCanvas : MonoBehaviour
         if (!relicDetailOwner)
             return;
         // Closes when the owner is hidden or the game has finished.
-        if (!relicDetailOwner.isActiveAndEnabled || GameManager.instance.thisGameState == GameManager.GameState.finish)
+        if (!relicDetailOwner.isActiveAndEnabled || GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             HideDetail();
         }

@@ -62,7 +62,7 @@ public sealed class EndlessLeaderboard : MonoBehaviour
     {
         if (EndlessLeaderboardRules.DebugRun() || EndlessCheckpoint.TestResumedRun) eligible = false;
         GameManager manager = GameManager.instance;
-        if (!eligible || !manager || manager.thisGamePlayingState != GameManager.GamePlayingState.OnBattle || !manager.currentPlanetDataSO ||
+        if (!eligible || !manager || manager.thisGamePlayingState != GameManager.GamePlayingState.Playing || !manager.currentPlanetDataSO ||
             !manager.currentPlanetDataSO.endlessLevel || wave < 1) return;
         EndlessLeaderboard service = Service;
         // Only a higher wave replaces the queued one. It is saved at once so it survives quitting.

@@ -187,7 +187,7 @@ public sealed class EnergyBarrier : MonoBehaviour
     public Vector3 SurfaceFor(Monster monster)
     {
         Vector3 center = Center;
-        if (monster.thisMonsterType == Monster.MonsterType.Ground)
+        if (monster.thisMonsterType == Monster.MonsterType.Walker)
         {
             // Ground monsters meet the shield where the circle crosses the ground line at -3.5, at
             // half-width sqrt(r² - d²). Example: radius 3 and center y -2 give feet -1.5 and half
@@ -240,7 +240,7 @@ public sealed class EnergyBarrier : MonoBehaviour
         Vector3 surface = barrier.SurfaceFor(monster);
         Vector3 outward = (surface - barrier.Center).normalized;
         Vector3 destination = surface + outward * .25f;
-        if (monster.thisMonsterType == Monster.MonsterType.Ground)
+        if (monster.thisMonsterType == Monster.MonsterType.Walker)
         {
             destination.y = -3.5f;
         }
@@ -273,7 +273,7 @@ public sealed class EnergyBarrier : MonoBehaviour
     private void Update()
     {
         // The shield removes itself once unavailable or when the game is won.
-        if (!Available || !GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.Win)
+        if (!Available || !GameManager.instance || GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.GameWin)
         {
             Retire();
             return;
@@ -466,7 +466,7 @@ public sealed class ExplodableCorpse : MonoBehaviour
 
     private void Update()
     {
-        if (!GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.Win)
+        if (!GameManager.instance || GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.GameWin)
         {
             Destroy(gameObject);
         }

@@ -191,8 +191,8 @@ public sealed class ExplosiveWeaponVfx : MonoBehaviour
             NuclearStrike strike = strikes[i];
             // A strike owned by a replaced GameManager, or one outlived by the level, is dropped
             // without dealing damage.
-            if (!strike.game || strike.game != GameManager.instance || strike.game.thisGameState == GameManager.GameState.MainMenu
-                || strike.game.thisGamePlayingState != GameManager.GamePlayingState.PlayingLevel)
+            if (!strike.game || strike.game != GameManager.instance || strike.game.thisGameState == GameManager.GameState.Title
+                || strike.game.thisGamePlayingState != GameManager.GamePlayingState.Playing)
             {
                 strikes.RemoveAt(i);
                 continue;

@@ -126,7 +126,7 @@ public class GameCanvas : MonoBehaviour
         if (!endlessSpeedButton) return;
         var game = GameManager.instance;
         bool combat = game && game.currentPlanetDataSO && game.currentPlanetDataSO.endlessLevel &&
-            game.thisGameState != GameManager.GameState.Event && game.thisGamePlayingState == GameManager.GamePlayingState.Playing &&
+            !game.ProgressWindowOpen && game.thisGamePlayingState == GameManager.GamePlayingState.Playing &&
             !TrainingRange.IsActive;
         endlessSpeedButton.gameObject.SetActive(combat);
         if (!combat) return;

@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Rewired.ComponentControls.Compatibility;
-using UnityEngine.Audio;
 using DG.Tweening;
-using Michsky.MUIP;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using SimpleJSON;
-using MoonSDKDemo.Scripts;
 using TMPro;
 using UnityEngine.Rendering;
 using JetBrains.Annotations;
-using Lofelt.NiceVibrations;
 using Steamworks;
 
 public static class GameEngine

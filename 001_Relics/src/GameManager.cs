@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TapSDK.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
@@ -1167,10 +1166,10 @@ public class GameManager : MonoBehaviour
                 case "robot":
                     MiningDeviceManager.instance.SetDevice(MiningDeviceManager.DeviceType.robot);
                     break;
-                case "gold rush":
+                case "goldRush":
                     MiningDeviceManager.instance.SetDevice(MiningDeviceManager.DeviceType.goldRush);
                     break;
-                case "missile drone":
+                case "missileDrone":
                     MiningDeviceManager.instance.SetDevice(MiningDeviceManager.DeviceType.missileDrone);
                     break;
             }

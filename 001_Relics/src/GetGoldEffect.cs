@@ -94,7 +94,7 @@ public class GetGoldEffect : MonoBehaviour
     /// </summary>
     bool CollectWithoutFlight()
     {
-        if (!fromMining || thisOreType != OreDataSO.OreType.Ore ||
+        if (!fromMining || thisOreType != OreDataSO.OreType.Gold ||
             !GameFileManager.instance ||
             GameFileManager.instance.currentOptionsFile == null ||
             !GameFileManager.instance.currentOptionsFile.hideMiningGoldFlight)

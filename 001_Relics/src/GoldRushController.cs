@@ -49,7 +49,7 @@ public class GoldRushController : MonoBehaviour
     }
     private void FixedUpdate()
     {
-        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.playing)
+        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             return;
         }

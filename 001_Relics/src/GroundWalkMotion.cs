@@ -26,7 +26,7 @@ public sealed class GroundWalkMotion
 
     public void Initialize(Monster monster)
     {
-        if (monster.thisMonsterType != Monster.MonsterType.Ground || !monster.monsterSprite) return;
+        if (monster.thisMonsterType != Monster.MonsterType.Walker || !monster.monsterSprite) return;
         visual = monster.monsterSprite.transform;
         restPosition = visual.localPosition;
         restScale = visual.localScale;

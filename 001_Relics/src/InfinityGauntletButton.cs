@@ -58,7 +58,7 @@ public sealed class InfinityGauntletButton : MonoBehaviour
         // The button is shown during play outside events; it is clickable only in unpaused
         // fighting with at least one live monster.
         bool show = relic != null && !InfinityGauntletRules.Spent(relic) && GameManager.instance &&
-            GameManager.instance.thisGameState != GameManager.GameState.Event &&
+            !GameManager.instance.ProgressWindowOpen &&
             GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing;
         button.gameObject.SetActive(show); if (!show) return;
         bool ready = InfinityGauntletRules.Ready(relic);

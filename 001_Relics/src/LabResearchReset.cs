@@ -17,8 +17,8 @@ public static class LabResearchReset
     }
 
     private static void Add(Dictionary<OreDataSO.OreType,int> costs,OreDataSO.OreType type,long count){
-        // Negative counts and the None currency abort the whole refund rather than being skipped.
-        if(count<0||type==OreDataSO.OreType.None) throw new InvalidOperationException("Invalid research currency.");
+        // Negative counts and Gold (no research wallet) abort the whole refund rather than being skipped.
+        if(count<0||type==OreDataSO.OreType.Gold) throw new InvalidOperationException("Invalid research currency.");
         costs.TryGetValue(type,out var old);
         // Totals per currency must fit in int; an overflow throws instead of refunding a wrapped
         // amount.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using GameSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

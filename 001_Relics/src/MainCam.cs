@@ -145,7 +145,7 @@ public class MainCam : MonoBehaviour
         if (!thisCamera || !thisCamera.orthographic
             || !gameManager
             || gameManager.paused
-            || gameManager.thisGameState == GameManager.GameState.HomeUI
+            || gameManager.thisGameState == GameManager.GameState.Title
             || gameManager.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             return;
@@ -206,7 +206,7 @@ public class MainCam : MonoBehaviour
         if (retrofitViewActive) return;
         // On the home screen the camera drifts slightly with the mouse, 0.00005 world units per
         // pixel from the screen center.
-        if (GameManager.instance.thisGameState == GameManager.GameState.HomeUI)
+        if (GameManager.instance.thisGameState == GameManager.GameState.Title)
         {
             Vector3 mousePos = Input.mousePosition - new Vector3(Screen.width, Screen.height) * 0.5f;
             mousePos *= 0.00005f;

@@ -74,6 +74,8 @@ public sealed class MechanicalProjectileVfx : MonoBehaviour
 public sealed class MechanicalVfx : MonoBehaviour
 {
     const int Capacity = 72;
+    // The trail ring buffer read below belongs to MechanicalProjectileVfx, so the sizes must match.
+    const int Samples = MechanicalProjectileVfx.Samples;
     static MechanicalVfx instance;
     struct Impact
     {

@@ -37,7 +37,7 @@ public class MiningRobot : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.playing)
+        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             return;
         }

@@ -44,7 +44,7 @@ public class MiningRobotSliderPanel : MonoBehaviour
             && manager
             && !manager.paused
             && !manager.ProgressWindowOpen
-            && manager.thisGameState != GameManager.GameState.finish
+            && manager.thisGamePlayingState != GameManager.GamePlayingState.GameWin
             && manager.thisGamePlayingState == GameManager.GamePlayingState.Playing;
         visibilityGroup.alpha = visible ? 1 : 0;
     }

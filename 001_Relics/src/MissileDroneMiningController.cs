@@ -93,7 +93,7 @@ public class MissileDroneMiningController : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.playing)
+        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             return;
         }

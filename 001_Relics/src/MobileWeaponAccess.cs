@@ -8,7 +8,7 @@ public static class MobileWeaponAccess {
     public static bool IsOpeningStoryPlanet(LevelDataSO planet) => planet && planet.levelIndex == 0 &&
         planet.leavePlanetWithBaseDestroyedStoryAnimation;
     public static bool IsOpeningStoryBattle => GameManager.instance && IsOpeningStoryPlanet(GameManager.instance.currentPlanetDataSO) &&
-        GameManager.instance.thisGameState != GameState.Select && !TrainingRange.IsActive;
+        GameManager.instance.thisGameState != GameManager.GameState.Title && !TrainingRange.IsActive;
     // Access restrictions are permanently lifted; advanced weapons remain playable on mobile too.
     public static bool RestrictionsApply => false;
 

@@ -297,7 +297,7 @@ public class MoneyManager : MonoBehaviour
         // int.MaxValue.
         count = Math.Min(ClampResourceAmount(count), int.MaxValue - Math.Max(0, GetOreCountTemp(oreType)));
         if (count > 0 && EndlessCommanderSettlement.Eligible && TempDataManager.instance &&
-            GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Gaming && oreType != OreDataSO.OreType.Cup && oreType != OreDataSO.OreType.Medal)
+            GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing && oreType != OreDataSO.OreType.Cup && oreType != OreDataSO.OreType.Medal)
             TempDataManager.instance.endlessCommanderOreCollected = Math.Min(1e12, TempDataManager.instance.endlessCommanderOreCollected + count);
         bool exist = false;
         foreach (var orewithcount in oreWithCountListTemp)
@@ -323,7 +323,7 @@ public class MoneyManager : MonoBehaviour
         ShowPanel();
 
         //（即时掉落）最后判断 因为刷新升级面板会导致金币再次叠加
-        if (GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Gaming)
+        if (GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing)
         {
             if (oreType == OreDataSO.OreType.Gold)
             {

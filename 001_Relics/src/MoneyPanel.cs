@@ -59,14 +59,14 @@ public class MoneyPanel : MonoBehaviour
             // base.
             if (TempDataManager.instance
                 && TempDataManager.instance.loanDebt > 0
-                && GameManager.instance.thisGameState != GameManager.GameState.InMainBase)
+                && GameManager.instance.thisGameState != GameManager.GameState.Title)
             {
                 goldCountText.text += " <color=#FF9966>(-"
                     + TempDataManager.instance.loanDebt.ToString() + ")</color>";
             }
         }
         // The base shows the banked ore list; a level shows the ore gathered in this run.
-        if (GameManager.instance.thisGameState == GameManager.GameState.InMainBase)
+        if (GameManager.instance.thisGameState == GameManager.GameState.Title)
         {
             ShowOreList(MoneyManager.instance.oreWithCountList);
         }
@@ -81,7 +81,7 @@ public class MoneyPanel : MonoBehaviour
         // During a level, AllOre always shows a gold row, even when the list holds no gold entry,
         // so the counter appears at zero.
         if (thisShowType == ShowType.AllOre
-            && GameManager.instance.thisGameState != GameManager.GameState.InMainBase)
+            && GameManager.instance.thisGameState != GameManager.GameState.Title)
         {
             OreWithCount gold = oreWithCounts.Find(ore => ore.oreDataSO.thisOreType == OreDataSO.OreType.Gold);
             ShowOre(OreDataSO.OreType.Gold, gold != null ? gold.oreCount : 0);
@@ -121,7 +121,7 @@ public class MoneyPanel : MonoBehaviour
             }
         }
         bool isEndlessGoldPanel = thisShowType == ShowType.AllOre
-            && GameManager.instance.thisGameState != GameManager.GameState.InMainBase
+            && GameManager.instance.thisGameState != GameManager.GameState.Title
             && oreType == OreDataSO.OreType.Gold;
         if (count <= 0 && !isEndlessGoldPanel)
         {

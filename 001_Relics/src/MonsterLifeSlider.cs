@@ -175,7 +175,7 @@ public class MonsterLifeSlider : MonoBehaviour
         segPrefab.gameObject.SetActive(false);
         segList = new List<Image>();
         // One mark per whole unit; with lifeMax 2500 and unit 1000 there are 2 marks.
-        for (var i = Mathf.FloorToInt(currentMonster.lifeMax / (float)num), j = 0; j < i; j++)
+        for (int i = Mathf.FloorToInt(currentMonster.lifeMax / (float)num), j = 0; j < i; j++)
         {
             var image = Instantiate(segPrefab, segPrefab.transform.parent);
             image.gameObject.SetActive(true);

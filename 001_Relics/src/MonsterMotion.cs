@@ -167,7 +167,7 @@ public sealed class FlyingFlockMotion {
             }
             // Only living, non-levitating neighbours heading roughly the same way, with a dot
             // product of at least 0.3, steer alignment and cohesion.
-            if (other.thisMonsterState == MonsterState.Alive && !other.relicLevitating
+            if (!other.dead && !other.relicLevitating
                 && Vector2.Dot(other.FlightHeading, forward) >= 0.3f) {
                 alignment += other.FlightHeading;
                 cohesion += away;

@@ -50,7 +50,7 @@ public static class MoonlightRewind
     }
 
     public static bool CanUse => !Used && !entering && GameManager.instance && !TrainingRange.IsActive
-        && GameManager.instance.thisGameState != GameManager.GameState.Home
+        && GameManager.instance.thisGameState != GameManager.GameState.Title
         && GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing
         && RelicManager.instance && RelicManager.instance.EffectCopies("moonlightBox") > 0
         && Candidates(GameManager.instance.waveIndex, GameManager.instance.currentPlanetIndex).Count > 0;

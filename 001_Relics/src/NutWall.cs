@@ -153,7 +153,7 @@ public sealed class NutWall : MonoBehaviour
         foreach (Monster monster in MonsterManager.instance.monsterList)
         {
             if (!monster || monster.dead || !monster.isActiveAndEnabled || !monster.onGround
-                || monster.relicLevitating || monster.thisMonsterType != Monster.MonsterType.Ground
+                || monster.relicLevitating || monster.thisMonsterType != Monster.MonsterType.Walker
                 || !monster.monsterSprite)
             {
                 continue;
@@ -210,7 +210,7 @@ public sealed class NutWall : MonoBehaviour
     /// </summary>
     public static bool HandleGroundMonster(Monster monster)
     {
-        if (monster.thisMonsterType != Monster.MonsterType.Ground || !monster.onGround || monster.dead)
+        if (monster.thisMonsterType != Monster.MonsterType.Walker || !monster.onGround || monster.dead)
         {
             return false;
         }
@@ -294,7 +294,7 @@ public sealed class NutWall : MonoBehaviour
     private void Update()
     {
         // Walls vanish when their owner is no longer current or the game is won.
-        if (!Owned || !GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.Win)
+        if (!Owned || !GameManager.instance || GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.GameWin)
         {
             Destroy(gameObject);
         }
@@ -331,7 +331,7 @@ public sealed class RelicLevitation : MonoBehaviour
 
     public static void Apply(Monster target, float duration)
     {
-        if (!target || target.dead || target.thisMonsterType != Monster.MonsterType.Ground || duration <= 0)
+        if (!target || target.dead || target.thisMonsterType != Monster.MonsterType.Walker || duration <= 0)
         {
             return;
         }

@@ -108,7 +108,7 @@ public class OptionsPanel : MonoBehaviour
                 break;
         }
         // Clearing the save file is offered only in the main base.
-        if (GameManager.instance.thisGameState == GameManager.GameState.InMainBase)
+        if (GameManager.instance.thisGameState == GameManager.GameState.Title)
         {
             clearFileButton.gameObject.SetActive(true);
         }

@@ -50,7 +50,7 @@ public class OreCountContainer : MonoBehaviour
             && TempDataManager.instance
             && TempDataManager.instance.loanDebt > 0
             && GameManager.instance
-            && GameManager.instance.thisGameState != GameManager.GameState.InMainBase)
+            && GameManager.instance.thisGameState != GameManager.GameState.Title)
         {
             countText.text += " <color=#FF9966>(-"
                 + TempDataManager.instance.loanDebt.ToString() + ")</color>";

@@ -1,4 +1,3 @@
-using DebugTools;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -174,7 +173,7 @@ public class RelicDisplayContainer : ContainerBase
 
         // Unlock, level and description refresh only at game end or in the commander reward panel.
         // In other states contentText is not written here.
-        if (GameManager.instance.thisGameState == GameState.GameEnd || thisContainerType == ContainerType.CommanderLevelUpRewardPanel)
+        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing || thisContainerType == ContainerType.CommanderLevelUpRewardPanel)
         {
             unlocked = true;
             iconImage.color = Color.white;
@@ -344,7 +343,7 @@ public class RelicDisplayContainer : ContainerBase
             return;
         }
 
-        if (GameManager.instance.thisGameState == GameState.GameEnd)
+        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             // At game end locked relics open no detail, so hidden content stays hidden.
             if (!unlocked)
@@ -358,7 +357,7 @@ public class RelicDisplayContainer : ContainerBase
         targetPosition = transform.position;
 
             
-        if (GameManager.instance.thisGameState == GameState.GameEnd)
+        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing)
         {
             targetPosition+=new Vector2(-150, 250);
         }

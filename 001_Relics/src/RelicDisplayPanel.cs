@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mirivio.Numerics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -560,7 +560,7 @@ public class RelicManager : MonoBehaviour
     public void FlushHatchingEggs()
     {
         var game = GameManager.instance;
-        if (!game || game.thisGameState == GameState.start || game.thisGamePlayingState != GamePlayingState.playing) return;
+        if (!game || game.thisGameState == GameManager.GameState.Title || game.thisGamePlayingState != GameManager.GamePlayingState.Playing) return;
         foreach (var egg in new[] { GetModularRelic("hatchingEgg"), BlueprintRelic, CopiedRelic })
         {
             if (egg == null || egg.Data.relicName != "hatchingEgg" || !OwnsEffect(egg) || egg.GetCounter("hatchReady") != 1) continue;
@@ -600,7 +600,7 @@ public class RelicManager : MonoBehaviour
         if (pendingRevival.Count == 0) return;
         var game = GameManager.instance;
         // Revivals queued outside active play are dropped instead of kept for later.
-        if (!game || game.thisGameState == GameState.start || game.thisGamePlayingState != GamePlayingState.playing) { pendingRevival.Clear(); return; }
+        if (!game || game.thisGameState == GameManager.GameState.Title || game.thisGamePlayingState != GameManager.GamePlayingState.Playing) { pendingRevival.Clear(); return; }
         // The queue is copied and cleared first because the adds below can remove relics and queue
         // new revivals.
         var queued = pendingRevival.ToArray();
@@ -611,12 +611,12 @@ public class RelicManager : MonoBehaviour
 
     public List<RelicDataSO> RecycleBinChoices() =>
         relicWithCountList.Where(r => r.relicDataSO && r.relicDataSOCount > 0 && r.relicDataSO.relicName != "recycleBin").Select(r => r.relicDataSO).Distinct().ToList();
-    public List<RelicDataSO> DreamRewardChoices() => ExchangeCatalog().Where(d => d.thisStuffRarity >= StuffRarity.common && GetRelicCount(d.relicName) < d.maxCount).ToList();
+    public List<RelicDataSO> DreamRewardChoices() => ExchangeCatalog().Where(d => d.thisStuffRarity >= StuffRarity.normal && GetRelicCount(d.relicName) < d.maxCount).ToList();
     public void FlushDreamRewards()
     {
         var temp = TempDataManager.instance;
         var game = GameManager.instance;
-        if (!temp || temp.dreamRewardsPending <= 0 || !game || game.thisGameState == GameState.start || game.thisGamePlayingState != GamePlayingState.playing) return;
+        if (!temp || temp.dreamRewardsPending <= 0 || !game || game.thisGameState == GameManager.GameState.Title || game.thisGamePlayingState != GameManager.GamePlayingState.Playing) return;
         // Each pending dream reward is spent only when a choice exists; with none, the rest stay
         // pending for a later frame.
         while (temp.dreamRewardsPending > 0)
@@ -673,7 +673,7 @@ public class RelicManager : MonoBehaviour
         bool godActive = temp.godTrialRemaining > 0f;
         // Recycle bin damage adds 1 per use, reset at each wave's end; e.g. 2 uses during the
         // trial give 3 × 2 = 6 times damage.
-        if (type == RelicEventType.CalculateDamage) context.damage *= (1f + temp.recycleBinDamage) * (godActive ? 2 : 1);
+        if (type == RelicEventType.BeforeWeaponDamage) context.damage *= (1f + temp.recycleBinDamage) * (godActive ? 2 : 1);
         if (godActive && type == RelicEventType.CalculateAttackSpeed) context.attackSpeed *= 2f;
         if (godActive && type == RelicEventType.ProjectileInitialized) context.critChance = Mathf.Clamp01(context.critChance + 1f);
     }

@@ -155,7 +155,7 @@ public class ReportDialogLayout : MonoBehaviour
                 }
             }
             button.transition = Selectable.Transition.ColorTint;
-            MenuButtonTrim.Attach(button);
+            MenuButtonTrim.Attach(button, false);
             ReportCloseGlyph.Attach(rect, mobileLabClose ? 112 : 64);
             if (owner is LibraryPanel && !button.GetComponent<LibraryClosePosition>())
             {

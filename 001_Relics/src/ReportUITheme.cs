@@ -140,3 +140,17 @@ public class MenuButtonTrim : MaskableGraphic
         mesh.AddTriangle(v, v + 2, v + 3);
     }
 }
+
+/// <summary>The dark-blue palette shared by the report-styled panels.</summary>
+public static class ReportUITheme
+{
+    public static readonly Color Surface = new Color(0.03f, 0.075f, 0.11f, 0.97f);
+    // Wells inside a surface are darker still.
+    public static readonly Color Inset = new Color(0.012f, 0.035f, 0.055f, 1f);
+    public static readonly Color ButtonFill = new Color(0.075f, 0.31f, 0.39f, 1f);
+    public static readonly Color Border = new Color(0.24f, 0.38f, 0.45f, 1f);
+    public static readonly Color Accent = new Color(0.35f, 0.88f, 1f, 1f);
+    // Text colour on surfaces and button fills.
+    public static readonly Color Ink = new Color(0.88f, 0.96f, 1f, 1f);
+    public static readonly Color Muted = new Color(0.55f, 0.62f, 0.66f, 1f);
+}

@@ -137,7 +137,7 @@ public class RobotManager : MonoBehaviour
     {
         for (int i = 0; i < robotList.Count; i++)
         {
-            if (robotList[i].thisRobotState == MiningRobot.RobotState.Walking)
+            if (robotList[i].thisRobotState == MiningRobot.RobotState.walkingToMine)
             {
                 // Each walking robot starts its timer 0.25 lower than the one before it: 0.5,
                 // 0.25, 0, -0.25, so they don't move in step.

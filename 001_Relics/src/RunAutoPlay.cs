@@ -178,7 +178,7 @@ public sealed class RunAutoPlay : MonoBehaviour
         nextPurchase = Time.unscaledTime + 1.25f;
         BuyUpgrade();
     }
-    static bool Preferred(Bullet.BulletType type) => type == Bullet.BulletType.Normal || type == Bullet.BulletType.Energy;
+    static bool Preferred(Bullet.BulletType type) => type == Bullet.BulletType.Bullet || type == Bullet.BulletType.Energy;
     float RelicScore(RelicDataSO data)
     {
         // Each rarity step is worth 8; a preferred affected bullet type adds 30 and an owned one
@@ -205,7 +205,7 @@ public sealed class RunAutoPlay : MonoBehaviour
         {
             bool mining = branch.thisUpgradeBranchType == UpgradeBranchType.MiningDevice;
             bool weapon = branch.thisUpgradeBranchType == UpgradeBranchType.Weapon;
-            if ((Threat && weapon) || (!Threat && mining) || (Threat && TheBase.instance.lifePercent() < .4f && branch.thisWeaponType == WeaponType.Bullet)) combat.Add(branch);
+            if ((Threat && weapon) || (!Threat && mining) || (Threat && TheBase.instance.lifePercent() < .4f && branch.thisWeaponType == WeaponType.Base)) combat.Add(branch);
             else economy.Add(branch);
         }
         upgradeStep++;

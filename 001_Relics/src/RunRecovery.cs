@@ -178,7 +178,7 @@ public sealed class ScarecrowDecoy:MonoBehaviour
         var destination=target.transform.position+(monster.thisMonsterType==Monster.MonsterType.Flying?Vector3.up:Vector3.zero);
         // Ground monsters check only horizontal distance. Others use full distance. Reach is at
         // least .7 even with a smaller attack range.
-        bool ready=(monster.thisMonsterType==Monster.MonsterType.Ground
+        bool ready=(monster.thisMonsterType==Monster.MonsterType.Walker
             ?Mathf.Abs(monster.transform.position.x-destination.x)
             :Vector3.Distance(monster.transform.position,destination))<=Mathf.Max(.7f,monster.attackRange);
         monster.thisMonsterState=ready?Monster.MonsterState.Attacking:Monster.MonsterState.Walking;
@@ -189,7 +189,7 @@ public sealed class ScarecrowDecoy:MonoBehaviour
     /// <summary>
     /// The decoy is removed when the game ends or when its relic stops owning it.
     /// </summary>
-    void Update(){if(!GameManager.instance||GameManager.instance.thisGameState==GameManager.GameState.End||!Owned)Destroy(gameObject);}
+    void Update(){if(!GameManager.instance||GameManager.instance.thisGamePlayingState!=GameManager.GamePlayingState.Playing||!Owned)Destroy(gameObject);}
     void OnDestroy(){all.Remove(this);}
 }
     /// <summary>

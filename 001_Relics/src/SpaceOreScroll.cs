@@ -18,7 +18,7 @@ public class SpaceOreScroll : MonoBehaviour {
     /// Anything other than the home screen counts as in game. It is also false when there is no
     /// GameManager.
     /// </summary>
-    bool IsInGame => GameManager.instance && GameManager.instance.thisGameState != GameManager.GameState.Homescreen;
+    bool IsInGame => GameManager.instance && GameManager.instance.thisGameState != GameManager.GameState.Title;
 
     public bool ContainsPointer() {
         var canvas = GetComponentInParent<Canvas>();

@@ -49,7 +49,7 @@ public sealed class SpecialRelicButtons : MonoBehaviour
     }
 
     bool Available => GameManager.instance && !GameManager.instance.paused
-        && GameManager.instance.thisGameState != GameManager.GameState.Titlescreen
+        && GameManager.instance.thisGameState != GameManager.GameState.Title
         && GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing;
 
     /// <summary>
@@ -66,7 +66,7 @@ public sealed class SpecialRelicButtons : MonoBehaviour
     void Update()
     {
         if (!RelicManager.instance || !GameManager.instance) return;
-        bool playing = GameManager.instance.thisGameState != GameManager.GameState.Titlescreen
+        bool playing = GameManager.instance.thisGameState != GameManager.GameState.Title
             && GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing;
 
         // The picker closes itself when play ends or the last blueprint is gone, so it cannot stay
@@ -187,7 +187,7 @@ public sealed class SpecialRelicButtons : MonoBehaviour
     /// Resume only if this picker set the pause and the game is still paused, so a pause from
     /// elsewhere is left alone.
     /// </summary>
-    void ClosePicker() { if (picker) { picker.SetActive(false); Destroy(picker); picker = null; } bool wasChoosing = IsChoosing; IsChoosing = false; if (wasChoosing && GameManager.instance && GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Paused) GameManager.instance.GameUnPause(); }
+    void ClosePicker() { if (picker) { picker.SetActive(false); Destroy(picker); picker = null; } bool wasChoosing = IsChoosing; IsChoosing = false; if (wasChoosing && GameManager.instance && GameManager.instance.paused) GameManager.instance.GameUnPause(); }
     /// <summary>
     /// Disabling the component also closes the picker, so the game is not left paused.
     /// </summary>

@@ -237,7 +237,7 @@ public sealed class TacticalRelicButtons : MonoBehaviour
             foreach (var monster in MonsterManager.instance.GetMonstersInCircle(
                 TheBase.instance.transform.position, config.radius))
             {
-                if (monster && !monster.dead && monster.thisMonsterType == MonsterType.normal
+                if (monster && !monster.dead && monster.thisMonsterType == Monster.MonsterType.Walker
                     && monster.onGround)
                 {
                     RelicLevitation.Apply(monster, relic.SingleValue);
@@ -273,7 +273,7 @@ public sealed class TacticalRelicButtons : MonoBehaviour
         // as Iron Curtain leave its tint behind when combat ends or the panel
         // is hidden.
         bool visible = GameManager.instance
-            && GameManager.instance.thisGameState != GameManager.GameState.StartingState
+            && GameManager.instance.thisGameState != GameManager.GameState.Title
             && GameManager.instance.thisGamePlayingState
                 == GameManager.GamePlayingState.Playing;
         BaseRelicVisual.Refresh(visible);

@@ -355,9 +355,9 @@ public class TempDataManager : MonoBehaviour
     {
         SolarPanelLogic();
 
-        if (GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Fight)
+        if (GameManager.instance.thisGameState == GameManager.GameState.Fighting)
         {
-            // Run time only counts during the Fight state.
+            // Run time only counts during the Fighting state.
             levelTimer += Time.deltaTime;
         }
 
@@ -366,7 +366,7 @@ public class TempDataManager : MonoBehaviour
     public void SolarPanelLogic()
     {
         // Ticks with zero delta, as when paused, raise no event.
-        if (GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Fight && Time.deltaTime > 0)
+        if (GameManager.instance.thisGameState == GameManager.GameState.Fighting && Time.deltaTime > 0)
         {
             var context = Outpost4.Relics.RelicContext.Capture();
             context.deltaTime = Time.deltaTime;

@@ -77,7 +77,7 @@ public sealed class TimeBombRelic : MonoBehaviour
         GameManager manager = GameManager.instance;
         // The bomb is removed without exploding when the game leaves play or the wave changes, so
         // it never damages a later wave.
-        if (!manager || manager.thisGameState == GameManager.GameState.Setup ||
+        if (!manager || manager.thisGameState == GameManager.GameState.Title ||
             manager.thisGamePlayingState == GameManager.GamePlayingState.GameOver ||
             manager.waveIndex != wave)
         {

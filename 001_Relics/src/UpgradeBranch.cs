@@ -7,8 +7,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
-using DragonBones;
-using Lofelt.NiceVibrations;
 
 /// <summary>
 /// Upgrade path data for one stat. Level offsets and the damage multiplier come from the branch

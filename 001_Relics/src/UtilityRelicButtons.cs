@@ -27,7 +27,7 @@ public sealed class UtilityRelicButtons : MonoBehaviour
     private static string L(string key) => LocalizationManager.Instance.Get(key);
 
     private Font Font => WaveTimerPanel.instance ? WaveTimerPanel.instance.waveIndexText.font : Resources.GetBuiltinResource<Font>("Arial.ttf");
-    private bool Available => GameManager.instance && !GameManager.instance.paused && GameManager.instance.thisGameState != ItemObject.ManagerGameState.GameEndWin &&
+    private bool Available => GameManager.instance && !GameManager.instance.paused && GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.GameWin &&
         GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing;
 
     private RelicInstance Relic(int index)
@@ -87,7 +87,7 @@ public sealed class UtilityRelicButtons : MonoBehaviour
     {
         UpdateStickyTargeting();
         if (!GameManager.instance || !RelicManager.instance) return;
-        bool playing = GameManager.instance.thisGameState != ItemObject.ManagerGameState.GameEndWin &&
+        bool playing = GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.GameWin &&
             GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing;
         // Closes the picker when play stops, when the owning relic is no longer held, or on
         // Escape; this runs before the throttle so it reacts every frame.
@@ -236,10 +236,9 @@ public sealed class UtilityRelicButtons : MonoBehaviour
         bool wasOpen = IsOpen;
         IsOpen = false;
         selectionOwner = null;
-        // Unpauses only when the game's playing state is None, which leaves the pause alone if the
-        // game has moved to another state.
+        // Unpauses only while the game is still paused.
         if (wasOpen && GameManager.instance &&
-            GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.None) GameManager.instance.GameUnPause();
+            GameManager.instance.paused) GameManager.instance.GameUnPause();
     }
 
     private void UpdateStickyTargeting()

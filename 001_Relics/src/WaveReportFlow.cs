@@ -26,7 +26,7 @@ public class WaveReportFlow : MonoBehaviour
     {
         // The report is refused while another overlay is open, the game is paused, or the menu is
         // showing, because Open would pause the game again and stack a second modal.
-        if (active || !GameManager.instance || GameManager.instance.paused || GameManager.instance.thisGameState == GameManager.GameState.menu) return;
+        if (active || !GameManager.instance || GameManager.instance.paused || GameManager.instance.thisGameState == GameManager.GameState.Title) return;
         if (latestReport != null) latestReport();
     }
     public const float BannerDuration = 1.2f; // Keep this notice out of the way of the next wave's combat.
@@ -150,7 +150,7 @@ public class WaveReportFlow : MonoBehaviour
         // current banner drives the timed fade and self-destruction.
         if (banner != this) return;
         // Leave together with the run when the game is gone or back at the menu.
-        if (!GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.menu)
+        if (!GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.Title)
         {
             if (banner == this) banner = null;
             gameObject.SetActive(false); Destroy(gameObject); return;

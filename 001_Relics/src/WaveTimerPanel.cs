@@ -112,9 +112,9 @@ public class WaveTimerPanel : MonoBehaviour
     {
         if (!detailsButton) return;
         var gameManager = GameManager.instance;
-        // The button stays hidden until a report exists and the game state is not None; it is
+        // The button stays hidden until a report exists and the game state is not Title; it is
         // disabled while paused or a report modal is open.
-        detailsButton.gameObject.SetActive(gameManager && gameManager.thisGameState != GameManager.GameState.None &&
+        detailsButton.gameObject.SetActive(gameManager && gameManager.thisGameState != GameManager.GameState.Title &&
                                            WaveReportFlow.HasLatestReport);
         detailsButton.interactable = gameManager && !gameManager.paused && !WaveReportFlow.ModalOpen;
     }

@@ -6,8 +6,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
-using DragonBones;
-using Lofelt.NiceVibrations;
 
 [CreateAssetMenu(fileName = "weapon data so", menuName = "SO/weapon data so")]
 public class WeaponDataSO : ScriptableObject

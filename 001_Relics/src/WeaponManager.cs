@@ -247,7 +247,7 @@ public class WeaponManager : MonoBehaviour
             {
                 if (weaponBase.damageThisWave > maxDamage)
                 {
-                    maxDamage =weaponBase.damageThisWave;
+                    maxDamage =(float)weaponBase.damageThisWave;
                 }
             }
             foreach (WeaponBase weaponBase in weaponsList)
@@ -259,7 +259,7 @@ public class WeaponManager : MonoBehaviour
                 {
                     weaponBase.weaponDisplayContainer.damageStatSlider.maxValue = (maxDamage*2.5f);
                 }
-                weaponBase.weaponDisplayContainer.damageStatSlider.value = weaponBase.damageThisWave;
+                weaponBase.weaponDisplayContainer.damageStatSlider.value = (float)weaponBase.damageThisWave;
                 weaponBase.weaponDisplayContainer.SetDamageText(weaponBase.damageThisWave);
             }
            

@@ -49,6 +49,7 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>(false).FirstOrDefault();
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
+        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType<Object>(false).Where(type.IsInstanceOfType).ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
         {
             var found = new List<T>();

@@ -310,6 +310,14 @@ namespace UnityEngine
         }
     }
 
+    public static class GUIUtility { public static string systemCopyBuffer { get; set; } = ""; }
+    public static class ColorUtility
+    {
+        static string Hex(float v) => Mathf.RoundToInt(Mathf.Clamp01(v) * 255).ToString("X2");
+        public static string ToHtmlStringRGB(Color c) => Hex(c.r) + Hex(c.g) + Hex(c.b);
+        public static string ToHtmlStringRGBA(Color c) => ToHtmlStringRGB(c) + Hex(c.a);
+    }
+
     public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
     public static class QualitySettings { public static ColorSpace activeColorSpace => ColorSpace.Linear; }
 

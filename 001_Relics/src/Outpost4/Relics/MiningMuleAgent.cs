@@ -1,5 +1,4 @@
 using System;
-using Outpost4.Relics.Cards;
 using UnityEngine;
 
 namespace Outpost4.Relics
@@ -36,8 +35,8 @@ namespace Outpost4.Relics
         {
             RobotManager manager = RobotManager.instance;
             if (!manager || !manager.robotPrefab || !GameManager.instance ||
-                GameManager.instance.thisGamePlayingState != GameManager.GamePlayState.Before ||
-                GameManager.instance.thisGameState == GameManager.GameState.Initializing)
+                GameManager.instance.thisGameState != GameManager.GameState.Mining ||
+                GameManager.instance.thisGameState == GameManager.GameState.Title)
                 return;
             // Passing true includes inactive children, so mules that were expired but not yet
             // destroyed are still seen and not duplicated.
@@ -164,7 +163,7 @@ namespace Outpost4.Relics
         {
             // The timer only advances while unpaused and before the wave, so the animation freezes
             // rather than skipping ahead.
-            if (!GameManager.instance || GameManager.instance.paused || GameManager.instance.thisGamePlayingState != GameManager.GamePlayState.Before) return;
+            if (!GameManager.instance || GameManager.instance.paused || GameManager.instance.thisGameState != GameManager.GameState.Mining) return;
             if (!Mine.goldMine || !TheBase.instance || !SpriteManager.instance || !SpriteManager.instance.circleBgSprite) return;
             // The capsule is built lazily, once the mine, base and sprite exist.
             if (!pod) BuildPod();
@@ -182,7 +181,7 @@ namespace Outpost4.Relics
             {
                 touchedDown = true; pod.transform.position = landing; pod.transform.rotation = Quaternion.identity;
                 exhaust.gameObject.SetActive(false);
-                RelicLandingDust.Spawn(landing);
+                RelicLandingDust.Spawn(landing, null);
             }
             // The hatch opens between 2.3 and 2.8 s and slides up 0.74.
             float open = Mathf.Clamp01((arrivalTime - 2.3f) / .5f);

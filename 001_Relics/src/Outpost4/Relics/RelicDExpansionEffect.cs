@@ -82,7 +82,7 @@ namespace Outpost4.Relics
                 context.baseMaxHealth *= 1f + relic.TotalValue;
             }
             if (kind == Kind.PiercingBullet && context.eventType ==
-                RelicEventType.ProjectileInitialized && context.bulletType == Bullet.BulletType.Physical)
+                RelicEventType.ProjectileInitialized && context.bulletType == Bullet.BulletType.Bullet)
             {
                 context.extraPenetration += Mathf.Max(0, Mathf.RoundToInt(relic.TotalValue));
             }
@@ -155,7 +155,7 @@ namespace Outpost4.Relics
                 }
             }
             if (kind == Kind.LeadEgg && context.eventType == RelicEventType.ProjectileInitialized &&
-                context.bulletType == Bullet.BulletType.Physical)
+                context.bulletType == Bullet.BulletType.Bullet)
             {
                 // Every 7th physical projectile (count wraps to 0) gets the bonus damage and
                 // infinite penetration.

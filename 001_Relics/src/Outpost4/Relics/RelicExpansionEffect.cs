@@ -137,7 +137,7 @@ namespace Outpost4.Relics
                     }
                     break;
                 case Kind.SRounds:
-                    if (context.bulletType == Bullet.BulletType.Physical)
+                    if (context.bulletType == Bullet.BulletType.Bullet)
                     {
                         if (context.eventType == RelicEventType.WeaponAttackStarted)
                         {

@@ -312,9 +312,9 @@ namespace Outpost4.Relics
 
         public static bool CanActivate(RelicEffect effect, RelicEventType type)
         {
-            // Calculate, timing-check, damage-preparation and echo events never count as
+            // Calculate, pre-fire check, damage-preparation and echo events never count as
             // activations, whatever the effect.
-            if (type.ToString().StartsWith("Calculate") || type == RelicEventType.AttackTimingCheck || type == RelicEventType.PrepareWeaponDamage || type == RelicEventType.AfterRelicTriggered) return false;
+            if (type.ToString().StartsWith("Calculate") || type == RelicEventType.BeforeWeaponFire || type == RelicEventType.PrepareWeaponDamage || type == RelicEventType.AfterRelicTriggered) return false;
             return effect is ImmediateGoldEffect || effect is ConsumeGoldForDamageEffect || effect is GoldToRandomOreEffect || effect is DamageTargetEffect || effect is AreaDamageEffect || effect is RepairBaseEffect || effect is StunTargetEffect || effect is ReadyAllWeaponsEffect || effect is SpawnLightningEffect || effect is SpawnBlackHoleEffect ||
             effect is GoldRewardEffect || effect is GrantGoldEffect || effect is GrantResourceEffect || effect is AddOreEffect || effect is GrantFreeUpgradeEffect || effect is AddBaseHealthEffect ||
             effect is SetBaseShieldEffect || effect is NegateDamageEffect || effect is QueueSupplyEffect || effect is AddRefreshEffect || effect is GrantBankedRefreshEffect ||

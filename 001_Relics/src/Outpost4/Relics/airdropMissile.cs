@@ -39,7 +39,7 @@ namespace Outpost4.Relics { public sealed class AirdropMissile : MonoBehaviour
     }
     void Update()
     {
-        var manager = GameManager.instance; if (!manager || manager.thisGameState == GameManager.GameState.None || manager.thisGamePlayingState != GameManager.GamePlayingState.Normal) { Destroy(gameObject); return; }
+        var manager = GameManager.instance; if (!manager || manager.thisGameState == GameManager.GameState.Title || manager.thisGamePlayingState != GameManager.GamePlayingState.Playing) { Destroy(gameObject); return; }
         if (manager.paused || exploded) return; float dt = Time.deltaTime;
         // Only the part of the frame left after the delay is used for movement.
         if (delay > 0) { float consumed = Mathf.Min(delay, dt); delay -= consumed; dt -= consumed; }

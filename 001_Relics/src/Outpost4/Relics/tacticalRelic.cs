@@ -25,7 +25,7 @@ namespace Outpost4.Relics
         public static bool BonusAllowed(int owned, int maximum, bool allow, float chance, float roll)
         { return allow && owned < maximum && chance > 0 && roll < Mathf.Clamp01(chance); }
         public static bool Combat => GameManager.instance && GameManager.instance.thisGameState == GameManager.GameState.Fighting
-            && GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Normal && !GameManager.instance.paused;
+            && GameManager.instance.thisGamePlayingState == GameManager.GamePlayingState.Playing && !GameManager.instance.paused;
         /// <summary>
         /// A relic with no ready-wave counter set is treated as ready from wave 0 onward.
         /// </summary>
@@ -134,8 +134,8 @@ namespace Outpost4.Relics
         }
         void Update()
         {
-            if (!GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.None) { Destroy(gameObject); return; }
-            // The whole effect lasts 0.9 s, and it ends at once when the game state is cleared.
+            if (!GameManager.instance || GameManager.instance.thisGameState == GameManager.GameState.Title) { Destroy(gameObject); return; }
+            // The whole effect lasts 0.9 s, and it ends at once when the game returns to the title.
             age += Time.deltaTime; if (age >= .9f) { Destroy(gameObject); return; } Draw();
         }
         void Draw()

@@ -20,7 +20,7 @@ namespace Outpost4.Relics
                 EnergyBarrier.Ensure(relic, relic.SingleValue, shieldRadius);
             // The applied flag makes sure the multiplier is used once per damage calculation, even
             // with several gear copies.
-            if (kind == Kind.RecyclingGear && (context.eventType == RelicEventType.CalculateDamage || context.eventType == RelicEventType.CalculatePoisonDamage)
+            if (kind == Kind.RecyclingGear && (context.eventType == RelicEventType.BeforeWeaponDamage || context.eventType == RelicEventType.CalculatePoisonDamage)
                 && !context.recyclingGearApplied)
             { context.recyclingGearApplied = true; context.damage *= 1 + (RelicManager.instance ? RelicManager.instance.GearDamageBonus() : Mathf.Clamp(relic.GetCounter("recycledRelics"), 0, 6) * relic.SingleValue); }
         }
