@@ -166,7 +166,7 @@ public static class GameEngine
         }
         if(f > 1000000000000d && f < 1000000000000000d)
         {
-            return (f / 1000000000000d).ToString("0.#") + "M";
+            return (f / 1000000000000d).ToString("0.#") + "T";
         }
         if(f > 1000000000000000d)
         {
@@ -199,7 +199,7 @@ public static class GameEngine
         }
         if (f > 1000000000000 && f < 1000000000000000)
         {
-            return (f / 1000000000000f).ToString("0.#") + "M";
+            return (f / 1000000000000f).ToString("0.#") + "T";
         }
         if (f > 1000000000000000)
         {

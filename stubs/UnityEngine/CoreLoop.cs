@@ -337,6 +337,14 @@ namespace UnityEngine
             GameObject.all.Remove(go);
         }
 
+        /// <summary>Destroys every object, kept ones too, and drops pending work: a fresh start.</summary>
+        public static void Clear()
+        {
+            foreach (var go in GameObject.all.ToArray()) if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
+            coroutines.Clear(); invokes.Clear(); doomed.Clear(); pendingScene = null; QuitRequested = false;
+            Time.timeScale = 1;
+        }
+
         /// <summary>Destroys every object that DontDestroyOnLoad did not keep (a scene unload).</summary>
         internal static void UnloadScene()
         {
