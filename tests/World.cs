@@ -13,6 +13,7 @@ public abstract class World : IDisposable
     protected World()
     {
         StandInLoop.Clear();
+        Resources.Clear();
         StandInLoop.RealTime = false;
         Application.persistentDataPath = dataPath;
     }

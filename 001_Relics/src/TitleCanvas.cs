@@ -170,6 +170,8 @@ public class TitleCanvas : MonoBehaviour
 	// Re-evaluates the unread marks on the functions panel's buttons.
 	public void RefreshMenuReminders()
 	{
+		foreach (FunctionContainer f in functionsPanel.GetComponentsInChildren<FunctionContainer>(true))
+			if (!f.GetComponent<RemindContainer>()) f.gameObject.AddComponent<RemindContainer>();
 		// Passing true includes inactive children, so marks on hidden buttons are refreshed as
 		// well.
 		foreach (RemindContainer r in functionsPanel.GetComponentsInChildren<RemindContainer>(true))

@@ -29,8 +29,9 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
+        public static void LogException(Exception exception) => Write(LogType.Exception, string.Join("\n",
+            exception.ToString().Split('\n').Where(l => !l.Contains("System.Reflection.") && !l.Contains("InvokeStub_"))));
+        public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
     }
 
@@ -197,6 +198,7 @@ namespace UnityEngine
 
         /// <summary>Adds an asset under a path, as a build would place it under Resources/.</summary>
         public static void Add(string path, Object asset) => loaded[path] = asset;
+        internal static void Clear() => loaded.Clear();
 
         static Object FromFile(string path, Type type)
         {
