@@ -27,12 +27,12 @@ namespace DG.Tweening
         {
             position = p;
             if (p < delay) return;
-            if (!started) { started = true; onStart?.Invoke(); }
+            if (!started) { started = true; DOTween.Call(onStart); }
             float t = Math.Min(p - delay, duration);
             Render(t);
             if (t < duration) { completed = false; return; }
             if (completed) return;
-            completed = true; onComplete?.Invoke();
+            completed = true; DOTween.Call(onComplete);
             if (autoKill && !nested) Kill();
         }
 
@@ -41,7 +41,7 @@ namespace DG.Tweening
             if (!active || nested) return;
             if (complete) MoveTo(delay + duration);
             if (!active) return;
-            active = false; DOTween.tweens.Remove(this); onKill?.Invoke();
+            active = false; DOTween.tweens.Remove(this); DOTween.Call(onKill);
         }
 
         public void Goto(float to, bool andPlay = false)
@@ -92,7 +92,7 @@ namespace DG.Tweening
             foreach (var (at, tween, call) in items.OrderBy(i => i.at).ToList())
             {
                 if (!active) return;
-                if (tween == null) { if (prev < at && at <= t) call?.Invoke(); continue; }
+                if (tween == null) { if (prev < at && at <= t) DOTween.Call(call); continue; }
                 float span = tween.delay + tween.duration;
                 if (hi >= at && lo <= at + span) tween.MoveTo(Math.Clamp(t - at, 0, span));
             }
@@ -114,7 +114,15 @@ namespace DG.Tweening
             foreach (var t in tweens.ToArray())
                 if (!t.active) continue;
                 else if (t.Dead) t.Kill();
-                else if (t.playing && !t.completed) t.MoveTo(t.position + (t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime));
+                else if (t.playing && !t.completed)
+                    try { t.MoveTo(t.position + (t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime)); }
+                    catch (Exception e) { Debug.LogException(e); t.Kill(); }
+        }
+
+        // A failing callback is logged and the tween goes on, as in the plug-in's safe mode.
+        internal static void Call(TweenCallback callback)
+        {
+            try { callback?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
 
         internal static float Evaluate(Ease ease, float t)

@@ -30,7 +30,7 @@ public sealed class AdGiftPanel : MonoBehaviour
     public static void ConfigureEntry(TitleCanvas title)
     {
         if (!OutpostAds.AdsEnabled) return;
-        AddEntry(title, title.basePanel.transform);
+        if (OutpostAds.IsSupported) AddEntry(title, title.basePanel.transform);
     }
 
     static void AddEntry(TitleCanvas title, Transform parent)
@@ -281,7 +281,7 @@ public sealed class AdGiftPanel : MonoBehaviour
 
 /// <summary>
 /// Keeps the menu entry's two labels in step with language changes. The strings must match those in
-/// AdAddEntry.
+/// AddEntry.
 /// </summary>
 public sealed class AdGiftEntryLanguage : MonoBehaviour
 {

@@ -511,8 +511,7 @@ public class GameFileManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Recomputes every cached lab value from saved tree levels. goldForDamageTime is not assigned
-    /// here, so it keeps whatever value it already holds.
+    /// Recomputes every cached lab value from saved tree levels.
     /// </summary>
     public void SetData()
     {
@@ -595,6 +594,7 @@ public class GameFileManager : MonoBehaviour
         robotAccelerateAdditionalSpeedMultiplier = GetAllUpgradeTypeValue(LabUpgradaDataSO.UpgradeDataType.robotAccelerateAdditionalSpeedMultiplier);
         baseRepairAdditionalValue = GetAllUpgradeTypeValue(LabUpgradaDataSO.UpgradeDataType.baseRepairAdditionalValue);
         speedForDamageTime = GetAllUpgradeTypeValue(LabUpgradaDataSO.UpgradeDataType.speedForDamageTime);
+        goldForDamageTime = GetAllUpgradeTypeValue(LabUpgradaDataSO.UpgradeDataType.goldForDamageTime);
     }
     /// <summary>
     /// 通过UpgradeTreeDataSO名字，获取对应的最大实验室升级等级的数值
@@ -845,9 +845,8 @@ public class GameFileManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds each ore count to the matching saved total. Gold is skipped here, and any type with no
-    /// case is dropped too. The file is saved once after the whole list, and then MoneyManager
-    /// reloads so its shown totals match the save.
+    /// Adds each ore count to the matching saved total. Gold is skipped here. The file is saved
+    /// once after the whole list, and then MoneyManager reloads so its shown totals match the save.
     /// </summary>
     public void CollectOre(List<OreWithCount> oreWithCounts)
     {
@@ -867,6 +866,17 @@ public class GameFileManager : MonoBehaviour
                     break;
                 case OreDataSO.OreType.Pink:currentGameFile.pinkCount+= oreWithCount.oreCount;
                     break;
+                case OreDataSO.OreType.Star:currentGameFile.starCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Meat:currentGameFile.meatCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Ear:currentGameFile.earCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Pyramind:currentGameFile.pyramindCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Heart:currentGameFile.heartCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Orange:currentGameFile.orangeCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.UShape:currentGameFile.uShapeCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Dark:currentGameFile.darkCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.MetalMaterial:currentGameFile.metalMaterialCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Cup:currentGameFile.cupCount+= oreWithCount.oreCount; break;
+                case OreDataSO.OreType.Medal:currentGameFile.medalCount+= oreWithCount.oreCount; break;
                    
                 case OreDataSO.OreType.Gold:
                     break;

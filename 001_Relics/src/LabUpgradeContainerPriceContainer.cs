@@ -5,6 +5,7 @@ public class LabUpgradeContainerPriceContainer : MonoBehaviour {
 	public Text priceText;
 
 	public void ShowText(string _string, Color _color) {
+		priceText.gameObject.SetActive(true);
 		priceText.text = _string;
 		priceText.color = _color;
 	}
@@ -14,7 +15,7 @@ public class LabUpgradeContainerPriceContainer : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Hides the text object only; ShowText does not reactivate it.
+	/// Hides the text object only; ShowText reactivates it.
 	/// </summary>
 	public void HideText() {
 		priceText.gameObject.SetActive(false);

@@ -73,8 +73,7 @@ public class LevelDataContainer : ContainerBase {
 
         GameEngine.FixImageWithSize(iconImage, 140);
 
-        // Locked planets are dimmed. The unlocked branch restores only the icon and container
-        // colours.
+        // Locked planets are dimmed; the unlocked branch restores the colours.
         if (!unlocked) {
             iconImage.color = Color.black;
             levelIndexText.color = Color.gray;
@@ -83,6 +82,7 @@ public class LevelDataContainer : ContainerBase {
             containerImage.color = Color.gray;
         } else {
             iconImage.color = Color.white;
+            levelIndexText.color = Color.white;
             containerImage.color = Color.white;
         }
 

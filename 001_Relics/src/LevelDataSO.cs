@@ -235,8 +235,8 @@ public class LevelDataSO : ScriptableObject // 关卡(纵轴排布的星球)所�
 
     static float LatePhaseFactor(int wave)
     {
-        // This is indexed by (wave-41)%5, so a wave below 41 gives a negative index and throws.
-        return (new[] {0.90f,1.00f,1.10f,0.94f,1.18f})[(wave-41)%5];
+        // The 5-wave cycle is phased on wave 41, also for waves before it.
+        return (new[] {0.90f,1.00f,1.10f,0.94f,1.18f})[((wave-41)%5+5)%5];
     }
 
     public float GetLifeMultiplierWithWaveIndex(int _waveIndex)

@@ -108,28 +108,22 @@ public class MoneyManager : MonoBehaviour
 
 
     /// <summary>
-    /// Only 1 gold is added to the temporary ledger here, while the counter gets count, and that is
-    /// added twice.
+    /// AddOreTemp also adds the gold to the level counter.
     /// </summary>
     public void AddGold(int count)
     {
         //fgo一个个生成会导致UI写不了panel 所以数值添加给临时矿物 再立即写panel （飘金币动画另外调用）
-        AddOreTemp(OreDataSO.OreType.Gold, 1);
+        AddOreTemp(OreDataSO.OreType.Gold, count);
         ShowPanel();
         TempDataManager.instance.GetGold();
-        //放在下面 刷新面板后再增加计数器
-        TempDataManager.instance.AddGold(count);
 
         AudioManager.instance.PlayClip("gold");
-
-
-        TempDataManager.instance.AddGold(count);
 
 
     }
     public void AddDiamond(int count)
     {
-        AddOreTemp(OreDataSO.OreType.Diamond, 1);
+        AddOreTemp(OreDataSO.OreType.Diamond, count);
         ShowPanel();
 
         AudioManager.instance.PlayClip("diamond");

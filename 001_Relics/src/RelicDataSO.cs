@@ -179,8 +179,8 @@ public class RelicDataSO : ScriptableObject //遗物数据,皆需实现
         else
         {
             // Past the list, the last step continues linearly. For values 1, 2, 4, level 4 gives 4
-            // + 2×2 = 8. A single-entry list reads index -1 and throws.
-            return valueList[valueList.Count - 1] + (valueList[valueList.Count - 1] - valueList[valueList.Count - 2]) * (_level - valueList.Count + 1);
+            // + 2×2 = 8. A single-entry list keeps its one value.
+            return valueList[valueList.Count - 1] + (valueList[valueList.Count - 1] - valueList[Mathf.Max(0, valueList.Count - 2)]) * (_level - valueList.Count + 1);
         }
     }
 
