@@ -7,14 +7,21 @@ using Xunit;
 using Xunit.Abstractions;
 
 /// <summary>Jobs of a planet run (20-27, 31-34), on a scene built the way the game's scene and prefabs hold it.</summary>
-public class RunJobsTests : World
+public class RunJobsTests : World, IDisposable
 {
     readonly ITestOutputHelper log;
-    public RunJobsTests(ITestOutputHelper o) { log = o; Debug.Logged += (t, k) => { if (k != LogType.Log) log.WriteLine(k + ": " + t); }; }
+    readonly Action<string, LogType> h;
+    public RunJobsTests(ITestOutputHelper o) { log = o; h = (t, k) => { if (k != LogType.Log) log.WriteLine(k + ": " + t); }; Debug.Logged += h; }
+    void IDisposable.Dispose() { Debug.Logged -= h; Dispose(); }
 
     // ---- scene ----
     /// <summary>An object with T; its empty engine-typed fields (and the named own-typed ones) get child objects, lists start empty.</summary>
-    static T Obj<T>(Transform parent = null, params string[] own) where T : Component => (T)Fill(new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent(typeof(T)), parent, own);
+    static T Obj<T>(Transform parent = null, params string[] own) where T : Component
+    {
+        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+        if (parent) go.transform.SetParent(parent, false);
+        return (T)Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), null, own);
+    }
 
     static Component Fill(Component c, Transform parent, string[] own)
     {
@@ -29,6 +36,7 @@ public class RunJobsTests : World
             if (!(t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && (engine || own.Contains(f.Name) || own.Contains("*")))) continue;
             var child = new GameObject(f.Name, typeof(RectTransform));
             child.transform.SetParent(c.transform, false);
+            if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(t)) child.AddComponent<UnityEngine.UI.Image>();
             f.SetValue(c, t == typeof(GameObject) ? child : engine ? child.GetComponent(t) ?? child.AddComponent(t) : Fill(child.AddComponent(t), null, new string[0]));
         }
         return c;
@@ -51,7 +59,19 @@ public class RunJobsTests : World
         return so;
     }
 
+    static UpgradeBranch Branch(string type, params float[] values) =>
+        new UpgradeBranch { typeString = type, priceList = new List<int> { 10, 20 }, valueList = values.ToList() };
+
     static Sprite Sprite() => UnityEngine.Sprite.Create(null, new Rect(0, 0, 100, 100), new Vector2(.5f, .5f));
+
+    /// <summary>A lab research of the given effect, researched to level 1 in the save.</summary>
+    List<UpgradeTreeData> research = new List<UpgradeTreeData>();
+    void Lab(string name, LabUpgradaDataSO.UpgradeDataType type, float value)
+    {
+        var lab = Asset<LabUpgradaDataSO>("LabUpgradeDataSOs", name);
+        lab.thisUpgradeDataType = type; lab.valueBase = value;
+        research.Add(new UpgradeTreeData { upgradeTreeName = name, upgradeTreeLevel = 1 });
+    }
 
     LevelDataSO planet;
     WeaponDataSO gunData;
@@ -78,22 +98,37 @@ public class RunJobsTests : World
         for (int i = 0; i < 5; i++)
         {
             var r = Asset<RelicDataSO>("RelicDataSOs", "relic" + i);
-            r.relicName = r.name; r.valueList = new List<float> { 1 }; r.appearTimeInGame = i; r.maxCount = 1;
+            r.relicName = r.name; r.valueList = new List<float> { 1 }; r.appearTimeInGame = i; r.maxCount = 2;
         }
         gunData = Asset<WeaponDataSO>("WeaponDataSOs", "gun");
         planet.customUnlockWeaponDataSOList.Add(gunData);
         gunBranch = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "gunBranch");
         gunBranch.thisWeaponType = WeaponType.Gun; gunBranch.thisUpgradeBranchType = UpgradeBranchType.Weapon; gunBranch.currentWeaponDataSO = gunData;
-        gunBranch.upgradeBranches = new[] { new UpgradeBranch { typeString = "damage", priceList = new List<int> { 10, 20 }, valueList = new List<float> { 1, 2, 3 } } };
+        gunBranch.upgradeBranches = new[] { Branch("damage", 5, 6), Branch("attackSpeed", 2, 3), Branch("count", 1, 2) };
+        var mining = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "miningBranch");
+        mining.thisWeaponType = WeaponType.Mining; mining.thisUpgradeBranchType = UpgradeBranchType.MiningDevice;
+        mining.upgradeBranches = new[] { Branch("goldRobotCount", 1, 2), Branch("walkingSpeed", 5, 6), Branch("miningSpeed", 2, 3), Branch("miningValue", 7, 8) };
+        var baseBranch = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "baseBranch");
+        baseBranch.upgradeBranches = new[] { Branch("lifeMax", 20, 30, 40), Branch("restore", 1, 2), Branch("repair", 3, 3) };
         Prefab<Gun>("Prefab/weapon/gun");
         var monster = Prefab<MonsterWalker>("Prefab/monster/walker", "monsterSprite");
         monster.gameObject.AddComponent<CircleCollider2D>().radius = .3f;
         monster.gameObject.AddComponent<Animator>();
-        monster.levelDatas = Enumerable.Range(1, 3).Select(l => new MonsterLevelData { life = 10 * l, moveSpeed = 1, attackDamage = l, sprite = Sprite() }).ToList();
+        monster.levelDatas = Enumerable.Range(1, 3).Select(l => new MonsterLevelData { life = 10 * l, moveSpeed = 5, attackDamage = l, sprite = Sprite() }).ToList();
         Prefab<MonsterLifeSlider>("Prefab/ui/stuff/monsterLifeSlider");
         Prefab<MonsterCorpse>("Prefab/effect/monsterCorpse");
         Prefab<MonsterDropOre>("Prefab/monsterDropOre");
         Prefab<GetGoldEffect>("Prefab/getGoldEffect");
+        Prefab<Transform>("Prefab/effect/baseExplosionEffect");
+        Prefab<MiningDeviceChoosePanel>("Prefab/ui/miningDeviceChoosePanel", "containerPrefab");
+        Prefab<WeaponChoosePanel>("Prefab/ui/WeaponChoosePanel", "containerPrefab");
+        Prefab<RelicChoosePanel>("Prefab/ui/RelicChoosePanel", "containerPrefab");
+        Prefab<PausePanel>("Prefab/ui/pausePanel");
+        Prefab<UnityEngine.UI.Image>("Prefab/ui/effect/newStuffEffect");
+        Prefab<UpgradePanel>("Prefab/ui/UpgradePanel", "pageMarkPrefab", "containerPrefab");
+        Prefab<Bullet>("Prefab/bullet/bullet").gameObject.AddComponent<PoolObject>();
+        Prefab<CoinFlyEffect>("Prefab/ui/stuff/coinFlyEffect").gameObject.AddComponent<PoolObject>();
+        Prefab<MiningRobotProgressSlider>("Prefab/ui/effect/miningRobotProgressSlider");
         StandInLoop.LoadScene(() =>
         {
             foreach (var t in new[] { typeof(DebugManager), typeof(GameFileManager), typeof(LocalizationManager), typeof(PassSceneTempDataManager),
@@ -102,6 +137,7 @@ public class RunJobsTests : World
                 typeof(DataManager), typeof(MonsterManager), typeof(WeaponManager), typeof(RelicManager), typeof(UpgradeManager), typeof(MonsterHashGrid) })
                 Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t), null, new string[0]);
             Obj<GameObjectPoolManager>().enabled = false;
+            Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 12).ToList();
             Obj<EffectCanvas>();
             new GameObject("MainCam", typeof(Camera), typeof(MainCam)).tag = "MainCamera";
             gm = Obj<GameManager>();
@@ -113,16 +149,23 @@ public class RunJobsTests : World
             var hud = gm.gameCanvas.transform;
             gm.gameCanvas.waveTimerPanel = Obj<WaveTimerPanel>(hud);
             gm.planetRoot = new GameObject("PlanetRoot");
-            Obj<TheBase>(gm.planetRoot.transform).baseSpriteRenderer.sprite = Sprite();
+            var theBase = Obj<TheBase>(gm.planetRoot.transform);
+            theBase.baseSpriteRenderer.sprite = Sprite();
+            theBase.transform.position = UnityEngine.Object.FindObjectOfType<WeaponManager>().transform.position = new Vector3(0, -3.5f, 0);
             Obj<MoneyPanel>(hud, "oreCountContainerPrefab");
-            Obj<BuffsPanel>(hud); Obj<MiningRobotSliderPanel>(hud); Obj<WeaponDisplayPanel>(hud, "containerPrefab");
+            Obj<BuffsPanel>(hud);
+            Obj<BaseLifeSliderPanel>().gameObject.AddComponent<Canvas>(); Obj<MiningRobotSliderPanel>(hud); Obj<WeaponDisplayPanel>(hud, "containerPrefab");
             Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
+            Obj<RelicDisplayPanel>(hud, "containerPrefab");
             var md = Obj<MiningDeviceManager>(gm.planetRoot.transform, "*");
             md.robotManager.robotPrefab = Obj<MiningRobot>(md.robotManager.transform);
+            foreach (var device in new Component[] { md.robotManager, md.goldRushController, md.missileDroneMiningController }) device.gameObject.SetActive(false);
             Obj<OreSpawnerManager>(gm.planetRoot.transform, "*");
             Obj<OreRainDropManager>(gm.planetRoot.transform);
+            Obj<Mine>(gm.planetRoot.transform).transform.position = new Vector3(3, -3.5f, 0);
         });
         GameFileManager.instance.currentGameFile.showStory = true;
+        GameFileManager.instance.currentGameFile.upgradeDataList.AddRange(research);
     }
 
     /// <summary>Starts the run from the title screen and plays the landing out.</summary>
@@ -134,23 +177,340 @@ public class RunJobsTests : World
         Frames(330);
     }
 
+    /// <summary>Landed, the robot chosen and the opening weapon skipped: the first mining phase runs.</summary>
+    void Mine(params string[] waves)
+    {
+        Land(waves);
+        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
+        Frames(160);
+        WeaponChoosePanel.instance.CloseButtonClick();
+        Frames(2);
+    }
+
+    static void Until(Func<bool> done) { for (int i = 0; i < 600 && !done(); i++) Frames(1); Assert.True(done()); }
+
+    static List<Monster> Monsters => MonsterManager.instance.monsterList;
+
     // ---- job 20: start a planet run ----
     [Fact]
-    public void GoButtonLandsOnThePlanetWithTheOpeningSuppliesQueued()
+    public void GoButtonLandsOnThePlanetAndOpensTheOpeningSuppliesOneAtATime()
     {
         Scene();
         Frames(2);
         gm.titleCanvas.GoButtonClick();
         Frames(20);
-        log.WriteLine(gm.ProgressDiagnostic());
         Assert.False(gm.titleCanvas.gameObject.activeSelf);
         Assert.True(gm.gameCanvas.gameObject.activeSelf);
         Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
         Assert.Equal("0/2", gm.gameCanvas.waveTimerPanel.waveIndexText.text);
+        Assert.Equal(0f, Time.timeScale); // the landing holds the world
+        Frames(310);
         Assert.Equal(new[] { ToDoEventType.miningDeviceChoose, ToDoEventType.weaponChoose }, gm.toDoEventList);
+        Assert.Equal(2, MiningDeviceChoosePanel.instance.containerList.Count);
+        Assert.False(WeaponChoosePanel.instance);
+        Assert.True(gm.paused);
+    }
+
+    // ---- job 21: wave loop ----
+    [Fact]
+    public void MiningTimerStartsAWaveAndClearingItReturnsToMining()
+    {
+        Mine("walker_0_1", "walker_0_1");
+        Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
+        Frames(600);
+        Assert.Equal(GameManager.GameState.Fighting, gm.thisGameState);
+        Assert.Equal("1/2", gm.gameCanvas.waveTimerPanel.waveIndexText.text);
+        Frames(5);
+        foreach (var m in Monsters.ToArray()) m.Hitted(1000);
+        Frames(5);
+        Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
+        Assert.False(gm.fightning);
+        Assert.Equal(1, WaveReportFlow.LastCompletedWave);
+        Assert.Equal(9.8f, gm.miningTimeInterval, 3);
+    }
+
+    [Fact]
+    public void EscapePausesAndResumesAtTheChosenSpeed()
+    {
+        Mine();
+        gm.GameSpeedUp();
+        Assert.Equal(2f, Time.timeScale);
+        Input.Press(KeyCode.Escape);
+        Frames(1);
+        Input.Release(KeyCode.Escape);
+        Assert.True(PausePanel.instance && gm.paused);
         Assert.Equal(0f, Time.timeScale);
-        Frames(300);
-        log.WriteLine(gm.ProgressDiagnostic());
-        Assert.Equal(1f, Time.timeScale);
+        Input.Press(KeyCode.Escape);
+        Frames(1);
+        Input.Release(KeyCode.Escape);
+        Assert.False(gm.paused);
+        Assert.Equal(2f, Time.timeScale);
+    }
+
+    [Fact]
+    public void DirectRelicSupplyIsQueuedRightAfterTheCurrentEvent()
+    {
+        Scene();
+        gm.toDoEventList.AddRange(new[] { ToDoEventType.weaponChoose, ToDoEventType.relicChoose });
+        gm.AddToDoEvent(ToDoEventType.relicChooseDirect);
+        gm.AddToDoEvent(ToDoEventType.relicTripleChoice);
+        Assert.Equal(new[] { ToDoEventType.weaponChoose, ToDoEventType.relicChooseDirect, ToDoEventType.relicTripleChoice, ToDoEventType.relicChoose }, gm.toDoEventList);
+    }
+
+    // ---- job 22: monster waves ----
+    [Fact]
+    public void SpawnMonstersMakesTheMonstersOfTheWaveLines()
+    {
+        Mine("walker_0_2\nwalker_2_1\nbroken row\nghost_0_1");
+        MonsterManager.instance.SpawnMonsters();
+        Assert.Equal(2, MonsterManager.instance.spawnMonsterLogicList.Count);
+        Frames(150);
+        Assert.Equal(new[] { 0, 0, 2 }, Monsters.Select(m => m.level).OrderBy(l => l));
+        Assert.Equal(new[] { 10f, 10f, 30f }, Monsters.Select(m => m.lifeMax).OrderBy(l => l));
+        Assert.False(MonsterManager.instance.spawning);
+    }
+
+    [Fact]
+    public void WavesPastTheTableRepeatWithMoreMonsters()
+    {
+        Mine("walker_0_1");
+        gm.waveIndex = 2;
+        MonsterManager.instance.SpawnMonsters();
+        Frames(120);
+        Assert.Equal(3, Monsters.Count);
+    }
+
+    // ---- job 23: monsters move, attack, take damage, die, drop ore ----
+    [Fact]
+    public void MonsterWalksToTheBaseHitsItAndDiesDroppingOre()
+    {
+        Mine("walker_0_1");
+        GameFileManager.instance.monsterDropOreChanceAdditionalMultiplier = 3;
+        MonsterManager.instance.SpawnMonsters();
+        Frames(2);
+        var monster = Monsters[0];
+        Assert.True(Mathf.Abs(monster.transform.position.x) > 9.5f);
+        Frames(150);
+        Assert.Equal(Monster.MonsterState.Attacking, monster.thisMonsterState);
+        float life = TheBase.instance.lifeCurrent;
+        monster.AttackPoint(); // the attack clip's event
+        Assert.Equal(life - 1, TheBase.instance.lifeCurrent);
+        monster.Hitted(4);
+        Assert.Equal(6f, monster.lifeCurrent);
+        monster.Hitted(6);
+        Assert.True(monster.dead);
+        Assert.Empty(Monsters);
+        Frames(1);
+        Assert.False(monster);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<MonsterCorpse>());
+        Frames(30); // the dropped ore lands and is collected outside a fight
+        Assert.Equal(1, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red));
+    }
+
+    // ---- job 24: base health ----
+    [Fact]
+    public void BaseLosesHealthIsRepairedAndItsDestructionEndsTheRun()
+    {
+        Mine();
+        var b = TheBase.instance;
+        float max = b.lifeMax;
+        Assert.True(max > 0);
+        b.Hitted(5);
+        Assert.Equal(max - 5, b.lifeCurrent);
+        b.Repair();
+        Assert.Equal(max - 2, b.lifeCurrent);
+        b.Hitted(max);
+        Assert.Equal(0f, b.lifeCurrent);
+        Assert.Equal(GameManager.GamePlayingState.GameOver, gm.thisGamePlayingState);
+    }
+
+    // ---- job 25: weapons and bullets ----
+    [Fact]
+    public void GunShootsTheMonsterAndCountsItsDamageAndKill()
+    {
+        Mine("walker_0_1", "walker_0_1");
+        var pool = GameObjectPoolManager.instance;
+        pool.bulletPool = pool.InitPool(Resources.Load<GameObject>("Prefab/bullet/bullet"), 4, "bulletPool");
+        UpgradeManager.instance.AddWeapon(gunData);
+        var gun = Assert.Single(WeaponManager.instance.weaponsList);
+        gm.EnterFighting();
+        Frames(240);
+        Assert.Empty(Monsters);
+        Assert.Equal(10, gun.damageThisWave, 3);
+        Assert.Equal(1, gun.killMonstersCount);
+        Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
+    }
+
+    // ---- job 26: weapon supply ----
+    [Fact]
+    public void ChosenWeaponSupplyAddsTheWeapon()
+    {
+        Land();
+        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
+        Frames(160);
+        var panel = WeaponChoosePanel.instance;
+        var card = Assert.Single(panel.containerList);
+        Assert.Equal(gunData, card.currentWeaponDataSO);
+        card.OnClickDown();
+        Frames(2);
+        Assert.False(panel);
+        Assert.Equal(gunData, Assert.Single(WeaponManager.instance.weaponsList).weaponDataSO);
+        Assert.Contains(gunBranch, UpgradeManager.instance.currentGotBranchDataSOsList);
+        Assert.Empty(gm.toDoEventList);
+        Assert.False(gm.paused);
+    }
+
+    [Fact]
+    public void OneFreeRerollAndSkippingAddsNoWeapon()
+    {
+        Land();
+        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
+        Frames(160);
+        var panel = WeaponChoosePanel.instance;
+        panel.RefreshButtonClick();
+        Assert.Equal(0, panel.canRefreshTime);
+        Assert.Equal(1, TempDataManager.instance.refreshRelicTime);
+        panel.RefreshButtonClick();
+        Assert.Equal(1, TempDataManager.instance.refreshRelicTime);
+        panel.CloseButtonClick();
+        Frames(2);
+        Assert.Empty(WeaponManager.instance.weaponsList);
+        Assert.Empty(gm.toDoEventList);
+    }
+
+    // ---- job 27: relic supply ----
+    [Fact]
+    public void TripleRelicSupplyOffersUnlockedUnbannedRelicsAndAddsTheChosenOne()
+    {
+        Mine();
+        GameFileManager.instance.currentGameFile.banRelicList.Add("relic1");
+        gm.AddToDoEvent(ToDoEventType.relicTripleChoice);
+        gm.CheckEvent();
+        var panel = RelicChoosePanel.instnace;
+        Assert.Equal(new[] { "relic0", "relic2", "relic3" }, panel.contianerList.Select(c => c.currentRelicDataSO.name).OrderBy(n => n));
+        var chosen = panel.contianerList[0].currentRelicDataSO;
+        panel.ChooseContainer(panel.contianerList[0]);
+        Frames(2);
+        Assert.False(panel);
+        Assert.Equal(1, RelicManager.instance.GetRelicCount(chosen.relicName));
+        Assert.Empty(gm.toDoEventList);
+        gm.AddToDoEvent(ToDoEventType.duplicateRelic);
+        gm.CheckEvent();
+        Frames(2);
+        Assert.Equal(2, RelicManager.instance.GetRelicCount(chosen.relicName));
+        Assert.Empty(gm.toDoEventList);
+    }
+
+    [Fact]
+    public void RelicSupplyArrivesByDeliveryAndSkippingAddsNothing()
+    {
+        Mine();
+        gm.AddToDoEvent(ToDoEventType.relicChoose);
+        gm.CheckEvent();
+        Frames(140);
+        var panel = RelicChoosePanel.instnace;
+        Assert.Equal(2, panel.contianerList.Count);
+        panel.CloseButtonClick();
+        Frames(2);
+        Assert.Empty(RelicManager.instance.relicWithCountList);
+        Assert.Empty(gm.toDoEventList);
+    }
+
+    // ---- job 31: in-run upgrade shop ----
+    [Fact]
+    public void BuyingAnUpgradeSpendsGoldAndRaisesItsLevel()
+    {
+        Mine();
+        MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Gold, 25);
+        float lifeMax = TheBase.instance.lifeMax;
+        gm.gameCanvas.SpawnUpgradePanel();
+        Frames(2);
+        var card = UpgradePanel.instance.containerList.First(c => c.upgradeNameString == "baseLifeMax");
+        card.OnClickDown();
+        Assert.Equal(15, MoneyManager.instance.goldCount);
+        Assert.Equal(1, DataManager.instance.baseLifeMax);
+        Assert.Equal(lifeMax + 10, TheBase.instance.lifeMax);
+        card.OnClickDown();
+        Assert.Equal(15, MoneyManager.instance.goldCount); // 20 is more than is held
+        Assert.Equal(1, DataManager.instance.baseLifeMax);
+    }
+
+    // ---- job 32: mining devices ----
+    [Fact]
+    public void ChosenRobotMinesAndDeliversGold()
+    {
+        Land();
+        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
+        Frames(160);
+        WeaponChoosePanel.instance.CloseButtonClick();
+        var robot = Assert.Single(RobotManager.instance.robotList);
+        Until(() => robot.gotMine);
+        int gold = MoneyManager.instance.goldCount;
+        Until(() => !robot.gotMine);
+        Frames(60);
+        Assert.Equal(gold + 7, MoneyManager.instance.goldCount);
+    }
+
+    // ---- job 33: ore rain and ore spawners ----
+    [Fact]
+    public void PickedMeteorPaysItsOre()
+    {
+        Lab("rainSpeed", LabUpgradaDataSO.UpgradeDataType.oreRainSpawnSpeedAdditionalMultiplier, 19);
+        Mine();
+        for (int i = 0; i < 150 && !UnityEngine.Object.FindObjectOfType<OreRainDropSingle>(); i++) StandInLoop.Step(.1f);
+        var meteor = UnityEngine.Object.FindObjectOfType<OreRainDropSingle>();
+        meteor.Picked();
+        Frames(120);
+        Assert.InRange(MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red), 3, 8);
+        Assert.False(meteor);
+    }
+
+    [Fact]
+    public void LabOreSpawnerPaysItsOreEveryTenSeconds()
+    {
+        Lab("redSpawner", LabUpgradaDataSO.UpgradeDataType.redOreAutoSpawner, 2);
+        Mine();
+        Assert.True(OreSpawnerManager.instance.redOreSpawner.gameObject.activeSelf);
+        Assert.False(OreSpawnerManager.instance.diamondOreSpawner.gameObject.activeSelf);
+        Frames(500);
+        Assert.Equal(2, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red));
+    }
+
+    // ---- job 34: run economy ----
+    [Fact]
+    public void CoinsFlyIntoTheRunLedgerAndLevelEndSavesTheOre()
+    {
+        Mine();
+        var pool = GameObjectPoolManager.instance;
+        pool.coinFlyEffectPool = pool.InitPool(Resources.Load<GameObject>("Prefab/ui/stuff/coinFlyEffect"), 8, EffectCanvas.instance.coinFlyEffectRoot);
+        GetGoldEffect.NewGetGoldEffect(Vector3.zero, 12).thisOreType = OreDataSO.OreType.Diamond;
+        GetGoldEffect.NewGetGoldEffect(Vector3.zero, 5).thisOreType = OreDataSO.OreType.Red;
+        Frames(200);
+        Assert.Equal(12, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
+        Assert.Equal(5, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red));
+        MoneyManager.instance.LevelEnd();
+        MoneyManager.instance.LevelEnd();
+        Assert.Equal(12, GameFileManager.instance.currentGameFile.diamondCount);
+        Assert.Contains("\"redCount\": 5", System.IO.File.ReadAllText(System.IO.Path.Combine(dataPath, "save3.json")));
+    }
+
+    [Fact]
+    public void LoanSharkLendsTheShortfallAndLaterGoldRepaysIt()
+    {
+        var shark = Asset<RelicDataSO>("RelicDataSOs", "loanShark");
+        shark.relicName = "loanShark"; shark.valueList = new List<float> { 1 };
+        Mine();
+        var money = MoneyManager.instance;
+        money.AddOreTemp(OreDataSO.OreType.Gold, 80);
+        Assert.False(money.TrySpendUpgradeGold(200));
+        Assert.Equal(80, money.goldCount);
+        RelicManager.instance.AddRelicDataSO(shark, false);
+        Assert.True(money.TrySpendUpgradeGold(200));
+        Assert.Equal(0, money.goldCount);
+        Assert.Equal(120, TempDataManager.instance.loanDebt);
+        Assert.False(money.TrySpendUpgradeGold(MoneyManager.LoanLimit - 119));
+        money.AddOreTemp(OreDataSO.OreType.Gold, 150);
+        Assert.Equal(30, money.goldCount);
+        Assert.Equal(0, TempDataManager.instance.loanDebt);
     }
 }

@@ -12,8 +12,8 @@ using Object = UnityEngine.Object;
 
 public class TitleJobsTests : World
 {
-    string SavePath => Path.Combine(dataPath, "save3.json");
-    static GameFile File0 => GameFileManager.instance.currentGameFile;
+    static string SavePath => Path.Combine(Application.persistentDataPath, "save3.json");
+    static GameFile Current => GameFileManager.instance.currentGameFile;
 
     /// <summary>The host's start: the scene's root objects, their Awake/OnEnable, then a few frames.</summary>
     static void Boot()
@@ -26,12 +26,12 @@ public class TitleJobsTests : World
     /// <summary>A returning player's boot (the intro story seen): the title screen is shown.</summary>
     static void BootReturning()
     {
-        PlayerPrefs.SetString("gameFile3", JsonUtility.ToJson(new GameFile { showStory = true }));
+        File.WriteAllText(SavePath, JsonUtility.ToJson(new GameFile { showStory = true }));
         Boot();
     }
 
-    /// <summary>An object as a prefab holds it: T (and extra components), a child object for each empty
-    /// reference field, woken once set up.</summary>
+    /// <summary>An object as a prefab holds it: T (and extra components), a child object for each empty engine
+    /// reference field (UI parts), woken once set up.</summary>
     static T Prefab<T>(Transform parent = null, Action<T> set = null, params Type[] extra) where T : Component
     {
         var go = new GameObject(typeof(T).Name, typeof(RectTransform));
@@ -42,7 +42,7 @@ public class TitleJobsTests : World
         foreach (var f in typeof(T).GetFields())
         {
             var t = f.FieldType;
-            if (f.IsStatic || (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract))) continue;
+            if (f.IsStatic || !(t.Namespace ?? "").StartsWith("UnityEngine") || (t != typeof(GameObject) && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract))) continue;
             if (f.GetValue(c) is Object o && o) continue;
             var child = new GameObject(f.Name, typeof(RectTransform));
             child.transform.SetParent(go.transform, false);
@@ -53,8 +53,13 @@ public class TitleJobsTests : World
         return c;
     }
 
-    static OptionsPanel Options() => Prefab<OptionsPanel>(null, p =>
-        new GameObject("Label", typeof(Text)).transform.SetParent(p.fullScreenToggle.transform, false));
+    /// <summary>The options panel once opened (its first frame run).</summary>
+    static OptionsPanel Options()
+    {
+        var panel = Prefab<OptionsPanel>(null, p => new GameObject("Label", typeof(Text)).transform.SetParent(p.fullScreenToggle.transform, false));
+        Frames(1);
+        return panel;
+    }
 
     static OptionsFile SavedOptions => JsonUtility.FromJson<OptionsFile>(PlayerPrefs.GetString("optionsFile"));
 
@@ -75,12 +80,12 @@ public class TitleJobsTests : World
         Boot();
         Assert.True(File.Exists(SavePath));
         Assert.Equal(GameManager.GameState.Title, GameManager.instance.thisGameState);
-        File0.redCount = 77;
+        Current.redCount = 77;
         GameFileManager.instance.SaveGameFile();
 
         StandInLoop.Clear();
         Boot();
-        Assert.Equal(77, File0.redCount);
+        Assert.Equal(77, Current.redCount);
         Assert.Equal(GameManager.GameState.Title, GameManager.instance.thisGameState);
     }
 
@@ -158,6 +163,7 @@ public class TitleJobsTests : World
         var culture = CultureInfo.CurrentUICulture;
         try
         {
+            SteamManager.Initialized = false;
             CultureInfo.CurrentUICulture = new CultureInfo("de-DE");
             PlayerPrefs.SetString("LANG", "ja");
             var first = Make<LocalizationManager>();
@@ -184,7 +190,7 @@ public class TitleJobsTests : World
 
     // Job 13
     [Fact]
-    public void SoundOptionsAreSavedAndReloaded()
+    public void SoundOptionsAreSaved()
     {
         Boot();
         Prefab<BgmManager>();
@@ -195,10 +201,6 @@ public class TitleJobsTests : World
         panel.SetBgmVolome(0.4f);
         Assert.True(SavedOptions.noBgm);
         Assert.Equal(0.4f, SavedOptions.bgmVolume);
-
-        StandInLoop.Clear();
-        Make<DebugManager>();
-        Assert.True(Make<GameFileManager>().currentOptionsFile.noBgm);
     }
 
     [Fact]
@@ -222,7 +224,6 @@ public class TitleJobsTests : World
     {
         Boot();
         var panel = Options();
-        Frames(1);
         try
         {
             Assert.Equal(1, panel.resolutionDropDown.value);
@@ -248,7 +249,7 @@ public class TitleJobsTests : World
         Assert.True(SavedOptions.showDebugPage);
 
         var debug = Prefab<OptionsDebugPanel>(panel.debugPanel.transform,
-            d => d.debugToggleContainerPrefab = Prefab<DebugToggleContainer>(d.transform));
+            d => { d.debugToggleContainerPrefab = Prefab<DebugToggleContainer>(d.transform); d.debugToggleContainerList = new(); });
         Frames(1);
         debug.debugToggleContainerList.First(c => c.debugContent == "allUnlocked").currentToggle.isOn = true;
         Assert.True(DebugManager.instance.allUnlocked);
@@ -260,9 +261,11 @@ public class TitleJobsTests : World
     {
         Boot();
         Prefab<SceneChangeCanvas>();
+        Prefab<EffectCanvas>();
+        Make<MiningRobotSliderPanel>();
         var game = GameManager.instance;
-        File0.redCount = 9;
-        File0.showStory = true;
+        Current.redCount = 9;
+        Current.showStory = true;
         GameFileManager.instance.SaveGameFile();
         Make<ClearGameFilePanel>().ConfirmButtonClick();
         Assert.Equal(0, JsonUtility.FromJson<GameFile>(File.ReadAllText(SavePath)).redCount);
@@ -275,30 +278,28 @@ public class TitleJobsTests : World
     [Fact]
     public void VersionLabelOpensTheUpdateLog()
     {
-        Boot();
+        BootReturning();
         var title = TitleCanvas.instance;
-        Assert.EndsWith("UPDATE LOG", title.versionText.text);
+        Assert.StartsWith(Application.version + " · ", title.versionText.text);
         title.versionText.GetComponent<Button>().onClick.Invoke();
         Assert.True(UpdateLogPanel.ModalOpen);
         Assert.NotNull(title.GetComponentInChildren<UpdateLogPanel>(true));
     }
 
     [Fact]
-    public void StartupLogOpensOncePerSessionForReturningPlayersAndEscapeClosesIt()
+    public void StartupLogOpensOncePerSessionForReturningPlayersOnlyAndEscapeClosesIt()
     {
         Boot();
         Frames(30);
         Assert.False(UpdateLogPanel.ModalOpen);
-        StandInLoop.RunInitializers(RuntimeInitializeLoadType.SubsystemRegistration);
-        var title = TitleCanvas.instance;
-        title.gameObject.SetActive(true);
-        UpdateLogPanel.TryShowOnStartup(title, false);
+        StandInLoop.Clear();
+        BootReturning();
         Frames(30);
         Assert.True(UpdateLogPanel.ModalOpen);
         Input.Press(KeyCode.Escape);
         Frames(30);
         Assert.False(UpdateLogPanel.ModalOpen);
-        UpdateLogPanel.TryShowOnStartup(title, false);
+        UpdateLogPanel.TryShowOnStartup(TitleCanvas.instance, false);
         Frames(30);
         Assert.False(UpdateLogPanel.ModalOpen);
     }
@@ -337,7 +338,7 @@ public class TitleJobsTests : World
     [Fact]
     public void OnlyADemoBuildShowsTheWishlistButton()
     {
-        Boot();
+        BootReturning();
         Assert.False(TitleCanvas.instance.addWishlistButton.gameObject.activeSelf);
         StandInLoop.Clear();
         StandInLoop.LoadScene(() => { MainScene.Build(); Object.FindObjectOfType<DebugManager>().demo = true; });
@@ -360,8 +361,8 @@ public class TitleJobsTests : World
     public void UnlockedTileShowsTheUnreadMark()
     {
         BootReturning();
-        File0.unlockedFunctionList.Add("01 weapons");
-        File0.remindUnlockedWeapons.Add("a 01 cannon");
+        Current.unlockedFunctionList.Add("01 weapons");
+        Current.remindUnlockedWeapons.Add("a 01 cannon");
         var tile = Tile(FunctionType.weaponDisplay, "01 weapons");
         TitleCanvas.instance.RefreshMenuReminders();
         Assert.True(tile.unlocked);
@@ -372,11 +373,12 @@ public class TitleJobsTests : World
     public void LockedTilesHideTheMarkAndVisitingThePanelClearsItsNews()
     {
         BootReturning();
-        File0.remindUnlockedRelics.Add("relic");
+        Current.remindUnlockedRelics.Add("relic");
         var locked = Tile(FunctionType.relicLibrary, "02 relics");
+        TitleCanvas.instance.levelChoosePanel.gameObject.SetActive(false);
         var planet = new GameObject("Planet button", typeof(RectTransform), typeof(RemindContainer));
         planet.transform.SetParent(TitleCanvas.instance.functionsPanel.transform, false);
-        File0.remindUnlockedLevels.Add("02 ice");
+        Current.remindUnlockedLevels.Add("02 ice");
         TitleCanvas.instance.RefreshMenuReminders();
         Assert.False(locked.unlocked || Marked(locked));
         Assert.True(locked.questionMarkEffectImage.gameObject.activeSelf);

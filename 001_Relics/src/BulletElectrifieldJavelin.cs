@@ -18,6 +18,7 @@ public class BulletElectrifieldJavelin : Bullet
     /// </summary>
     public override void HitGroundDestroy()
     {
+        if (hitGround) return;
         hitGround = true;
         moveSpeed = 0;
         gravity = 0;
@@ -51,7 +52,6 @@ public class BulletElectrifieldJavelin : Bullet
     {
         // Ignores hits after landing so the grounding step cannot run twice.
         if (hitGround) return;
-        hitGround = true;
         HitGroundDestroy();
     }
 

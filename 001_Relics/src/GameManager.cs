@@ -612,6 +612,7 @@ public class GameManager : MonoBehaviour
         {
             var diamondCont = Mathf.FloorToInt(GameFileManager.instance.goldPercentInterestDiamond *
                                                MoneyManager.instance.goldCount * 0.01f);
+            MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Diamond, diamondCont);
         }
 
         PassSceneTempDataManager.instance.backFromFight = true;
@@ -1360,8 +1361,6 @@ public class GameManager : MonoBehaviour
 
     public void LeavePlanet()
     {
-        // Reported again on every exit, after the defeat or victory report.
-        OutpostAnalytics.EndPlanet("abandon", waveIndex);
         if (currentPlanetDataSO.fightOverSetChoosedLevel)
         {
             GameFileManager.instance.currentGameFile.currentChooseLevelIndex =

@@ -76,7 +76,7 @@ public class GoldRushController : MonoBehaviour
             tankValue -= 5;
             washTimer = 0;
             UpdateTextMeshs();
-            Pack();
+            Drop();
         }
 
         packTimer += Time.deltaTime * packSpeed;
@@ -139,7 +139,7 @@ public class GoldRushController : MonoBehaviour
         packSpeed = DataManager.instance.goldRushPackSpeedValue;
         tankAddValue = DataManager.instance.goldRushDrawCountValue;
         boxAddValue = DataManager.instance.goldRushGoldQualityValue;
-        tankValueMax = DataManager.instance.goldRushTankCapacity;
+        tankValueMax = DataManager.instance.goldRushTankCapacityValue;
 
         // An additional speed of 0.25 gives a multiplier of 1.25, applied to draw, wash and pack
         // but not to the per-draw amount or quality.

@@ -140,32 +140,32 @@ public class MonsterLifeSlider : MonoBehaviour
             color = ColorManager.instance.monsterLifeSliderColorList[10];
             num = 100000000000.0;
         }
-        else if (monster.lifeCurrent < 1.0E+13)
+        else if (monster.lifeMax < 1.0E+13)
         {
             color = ColorManager.instance.monsterLifeSliderColorList[11];
             num = 1000000000000.0;
         }
-        else if (monster.lifeCurrent < 1.0E+14)
+        else if (monster.lifeMax < 1.0E+14)
         {
             color = ColorManager.instance.monsterLifeSliderColorList[12];
             num = 10000000000000.0;
         }
-        else if (monster.lifeCurrent < 1.0E+15)
+        else if (monster.lifeMax < 1.0E+15)
         {
             color = ColorManager.instance.monsterLifeSliderColorList[13];
             num = 100000000000000.0;
         }
-        else if (monster.lifeCurrent < 1.0E+16)
+        else if (monster.lifeMax < 1.0E+16)
         {
             color = ColorManager.instance.monsterLifeSliderColorList[14];
             num = 1000000000000000.0;
         }
-        else if (monster.lifeCurrent < 1E+17)
+        else if (monster.lifeMax < 1E+17)
         {
             color = ColorManager.instance.monsterLifeSliderColorList[15];
             num = 1E+16;
         }
-        else if (monster.lifeCurrent < 1E+18)
+        else if (monster.lifeMax < 1E+18)
         {
             color = ColorManager.instance.monsterLifeSliderColorList[16];
             num = 1E+17;

@@ -20,16 +20,10 @@ public static class OutpostAnalytics
         Debug.Log("[Analytics] planet_begin planet=" + planet + " difficulty=" + difficulty);
     }
 
-    /// <summary>
-    /// Only the first end after a begin is logged, so the exit that follows a defeat or victory is
-    /// not counted again as abandoned.
-    /// </summary>
     public static void EndPlanet(string outcome, int wave)
     {
-        if (planet == null) return;
         Debug.Log("[Analytics] planet_end planet=" + planet + " difficulty=" + difficulty + " outcome=" + outcome +
             " wave=" + wave + " seconds=" + Mathf.RoundToInt(Time.realtimeSinceStartup - startedAt));
-        planet = null;
     }
 
     /// <summary>chosen and each comma-separated offer are written as type:level.</summary>

@@ -120,7 +120,7 @@ public class RelicDisplayPanel : MonoBehaviour
             if (containerList != null)
                 foreach (RelicDisplayContainer item in containerList)
                     if (item)
-                        owned += item.count;
+                        owned += item.relicWithCount.relicDataSOCount;
             relicHeading.text = zh
                 ? "遗物 " + count + " 种 / " + owned + " 件"
                 : "RELICS: " + count + " types / " + owned + " items";

@@ -180,6 +180,8 @@ public class SceneChangeCanvas : MonoBehaviour {
 
     public void CloudIn(bool movingUp)
     {
+        cloudMovingUp = movingUp;
+        StartSpawning();
     }
 
     public void MaskIn()

@@ -42,6 +42,7 @@ public class UnlockNewStuffPanel : PanelBase
         // each entry is confirmed and saved once.
         unlockedLevelDataSOList.Remove(container.levelDataSO);
         GameFileManager.instance.UnlockNewLevel(container.levelDataSO);
+        Destroy(container.gameObject);
         CheckUnlockedStuff();
     }
 

@@ -203,6 +203,7 @@ namespace UnityEngine
                 foreach (var r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (r != null && GetComponent(r) == null) AddComponent(r);
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.FillSerialized(c, 0);
             c.owner = this;
             components.Add(c);
             if (c is MonoBehaviour mb) StandInLoop.Register(mb);
@@ -340,6 +341,29 @@ namespace UnityEngine
 
         static bool Serialized(FieldInfo f) =>
             !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+
+        /// <summary>As the engine's serializer does, a new component's serialized strings, lists, arrays and
+        /// serializable class fields start empty instead of null.</summary>
+        internal static void FillSerialized(object target, int depth)
+        {
+            if (depth > 6) return;
+            foreach (var f in Fields(target.GetType()))
+            {
+                if (IsEngineType(f.DeclaringType) || !Serialized(f) || f.GetValue(target) != null) continue;
+                var t = f.FieldType;
+                object value = null;
+                if (t == typeof(string)) value = "";
+                else if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
+                else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+                         && (t.IsDefined(typeof(SerializableAttribute)) || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+                         && t.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(t);
+                    if (!t.IsGenericType) FillSerialized(value, depth + 1);
+                }
+                if (value != null) f.SetValue(target, value);
+            }
+        }
 
         internal static void CopyFields(object from, object to, Dictionary<object, object> map, bool allFields)
         {
