@@ -32,11 +32,19 @@ public static class MainScene
         Root<PassSceneTempDataManager>("PassSceneTempDataManager");
         var bg = Root<BgManager>("BgManager");
         Refs(bg, ObjectFields(bg));
+        Root<AudioManager>("AudioManager");
+        Refs(Root<BgmManager>("BgmManager"), "bgmPlayer");
+        Refs(Root<SceneChangeCanvas>("SceneChangeCanvas"), "mask");
+        Refs(Root<EffectCanvas>("EffectCanvas"), "monsterSlidersRoot", "effectPanel", "coinFlyEffectRoot");
+        Root<MiningRobotSliderPanel>("MiningRobotSliderPanel");
         var game = Root<GameManager>("GameManager");
+        game.thisGameState = GameManager.GameState.Title;
         game.titleCanvas = Root<TitleCanvas>("TitleCanvas");
         game.gameCanvas = Root<GameCanvas>("GameCanvas");
         game.planetRoot = new GameObject("PlanetRoot");
         Refs(game.titleCanvas, "basePanel", "labPanel", "titleEN", "titleZH", "demoText", "versionText", "functionsPanel",
             "addWishlistButton", "levelChoosePanel");
+        game.titleCanvas.levelChoosePanel.gameObject.SetActive(false);
+        game.titleCanvas.functionsPanel.gameObject.SetActive(false);
     }
 }

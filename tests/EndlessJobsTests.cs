@@ -167,8 +167,10 @@ public class EndlessJobsTests : World
     {
         Scene(endless);
         gm.titleCanvas.GoButtonClick();
-        Frames(30);
-        gm.toDoEventList.Clear();
+        Frames(12);
+        Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
+        gm.toDoEventList.Clear(); // the opening weapon supply is put aside
+        Frames(20);
         UpgradeManager.instance.AddWeapon(gun);
         UpgradeManager.instance.AddWeapon(gun2);
     }
@@ -239,7 +241,7 @@ public class EndlessJobsTests : World
         gm.GameOver();
         Frames(130);
         var over = Object.FindObjectOfType<GameOverPanel>();
-        Assert.Contains("waves:2/2", over.GetComponentInChildren<LevelStatisticsPanel>().dataText.text);
+        Assert.Contains("Waves:2/2", over.GetComponentInChildren<LevelStatisticsPanel>().dataText.text);
         var disk = JsonUtility.FromJson<GameFile>(File.ReadAllText(SavePath));
         Assert.Equal(2, Assert.Single(disk.logDataList).waveIndex);
         over.RestartButtonClick();

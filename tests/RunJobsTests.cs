@@ -386,6 +386,7 @@ public class RunJobsTests : World, IDisposable
         GameFileManager.instance.currentGameFile.banRelicList.Add("relic1");
         gm.AddToDoEvent(ToDoEventType.relicTripleChoice);
         gm.CheckEvent();
+        Frames(1);
         var panel = RelicChoosePanel.instnace;
         Assert.Equal(new[] { "relic0", "relic2", "relic3" }, panel.contianerList.Select(c => c.currentRelicDataSO.name).OrderBy(n => n));
         var chosen = panel.contianerList[0].currentRelicDataSO;
@@ -485,7 +486,7 @@ public class RunJobsTests : World, IDisposable
         pool.coinFlyEffectPool = pool.InitPool(Resources.Load<GameObject>("Prefab/ui/stuff/coinFlyEffect"), 8, EffectCanvas.instance.coinFlyEffectRoot);
         GetGoldEffect.NewGetGoldEffect(Vector3.zero, 12).thisOreType = OreDataSO.OreType.Diamond;
         GetGoldEffect.NewGetGoldEffect(Vector3.zero, 5).thisOreType = OreDataSO.OreType.Red;
-        Frames(200);
+        for (int i = 0; i < 40; i++) { Frames(5); log.WriteLine(i + " d=" + MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond) + " coins=" + string.Join(",", pool.coinFlyEffectPool.Select(c => c.activeSelf + ":" + c.GetComponent<CoinFlyEffect>().count + ":" + c.transform.position))); }
         Assert.Equal(12, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
         Assert.Equal(5, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red));
         MoneyManager.instance.LevelEnd();

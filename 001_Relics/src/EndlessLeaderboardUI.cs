@@ -64,7 +64,7 @@ public sealed class EndlessLeaderboardUI : MonoBehaviour
             rect.anchorMin = rect.anchorMax = new Vector2(0f, 1f);
             entry.GetComponent<Image>().color = new Color(0.12f, 0.32f, 0.38f, 1f);
             RelicRarityOutline.Create(rect, new Color(1f, 0.77f, 0.3f));
-            entryLabel = entry.GetComponentInChildren<Text>();
+            entryLabel = entry.GetComponentInChildren<Text>(true);
             entryLabel.fontSize = 28; entryLabel.fontStyle = FontStyle.Bold;
             entryLabel.color = new Color(1f, 0.87f, 0.52f);
         }
