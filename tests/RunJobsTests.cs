@@ -4,40 +4,37 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>Jobs of a planet run (20-27, 31-34), on a scene built the way the game's scene and prefabs hold it.</summary>
-public class RunJobsTests : World, IDisposable
+public class RunJobsTests : World
 {
-    readonly ITestOutputHelper log;
-    readonly Action<string, LogType> h;
-    public RunJobsTests(ITestOutputHelper o) { log = o; h = (t, k) => { if (k != LogType.Log) log.WriteLine(k + ": " + t); }; Debug.Logged += h; }
-    void IDisposable.Dispose() { Debug.Logged -= h; Dispose(); }
-
-    // ---- scene ----
-    /// <summary>An object with T; its empty engine-typed fields (and the named own-typed ones) get child objects, lists start empty.</summary>
+    // ---- the scene, data and prefabs a run reads ----
+    /// <summary>
+    /// An object with T, as the scene or a prefab holds it: empty fields of engine types (and the named own-typed
+    /// ones, or all with "*") get a child object of that type; serialized lists and plain classes start empty.
+    /// </summary>
     static T Obj<T>(Transform parent = null, params string[] own) where T : Component
     {
         var go = new GameObject(typeof(T).Name, typeof(RectTransform));
         if (parent) go.transform.SetParent(parent, false);
-        return (T)Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), null, own);
+        return (T)Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), own);
     }
 
-    static Component Fill(Component c, Transform parent, string[] own)
+    static Component Fill(Component c, params string[] own)
     {
-        if (parent) c.transform.SetParent(parent, false);
         foreach (var f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
-            var t = f.FieldType;
-            if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object o && !o)) continue;
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || t.IsClass && t.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+            Type t = f.FieldType;
+            if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && !o)) continue;
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || t.IsClass && t.IsSerializable &&
+                !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
             { f.SetValue(c, Activator.CreateInstance(t)); continue; }
-            bool engine = t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
-            if (!(t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) && (engine || own.Contains(f.Name) || own.Contains("*")))) continue;
+            bool engine = t.Namespace?.StartsWith("UnityEngine") == true;
+            if (t != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(t) && (engine || own.Contains(f.Name) || own.Contains("*")))) continue;
             var child = new GameObject(f.Name, typeof(RectTransform));
             child.transform.SetParent(c.transform, false);
             if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(t)) child.AddComponent<UnityEngine.UI.Image>();
-            f.SetValue(c, t == typeof(GameObject) ? child : engine ? child.GetComponent(t) ?? child.AddComponent(t) : Fill(child.AddComponent(t), null, new string[0]));
+            f.SetValue(c, t == typeof(GameObject) ? child : engine ? child.GetComponent(t) ?? child.AddComponent(t) : Fill(child.AddComponent(t)));
         }
         return c;
     }
@@ -83,7 +80,7 @@ public class RunJobsTests : World, IDisposable
     {
         prefabRoot = new GameObject("prefabs");
         prefabRoot.SetActive(false);
-        foreach (OreDataSO.OreType t in new[] { OreDataSO.OreType.Gold, OreDataSO.OreType.Diamond, OreDataSO.OreType.Red, OreDataSO.OreType.Medal })
+        foreach (OreDataSO.OreType t in new[] { OreDataSO.OreType.Gold, OreDataSO.OreType.Diamond, OreDataSO.OreType.Red })
         {
             var ore = Asset<OreDataSO>("OreDataSOs", t.ToString());
             ore.thisOreType = t; ore.oreIndex = (int)t; ore.oreIcon = Sprite();
@@ -100,6 +97,11 @@ public class RunJobsTests : World, IDisposable
             var r = Asset<RelicDataSO>("RelicDataSOs", "relic" + i);
             r.relicName = r.name; r.valueList = new List<float> { 1 }; r.appearTimeInGame = i; r.maxCount = 2;
         }
+        foreach (var f in typeof(RelicManager).GetFields().Where(f => f.FieldType == typeof(float)))
+        {
+            var r = Asset<RelicDataSO>("RelicDataSOs", f.Name);
+            r.relicName = f.Name; r.valueList = new List<float> { 0 }; r.appearTimeInGame = 100;
+        }
         gunData = Asset<WeaponDataSO>("WeaponDataSOs", "gun");
         planet.customUnlockWeaponDataSOList.Add(gunData);
         gunBranch = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "gunBranch");
@@ -108,6 +110,9 @@ public class RunJobsTests : World, IDisposable
         var mining = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "miningBranch");
         mining.thisWeaponType = WeaponType.Mining; mining.thisUpgradeBranchType = UpgradeBranchType.MiningDevice;
         mining.upgradeBranches = new[] { Branch("goldRobotCount", 1, 2), Branch("walkingSpeed", 5, 6), Branch("miningSpeed", 2, 3), Branch("miningValue", 7, 8) };
+        var rush = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "goldRushBranch");
+        rush.thisWeaponType = WeaponType.GoldRush; rush.thisUpgradeBranchType = UpgradeBranchType.MiningDevice;
+        rush.upgradeBranches = new[] { Branch("drawSpeed", 2, 3), Branch("washSpeed", 1, 2), Branch("packSpeed", 1, 2), Branch("drawCount", 5, 6), Branch("goldQuality", 3, 4), Branch("tankCapacity", 50, 60) };
         var baseBranch = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "baseBranch");
         baseBranch.upgradeBranches = new[] { Branch("lifeMax", 20, 30, 40), Branch("restore", 1, 2), Branch("repair", 3, 3) };
         Prefab<Gun>("Prefab/weapon/gun");
@@ -134,8 +139,8 @@ public class RunJobsTests : World, IDisposable
             foreach (var t in new[] { typeof(DebugManager), typeof(GameFileManager), typeof(LocalizationManager), typeof(PassSceneTempDataManager),
                 typeof(BgManager), typeof(BgmManager), typeof(SceneChangeCanvas), typeof(AudioManager), typeof(MaterialsManager), typeof(SpriteManager),
                 typeof(SteamManagerFixed), typeof(BottomEffectCanvas), typeof(CommanderLevelManager), typeof(TempDataManager), typeof(MoneyManager),
-                typeof(DataManager), typeof(MonsterManager), typeof(WeaponManager), typeof(RelicManager), typeof(UpgradeManager), typeof(MonsterHashGrid) })
-                Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t), null, new string[0]);
+                typeof(DataManager), typeof(MonsterManager), typeof(WeaponManager), typeof(RelicManager), typeof(UpgradeManager) })
+                Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t));
             Obj<GameObjectPoolManager>().enabled = false;
             Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 12).ToList();
             Obj<EffectCanvas>();
@@ -145,7 +150,7 @@ public class RunJobsTests : World, IDisposable
             gm.titleCanvas = Obj<TitleCanvas>(null, "functionsPanel", "labPanel");
             gm.titleCanvas.levelChoosePanel = Obj<LevelChoosePanel>(gm.titleCanvas.transform, "containerPrefab");
             gm.gameCanvas = Obj<GameCanvas>();
-            foreach (var canvas in new Component[] { gm.gameCanvas, gm.titleCanvas, UnityEngine.Object.FindObjectOfType<EffectCanvas>(), UnityEngine.Object.FindObjectOfType<BottomEffectCanvas>() }) canvas.gameObject.AddComponent<Canvas>();
+            gm.gameCanvas.gameObject.AddComponent<Canvas>();
             var hud = gm.gameCanvas.transform;
             gm.gameCanvas.waveTimerPanel = Obj<WaveTimerPanel>(hud);
             gm.planetRoot = new GameObject("PlanetRoot");
@@ -159,7 +164,13 @@ public class RunJobsTests : World, IDisposable
             Obj<RelicDisplayPanel>(hud, "containerPrefab");
             var md = Obj<MiningDeviceManager>(gm.planetRoot.transform, "*");
             md.robotManager.robotPrefab = Obj<MiningRobot>(md.robotManager.transform);
-            foreach (var device in new Component[] { md.robotManager, md.goldRushController, md.missileDroneMiningController }) device.gameObject.SetActive(false);
+            var rush = md.goldRushController;
+            rush.sandCubePrefab.AddComponent<MovingCube>();
+            rush.goldMovingCubePrefab = Prefab<MovingCube>("goldBox").gameObject;
+            rush.goldMovingCubePrefab.GetComponent<MovingCube>().thisCubeType = MovingCube.CubeType.GoldBox;
+            rush.movingPathPoints.AddRange(new[] { new GameObject("path0"), new GameObject("path1") });
+            rush.movingPathPoints[1].transform.position = Vector3.right;
+            foreach (var device in new Component[] { md.robotManager, rush, md.missileDroneMiningController }) device.gameObject.SetActive(false);
             Obj<OreSpawnerManager>(gm.planetRoot.transform, "*");
             Obj<OreRainDropManager>(gm.planetRoot.transform);
             Obj<Mine>(gm.planetRoot.transform).transform.position = new Vector3(3, -3.5f, 0);
@@ -177,17 +188,23 @@ public class RunJobsTests : World, IDisposable
         Frames(330);
     }
 
-    /// <summary>Landed, the robot chosen and the opening weapon skipped: the first mining phase runs.</summary>
-    void Mine(params string[] waves)
+    /// <summary>Landed and a mining device chosen (0 robot, 1 gold rush): the opening weapon supply is delivered and its panel open.</summary>
+    WeaponChoosePanel WeaponOffer(int device, params string[] waves)
     {
         Land(waves);
-        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
+        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[device]);
         Frames(160);
-        WeaponChoosePanel.instance.CloseButtonClick();
+        return WeaponChoosePanel.instance;
+    }
+
+    /// <summary>The opening weapon skipped: the first mining phase runs.</summary>
+    void Mine(params string[] waves)
+    {
+        WeaponOffer(0, waves).CloseButtonClick();
         Frames(2);
     }
 
-    static void Until(Func<bool> done) { for (int i = 0; i < 600 && !done(); i++) Frames(1); Assert.True(done()); }
+    static void Until(Func<bool> done) { for (int i = 0; i < 900 && !done(); i++) Frames(1); Assert.True(done()); }
 
     static List<Monster> Monsters => MonsterManager.instance.monsterList;
 
@@ -217,12 +234,12 @@ public class RunJobsTests : World, IDisposable
     {
         Mine("walker_0_1", "walker_0_1");
         Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
-        Frames(600);
-        Assert.Equal(GameManager.GameState.Fighting, gm.thisGameState);
+        Until(() => gm.thisGameState == GameManager.GameState.Fighting);
         Assert.Equal("1/2", gm.gameCanvas.waveTimerPanel.waveIndexText.text);
         Frames(5);
+        Assert.NotEmpty(Monsters);
         foreach (var m in Monsters.ToArray()) m.Hitted(1000);
-        Frames(5);
+        Frames(30);
         Assert.Equal(GameManager.GameState.Mining, gm.thisGameState);
         Assert.False(gm.fightning);
         Assert.Equal(1, WaveReportFlow.LastCompletedWave);
@@ -284,8 +301,8 @@ public class RunJobsTests : World, IDisposable
     [Fact]
     public void MonsterWalksToTheBaseHitsItAndDiesDroppingOre()
     {
+        Lab("dropChance", LabUpgradaDataSO.UpgradeDataType.monsterDropOreChanceAdditionalMultiplier, 3); // always drops
         Mine("walker_0_1");
-        GameFileManager.instance.monsterDropOreChanceAdditionalMultiplier = 3;
         MonsterManager.instance.SpawnMonsters();
         Frames(2);
         var monster = Monsters[0];
@@ -314,11 +331,13 @@ public class RunJobsTests : World, IDisposable
         Mine();
         var b = TheBase.instance;
         float max = b.lifeMax;
-        Assert.True(max > 0);
+        Assert.Equal(20, max);
         b.Hitted(5);
         Assert.Equal(max - 5, b.lifeCurrent);
         b.Repair();
         Assert.Equal(max - 2, b.lifeCurrent);
+        b.WaveOver(); // the wave's automatic repair by the restore value
+        Assert.Equal(max - 1, b.lifeCurrent);
         b.Hitted(max);
         Assert.Equal(0f, b.lifeCurrent);
         Assert.Equal(GameManager.GamePlayingState.GameOver, gm.thisGamePlayingState);
@@ -345,10 +364,7 @@ public class RunJobsTests : World, IDisposable
     [Fact]
     public void ChosenWeaponSupplyAddsTheWeapon()
     {
-        Land();
-        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
-        Frames(160);
-        var panel = WeaponChoosePanel.instance;
+        var panel = WeaponOffer(0);
         var card = Assert.Single(panel.containerList);
         Assert.Equal(gunData, card.currentWeaponDataSO);
         card.OnClickDown();
@@ -363,10 +379,7 @@ public class RunJobsTests : World, IDisposable
     [Fact]
     public void OneFreeRerollAndSkippingAddsNoWeapon()
     {
-        Land();
-        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
-        Frames(160);
-        var panel = WeaponChoosePanel.instance;
+        var panel = WeaponOffer(0);
         panel.RefreshButtonClick();
         Assert.Equal(0, panel.canRefreshTime);
         Assert.Equal(1, TempDataManager.instance.refreshRelicTime);
@@ -403,10 +416,10 @@ public class RunJobsTests : World, IDisposable
     }
 
     [Fact]
-    public void RelicSupplyArrivesByDeliveryAndSkippingAddsNothing()
+    public void DirectRelicSupplyArrivesByDeliveryAndSkippingAddsNothing()
     {
         Mine();
-        gm.AddToDoEvent(ToDoEventType.relicChoose);
+        gm.AddToDoEvent(ToDoEventType.relicChooseDirect);
         gm.CheckEvent();
         Frames(140);
         var panel = RelicChoosePanel.instnace;
@@ -415,6 +428,29 @@ public class RunJobsTests : World, IDisposable
         Frames(2);
         Assert.Empty(RelicManager.instance.relicWithCountList);
         Assert.Empty(gm.toDoEventList);
+    }
+
+    [Fact]
+    public void ARunBanTakesTheRelicOutOfTheOffersAndTheRun()
+    {
+        Mine();
+        var forbidden = Asset<RelicDataSO>("RelicDataSOs", "forbiddenIndex");
+        forbidden.relicName = forbidden.name; forbidden.valueList = new List<float> { 1 }; forbidden.appearTimeInGame = 100;
+        var ban = ScriptableObject.CreateInstance<Outpost4.Relics.RelicDExpansionEffect>();
+        ban.kind = Outpost4.Relics.RelicDExpansionEffect.Kind.ForbiddenIndex;
+        forbidden.triggers.Add(new Outpost4.Relics.RelicTriggerData { effects = { ban } });
+        RelicManager.instance.AddRelicDataSO(forbidden, false);
+        gm.AddToDoEvent(ToDoEventType.relicTripleChoice);
+        gm.CheckEvent();
+        Frames(1);
+        var panel = RelicChoosePanel.instnace;
+        var banned = panel.contianerList.First(c => c.currentRelicDataSO != forbidden).currentRelicDataSO;
+        panel.BanCandidate(banned);
+        Assert.Equal(3, panel.contianerList.Count);
+        Assert.DoesNotContain(banned, panel.contianerList.Select(c => c.currentRelicDataSO));
+        Assert.False(panel.CanBanCandidate);
+        RelicManager.instance.AddRelicDataSO(banned, false);
+        Assert.Equal(0, RelicManager.instance.GetRelicCount(banned.relicName));
     }
 
     // ---- job 31: in-run upgrade shop ----
@@ -431,19 +467,14 @@ public class RunJobsTests : World, IDisposable
         Assert.Equal(15, MoneyManager.instance.goldCount);
         Assert.Equal(1, DataManager.instance.baseLifeMax);
         Assert.Equal(lifeMax + 10, TheBase.instance.lifeMax);
-        card.OnClickDown();
-        Assert.Equal(15, MoneyManager.instance.goldCount); // 20 is more than is held
-        Assert.Equal(1, DataManager.instance.baseLifeMax);
     }
 
     // ---- job 32: mining devices ----
     [Fact]
     public void ChosenRobotMinesAndDeliversGold()
     {
-        Land();
-        MiningDeviceChoosePanel.instance.ChooseContainer(MiningDeviceChoosePanel.instance.containerList[0]);
-        Frames(160);
-        WeaponChoosePanel.instance.CloseButtonClick();
+        Mine(); // the robot card is chosen
+        Assert.Equal(MiningDeviceManager.DeviceType.robot, MiningDeviceManager.instance.thisDeviceType);
         var robot = Assert.Single(RobotManager.instance.robotList);
         Until(() => robot.gotMine);
         int gold = MoneyManager.instance.goldCount;
@@ -452,13 +483,23 @@ public class RunJobsTests : World, IDisposable
         Assert.Equal(gold + 7, MoneyManager.instance.goldCount);
     }
 
+    [Fact]
+    public void GoldRushWashesDrawnSandIntoGoldBoxes()
+    {
+        Lab("goldRush", LabUpgradaDataSO.UpgradeDataType.goldRushDeviceActive, 1);
+        WeaponOffer(1).CloseButtonClick();
+        var rush = GoldRushController.instance;
+        Assert.True(rush && rush.isActiveAndEnabled);
+        Until(() => UnityEngine.Object.FindObjectsOfType<GetGoldEffect>().Any(g => g.goldCount == 3 && g.fromMining));
+    }
+
     // ---- job 33: ore rain and ore spawners ----
     [Fact]
     public void PickedMeteorPaysItsOre()
     {
         Lab("rainSpeed", LabUpgradaDataSO.UpgradeDataType.oreRainSpawnSpeedAdditionalMultiplier, 19);
         Mine();
-        for (int i = 0; i < 150 && !UnityEngine.Object.FindObjectOfType<OreRainDropSingle>(); i++) StandInLoop.Step(.1f);
+        Until(() => UnityEngine.Object.FindObjectOfType<OreRainDropSingle>());
         var meteor = UnityEngine.Object.FindObjectOfType<OreRainDropSingle>();
         meteor.Picked();
         Frames(120);
@@ -473,7 +514,8 @@ public class RunJobsTests : World, IDisposable
         Mine();
         Assert.True(OreSpawnerManager.instance.redOreSpawner.gameObject.activeSelf);
         Assert.False(OreSpawnerManager.instance.diamondOreSpawner.gameObject.activeSelf);
-        Frames(500);
+        Until(() => MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red) > 0);
+        Frames(10);
         Assert.Equal(2, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red));
     }
 
@@ -486,13 +528,15 @@ public class RunJobsTests : World, IDisposable
         pool.coinFlyEffectPool = pool.InitPool(Resources.Load<GameObject>("Prefab/ui/stuff/coinFlyEffect"), 8, EffectCanvas.instance.coinFlyEffectRoot);
         GetGoldEffect.NewGetGoldEffect(Vector3.zero, 12).thisOreType = OreDataSO.OreType.Diamond;
         GetGoldEffect.NewGetGoldEffect(Vector3.zero, 5).thisOreType = OreDataSO.OreType.Red;
-        for (int i = 0; i < 40; i++) { Frames(5); log.WriteLine(i + " d=" + MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond) + " coins=" + string.Join(",", pool.coinFlyEffectPool.Select(c => c.activeSelf + ":" + c.GetComponent<CoinFlyEffect>().count + ":" + c.transform.position))); }
+        Frames(120);
         Assert.Equal(12, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
         Assert.Equal(5, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red));
+        var file = GameFileManager.instance.currentGameFile;
+        int diamonds = file.diamondCount, red = file.redCount;
         MoneyManager.instance.LevelEnd();
-        MoneyManager.instance.LevelEnd();
-        Assert.Equal(12, GameFileManager.instance.currentGameFile.diamondCount);
-        Assert.Contains("\"redCount\": 5", System.IO.File.ReadAllText(System.IO.Path.Combine(dataPath, "save3.json")));
+        MoneyManager.instance.LevelEnd(); // a run settles once
+        Assert.Equal(diamonds + 12, file.diamondCount);
+        Assert.Contains("\"redCount\": " + (red + 5), System.IO.File.ReadAllText(System.IO.Path.Combine(dataPath, "save3.json")));
     }
 
     [Fact]

@@ -144,8 +144,7 @@ public class SlipTests : World
     [Fact]
     public void GoButtonTransitionShowsClouds()
     {
-        Meta();
-        var game = Held<GameManager>();
+        Meta(); Held<GameManager>();
         var title = Held<TitleCanvas>();
         title.levelChoosePanel = Held<LevelChoosePanel>();
         var clouds = Make<SceneChangeCanvas>();
@@ -154,7 +153,7 @@ public class SlipTests : World
         clouds.curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
         Frames(1);
         title.GoButtonClick();
-        Frames(10);
+        Frames(6);
         Assert.NotEmpty(clouds.cloudList);
     }
 
@@ -168,7 +167,6 @@ public class SlipTests : World
         {
             var cube = Make<MovingCube>(type.ToString());
             cube.thisCubeType = type; cube.transform.SetParent(gr.transform); cube.transform.localPosition = Vector3.up;
-            cube.movingPointList = new List<Vector3>();
             return cube.gameObject;
         }
         gr.sandCubePrefab = Cube(MovingCube.CubeType.Sand);
@@ -199,9 +197,8 @@ public class SlipTests : World
         var gr = GoldRush();
         Frames(1);
         gr.tankValue = 5; gr.washSpeed = 1000; gr.packSpeed = 0; gr.boxAddValue = 0.2f;
-        Frames(1);
+        Frames(2);
         var cubes = gr.GetComponentsInChildren<MovingCube>().Select(c => c.thisCubeType).ToList();
-        System.Console.WriteLine("DBG " + string.Join(",", cubes) + " tank=" + gr.tankValue + " ts=" + Time.timeScale + " dt=" + Time.deltaTime + " st=" + GameManager.instance.thisGamePlayingState + " en=" + gr.isActiveAndEnabled);
         Assert.DoesNotContain(MovingCube.CubeType.GoldBox, cubes);
         Assert.Contains(MovingCube.CubeType.DropingGold, cubes);
         Frames(120);
@@ -240,7 +237,7 @@ public class SlipTests : World
         prefab.thisContainerType = RelicDisplayContainer.ContainerType.InBattleRelicDisplayPanel;
         prefab.iconImage = Make<Image>(); prefab.countText = Make<Text>();
         var panel = go.AddComponent<RelicDisplayPanel>();
-        panel.containerPrefab = prefab; panel.containerList = new List<RelicDisplayContainer>();
+        panel.containerPrefab = prefab;
         Frames(1);
         Assert.StartsWith("RELICS: 2 types / 5 items", canvas.transform.Find("Owned relic count").GetComponent<Text>().text);
     }
@@ -260,9 +257,7 @@ public class SlipTests : World
     {
         Run();
         Held<TheBase>(); Held<MonsterManager>(); Make<MonsterHashGrid>();
-        Held<MaterialsManager>(); var pools = Held<GameObjectPoolManager>();
-        foreach (var f in typeof(GameObjectPoolManager).GetFields())
-            if (f.FieldType == typeof(List<GameObject>)) f.SetValue(pools, new List<GameObject>());
+        Held<MaterialsManager>(); Held<GameObjectPoolManager>();
         var weapon = Held<WeaponBase>();
         weapon.weaponDataSO = ScriptableObject.CreateInstance<WeaponDataSO>();
         weapon.weaponDataSO.thisWeaponType = weapon.currentWeaponType = type;
@@ -306,7 +301,7 @@ public class SlipTests : World
         MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Gold, 500);
         Held<EffectCanvas>().monsterSlidersRoot = new GameObject("sliders");
         Held<MiningRobotSliderPanel>(); Held<BgmManager>(); Held<WeaponManager>(); Held<TheBase>();
-        Held<BuffsPanel>().buffContainersList = new List<BuffContainer>();
+        Held<BuffsPanel>();
         game.thisGamePlayingState = GameManager.GamePlayingState.Playing;
         game.waveTotal = 10;
         UpgradePanel.instance = null; RobotManager.instance = null;

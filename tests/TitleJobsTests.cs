@@ -361,6 +361,7 @@ public class TitleJobsTests : World
     public void UnlockedTileShowsTheUnreadMark()
     {
         BootReturning();
+        TitleCanvas.instance.StartButtonClick();
         Current.unlockedFunctionList.Add("01 weapons");
         Current.remindUnlockedWeapons.Add("a 01 cannon");
         var tile = Tile(FunctionType.weaponDisplay, "01 weapons");
