@@ -16,7 +16,6 @@ using Object = UnityEngine.Object;
 
 public class EndlessJobsTests : World
 {
-    public EndlessJobsTests(Xunit.Abstractions.ITestOutputHelper o) { Debug.Logged += (t, k) => { if (k != LogType.Log) try { o.WriteLine(k + ": " + t); } catch { } }; }
     static GameFile Save => GameFileManager.instance.currentGameFile;
     string SavePath => Path.Combine(dataPath, "save3.json");
 
@@ -143,7 +142,9 @@ public class EndlessJobsTests : World
         Prefab<MonsterDropOre>("Prefab/monsterDropOre");
         Prefab<GetGoldEffect>("Prefab/getGoldEffect");
         Prefab<LevelStatisticsPanel>("Prefab/ui/levelStatisticsPanel", "containerPrefab", "oreCountContainerPrefab");
-        Prefab<GameOverPanel>("Prefab/ui/gameOverPanel");
+        var title = Obj<Text>(Prefab<GameOverPanel>("Prefab/ui/gameOverPanel").transform);
+        title.name = "titleText";
+        title.gameObject.AddComponent<LocalizeText>().SetKey("gameOver");
         Prefab<GameWinPanel>("Prefab/ui/gameWinPanel");
         var reward = Prefab<CommanderLevelUpRewardPanel>("Prefab/ui/commanderLevelUpRewardPanel");
         var surface = Obj<Image>(reward.transform).transform;
@@ -295,6 +296,31 @@ public class EndlessJobsTests : World
         over.RestartButtonClick();
         Frames(30);
         Assert.False(gm);
+    }
+
+    [Fact]
+    public void RetiringAnEndlessRunShowsTheRetiredResultAtOnceAndEndsTheRunOnlyOnce()
+    {
+        Run();
+        gm.RetireEndlessRun();
+        Frames(1);
+        var over = Object.FindObjectOfType<GameOverPanel>();
+        Assert.Equal("#endlessRetiredTitle", over.transform.Find("titleText").GetComponent<Text>().text);
+        gm.GameOver();
+        Frames(130);
+        Assert.Single(Object.FindObjectsOfType<GameOverPanel>());
+        Assert.Single(Save.logDataList);
+    }
+
+    [Fact]
+    public void WinningANormalRunShowsTheWinPanelAndRecordsTheReachedPlanet()
+    {
+        Run(false);
+        gm.GamwWin();
+        Frames(200);
+        Assert.NotNull(Object.FindObjectOfType<GameWinPanel>());
+        Assert.Equal(8, Save.reachLevel);
+        Assert.Equal(GameManager.GamePlayingState.GameWin, gm.thisGamePlayingState);
     }
 
     // ---------------------------------------------------------------- job 38: run recovery and Moonlight rewind
@@ -562,11 +588,14 @@ public class EndlessJobsTests : World
         EndlessRecycleUI.Open(true);
         Frames(120);
         Assert.True(EndlessRecycleUI.IsOpen);
+        Assert.DoesNotContain(Object.FindObjectsOfType<Button>(), b => b.name == "Toggle auto play");
         DebugManager.instance.SetValue("enableAutoPlay", true);
         Frames(1);
         Click(Object.FindObjectsOfType<Button>().Single(b => b.name == "Toggle auto play"));
         Frames(70);
         Assert.False(EndlessRecycleUI.IsOpen);
+        var run = JsonUtility.FromJson<EndlessRunExport.Run>(File.ReadAllText(EndlessRunExport.Save()));
+        Assert.True(run.decisions.Single(d => d.kind == "weapon_recycle_skip").automatic);
     }
 
     // ---------------------------------------------------------------- job 45: debug tools
@@ -658,22 +687,6 @@ public class EndlessJobsTests : World
         Assert.Equal("[Analytics] weapon_choice planet=endless chosen=" + chosen + " offered=" + offered, lines[1]);
         Assert.StartsWith("[Analytics] planet_end planet=endless difficulty=0 outcome=defeat wave=0", lines[2]);
         Assert.Equal(3, lines.Count);
-    }
-
-    [Fact(Skip = "GameManager.RestartGame (GameManager.cs:337) reports abandon after a finished run: the once-per-begin guard was removed from OutpostAnalytics.EndPlanet")]
-    public void RestartAfterADefeatDoesNotReportTheRunAgain()
-    {
-        Run();
-        var ends = new List<string>();
-        Action<string, LogType> log = (text, type) => { if (text.Contains("planet_end")) ends.Add(text); };
-        Debug.Logged += log;
-        try
-        {
-            gm.GameOver();
-            gm.RestartGame();
-        }
-        finally { Debug.Logged -= log; }
-        Assert.Contains("outcome=defeat", Assert.Single(ends));
     }
 
     // ---------------------------------------------------------------- job 48: presentation

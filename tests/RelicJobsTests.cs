@@ -9,9 +9,6 @@ using Xunit;
 
 public class RelicJobsTests : World
 {
-    public RelicJobsTests() { Debug.Logged += Log; }
-    static void Log(string t, LogType k) { var f = Environment.GetEnvironmentVariable("RELIC_LOG"); if (k != LogType.Log && f != null) System.IO.File.AppendAllText(f, k + ": " + t + "\n"); }
-
     /// <summary>A scene object with T, holding what its prefab holds: a child object for each unset engine-typed field and for each named own field (filled the same way).</summary>
     static T Obj<T>(params string[] own) where T : Component => (T)Fill(new GameObject(typeof(T).Name, typeof(RectTransform)), typeof(T), own);
 
@@ -41,7 +38,7 @@ public class RelicJobsTests : World
 
     static RelicDataSO Relic(string name, float value, RelicEventType on, RelicCondition[] when, params RelicEffect[] then)
     {
-        var r = So<RelicDataSO>(d => { d.name = name; d.relicName = name.Split(' ').Last(); d.valueList = new List<float> { value }; d.relicIcon = Icon; });
+        var r = So<RelicDataSO>(d => { d.name = name; d.relicName = name.Split(' ').Last(); d.valueList = new List<float> { value }; d.relicIcon = Icon; d.maxCount = 1; });
         r.triggers.Add(new RelicTriggerData { eventType = on, conditions = when.ToList(), effects = then.ToList() });
         Resources.Add("RelicDataSOs/" + name, r);
         return r;
@@ -54,7 +51,7 @@ public class RelicJobsTests : World
         Resources.Add("UpgradeBranchs/base", So<UpgradeBranchDataSO>(b => { b.thisWeaponType = WeaponType.Base; b.upgradeBranches = new[] { new UpgradeBranch { typeString = "lifeMax", valueList = new List<float> { 100 } } }; }));
         foreach (OreDataSO.OreType t in Enum.GetValues(typeof(OreDataSO.OreType))) Resources.Add("OreDataSOs/" + t, So<OreDataSO>(o => { o.name = t.ToString(); o.thisOreType = t; o.oreIndex = (int)t; }));
         // RelicManager mirrors every relic of the game in a float field named after it, so each has its asset.
-        foreach (var f in typeof(RelicManager).GetFields()) if (f.FieldType == typeof(float) && Resources.Load<RelicDataSO>("RelicDataSOs/" + f.Name) == null) Relic(f.Name, 0, RelicEventType.PlayerShopping, new RelicCondition[0]);
+        foreach (var f in typeof(RelicManager).GetFields()) if (f.FieldType == typeof(float) && Resources.Load<RelicDataSO>("RelicDataSOs/" + f.Name) == null) Relic(f.Name, 0, RelicEventType.PlayerShopping, new RelicCondition[0]).maxCount = 999;
         Obj<DebugManager>(); Obj<GameFileManager>(); Obj<LocalizationManager>(); Obj<PassSceneTempDataManager>();
         GameFileManager.instance.currentGameFile.showStory = true;
         var canvas = Obj<GameManager>("gameCanvas", "titleCanvas").gameCanvas;
@@ -62,14 +59,15 @@ public class RelicJobsTests : World
         canvas.waveTimerPanel = Obj<WaveTimerPanel>(); canvas.waveTimerPanel.transform.SetParent(canvas.transform, false);
         Obj<TempDataManager>(); Obj<MoneyManager>(); Obj<DataManager>(); Obj<MonsterManager>(); Obj<MonsterHashGrid>(); Obj<WeaponManager>();
         Obj<RelicManager>(); Obj<TheBase>(); Obj<EffectCanvas>(); Obj<MiningRobotSliderPanel>(); Obj<BuffsPanel>(); Obj<RelicDisplayPanel>("containerPrefab").containerPrefab.thisContainerType = RelicDisplayContainer.ContainerType.InBattleRelicDisplayPanel;
-        Obj<BaseLifeSliderPanel>(); Obj<MaterialsManager>(); Obj<GameObjectPoolManager>(); Obj<SpriteManager>(); Obj<CommanderLevelManager>(); Obj<UpgradeManager>();
-        Obj<RobotManager>("robotPrefab"); Obj<SteamManagerFixed>(); Obj<BgmManager>(); Obj<UpgradePanel>(); Obj<WeaponDisplayPanel>();
+        Obj<BaseLifeSliderPanel>(); Obj<MaterialsManager>(); Obj<GameObjectPoolManager>(); Obj<SpriteManager>().circleBgSprite = Icon; Obj<CommanderLevelManager>(); Obj<UpgradeManager>();
+        Obj<RobotManager>("robotPrefab"); Obj<SteamManagerFixed>(); Obj<BgmManager>(); Obj<MoneyPanel>("oreCountContainerPrefab").transform.SetParent(canvas.transform); Obj<UpgradePanel>(); Obj<WeaponDisplayPanel>();
         new GameObject("MainCam", typeof(Camera), typeof(MainCam));
         Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 17).ToList();
         Prefab("Prefab/ui/stuff/monsterLifeSlider", Obj<MonsterLifeSlider>("segPrefab"));
         Prefab("Prefab/effect/monsterCorpse", Obj<MonsterCorpse>());
         Prefab("Prefab/effect/damageRangeDisplayer", Obj<DamageRangeDisplayer>());
         Prefab("Prefab/ui/effect/newStuffEffect", Obj<Image>());
+        var notice = Obj<EventTextEffect>(); notice.sizeCurve = new AnimationCurve(); Prefab("Prefab/ui/effect/eventTextEffect", notice);
         Frames(1);
         var gm = GameManager.instance;
         gm.titleCanvas.gameObject.SetActive(false); gm.gameCanvas.gameObject.SetActive(true);
@@ -184,7 +182,7 @@ public class RelicJobsTests : World
         Frames(3);
         WaveReportFlow.OpenLatestReport();
         Click("Relic details button");
-        Assert.True(Shown("Rewards 1 / 1   Gold generated +20 / 20   Ore +0 / 0"), string.Join("|", UnityEngine.Object.FindObjectsOfType<Text>().Select(t => t.text)));
+        Assert.True(Shown("Rewards 1 / 1   Gold generated +20 / 20   Ore +0 / 0"));
     }
 
     static readonly RelicCondition[] Always = new RelicCondition[0];
@@ -373,7 +371,6 @@ public class RelicJobsTests : World
     public void ForbiddenIndex_BansOneOfferedRelicForTheRestOfTheRun()
     {
         var index = Relic("forbiddenIndex", 1, RelicEventType.PlayerShopping, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.ForbiddenIndex));
-        index.maxCount = 1;
         Run();
         RelicManager.instance.AddRelicDataSO(index, false);
         var panel = Obj<RelicChoosePanel>("containerPrefab");
@@ -392,7 +389,6 @@ public class RelicJobsTests : World
     public void WaveEndRelics_HatchAfterThreeWavesAndDreamOnlyOfWavesTheBaseWasHit()
     {
         var egg = Relic("hatchingEgg", 2, RelicEventType.WaveCombatCompleted, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.HatchingEgg));
-        egg.maxCount = 1;
         var dream = Relic("dreamcatcher", 1, RelicEventType.WaveCombatCompleted, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.Dreamcatcher));
         Run();
         RelicManager.instance.AddRelicDataSO(egg, false); RelicManager.instance.AddRelicDataSO(dream, false);
@@ -408,6 +404,7 @@ public class RelicJobsTests : World
     public void CombatRelics_HouseOfCardsStandsUntilTheBaseIsHitAndTheCartridgeRebootsACooldown()
     {
         var cards = Relic("houseOfCards", .1f, RelicEventType.BeforeWeaponDamage, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.HouseOfCards));
+        cards.maxCount = 3;
         var cartridge = Relic("nintendoCartridge", 1, RelicEventType.WaveStarted, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.NintendoCartridge));
         var curtain = Relic("ironCurtain", 5, RelicEventType.BeforeBaseDamage, Always, So<RelicTacticalEffect>(e => e.kind = RelicTacticalEffect.Kind.IronCurtain));
         Run();
@@ -437,6 +434,7 @@ public class RelicJobsTests : World
     {
         var iou = Relic("iou", 2, RelicEventType.RelicAcquired, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.IOU));
         var pot = Relic("greedyPot", 2, RelicEventType.RelicAcquired, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.GreedyPot));
+        pot.maxCount = 2;
         Run();
         var gm = GameManager.instance; gm.currentPlanetDataSO.useCustomRelicWaveIndexList = true;
         TempDataManager.instance.relicSupplyWaveList = new List<int> { 2, 4, 6, 8 };
@@ -448,6 +446,7 @@ public class RelicJobsTests : World
         Frames(1);
         Assert.EndsWith(" 6  8  ", panel.relicAppearWaveText.text);
         UnityEngine.Object.Destroy(panel.gameObject);
+        Frames(1);
         foreach (int wave in new[] { 2, 4 }) { gm.toDoEventList.Clear(); EndWave(wave); Assert.DoesNotContain(ToDoEventType.relicChoose, gm.toDoEventList); }
         gm.toDoEventList.Clear(); EndWave(6);
         Assert.Contains(ToDoEventType.relicChoose, gm.toDoEventList);
@@ -474,7 +473,135 @@ public class RelicJobsTests : World
         Assert.False(RelicD2630.AttachStickyBomb(foe));
         Frames(185);
         Assert.Equal(70f, foe.lifeCurrent);
-        Frames(750);
+        Frames(920);
         Assert.True(RelicD2630.AttachStickyBomb(foe));
+    }
+
+    [Fact]
+    public void UtilityAndSpecialButtons_GodTrialDoublesDamageThenTakesItsRelicAndPandoraTradesItselfForRewards()
+    {
+        var god = Relic("godTrial", 0, RelicEventType.GameplayTick, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.GodTrial));
+        var box = Relic("pandoraBox", 2, RelicEventType.PlayerShopping, Always, So<RelicSpecialEffect>(e => e.kind = RelicSpecialEffect.Kind.PandoraBox));
+        Run();
+        foreach (var r in new[] { god, box }) RelicManager.instance.AddRelicDataSO(r, false);
+        Frames(12);
+        Click("Utility relic 7");
+        Assert.Equal(20f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage);
+        Click("pandoraBox ability");
+        Assert.Equal((0, 3), (RelicManager.instance.GetRelicCount("pandoraBox"), Owned()));
+        Frames(730);
+        Assert.Equal((0, 2), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
+        Assert.Equal(10f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage);
+    }
+
+    [Fact]
+    public void InfinityGauntlet_ChargesWithSixAdvancedRelicsAndSnapsAwayHalfTheMonsters()
+    {
+        var gauntlet = Relic("infinityGauntlet", .1f, RelicEventType.RelicAcquired, Always, So<RelicExpansionEffect>(e => e.kind = RelicExpansionEffect.Kind.InfinityGauntlet));
+        var stones = Enumerable.Range(0, 6).Select(i => Relic("stone" + i, 0, RelicEventType.PlayerShopping, Always)).ToList();
+        stones.ForEach(r => r.thisStuffRarity = StuffRarity.advanced);
+        Run();
+        GameManager.instance.currentPlanetDataSO.monsterDontDropOre = true;
+        RelicManager.instance.AddRelicDataSO(gauntlet, false);
+        stones.ForEach(r => RelicManager.instance.AddRelicDataSO(r, false));
+        var foes = new[] { Foe(2, 50), Foe(3, 50), Foe(-2, 50) };
+        Frames(2);
+        Click("Infinity gauntlet snap");
+        Assert.Equal(2, foes.Count(m => m.dead));
+        Assert.True(InfinityGauntletRules.Spent(RelicManager.instance.GetModularRelic(gauntlet)));
+    }
+
+    /// <summary>Binds the relic's first effect to one more event too.</summary>
+    static RelicDataSO Also(RelicDataSO r, RelicEventType on) { r.triggers.Add(new RelicTriggerData { eventType = on, effects = { r.triggers[0].effects[0] } }); return r; }
+
+    [Fact]
+    public void Blockers_TheBarrierAbsorbsHitsUntilItBreaksAndTheScarecrowDrawsWalkersUntilItFalls()
+    {
+        var barrier = Also(Relic("energyBarrier", .3f, RelicEventType.RelicAcquired, Always, So<RelicUtilityEffect>(e => e.kind = RelicUtilityEffect.Kind.EnergyBarrier)), RelicEventType.WaveStarted);
+        var crow = Also(Relic("scarecrow", .2f, RelicEventType.RelicAcquired, Always, So<RelicTacticalEffect>(e => e.kind = RelicTacticalEffect.Kind.Scarecrow)), RelicEventType.WaveStarted);
+        Run();
+        RelicManager.instance.AddRelicDataSO(barrier, false);
+        var life = new List<float>();
+        foreach (var hit in new[] { 20f, 20f, 20f }) { TheBase.instance.Hitted(hit); life.Add(TheBase.instance.lifeCurrent); }
+        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        TheBase.instance.Hitted(5);
+        Assert.Equal(new[] { 100f, 100f, 80f, 75f }, life.Append(TheBase.instance.lifeCurrent));
+        RelicManager.instance.AddRelicDataSO(crow, false);
+        var foe = Foe(5, 100, speed: 2);
+        Frames(150);
+        Assert.True(foe.attackingScarecrow);
+        foe.AttackPoint(); foe.AttackPoint();
+        Frames(1);
+        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<ScarecrowDecoy>());
+        Assert.Equal(75f, TheBase.instance.lifeCurrent);
+    }
+
+    [Fact]
+    public void Aftermath_ACorpseExplodesOnItsNeighboursAndAnExpiredMuleSpeedsUpTheOtherRobots()
+    {
+        var corpses = Relic("corpseExplosion", .5f, RelicEventType.PlayerShopping, Always);
+        var mule = Also(Relic("miningMule", 2, RelicEventType.RelicAcquired, Always, So<RelicExpansionEffect>(e => e.kind = RelicExpansionEffect.Kind.MiningMule)), RelicEventType.WaveCombatCompleted);
+        var afterLoss = Relic("afterLoss", .5f, RelicEventType.PlayerShopping, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.AfterLoss));
+        Run();
+        GameManager.instance.currentPlanetDataSO.monsterDontDropOre = true;
+        RelicManager.instance.AddRelicDataSO(corpses, false);
+        var (near, far, victim) = (Foe(4, 60), Foe(9, 60), Foe(3, 100));
+        Frames(2);
+        victim.Hitted(100);
+        ExplodableCorpse.HitArea(victim.transform.position, .5f);
+        Assert.Equal((10f, 60f), (near.lifeCurrent, far.lifeCurrent));
+        GameManager.instance.thisGameState = GameManager.GameState.Mining; GameManager.instance.waveIndex = 1;
+        RelicManager.instance.AddRelicDataSO(afterLoss, false);
+        RelicManager.instance.AddRelicDataSO(mule, false);
+        Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
+        Assert.Equal(1f, RelicD3135.MiningMultiplier());
+        foreach (int wave in new[] { 1, 2, 3 }) Raise(RelicEventType.WaveCombatCompleted, Now(wave));
+        Frames(1);
+        Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
+        Raise(RelicEventType.WaveCombatCompleted, Now(4));
+        Frames(1);
+        Assert.Empty(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>(true));
+        Assert.Equal(1.5f, RelicD3135.MiningMultiplier());
+    }
+
+    [Fact]
+    public void RetrofitRules_OffersFavourOwnedWeaponsAndStylesScaleByWaveAndTime()
+    {
+        Run();
+        Assert.Equal(new List<int> { 6, 4 }, BaseRetrofit.RollOffers(new HashSet<int> { 1 }, new HashSet<int> { 0, 1 }, new HashSet<int> { 4, 6 }));
+        Researched(BaseRetrofitResearch.Feature, "Retrofit 07 unlock");
+        var gm = GameManager.instance; gm.waveIndex = 1;
+        BaseRetrofit.QueueAfterWave();
+        Assert.True(BaseRetrofit.TryChoose(7));
+        foreach (int wave in new[] { 1, 2, 2, 3 }) Raise(RelicEventType.WaveRewardsSettled, Now(wave));
+        Assert.Equal(10.4f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage, 3);
+        BaseRetrofit.ResetRun(TempDataManager.instance);
+        gm.toDoEventList.Add(ToDoEventType.baseRetrofit);
+        TempDataManager.instance.retrofitOffers = new List<int> { 4, 6 }; TempDataManager.instance.retrofitOffered = true;
+        Assert.True(BaseRetrofit.TryChoose(4));
+        RelicContext Speed(float elapsed) => Raise(RelicEventType.CalculateAttackSpeed, new RelicContext { attackSpeed = 1, bulletType = Bullet.BulletType.Bullet, isFighting = true, combatElapsed = elapsed });
+        Assert.Equal((1.15f, 1f), (Speed(7).attackSpeed, Speed(8).attackSpeed));
+        Assert.Equal(12f, Raise(RelicEventType.CalculateWeaponStats, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Bullet }).damage, 3);
+        Assert.Equal(10f, Raise(RelicEventType.CalculateWeaponStats, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Energy }).damage, 3);
+    }
+
+    [Fact]
+    public void Telemetry_StartsEachWaveAfreshKeepsTheRunTotalAndLeavesOutStatRefreshes()
+    {
+        var jar = Relic("tipJar", 0, RelicEventType.WaveCombatCompleted, Always, So<ImmediateGoldEffect>(e => e.amount = 20));
+        var plating = Also(Relic("steelPlate", 5, RelicEventType.CalculateBaseStats, Always, So<AddBaseHealthEffect>()), RelicEventType.WaveStarted);
+        Run();
+        foreach (var r in new[] { jar, plating }) RelicManager.instance.AddRelicDataSO(r, false);
+        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        EndWave(1);
+        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        TheBase.instance.LoadData();
+        EndWave(2);
+        WaveReportFlow.OpenLatestReport();
+        Click("Relic details button");
+        Assert.True(Shown("Rewards 1 / 2   Gold generated +20 / 40   Ore +0 / 0"));
+        Assert.True(Shown("Event conditions passed 1 / 3 (passive stat refreshes excluded)"));
     }
 }

@@ -11,7 +11,7 @@ public class RunJobsTests : World
     // ---- the scene, data and prefabs a run reads ----
     /// <summary>
     /// An object with T, as the scene or a prefab holds it: empty fields of engine types (and the named own-typed
-    /// ones, or all with "*") get a child object of that type; serialized lists and plain classes start empty.
+    /// ones, or all with "*") get a child object of that type.
     /// </summary>
     static T Obj<T>(Transform parent = null, params string[] own) where T : Component
     {
@@ -26,9 +26,6 @@ public class RunJobsTests : World
         {
             Type t = f.FieldType;
             if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && !o)) continue;
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || t.IsClass && t.IsSerializable &&
-                !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
-            { f.SetValue(c, Activator.CreateInstance(t)); continue; }
             bool engine = t.Namespace?.StartsWith("UnityEngine") == true;
             if (t != typeof(GameObject) && !(typeof(Component).IsAssignableFrom(t) && (engine || own.Contains(f.Name) || own.Contains("*")))) continue;
             var child = new GameObject(f.Name, typeof(RectTransform));
@@ -70,7 +67,6 @@ public class RunJobsTests : World
         research.Add(new UpgradeTreeData { upgradeTreeName = name, upgradeTreeLevel = 1 });
     }
 
-    LevelDataSO planet;
     WeaponDataSO gunData;
     UpgradeBranchDataSO gunBranch;
     GameManager gm;
@@ -85,7 +81,7 @@ public class RunJobsTests : World
             var ore = Asset<OreDataSO>("OreDataSOs", t.ToString());
             ore.thisOreType = t; ore.oreIndex = (int)t; ore.oreIcon = Sprite();
         }
-        planet = Asset<LevelDataSO>("levelDataSOs", "planet0");
+        var planet = Asset<LevelDataSO>("levelDataSOs", "planet0");
         planet.miningDeviceDataSOs = new List<MiningDeviceDataSO> { Asset<MiningDeviceDataSO>(null, "robot"), Asset<MiningDeviceDataSO>(null, "goldRush") };
         planet.miningDeviceDataSOs[0].deviceKey = "robot"; planet.miningDeviceDataSOs[1].deviceKey = "goldRush";
         planet.unlockLevelDataSOList = new List<LevelDataSO>();
@@ -116,7 +112,7 @@ public class RunJobsTests : World
         var baseBranch = Asset<UpgradeBranchDataSO>("UpgradeBranchs", "baseBranch");
         baseBranch.upgradeBranches = new[] { Branch("lifeMax", 20, 30, 40), Branch("restore", 1, 2), Branch("repair", 3, 3) };
         Prefab<Gun>("Prefab/weapon/gun");
-        var monster = Prefab<MonsterWalker>("Prefab/monster/walker", "monsterSprite");
+        var monster = Prefab<MonsterWalker>("Prefab/monster/walker");
         monster.gameObject.AddComponent<CircleCollider2D>().radius = .3f;
         monster.gameObject.AddComponent<Animator>();
         monster.levelDatas = Enumerable.Range(1, 3).Select(l => new MonsterLevelData { life = 10 * l, moveSpeed = 5, attackDamage = l, sprite = Sprite() }).ToList();
@@ -166,7 +162,7 @@ public class RunJobsTests : World
             md.robotManager.robotPrefab = Obj<MiningRobot>(md.robotManager.transform);
             var rush = md.goldRushController;
             rush.sandCubePrefab.AddComponent<MovingCube>();
-            rush.goldMovingCubePrefab = Prefab<MovingCube>("goldBox").gameObject;
+            rush.goldMovingCubePrefab = Obj<MovingCube>(prefabRoot.transform).gameObject;
             rush.goldMovingCubePrefab.GetComponent<MovingCube>().thisCubeType = MovingCube.CubeType.GoldBox;
             rush.movingPathPoints.AddRange(new[] { new GameObject("path0"), new GameObject("path1") });
             rush.movingPathPoints[1].transform.position = Vector3.right;
@@ -463,8 +459,9 @@ public class RunJobsTests : World
         gm.gameCanvas.SpawnUpgradePanel();
         Frames(2);
         var card = UpgradePanel.instance.containerList.First(c => c.upgradeNameString == "baseLifeMax");
+        int gold = MoneyManager.instance.goldCount;
         card.OnClickDown();
-        Assert.Equal(15, MoneyManager.instance.goldCount);
+        Assert.Equal(gold - 10, MoneyManager.instance.goldCount);
         Assert.Equal(1, DataManager.instance.baseLifeMax);
         Assert.Equal(lifeMax + 10, TheBase.instance.lifeMax);
     }
@@ -546,7 +543,7 @@ public class RunJobsTests : World
         shark.relicName = "loanShark"; shark.valueList = new List<float> { 1 };
         Mine();
         var money = MoneyManager.instance;
-        money.AddOreTemp(OreDataSO.OreType.Gold, 80);
+        money.AddOreTemp(OreDataSO.OreType.Gold, 80 - money.goldCount);
         Assert.False(money.TrySpendUpgradeGold(200));
         Assert.Equal(80, money.goldCount);
         RelicManager.instance.AddRelicDataSO(shark, false);

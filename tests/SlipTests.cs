@@ -313,7 +313,8 @@ public class SlipTests : World
     public void FinishedRunIsReportedOnceWithItsOutcome()
     {
         var game = Run();
-        Held<MiningRobotSliderPanel>();
+        Held<MiningRobotSliderPanel>(); Held<EffectCanvas>().monsterSlidersRoot = new GameObject("sliders");
+        Make<SceneChangeCanvas>().mask = Make<Image>();
         game.thisGamePlayingState = GameManager.GamePlayingState.Playing;
         var ends = new List<string>();
         System.Action<string, LogType> log = (text, type) => { if (text.Contains("planet_end")) ends.Add(text); };
@@ -322,6 +323,7 @@ public class SlipTests : World
         {
             OutpostAnalytics.BeginPlanet(game.currentPlanetDataSO, 0);
             game.GameOver();
+            Make<GameOverPanel>().RestartButtonClick();
         }
         finally { Debug.Logged -= log; }
         Assert.Contains("outcome=defeat", Assert.Single(ends));

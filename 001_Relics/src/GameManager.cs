@@ -334,7 +334,8 @@ public class GameManager : MonoBehaviour
         // A second tap during the transition must not repeat the reload path.
         if (SceneChangeCanvas.instance.IsReloading) return;
         FinishLandingIntro(false);
-        OutpostAnalytics.EndPlanet("abandon", waveIndex);
+        // A defeat or victory has already been reported by GameOver or GamwWin.
+        if (thisGamePlayingState == GamePlayingState.Playing) OutpostAnalytics.EndPlanet("abandon", waveIndex);
         GameUnPause();
         SceneChangeCanvas.instance.ReturnToSpace(SceneManager.GetActiveScene().name);
     }
