@@ -9,7 +9,8 @@ using Xunit;
 
 public class RelicJobsTests : World
 {
-    /// <summary>A scene object with T, holding what its prefab holds: a child object for each unset engine-typed field and for each named own field (filled the same way).</summary>
+    /// <summary>A scene object with T, holding what its prefab holds: a child object for each unset engine-typed field and for each named own
+    /// field (filled the same way); lists are empty, as the serializer leaves them.</summary>
     static T Obj<T>(params string[] own) where T : Component => (T)Fill(new GameObject(typeof(T).Name, typeof(RectTransform)), typeof(T), own);
 
     static Component Fill(GameObject go, Type type, string[] own)
@@ -36,6 +37,7 @@ public class RelicJobsTests : World
 
     static readonly Sprite Icon = Sprite.Create(null, new Rect(0, 0, 100, 100), new Vector2(.5f, .5f));
 
+    /// <summary>A relic asset with one trigger; its relicName is the asset name's last word, and it is held at most once unless a test says otherwise.</summary>
     static RelicDataSO Relic(string name, float value, RelicEventType on, RelicCondition[] when, params RelicEffect[] then)
     {
         var r = So<RelicDataSO>(d => { d.name = name; d.relicName = name.Split(' ').Last(); d.valueList = new List<float> { value }; d.relicIcon = Icon; d.maxCount = 1; });
@@ -51,7 +53,7 @@ public class RelicJobsTests : World
         Resources.Add("UpgradeBranchs/base", So<UpgradeBranchDataSO>(b => { b.thisWeaponType = WeaponType.Base; b.upgradeBranches = new[] { new UpgradeBranch { typeString = "lifeMax", valueList = new List<float> { 100 } } }; }));
         foreach (OreDataSO.OreType t in Enum.GetValues(typeof(OreDataSO.OreType))) Resources.Add("OreDataSOs/" + t, So<OreDataSO>(o => { o.name = t.ToString(); o.thisOreType = t; o.oreIndex = (int)t; }));
         // RelicManager mirrors every relic of the game in a float field named after it, so each has its asset.
-        foreach (var f in typeof(RelicManager).GetFields()) if (f.FieldType == typeof(float) && Resources.Load<RelicDataSO>("RelicDataSOs/" + f.Name) == null) Relic(f.Name, 0, RelicEventType.PlayerShopping, new RelicCondition[0]).maxCount = 999;
+        foreach (var f in typeof(RelicManager).GetFields()) if (f.FieldType == typeof(float) && Resources.Load<RelicDataSO>("RelicDataSOs/" + f.Name) == null) Relic(f.Name, 0, RelicEventType.PlayerShopping, Always).maxCount = 999;
         Obj<DebugManager>(); Obj<GameFileManager>(); Obj<LocalizationManager>(); Obj<PassSceneTempDataManager>();
         GameFileManager.instance.currentGameFile.showStory = true;
         var canvas = Obj<GameManager>("gameCanvas", "titleCanvas").gameCanvas;
@@ -88,7 +90,7 @@ public class RelicJobsTests : World
         return m;
     }
 
-    /// <summary>The strongest weapon the run holds, for relics scaled by it.</summary>
+    /// <summary>The strongest weapon the run holds, for relics scaled by it (inactive, so it does not fire by itself).</summary>
     static void Weapon(float damage)
     {
         var w = (WeaponBase)Fill(new GameObject("weapon"), typeof(WeaponBase), new[] { "weaponDisplayContainer" });
@@ -97,13 +99,52 @@ public class RelicJobsTests : World
     }
 
     static RelicContext Raise(RelicEventType type, RelicContext c) { GameEvents.Raise(type, ref c); return c; }
+    static RelicContext Raise(RelicEventType type) => Raise(type, RelicContext.Capture());
+
+    /// <summary>Research bought in the lab, as the save holds it.</summary>
+    static void Researched(params string[] nodes)
+    {
+        foreach (var n in nodes) GameFileManager.instance.currentGameFile.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = n, upgradeTreeLevel = 1 });
+    }
+
+    static void Click(string name) => UnityEngine.Object.FindObjectsOfType<Button>().Last(b => b.name == name).onClick.Invoke();
+    static bool Shown(string text) => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text);
+
+    static readonly RelicCondition[] Always = new RelicCondition[0];
+
+    /// <summary>Exactly these relics are owned, count copies each, bound the way RelicManager binds them.</summary>
+    static RelicInstance Hold(int count, params RelicDataSO[] relics)
+    {
+        var m = RelicManager.instance;
+        m.relicWithCountList = relics.Select(r => new RelicWithCount { relicDataSO = r, relicDataSOCount = count }).ToList();
+        m.RebuildModularRelics();
+        return m.GetModularRelic(relics[0]);
+    }
+
+    static int Owned() => RelicManager.instance.relicWithCountList.Sum(r => r.relicDataSOCount);
+    static RelicContext Now(int wave) { var c = RelicContext.Capture(); c.waveIndex = wave; return c; }
+    static RelicContext Hit(float damage) { var c = RelicContext.Capture(); c.damage = damage; return c; }
+    /// <summary>The relics a supply hands over, one after another (the choose panel's add).</summary>
+    static void Gain(params RelicDataSO[] relics) { foreach (var r in relics) RelicManager.instance.AddRelicDataSO(r, false); }
+
+    /// <summary>Ends the current wave as the monster manager does when the last monster falls, and lets the report and supplies settle.</summary>
+    static void EndWave(int wave)
+    {
+        var gm = GameManager.instance;
+        gm.thisGameState = GameManager.GameState.Fighting; gm.fightning = true; gm.waveIndex = wave;
+        gm.FightingOver();
+        Frames(3);
+    }
+
+    /// <summary>Binds the relic's first effect to one more event too.</summary>
+    static RelicDataSO Also(RelicDataSO r, RelicEventType on) { r.triggers.Add(new RelicTriggerData { eventType = on, effects = { r.triggers[0].effects[0] } }); return r; }
 
     [Fact]
     public void Job28_AnOwnedRelicFiresItsEffectWhenItsEventComesAndItsConditionsHold()
     {
         var powder = Relic("gunpowder", .5f, RelicEventType.BeforeWeaponDamage, new[] { So<BulletTypeCondition>(c => c.bulletType = Bullet.BulletType.Explosive) }, So<ModifyDamageEffect>());
         Run();
-        RelicManager.instance.AddRelicDataSO(powder, false);
+        Gain(powder);
         Assert.Equal(15f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Explosive }).damage);
         Assert.Equal(10f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Energy }).damage);
         Assert.Equal(10f, Raise(RelicEventType.CalculateAttackSpeed, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Explosive }).damage);
@@ -112,9 +153,9 @@ public class RelicJobsTests : World
     [Fact]
     public void Job29_TheIronCurtainButtonShieldsTheBaseAndStartsItsWaveCooldown()
     {
-        var curtain = Relic("ironCurtain", 5, RelicEventType.BeforeBaseDamage, new RelicCondition[0], So<RelicTacticalEffect>(e => e.kind = RelicTacticalEffect.Kind.IronCurtain));
+        var curtain = Relic("ironCurtain", 5, RelicEventType.BeforeBaseDamage, Always, So<RelicTacticalEffect>(e => e.kind = RelicTacticalEffect.Kind.IronCurtain));
         Run();
-        RelicManager.instance.AddRelicDataSO(curtain, false);
+        Gain(curtain);
         GameManager.instance.waveIndex = 2;
         Frames(2);
         var button = GameCanvas.instance.transform.Find("ironCurtain").GetComponent<Button>();
@@ -129,9 +170,9 @@ public class RelicJobsTests : World
     [Fact]
     public void Job30_NutWallsStopWalkersAndTakeTheirBlowsInsteadOfTheBase()
     {
-        var nuts = Relic("Expansion nutWall", .5f, RelicEventType.RelicAcquired, new RelicCondition[0], So<RelicExpansionEffect>(e => e.kind = RelicExpansionEffect.Kind.NutWall));
+        var nuts = Relic("Expansion nutWall", .5f, RelicEventType.RelicAcquired, Always, So<RelicExpansionEffect>(e => e.kind = RelicExpansionEffect.Kind.NutWall));
         Run();
-        RelicManager.instance.AddRelicDataSO(nuts, false);
+        Gain(nuts);
         var foe = Foe(5, 100, speed: 2);
         Frames(150);
         var wall = UnityEngine.Object.FindObjectsOfType<NutWall>().Single(w => w.transform.position.x > 0);
@@ -140,12 +181,6 @@ public class RelicJobsTests : World
         foe.AttackPoint();
         Assert.Equal(40f, wall.health);
         Assert.Equal(100f, TheBase.instance.lifeCurrent);
-    }
-
-    /// <summary>Research bought in the lab, as the save holds it.</summary>
-    static void Researched(params string[] nodes)
-    {
-        foreach (var n in nodes) GameFileManager.instance.currentGameFile.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = n, upgradeTreeLevel = 1 });
     }
 
     [Fact]
@@ -168,32 +203,16 @@ public class RelicJobsTests : World
         Assert.DoesNotContain(ToDoEventType.baseRetrofit, GameManager.instance.toDoEventList);
     }
 
-    static void Click(string name) => UnityEngine.Object.FindObjectsOfType<Button>().Last(b => b.name == name).onClick.Invoke();
-    static bool Shown(string text) => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == text);
-
     [Fact]
     public void Job36_TheWaveReportListsEachRelicsFiguresForTheWaveAndTheRun()
     {
-        var jar = Relic("tipJar", 0, RelicEventType.WaveCombatCompleted, new RelicCondition[0], So<ImmediateGoldEffect>(e => e.amount = 20));
+        var jar = Relic("tipJar", 0, RelicEventType.WaveCombatCompleted, Always, So<ImmediateGoldEffect>(e => e.amount = 20));
         Run();
-        RelicManager.instance.AddRelicDataSO(jar, false);
-        GameManager.instance.waveIndex = 1; GameManager.instance.fightning = true;
-        GameManager.instance.FightingOver();
-        Frames(3);
+        Gain(jar);
+        EndWave(1);
         WaveReportFlow.OpenLatestReport();
         Click("Relic details button");
         Assert.True(Shown("Rewards 1 / 1   Gold generated +20 / 20   Ore +0 / 0"));
-    }
-
-    static readonly RelicCondition[] Always = new RelicCondition[0];
-
-    /// <summary>Exactly these relics are owned, count copies each, bound the way RelicManager binds them.</summary>
-    static RelicInstance Hold(int count, params RelicDataSO[] relics)
-    {
-        var m = RelicManager.instance;
-        m.relicWithCountList = relics.Select(r => new RelicWithCount { relicDataSO = r, relicDataSOCount = count }).ToList();
-        m.RebuildModularRelics();
-        return m.GetModularRelic(relics[0]);
     }
 
     [Fact]
@@ -259,9 +278,7 @@ public class RelicJobsTests : World
             Relic("sandbag", 1.2f, RelicEventType.BeforeBaseHealthDamage, Always, So<ReduceIncomingDamageEffect>()),
             Relic("quickLoad", 0, RelicEventType.AfterWeaponFire, Always, So<ReduceCooldownEffect>()),
             Relic("steps", 0, RelicEventType.AfterBaseHealthDamage, Always, So<AccumulateDamageStepsEffect>()),
-            Relic("trade", 3, RelicEventType.CalculateSupplyRefresh, Always, So<EscalatingTradeEffect>(e => e.useRelicValue = true)));
-        RelicManager.instance.GetModularRelic("trade").Data.triggers.Add(new RelicTriggerData { eventType = RelicEventType.SupplyRerolled, effects = { So<EscalatingTradeEffect>() } });
-        RelicManager.instance.RebuildModularRelics();
+            Also(Relic("trade", 3, RelicEventType.CalculateSupplyRefresh, Always, So<EscalatingTradeEffect>(e => e.useRelicValue = true)), RelicEventType.SupplyRerolled));
         Assert.Equal(6.5f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage, 3);
         Assert.Equal(30f, Raise(RelicEventType.AfterWeaponHit, new RelicContext { damage = 10, targetMaxHealth = 200 }).damage, 3);
         Assert.Equal(5f, Raise(RelicEventType.BeforeBaseRepair, new RelicContext { repairAmount = 3 }).repairAmount);
@@ -316,9 +333,6 @@ public class RelicJobsTests : World
         Assert.Equal(2, RelicManager.instance.OwnedRelicTypes);
     }
 
-    static int Owned() => RelicManager.instance.relicWithCountList.Sum(r => r.relicDataSOCount);
-    static RelicContext Now(int wave) { var c = RelicContext.Capture(); c.waveIndex = wave; return c; }
-
     [Fact]
     public void WorldEffects_GrantGoldOreRefreshesUpgradesAndSuppliesAndHurtOrShieldTheBase()
     {
@@ -333,10 +347,10 @@ public class RelicJobsTests : World
         };
         Run();
         GameManager.instance.currentPlanetDataSO.oreWithChanceList.Add(new OreWithChance { oreDataSO = Resources.Load<OreDataSO>("OreDataSOs/Red"), chance = 1 });
-        foreach (var r in relics) RelicManager.instance.AddRelicDataSO(r, false);
+        Gain(relics);
         var temp = TempDataManager.instance;
         Assert.Equal(4, temp.canUseRefreshTime);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         TheBase.instance.Hitted(30);
         Assert.Equal((20, 90f), (MoneyManager.instance.goldCount, TheBase.instance.lifeCurrent));
         temp.WavePass();
@@ -356,14 +370,14 @@ public class RelicJobsTests : World
             Relic("echoCasket", 0, RelicEventType.AfterRelicTriggered, Always, So<EchoRelicEffect>(e => { e.chance = 1; e.cooldown = 3; })),
         };
         Run();
-        foreach (var r in relics) RelicManager.instance.AddRelicDataSO(r, false);
+        Gain(relics);
         TheBase.instance.Hitted(20);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         Assert.Equal(84f, TheBase.instance.lifeCurrent);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         Assert.Equal(86f, TheBase.instance.lifeCurrent);
         Frames(190);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         Assert.Equal(90f, TheBase.instance.lifeCurrent);
     }
 
@@ -372,7 +386,7 @@ public class RelicJobsTests : World
     {
         var index = Relic("forbiddenIndex", 1, RelicEventType.PlayerShopping, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.ForbiddenIndex));
         Run();
-        RelicManager.instance.AddRelicDataSO(index, false);
+        Gain(index);
         var panel = Obj<RelicChoosePanel>("containerPrefab");
         panel.transform.SetParent(GameCanvas.instance.transform, false);
         Frames(2);
@@ -381,7 +395,7 @@ public class RelicJobsTests : World
         var banned = offered.Single(r => RelicD3135.IsBanned(r));
         Assert.DoesNotContain(banned, panel.contianerList.Select(c => c.currentRelicDataSO));
         Assert.False(panel.CanBanCandidate);
-        RelicManager.instance.AddRelicDataSO(banned, false);
+        Gain(banned);
         Assert.Equal(0, RelicManager.instance.GetRelicCount(banned.relicName));
     }
 
@@ -391,7 +405,7 @@ public class RelicJobsTests : World
         var egg = Relic("hatchingEgg", 2, RelicEventType.WaveCombatCompleted, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.HatchingEgg));
         var dream = Relic("dreamcatcher", 1, RelicEventType.WaveCombatCompleted, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.Dreamcatcher));
         Run();
-        RelicManager.instance.AddRelicDataSO(egg, false); RelicManager.instance.AddRelicDataSO(dream, false);
+        Gain(egg, dream);
         foreach (int wave in new[] { 1, 1, 2 }) { TempDataManager.instance.baseDamagedThisWave = wave == 2; Raise(RelicEventType.WaveCombatCompleted, Now(wave)); Frames(1); }
         Assert.Equal((1, 3), (RelicManager.instance.GetRelicCount("hatchingEgg"), Owned()));
         TempDataManager.instance.baseDamagedThisWave = false;
@@ -408,25 +422,16 @@ public class RelicJobsTests : World
         var cartridge = Relic("nintendoCartridge", 1, RelicEventType.WaveStarted, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.NintendoCartridge));
         var curtain = Relic("ironCurtain", 5, RelicEventType.BeforeBaseDamage, Always, So<RelicTacticalEffect>(e => e.kind = RelicTacticalEffect.Kind.IronCurtain));
         Run();
-        foreach (var r in new[] { cards, cards, cards, cartridge, curtain }) RelicManager.instance.AddRelicDataSO(r, false);
-        Assert.Equal(13f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage, 3);
+        Gain(cards, cards, cards, cartridge, curtain);
+        Assert.Equal(13f, Raise(RelicEventType.BeforeWeaponDamage, Hit(10)).damage, 3);
         TheBase.instance.Hitted(1);
-        Assert.Equal(10f, Raise(RelicEventType.BeforeWeaponDamage, RelicContext.Capture() is var c && (c.damage = 10) > 0 ? c : c).damage, 3);
+        Assert.Equal(10f, Raise(RelicEventType.BeforeWeaponDamage, Hit(10)).damage, 3);
         var tactical = RelicManager.instance.GetModularRelic(curtain);
         tactical.SetCounter("tacticalReadyWave", 9);
         Assert.Single(RelicManager.instance.CooldownRelics(3));
         Raise(RelicEventType.WaveStarted, Now(3));
         Assert.Equal(3, tactical.GetCounter("tacticalReadyWave"));
         Assert.Empty(RelicManager.instance.CooldownRelics(3));
-    }
-
-    /// <summary>Ends the current wave as the monster manager does when the last monster falls, and lets the report and supplies settle.</summary>
-    static void EndWave(int wave)
-    {
-        var gm = GameManager.instance;
-        gm.thisGameState = GameManager.GameState.Fighting; gm.fightning = true; gm.waveIndex = wave;
-        gm.FightingOver();
-        Frames(3);
     }
 
     [Fact]
@@ -439,7 +444,7 @@ public class RelicJobsTests : World
         var gm = GameManager.instance; gm.currentPlanetDataSO.useCustomRelicWaveIndexList = true;
         TempDataManager.instance.relicSupplyWaveList = new List<int> { 2, 4, 6, 8 };
         gm.waveIndex = 1;
-        foreach (var r in new[] { iou, pot, pot }) RelicManager.instance.AddRelicDataSO(r, false);
+        Gain(iou, pot, pot);
         Assert.Equal(4, gm.toDoEventList.Count(e => e == ToDoEventType.relicChooseDirect));
         var panel = Obj<RelicChoosePanel>("containerPrefab");
         panel.transform.SetParent(GameCanvas.instance.transform, false);
@@ -459,7 +464,7 @@ public class RelicJobsTests : World
         var lottery = Relic("lottery", 1, RelicEventType.PlayerShopping, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.Lottery));
         var sticky = Relic("stickyBomb", 1.5f, RelicEventType.GameplayTick, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.StickyBomb));
         Run();
-        foreach (var r in new[] { split, lottery, sticky }) RelicManager.instance.AddRelicDataSO(r, false);
+        Gain(split, lottery, sticky);
         var shot = Raise(RelicEventType.WeaponAttackStarted, new RelicContext());
         Assert.Equal((1, 1), (shot.extraProjectiles, shot.splitProjectiles));
         MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Gold, 10);
@@ -473,7 +478,7 @@ public class RelicJobsTests : World
         Assert.False(RelicD2630.AttachStickyBomb(foe));
         Frames(185);
         Assert.Equal(70f, foe.lifeCurrent);
-        Frames(920);
+        Frames(740);
         Assert.True(RelicD2630.AttachStickyBomb(foe));
     }
 
@@ -483,13 +488,13 @@ public class RelicJobsTests : World
         var god = Relic("godTrial", 0, RelicEventType.GameplayTick, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.GodTrial));
         var box = Relic("pandoraBox", 2, RelicEventType.PlayerShopping, Always, So<RelicSpecialEffect>(e => e.kind = RelicSpecialEffect.Kind.PandoraBox));
         Run();
-        foreach (var r in new[] { god, box }) RelicManager.instance.AddRelicDataSO(r, false);
+        Gain(god, box);
         Frames(12);
         Click("Utility relic 7");
         Assert.Equal(20f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage);
         Click("pandoraBox ability");
         Assert.Equal((0, 3), (RelicManager.instance.GetRelicCount("pandoraBox"), Owned()));
-        Frames(730);
+        Frames(620);
         Assert.Equal((0, 2), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
         Assert.Equal(10f, Raise(RelicEventType.BeforeWeaponDamage, new RelicContext { damage = 10 }).damage);
     }
@@ -502,8 +507,8 @@ public class RelicJobsTests : World
         stones.ForEach(r => r.thisStuffRarity = StuffRarity.advanced);
         Run();
         GameManager.instance.currentPlanetDataSO.monsterDontDropOre = true;
-        RelicManager.instance.AddRelicDataSO(gauntlet, false);
-        stones.ForEach(r => RelicManager.instance.AddRelicDataSO(r, false));
+        Gain(gauntlet);
+        Gain(stones.ToArray());
         var foes = new[] { Foe(2, 50), Foe(3, 50), Foe(-2, 50) };
         Frames(2);
         Click("Infinity gauntlet snap");
@@ -511,28 +516,25 @@ public class RelicJobsTests : World
         Assert.True(InfinityGauntletRules.Spent(RelicManager.instance.GetModularRelic(gauntlet)));
     }
 
-    /// <summary>Binds the relic's first effect to one more event too.</summary>
-    static RelicDataSO Also(RelicDataSO r, RelicEventType on) { r.triggers.Add(new RelicTriggerData { eventType = on, effects = { r.triggers[0].effects[0] } }); return r; }
-
     [Fact]
     public void Blockers_TheBarrierAbsorbsHitsUntilItBreaksAndTheScarecrowDrawsWalkersUntilItFalls()
     {
         var barrier = Also(Relic("energyBarrier", .3f, RelicEventType.RelicAcquired, Always, So<RelicUtilityEffect>(e => e.kind = RelicUtilityEffect.Kind.EnergyBarrier)), RelicEventType.WaveStarted);
         var crow = Also(Relic("scarecrow", .2f, RelicEventType.RelicAcquired, Always, So<RelicTacticalEffect>(e => e.kind = RelicTacticalEffect.Kind.Scarecrow)), RelicEventType.WaveStarted);
         Run();
-        RelicManager.instance.AddRelicDataSO(barrier, false);
+        Gain(barrier);
         var life = new List<float>();
         foreach (var hit in new[] { 20f, 20f, 20f }) { TheBase.instance.Hitted(hit); life.Add(TheBase.instance.lifeCurrent); }
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         TheBase.instance.Hitted(5);
         Assert.Equal(new[] { 100f, 100f, 80f, 75f }, life.Append(TheBase.instance.lifeCurrent));
-        RelicManager.instance.AddRelicDataSO(crow, false);
+        Gain(crow);
         var foe = Foe(5, 100, speed: 2);
         Frames(150);
         Assert.True(foe.attackingScarecrow);
         foe.AttackPoint(); foe.AttackPoint();
         Frames(1);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<ScarecrowDecoy>());
         Assert.Equal(75f, TheBase.instance.lifeCurrent);
     }
@@ -545,17 +547,17 @@ public class RelicJobsTests : World
         var afterLoss = Relic("afterLoss", .5f, RelicEventType.PlayerShopping, Always, So<RelicDExpansionEffect>(e => e.kind = RelicDExpansionEffect.Kind.AfterLoss));
         Run();
         GameManager.instance.currentPlanetDataSO.monsterDontDropOre = true;
-        RelicManager.instance.AddRelicDataSO(corpses, false);
+        Gain(corpses);
         var (near, far, victim) = (Foe(4, 60), Foe(9, 60), Foe(3, 100));
         Frames(2);
         victim.Hitted(100);
         ExplodableCorpse.HitArea(victim.transform.position, .5f);
         Assert.Equal((10f, 60f), (near.lifeCurrent, far.lifeCurrent));
         GameManager.instance.thisGameState = GameManager.GameState.Mining; GameManager.instance.waveIndex = 1;
-        RelicManager.instance.AddRelicDataSO(afterLoss, false);
-        RelicManager.instance.AddRelicDataSO(mule, false);
+        Gain(afterLoss, mule);
         Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
         Assert.Equal(1f, RelicD3135.MiningMultiplier());
+        GameManager.instance.thisGameState = GameManager.GameState.Fighting;
         foreach (int wave in new[] { 1, 2, 3 }) Raise(RelicEventType.WaveCombatCompleted, Now(wave));
         Frames(1);
         Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
@@ -592,11 +594,11 @@ public class RelicJobsTests : World
         var jar = Relic("tipJar", 0, RelicEventType.WaveCombatCompleted, Always, So<ImmediateGoldEffect>(e => e.amount = 20));
         var plating = Also(Relic("steelPlate", 5, RelicEventType.CalculateBaseStats, Always, So<AddBaseHealthEffect>()), RelicEventType.WaveStarted);
         Run();
-        foreach (var r in new[] { jar, plating }) RelicManager.instance.AddRelicDataSO(r, false);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Gain(jar, plating);
+        Raise(RelicEventType.WaveStarted);
+        Raise(RelicEventType.WaveStarted);
         EndWave(1);
-        Raise(RelicEventType.WaveStarted, RelicContext.Capture());
+        Raise(RelicEventType.WaveStarted);
         TheBase.instance.LoadData();
         EndWave(2);
         WaveReportFlow.OpenLatestReport();

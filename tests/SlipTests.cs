@@ -273,7 +273,7 @@ public class SlipTests : World
         weapon.targetMonster = Foe(new Vector3(2, 0));
         for (int i = 0; i < 9; i++) Foe(new Vector3(-1, i * 0.1f));
         weapon.attackCount = 3; weapon.attackRange = 5;
-        Frames(1);
+        Frames(2);
         Random.InitState(7);
         var first = weapon.SpawnNewBullet("bulletSludge");
         Assert.Same(weapon.targetMonster, first.targetMonster);

@@ -276,7 +276,7 @@ namespace UnityEngine
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, A = 97, D = 100, F = 102, G = 103, H = 104, J = 106, U = 117, RightArrow = 275, LeftArrow = 276 }
+    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, A = 97, D = 100, F = 102, G = 103, H = 104, J = 106, U = 117, RightArrow = 275, LeftArrow = 276, Mouse0 = 323, Mouse1 = 324 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public struct Touch
     {
@@ -296,12 +296,12 @@ namespace UnityEngine
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
+        public static bool GetMouseButton(int button) => held.Contains(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => down.Contains(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => false;
         public static float GetAxis(string axis) => axis == "Mouse ScrollWheel" ? mouseScrollDelta.y : 0;
         public static float GetAxisRaw(string axis) => GetAxis(axis);
-        /// <summary>Presses a key: it is down in the next frame and held until Release.</summary>
+        /// <summary>Presses a key or mouse button (Mouse0, Mouse1): it is down in the next frame and held until Release.</summary>
         public static void Press(KeyCode key) => pending.Add(key);
         public static void Release(KeyCode key) => held.Remove(key);
         internal static void NextFrame()
