@@ -37,6 +37,7 @@ public static class MainScene
         Refs(Root<SceneChangeCanvas>("SceneChangeCanvas"), "mask");
         Refs(Root<EffectCanvas>("EffectCanvas"), "monsterSlidersRoot", "effectPanel", "coinFlyEffectRoot");
         Root<MiningRobotSliderPanel>("MiningRobotSliderPanel");
+        Root<MoneyManager>("MoneyManager");
         var game = Root<GameManager>("GameManager");
         game.thisGameState = GameManager.GameState.Title;
         game.titleCanvas = Root<TitleCanvas>("TitleCanvas");

@@ -689,6 +689,22 @@ public class EndlessJobsTests : World
         Assert.Equal(3, lines.Count);
     }
 
+    [Fact]
+    public void RestartAfterADefeatDoesNotReportTheRunAgain()
+    {
+        Run();
+        var ends = new List<string>();
+        Action<string, LogType> log = (text, type) => { if (text.Contains("planet_end")) ends.Add(text); };
+        Debug.Logged += log;
+        try
+        {
+            gm.GameOver();
+            gm.RestartGame();
+        }
+        finally { Debug.Logged -= log; }
+        Assert.Contains("outcome=defeat", Assert.Single(ends));
+    }
+
     // ---------------------------------------------------------------- job 48: presentation
     [Fact]
     public void FloatingTextComesFromItsPoolAtThePlaceAskedAndGoesBackAfterItsLife()

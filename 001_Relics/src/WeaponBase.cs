@@ -1217,7 +1217,7 @@ public class WeaponBase : MonoBehaviour
                 {
                     // A mirrored shot keeps every bullet on the mirrored target instead of picking
                     // targets at random in range. This holds the volley on the mirrored side.
-                    bullet.targetMonster = mirroredFire ? targetMonster : monsterInRange[Random.Range(0, monsterInRange.Count)];
+                    bullet.targetMonster = mirroredFire || (targetMonster && bullet == aliveBulletList[0]) ? targetMonster : monsterInRange[Random.Range(0, monsterInRange.Count)];
                     if (bullet.targetMonster)
                         bullet.moveDir = (bullet.targetMonster.MonsterCenterPos() - bullet.transform.position).normalized;
                 }

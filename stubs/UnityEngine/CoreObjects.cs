@@ -384,6 +384,8 @@ namespace UnityEngine
                 case string _: return v;
                 case Object o: return map.TryGetValue(o, out var mapped) ? mapped : o;
                 case Delegate _: return null;
+                case YieldInstruction _: return null;
+                case IEnumerator _: return null;
             }
             var type = v.GetType();
             if (type.IsPrimitive || type.IsEnum || type == typeof(decimal)) return v;
@@ -403,6 +405,7 @@ namespace UnityEngine
             if (type.IsValueType && !type.IsDefined(typeof(SerializableAttribute)) && !IsEngineType(type)) return v;
             if (!type.IsDefined(typeof(SerializableAttribute)) && !IsEngineType(type)) return engine ? v : null;
             if (map.TryGetValue(v, out var done)) return done;
+            if (!type.IsValueType && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return engine ? v : null;
             object clone = type.IsValueType ? v : Activator.CreateInstance(type, true);
             if (!type.IsValueType) map[v] = clone;
             CopyFields(v, clone, map, engine || IsEngineType(type));

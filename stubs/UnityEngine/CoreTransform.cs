@@ -73,6 +73,7 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == parentTransform) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot parent a transform to itself or to one of its children."); return; }
             var before = StandInLoop.Snapshot(gameObject);
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
             parentTransform?.children.Remove(this);
