@@ -20,7 +20,7 @@ static class Program
         StandInLoop.RunInitializers(L.AfterSceneLoad);
         StandInLoop.Run(seconds);
         StandInLoop.Quit();
-        Debug.Log("Stopped: GameState " + GameManager.instance.thisGameState + ", title screen " +
+        Debug.Log("Stopped: GameState " + GameManager.instance.thisGameState + ", language " + LocalizationManager.Instance.CurrentLang + ", title screen " +
                   (TitleCanvas.instance && TitleCanvas.instance.gameObject.activeInHierarchy ? "shown" : "hidden"));
         return 0;
     }
