@@ -142,6 +142,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            Cloner.FillSerialized(so, 0);
             so.name = "";
             StandInLoop.CallMethod(so, "Awake");
             StandInLoop.CallMethod(so, "OnEnable");
