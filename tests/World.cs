@@ -15,6 +15,7 @@ public abstract class World : IDisposable
         StandInLoop.Clear();
         Resources.Clear();
         StandInLoop.RealTime = false;
+        UnityEngine.Random.InitState(1);
         Application.persistentDataPath = dataPath;
     }
 
