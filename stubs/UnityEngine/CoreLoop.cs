@@ -25,7 +25,13 @@ namespace UnityEngine
         internal static Action pendingScene;
         public static bool QuitRequested;
 
-        static int Order(MonoBehaviour mb) => mb.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+        static int Order(MonoBehaviour mb)
+        {
+            var type = mb.GetType();
+            if (!orders.TryGetValue(type, out int order)) orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         internal static void Register(MonoBehaviour mb)
         {
