@@ -1,51 +1,64 @@
-// The game's scene as the host builds it: one object for each root component that the start path reads,
-// and the references those components read (each an empty object of the field's type under its owner).
+// The game's scene as the host builds it (the engine would load it from the build): the managers, the title canvas
+// (TitleScene), the run's HUD and the planet with its base, mining devices and ore sources. Each object's empty
+// references are filled as the scene holds them (StandInAssets.Fill); prefabs and data come from Resources.
 using System;
+using System.Linq;
 using UnityEngine;
 
 public static class MainScene
 {
-    static T Root<T>(string name) where T : Component => new GameObject(name).AddComponent<T>();
-
-    /// <summary>Sets each named field of owner to a new child object holding the field's type.</summary>
-    static void Refs(Component owner, params string[] fields)
+    /// <summary>A scene object holding T under parent; its empty engine-typed references (and the named own-typed ones) filled.</summary>
+    public static T Obj<T>(Transform parent = null, params string[] own) where T : Component
     {
-        foreach (var name in fields)
-        {
-            var field = owner.GetType().GetField(name);
-            var type = field.FieldType;
-            var child = new GameObject(name, typeof(RectTransform));
-            child.transform.SetParent(owner.transform, false);
-            field.SetValue(owner, type == typeof(GameObject) ? child : (object)child.AddComponent(type));
-        }
+        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+        if (parent) go.transform.SetParent(parent, false);
+        return (T)StandInAssets.Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), own);
     }
-
-    /// <summary>Every empty GameObject field of owner.</summary>
-    static string[] ObjectFields(Component owner) => Array.ConvertAll(Array.FindAll(owner.GetType().GetFields(),
-        f => f.FieldType == typeof(GameObject)), f => f.Name);
 
     public static void Build()
     {
-        Root<DebugManager>("DebugManager");
-        Root<GameFileManager>("GameFileManager");
-        Root<LocalizationManager>("LocalizationManager");
-        Root<PassSceneTempDataManager>("PassSceneTempDataManager");
-        var bg = Root<BgManager>("BgManager");
-        Refs(bg, ObjectFields(bg));
-        Root<AudioManager>("AudioManager");
-        Refs(Root<BgmManager>("BgmManager"), "bgmPlayer");
-        Refs(Root<SceneChangeCanvas>("SceneChangeCanvas"), "mask");
-        Refs(Root<EffectCanvas>("EffectCanvas"), "monsterSlidersRoot", "effectPanel", "coinFlyEffectRoot");
-        Root<MiningRobotSliderPanel>("MiningRobotSliderPanel");
-        Root<MoneyManager>("MoneyManager");
-        var game = Root<GameManager>("GameManager");
+        foreach (var t in new[] { typeof(DebugManager), typeof(GameFileManager), typeof(LocalizationManager), typeof(PassSceneTempDataManager),
+            typeof(BgManager), typeof(BgmManager), typeof(SceneChangeCanvas), typeof(AudioManager), typeof(MaterialsManager), typeof(SpriteManager),
+            typeof(SteamManagerFixed), typeof(CommanderLevelManager), typeof(TempDataManager), typeof(MoneyManager), typeof(DataManager),
+            typeof(MonsterManager), typeof(WeaponManager), typeof(RelicManager), typeof(UpgradeManager), typeof(MonsterHashGrid),
+            typeof(GameObjectPoolManager) })
+            StandInAssets.Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t));
+        foreach (var c in new Component[] { Obj<EffectCanvas>(), Obj<BottomEffectCanvas>() }) c.gameObject.AddComponent<Canvas>();
+        Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 17).ToList();
+        new GameObject("MainCam", typeof(Camera), typeof(MainCam)).tag = "MainCamera";
+
+        var game = Obj<GameManager>();
         game.thisGameState = GameManager.GameState.Title;
-        game.titleCanvas = Root<TitleCanvas>("TitleCanvas");
-        game.gameCanvas = Root<GameCanvas>("GameCanvas");
+        game.titleCanvas = TitleScene.Build();
+        game.gameCanvas = Obj<GameCanvas>();
+        game.gameCanvas.gameObject.AddComponent<Canvas>();
+        var hud = game.gameCanvas.transform;
+        game.gameCanvas.waveTimerPanel = Obj<WaveTimerPanel>(hud);
+        Obj<MoneyPanel>(hud, "oreCountContainerPrefab");
+        Obj<BuffsPanel>(hud);
+        Obj<MiningRobotSliderPanel>(hud);
+        Obj<WeaponDisplayPanel>(hud, "containerPrefab");
+        Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
+        Obj<RelicDisplayPanel>(hud, "containerPrefab");
+        Obj<BaseLifeSliderPanel>().gameObject.AddComponent<Canvas>();
+
         game.planetRoot = new GameObject("PlanetRoot");
-        Refs(game.titleCanvas, "basePanel", "labPanel", "titleEN", "titleZH", "demoText", "versionText", "functionsPanel",
-            "addWishlistButton", "levelChoosePanel");
-        game.titleCanvas.levelChoosePanel.gameObject.SetActive(false);
-        game.titleCanvas.functionsPanel.gameObject.SetActive(false);
+        var planet = game.planetRoot.transform;
+        var theBase = Obj<TheBase>(planet);
+        theBase.baseSpriteRenderer.sprite = Resources.Load<Sprite>("Art/blank");
+        theBase.transform.position = UnityEngine.Object.FindObjectOfType<WeaponManager>().transform.position = new Vector3(0, -3.5f, 0);
+        var devices = Obj<MiningDeviceManager>(planet, "robotManager", "goldRushController", "missileDroneMiningController");
+        devices.robotManager.robotPrefab = Obj<MiningRobot>(devices.robotManager.transform);
+        var rush = devices.goldRushController;
+        rush.sandCubePrefab.AddComponent<MovingCube>();
+        rush.goldMovingCubePrefab = Obj<MovingCube>(rush.transform).gameObject;
+        rush.goldMovingCubePrefab.GetComponent<MovingCube>().thisCubeType = MovingCube.CubeType.GoldBox;
+        rush.goldMovingCubePrefab.SetActive(false);
+        rush.movingPathPoints.AddRange(new[] { new GameObject("path0"), new GameObject("path1") });
+        rush.movingPathPoints[1].transform.position = Vector3.right;
+        foreach (var device in new Component[] { devices.robotManager, rush, devices.missileDroneMiningController }) device.gameObject.SetActive(false);
+        Obj<OreSpawnerManager>(planet, "*");
+        Obj<OreRainDropManager>(planet);
+        Obj<Mine>(planet).transform.position = new Vector3(3, -3.5f, 0);
     }
 }

@@ -21,7 +21,8 @@ static class Program
         StandInLoop.Run(seconds);
         StandInLoop.Quit();
         Debug.Log("Stopped: GameState " + GameManager.instance.thisGameState + ", language " + LocalizationManager.Instance.CurrentLang + ", title screen " +
-                  (TitleCanvas.instance && TitleCanvas.instance.gameObject.activeInHierarchy ? "shown" : "hidden"));
+                  (TitleCanvas.instance && TitleCanvas.instance.gameObject.activeInHierarchy ? "shown" : "hidden") +
+                  (UnityEngine.Object.FindObjectOfType<StoryCanvas>() ? ", story shown" : ""));
         return 0;
     }
 }

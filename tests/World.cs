@@ -1,11 +1,12 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Each test starts from an empty scene and a fresh persistent data folder.</summary>
+/// <summary>Each test starts from the program's own scene (Play's MainScene) and the Resources shipped under 001_Relics/Resources, on a fresh data folder.</summary>
 public abstract class World : IDisposable
 {
     protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "relics-test-" + Guid.NewGuid().ToString("N"));
@@ -25,7 +26,23 @@ public abstract class World : IDisposable
         try { Directory.Delete(dataPath, true); } catch (IOException) { }
     }
 
-    /// <summary>A scene object with the component, as the scene or a prefab would hold it.</summary>
+    /// <summary>
+    /// The program's start on a save the test writes (a returning player's unless save says otherwise): the start-up
+    /// hooks, the scene MainScene builds, then a few frames.
+    /// </summary>
+    protected void Start(Action<GameFile> save = null, int frames = 2)
+    {
+        var file = new GameFile { showStory = true };
+        save?.Invoke(file);
+        Directory.CreateDirectory(dataPath);
+        File.WriteAllText(Path.Combine(dataPath, "save3.json"), JsonUtility.ToJson(file));
+        StandInLoop.RunInitializers(RuntimeInitializeLoadType.SubsystemRegistration);
+        SceneManager.SceneBuilder = name => MainScene.Build();
+        StandInLoop.LoadScene(MainScene.Build);
+        Frames(frames);
+    }
+
+    // TODO(issue 12): goes once no test builds its own objects.
     protected static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
 
     protected static void Frames(int n) { for (int i = 0; i < n; i++) StandInLoop.Step(); }

@@ -202,21 +202,17 @@ namespace UnityEngine
 
         static Object FromFile(string path, Type type)
         {
-            if (loaded.TryGetValue(path, out var hit)) return hit;
-            foreach (var ext in new[] { ".json", ".txt", ".csv", ".bytes", ".asset" })
+            if (loaded.TryGetValue(path, out var hit) && hit) return hit;
+            foreach (var ext in new[] { ".json", ".txt", ".csv", ".bytes", ".asset", ".png", ".wav" })
             {
                 var file = Path.Combine(Root, path + ext);
                 if (!File.Exists(file)) continue;
-                var text = File.ReadAllText(file);
                 Object asset;
-                if (typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject))
-                {
-                    var so = ScriptableObject.CreateInstance(type);
-                    JsonUtility.FromJsonOverwrite(text, so);
-                    asset = so;
-                }
-                else if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(text);
+                if (ext == ".png" || ext == ".wav") asset = StandInAssets.Placeholder(ext, type);
+                else if (ext == ".json" && (asset = StandInAssets.Read(File.ReadAllText(file), type)) != null) { }
+                else if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllText(file));
                 else continue;
+                if (asset == null) continue;
                 asset.name = Path.GetFileName(path);
                 return loaded[path] = asset;
             }
