@@ -93,10 +93,10 @@ namespace UnityEngine
                     for (int i = 0; i < refs.Count; i++) { if (t.IsArray) list[i] = refs[i]; else list.Add(refs[i]); }
                     f.SetValue(target, list);
                 }
-                else if (p.Value is JObject o && f.GetValue(target) is object inner && !t.IsValueType) Link(inner, o, inPrefab);
+                else if (p.Value is JObject o && f.GetValue(target) is object inner) { Link(inner, o, inPrefab); if (t.IsValueType) f.SetValue(target, inner); }
                 else if (p.Value is JArray a && f.GetValue(target) is IList items)
                     for (int i = 0; i < a.Count && i < items.Count; i++)
-                        if (a[i] is JObject io && items[i] != null && !items[i].GetType().IsValueType) Link(items[i], io, inPrefab);
+                        if (a[i] is JObject io && items[i] is object item) { Link(item, io, inPrefab); if (item.GetType().IsValueType) items[i] = item; } // structs: linked boxed, written back
             }
         }
 
