@@ -1,5 +1,6 @@
 // Stand-in for the engine's asset import: the data assets and prefabs shipped under Resources/ as JSON files.
 // A data asset holds the fields JsonUtility writes; a reference to another asset is that asset's Resources path.
+// "m_Script" names the asset's class where a field refers to it by an abstract base (as the engine's asset file does).
 // A prefab holds {"name", "active", "components": {"Type": {fields}}, "children": [objects]}: a reference that
 // starts with "/" is a path inside the prefab from its root ("/" is the root), any other string a Resources path.
 // Empty engine-typed references of the game's components get a child object holding that type (the parts a
@@ -30,7 +31,8 @@ namespace UnityEngine
             var json = JObject.Parse(text);
             if (json["components"] != null)
                 return type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? Prefab(json) : null;
-            if (!typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(ScriptableObject)) return null;
+            if (json["m_Script"] != null) type = Type((string)json["m_Script"]);
+            if (!typeof(ScriptableObject).IsAssignableFrom(type) || type == typeof(ScriptableObject) || type.IsAbstract) return null;
             var so = ScriptableObject.CreateInstance(type);
             Apply(so, json, path => null);
             return so;
@@ -65,9 +67,9 @@ namespace UnityEngine
 
         static Type Type(string name)
         {
-            types ??= typeof(Object).Assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t))
+            types ??= typeof(Object).Assembly.GetTypes().Where(t => typeof(Component).IsAssignableFrom(t) || typeof(ScriptableObject).IsAssignableFrom(t))
                 .GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.OrderBy(t => t.Namespace != null).First());
-            return types.TryGetValue(name, out var t) ? t : throw new ArgumentException("No component type " + name);
+            return types.TryGetValue(name, out var t) ? t : throw new ArgumentException("No script type " + name);
         }
 
         /// <summary>Sets target's fields from json: values as JsonUtility reads them, then the references by path.</summary>
