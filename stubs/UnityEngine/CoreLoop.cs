@@ -17,6 +17,10 @@ namespace UnityEngine
         public static float FrameTime = 1f / 60f;
         internal static int suspended;
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        // The awoken behaviours in the same order (execution order, then registration): the frame runs over these only,
+        // so a scene holding many never-activated objects (pooled clones) costs nothing per frame.
+        static readonly List<MonoBehaviour> live = new List<MonoBehaviour>();
+        static long registered;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(MonoBehaviour owner, string method, float at, float rate)> invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
@@ -38,6 +42,7 @@ namespace UnityEngine
             int order = Order(mb), i = behaviours.Count;
             while (i > 0 && Order(behaviours[i - 1]) > order) i--;
             behaviours.Insert(i, mb);
+            mb.seq = ++registered;
             if (suspended == 0 && mb.gameObject.activeInHierarchy) Wake(mb);
         }
 
@@ -71,8 +76,19 @@ namespace UnityEngine
         static void Wake(MonoBehaviour mb)
         {
             if (mb.destroyed) return;
-            if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
+            if (!mb.awoken) { mb.awoken = true; Live(mb); Call(mb, "Awake"); }
             if (mb.isActiveAndEnabled && !mb.enableCalled) Call(mb, "OnEnable");
+        }
+
+        static void Live(MonoBehaviour mb)
+        {
+            int order = Order(mb), lo = 0, hi = live.Count;
+            while (lo < hi)
+            {
+                int mid = (lo + hi) / 2, o = Order(live[mid]);
+                if (o < order || o == order && live[mid].seq < mb.seq) lo = mid + 1; else hi = mid;
+            }
+            live.Insert(lo, mb);
         }
 
         internal static List<(MonoBehaviour mb, bool was)> Snapshot(GameObject go)
@@ -124,18 +140,30 @@ namespace UnityEngine
             CallMethod(mb, name);
         }
 
+        /// <summary>Calls act on each behaviour registered now, over a pooled copy (a scene of many pooled objects allocates no large array each frame).</summary>
+        static void Each(Action<MonoBehaviour> act)
+        {
+            int n = live.Count;
+            var copy = System.Buffers.ArrayPool<MonoBehaviour>.Shared.Rent(n);
+            live.CopyTo(copy);
+            try { for (int i = 0; i < n; i++) act(copy[i]); }
+            finally { Array.Clear(copy, 0, n); System.Buffers.ArrayPool<MonoBehaviour>.Shared.Return(copy); }
+        }
+
         static void RunStarts()
         {
             bool again = true;
             while (again)
             {
                 again = false;
-                foreach (var mb in behaviours.ToArray())
+                Each(mb =>
+                {
                     if (!mb.started && mb.awoken && mb.isActiveAndEnabled)
                     {
                         mb.started = true; again = true;
                         CallMethod(mb, "Start");
                     }
+                });
             }
         }
 
@@ -156,15 +184,15 @@ namespace UnityEngine
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.fixedTime += Time.fixedDeltaTime;
                 Time.inFixed = true;
-                foreach (var mb in behaviours.ToArray()) if (mb.started) Guard(mb, "FixedUpdate");
+                Each(mb => { if (mb.started) Guard(mb, "FixedUpdate"); });
                 Time.inFixed = false;
                 Resume(y => y is WaitForFixedUpdate);
             }
-            foreach (var mb in behaviours.ToArray()) if (mb.started) Guard(mb, "Update");
+            Each(mb => { if (mb.started) Guard(mb, "Update"); });
             RunInvokes();
             Resume(y => !(y is WaitForEndOfFrame) && !(y is WaitForFixedUpdate));
             RunStarts();
-            foreach (var mb in behaviours.ToArray()) if (mb.started) Guard(mb, "LateUpdate");
+            Each(mb => { if (mb.started) Guard(mb, "LateUpdate"); });
             try { Tick?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             Resume(y => y is WaitForEndOfFrame);
             FlushDestroyed();
@@ -312,6 +340,9 @@ namespace UnityEngine
                     if (mb.awoken) CallMethod(mb, "OnDestroy");
                 go.transform.Detach();
                 Kill(go);
+                behaviours.RemoveAll(mb => mb.destroyed); // once per destroyed tree, not once per object
+                live.RemoveAll(mb => mb.destroyed);
+                GameObject.all.RemoveAll(g => g.destroyed);
             }
             else if (obj is Component c)
             {
@@ -320,6 +351,7 @@ namespace UnityEngine
                     if (mb.isActiveAndEnabled) Call(mb, "OnDisable");
                     if (mb.awoken) CallMethod(mb, "OnDestroy");
                     behaviours.Remove(mb);
+                    live.Remove(mb);
                 }
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
@@ -337,10 +369,9 @@ namespace UnityEngine
             foreach (var c in go.components)
             {
                 c.destroyed = true;
-                if (c is MonoBehaviour mb) { behaviours.Remove(mb); StopCoroutines(mb, x => true); CancelInvokes(mb, null); }
+                if (c is MonoBehaviour mb) { StopCoroutines(mb, x => true); CancelInvokes(mb, null); }
             }
             go.destroyed = true;
-            GameObject.all.Remove(go);
         }
 
         /// <summary>Destroys every object, kept ones too, and drops pending work: a fresh start.</summary>

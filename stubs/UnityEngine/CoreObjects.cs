@@ -109,6 +109,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started, enableCalled;
+        internal long seq;
         public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
