@@ -51,6 +51,8 @@ public static class MainScene
         devices.robotManager.robotPrefab = Obj<MiningRobot>(devices.robotManager.transform);
         var rush = devices.goldRushController;
         rush.sandCubePrefab.AddComponent<MovingCube>();
+        rush.goldDropCubePrefab.AddComponent<MovingCube>().thisCubeType = MovingCube.CubeType.DropingGold;
+        rush.goldDropCubePrefab.SetActive(false);
         rush.goldMovingCubePrefab = Obj<MovingCube>(rush.transform).gameObject;
         rush.goldMovingCubePrefab.GetComponent<MovingCube>().thisCubeType = MovingCube.CubeType.GoldBox;
         rush.goldMovingCubePrefab.SetActive(false);
