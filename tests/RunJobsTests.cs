@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -10,29 +11,29 @@ public class RunJobsTests : World
 {
     static GameManager Gm => GameManager.instance;
     static MoneyManager Money => MoneyManager.instance;
-    static System.Collections.Generic.List<Monster> Monsters => MonsterManager.instance.monsterList;
+    static List<Monster> Monsters => MonsterManager.instance.monsterList;
 
-    /// <summary>The program started on a save that chose planet 1 (and holds the given lab research), Go clicked, the landing played out.</summary>
-    void Land(params string[] research)
+    /// <summary>The program started on a save that chose planet 1 (and what save adds), Go clicked, the landing played out.</summary>
+    void Land(Action<GameFile> save = null)
     {
-        Start(s =>
-        {
-            s.currentChooseLevelIndex = 1;
-            foreach (var r in research) s.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = r, upgradeTreeLevel = 1 });
-        });
+        Start(s => { s.currentChooseLevelIndex = 1; save?.Invoke(s); });
         TitleCanvas.instance.GoButtonClick();
         Frames(330);
     }
 
     /// <summary>Landed, a mining device chosen (0 robot, 1 gold rush) and the opening weapon supply answered: the gun taken, or skipped.</summary>
-    void Mine(bool gun = true, int device = 0, params string[] research)
+    void Mine(bool gun = true, int device = 0, Action<GameFile> save = null)
     {
-        Land(research);
+        Land(save);
         MiningDeviceChoosePanel.instance.containerList[device].OnClickDown();
         Frames(160);
         if (gun) Card("a 00 gun").OnClickDown(); else WeaponChoosePanel.instance.CloseButtonClick();
         Frames(2);
     }
+
+    /// <summary>A save holding the shipped lab research of these names at level 1.</summary>
+    static Action<GameFile> Research(params string[] names) =>
+        s => s.upgradeDataList.AddRange(names.Select(n => new UpgradeTreeData { upgradeTreeName = n, upgradeTreeLevel = 1 }));
 
     static WeaponChooseContainer Card(string weapon) => WeaponChoosePanel.instance.containerList.Single(c => c.currentWeaponDataSO.name == weapon);
 
@@ -52,7 +53,7 @@ public class RunJobsTests : World
     /// <summary>Plays the next wave through, the monsters it brought as show writes them.</summary>
     static string[] Wave(Func<Monster, string> show)
     {
-        var seen = new System.Collections.Generic.Dictionary<Monster, string>();
+        var seen = new Dictionary<Monster, string>();
         Run(() => Gm.fightning);
         Until(() => { foreach (var m in Monsters) if (!seen.ContainsKey(m)) seen[m] = show(m); return !Gm.fightning; });
         return seen.Values.OrderBy(s => s).ToArray();
@@ -196,17 +197,17 @@ public class RunJobsTests : World
 
     // ---- job 27: relic supply ----
     [Fact]
-    public void RelicSupplyOffersUnbannedRelicsAndAddsTheChosenOne()
+    public void RelicSupplyOffersTheUnlockedUnbannedRelicsAndAddsTheChosenOne()
     {
-        Mine();
-        Until(() => RelicChoosePanel.instnace);
+        Mine(save: s => s.banRelicList.AddRange(new[] { "radiation", "redEnvelope" })); // of the four relics unlocked at first
+        Until(() => RelicChoosePanel.instnace); // the supply after wave 1
         var panel = RelicChoosePanel.instnace;
-        var offered = panel.contianerList.Select(c => c.currentRelicDataSO).ToList();
-        Assert.Equal(2, offered.Count);
+        Assert.Equal(new[] { "adhesive", "preheat" }, panel.contianerList.Select(c => c.currentRelicDataSO.name).OrderBy(n => n));
+        var chosen = panel.contianerList[1].currentRelicDataSO;
         panel.contianerList[1].OnClickDown();
         Frames(2);
         Assert.False(panel);
-        Assert.Equal(1, RelicManager.instance.GetRelicCount(offered[1].relicName));
+        Assert.Equal(1, RelicManager.instance.GetRelicCount(chosen.relicName));
         Assert.Empty(Gm.toDoEventList);
         Assert.False(Gm.paused);
     }
@@ -230,11 +231,11 @@ public class RunJobsTests : World
     [Fact]
     public void RobotAndGoldRushDeliverGold()
     {
-        Mine(device: 1, research: "01 gold rush");
+        Mine(device: 1, save: Research("01 gold rush"));
         Assert.Equal(MiningDeviceManager.DeviceType.goldRush, MiningDeviceManager.instance.thisDeviceType);
         Assert.Single(RobotManager.instance.robotList);
         Assert.True(GoldRushController.instance.isActiveAndEnabled);
-        var paid = new System.Collections.Generic.Dictionary<GetGoldEffect, int>(); // each mined delivery's gold
+        var paid = new Dictionary<GetGoldEffect, int>(); // each mined delivery's gold
         bool Watch() { foreach (var g in Object.FindObjectsOfType<GetGoldEffect>()) if (g.fromMining && !paid.ContainsKey(g)) paid[g] = g.goldCount; return true; }
         Until(() => Watch() && paid.ContainsValue(7) && paid.ContainsValue(3)); // the robot's mining value, a gold box of the rush's quality
         Until(() => Watch() && Money.goldCount == paid.Values.Sum()); // all of it delivered into the ledger
@@ -244,7 +245,7 @@ public class RunJobsTests : World
     [Fact]
     public void ClickedMeteorAndTheRedOreSpawnerPayTheirOre()
     {
-        Mine(research: new[] { "02 red ore spawner", "03 ore rain" });
+        Mine(save: Research("02 red ore spawner", "03 ore rain"));
         Assert.True(OreSpawnerManager.instance.redOreSpawner.gameObject.activeSelf);
         Assert.False(OreSpawnerManager.instance.diamondOreSpawner.gameObject.activeSelf);
         Until(() => Money.GetOreCountTemp(OreDataSO.OreType.Red) > 0);
@@ -264,7 +265,7 @@ public class RunJobsTests : World
     [Fact]
     public void MinedOreFliesIntoTheLedgerAndQuittingSettlesTheRun()
     {
-        Mine(research: "02 red ore spawner");
+        Mine(save: Research("02 red ore spawner"));
         Until(() => Object.FindObjectsOfType<CoinFlyEffect>().Any(c => c.transform.parent == EffectCanvas.instance.coinFlyEffectRoot.transform)); // pooled coins fly
         Until(() => Money.GetOreCountTemp(OreDataSO.OreType.Red) >= 1 && Money.goldCount >= 7);
         int red = Money.GetOreCountTemp(OreDataSO.OreType.Red);
