@@ -189,10 +189,13 @@ public class RunJobsTests : World
         Card("b 00 laser").OnClickDown();
         Frames(2);
         Assert.False(panel);
-        Assert.Equal(WeaponType.Laser, Assert.Single(WeaponManager.instance.weaponsList).currentWeaponType);
+        var laser = Assert.Single(WeaponManager.instance.weaponsList);
+        Assert.Equal(WeaponType.Laser, laser.currentWeaponType);
         Assert.Contains(UpgradeManager.instance.currentGotBranchDataSOsList, b => b.name == "b 00 laser");
         Assert.Empty(Gm.toDoEventList);
         Assert.False(Gm.paused);
+        Wave(m => m.name);
+        Assert.Equal((20d, 2), (laser.damageThisWave, laser.killMonstersCount)); // its beam kills each zombie of 10 with one hit of 10
     }
 
     // ---- job 27: relic supply ----
