@@ -329,9 +329,31 @@ namespace UnityEngine
             return go;
         }
 
-        internal static bool IsEngineType(Type t) => t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro"));
+        // Reflection answers cached per type and field: a scene of many pooled clones copies the same types thousands of times.
+        static readonly Dictionary<Type, bool> engineTypes = new Dictionary<Type, bool>(), serializableTypes = new Dictionary<Type, bool>();
+        static readonly Dictionary<Type, FieldInfo[]> fields = new Dictionary<Type, FieldInfo[]>();
+        static readonly Dictionary<FieldInfo, bool> serialized = new Dictionary<FieldInfo, bool>();
 
-        static IEnumerable<FieldInfo> Fields(Type type)
+        internal static bool IsEngineType(Type t)
+        {
+            if (!engineTypes.TryGetValue(t, out bool engine))
+                engineTypes[t] = engine = t.Namespace != null && (t.Namespace.StartsWith("UnityEngine") || t.Namespace.StartsWith("TMPro"));
+            return engine;
+        }
+
+        static bool IsSerializable(Type t)
+        {
+            if (!serializableTypes.TryGetValue(t, out bool yes)) serializableTypes[t] = yes = t.IsDefined(typeof(SerializableAttribute));
+            return yes;
+        }
+
+        static FieldInfo[] Fields(Type type)
+        {
+            if (!fields.TryGetValue(type, out var list)) fields[type] = list = AllFields(type).ToArray();
+            return list;
+        }
+
+        static IEnumerable<FieldInfo> AllFields(Type type)
         {
             for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
             {
@@ -341,8 +363,12 @@ namespace UnityEngine
             }
         }
 
-        static bool Serialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+        static bool Serialized(FieldInfo f)
+        {
+            if (!serialized.TryGetValue(f, out bool yes))
+                serialized[f] = yes = !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)));
+            return yes;
+        }
 
         /// <summary>As the engine's serializer does, a new component's serialized strings, lists, arrays and
         /// serializable class fields start empty instead of null.</summary>
@@ -404,8 +430,8 @@ namespace UnityEngine
                 foreach (var item in list) copy.Add(CopyValue(item, map, engine));
                 return copy;
             }
-            if (type.IsValueType && !type.IsDefined(typeof(SerializableAttribute)) && !IsEngineType(type)) return v;
-            if (!type.IsDefined(typeof(SerializableAttribute)) && !IsEngineType(type)) return engine ? v : null;
+            if (type.IsValueType && !IsSerializable(type) && !IsEngineType(type)) return v;
+            if (!IsSerializable(type) && !IsEngineType(type)) return engine ? v : null;
             if (map.TryGetValue(v, out var done)) return done;
             if (!type.IsValueType && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return engine ? v : null;
             object clone = type.IsValueType ? v : Activator.CreateInstance(type, true);
