@@ -23,8 +23,11 @@ public static class MainScene
             typeof(MonsterManager), typeof(WeaponManager), typeof(RelicManager), typeof(UpgradeManager), typeof(MonsterHashGrid),
             typeof(GameObjectPoolManager) })
             StandInAssets.Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t));
+        var clouds = UnityEngine.Object.FindObjectOfType<SceneChangeCanvas>();
+        (clouds.curve, clouds.cloudSprites) = (new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1)), new[] { Resources.Load<Sprite>("Art/blank") });
         foreach (var c in new Component[] { Obj<EffectCanvas>(), Obj<BottomEffectCanvas>() }) c.gameObject.AddComponent<Canvas>();
         Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 17).ToList();
+        UnityEngine.Object.FindObjectOfType<SpriteManager>().circleBgSprite = Resources.Load<Sprite>("Art/blank");
         new GameObject("MainCam", typeof(Camera), typeof(MainCam)).tag = "MainCamera";
 
         var game = Obj<GameManager>();
@@ -34,12 +37,13 @@ public static class MainScene
         game.gameCanvas.gameObject.AddComponent<Canvas>();
         var hud = game.gameCanvas.transform;
         game.gameCanvas.waveTimerPanel = Obj<WaveTimerPanel>(hud);
-        Obj<MoneyPanel>(hud, "oreCountContainerPrefab");
+        Obj<MoneyPanel>(null, "oreCountContainerPrefab").gameObject.AddComponent<Canvas>(); // shown on the title too (lab, trades)
         Obj<BuffsPanel>(hud);
-        Obj<MiningRobotSliderPanel>(hud);
+        Obj<MiningRobotSliderPanel>(); // awake from the start: the title's save reset resumes its sliders
         Obj<WeaponDisplayPanel>(hud, "containerPrefab");
         Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
-        Obj<RelicDisplayPanel>(hud, "containerPrefab");
+        Obj<RelicDisplayPanel>(hud, "containerPrefab").containerPrefab.thisContainerType = RelicDisplayContainer.ContainerType.InBattleRelicDisplayPanel;
+        Obj<DebugPanel>(hud);
         Obj<BaseLifeSliderPanel>().gameObject.AddComponent<Canvas>();
 
         game.planetRoot = new GameObject("PlanetRoot");
