@@ -34,9 +34,9 @@ public static class MainScene
         game.gameCanvas.gameObject.AddComponent<Canvas>();
         var hud = game.gameCanvas.transform;
         game.gameCanvas.waveTimerPanel = Obj<WaveTimerPanel>(hud);
-        Obj<MoneyPanel>(hud, "oreCountContainerPrefab");
+        Obj<MoneyPanel>(null, "oreCountContainerPrefab"); // shown on the title too (lab, trades)
         Obj<BuffsPanel>(hud);
-        Obj<MiningRobotSliderPanel>(hud);
+        Obj<MiningRobotSliderPanel>(); // awake from the start: the title's save reset resumes its sliders
         Obj<WeaponDisplayPanel>(hud, "containerPrefab");
         Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
         Obj<RelicDisplayPanel>(hud, "containerPrefab");

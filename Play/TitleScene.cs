@@ -1,16 +1,83 @@
-// The title side of the game's scene as the host builds it: the title canvas and the panels it holds.
+// The title side of the game's scene as the host builds it: the title canvas and the panels it holds (title page,
+// functions menu, lab with its research tree, libraries, planet choice, past rounds, languages, voyage diary).
+// Research, functions and the other data come from Resources; prefabs the panels spawn are loaded by the game.
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using static MainScene;
 
 public static class TitleScene
 {
+    /// <summary>The lab's research tree as the scene lays it out: each research and the one it hangs from.</summary>
+    static readonly (string research, string after)[] Tree =
+    {
+        ("base/01 iron", null), ("base/03 titanium", "base/01 iron"), ("base/05 wooden", "base/03 titanium"),
+        ("mining/Endless mode unlock", "base/05 wooden"), ("damage/01 all damage", null),
+        ("function/01 weapons", null), ("function/02 relics", "function/01 weapons"),
+        ("function/03 round logs", "function/01 weapons"), ("function/04 black market", "function/02 relics"),
+    };
+
+    static readonly string[] Functions = { "00 upgrade lab", "01 weapons", "02 relics", "03 round logs", "04 black market" };
+
     public static TitleCanvas Build()
     {
-        var title = Obj<TitleCanvas>(null, "functionsPanel", "labPanel");
+        var title = Obj<TitleCanvas>(null, "functionsPanel", "labPanel", "weaponPanel", "libraryPanel", "gameRoundPanel", "langButtonsPanel", "roundLogsPanel");
         title.gameObject.AddComponent<Canvas>();
-        title.levelChoosePanel = Obj<LevelChoosePanel>(title.transform, "containerPrefab");
-        title.levelChoosePanel.gameObject.SetActive(false);
-        title.functionsPanel.gameObject.SetActive(false);
+        title.versionText.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
+        Obj<MediaPanel>(title.basePanel.transform);
+
+        var menu = title.functionsPanel.transform;
+        foreach (var name in Functions)
+        {
+            var tile = Obj<FunctionContainer>(menu);
+            tile.name = name;
+            tile.gameObject.AddComponent<Image>();
+            tile.gameObject.AddComponent<Button>();
+            tile.functionDataSO = Resources.Load<FunctionDataSO>("FunctionDataSOs/" + name);
+            Object.Destroy(tile.questionMarkEffectImage.gameObject);
+            tile.questionMarkEffectImage = null;
+        }
+        var planetButton = new GameObject("Planet button", typeof(RectTransform), typeof(Image), typeof(Button), typeof(RemindContainer));
+        planetButton.transform.SetParent(menu, false);
+
+        Lab(title.labPanel);
+
+        StandInAssets.Fill(title.weaponPanel, "containerPrefab");
+        Obj<BulletTypeDisplayPanel>(title.weaponPanel.transform, "bulletTypeDisplayContainerPrefab");
+
+        StandInAssets.Fill(title.libraryPanel, "containerPrefab");
+        title.libraryPanel.containerPrefab.transform.SetParent(Obj<ScrollRect>(title.libraryPanel.transform).content, false);
+
+        title.levelChoosePanel = Obj<LevelChoosePanel>(title.transform, "containerPrefab", "oreDropChanceContainerPrefab", "levelDifficultyContainerPrefab");
+        StandInAssets.Fill(title.gameRoundPanel, "gameRoundContainerPrefab");
+        StandInAssets.Fill(title.gameRoundPanel.gameRoundContainerPrefab, "oreCountContainerPrefab");
+        StandInAssets.Fill(title.roundLogsPanel, "containerPrefab");
+
+        foreach (var panel in new Component[] { title.functionsPanel, title.weaponPanel, title.libraryPanel, title.levelChoosePanel,
+            title.gameRoundPanel, title.langButtonsPanel, title.roundLogsPanel })
+            panel.gameObject.SetActive(false);
         return title;
+    }
+
+    /// <summary>The lab: base models to choose, the buy panel with its price row, and the research tree's nodes.</summary>
+    static void Lab(LabPanel lab)
+    {
+        StandInAssets.Fill(lab, "baseChooseContainerPrefab", "buyPanel");
+        var priceRow = new GameObject("Price row", typeof(RectTransform)).transform;
+        priceRow.SetParent(lab.buyPanel.transform, false);
+        StandInAssets.Fill(lab.buyPanel, "oreCountContainerPrefab");
+        lab.buyPanel.oreCountContainerPrefab.transform.SetParent(priceRow, false);
+        lab.upgradeTreeRoot.transform.SetParent(lab.deviceUpgradeRoot.transform, false);
+        var branch = new GameObject("Branch", typeof(RectTransform)).transform;
+        branch.SetParent(lab.upgradeTreeRoot.transform, false);
+        var nodes = Tree.ToDictionary(t => t.research, t =>
+        {
+            var node = Obj<LabUpgradeContainer>(branch);
+            node.gameObject.AddComponent<Image>();
+            node.labUpgradeDataSO = Resources.Load<LabUpgradaDataSO>("LabUpgradeDataSOs/" + t.research);
+            node.name = node.labUpgradeDataSO.name;
+            return node;
+        });
+        foreach (var (research, after) in Tree) if (after != null) nodes[research].rootContainer = nodes[after];
     }
 }

@@ -203,9 +203,12 @@ namespace UnityEngine
         static Object FromFile(string path, Type type)
         {
             if (loaded.TryGetValue(path, out var hit) && hit) return hit;
+            var folder = Root; // folder names match in any case, as in the engine
+            foreach (var part in path.Split('/').SkipLast(1))
+                folder = Directory.Exists(folder) ? Directory.GetDirectories(folder).FirstOrDefault(d => string.Equals(Path.GetFileName(d), part, StringComparison.OrdinalIgnoreCase)) ?? Path.Combine(folder, part) : folder;
             foreach (var ext in new[] { ".json", ".txt", ".csv", ".bytes", ".asset", ".png", ".wav" })
             {
-                var file = Path.Combine(Root, path + ext);
+                var file = Path.Combine(folder, Path.GetFileName(path) + ext);
                 if (!File.Exists(file)) continue;
                 Object asset;
                 if (ext == ".png" || ext == ".wav") asset = StandInAssets.Placeholder(ext, type);
