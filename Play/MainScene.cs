@@ -34,7 +34,7 @@ public static class MainScene
         game.gameCanvas.gameObject.AddComponent<Canvas>();
         var hud = game.gameCanvas.transform;
         game.gameCanvas.waveTimerPanel = Obj<WaveTimerPanel>(hud);
-        Obj<MoneyPanel>(null, "oreCountContainerPrefab"); // shown on the title too (lab, trades)
+        Obj<MoneyPanel>(null, "oreCountContainerPrefab").gameObject.AddComponent<Canvas>(); // shown on the title too (lab, trades)
         Obj<BuffsPanel>(hud);
         Obj<MiningRobotSliderPanel>(); // awake from the start: the title's save reset resumes its sliders
         Obj<WeaponDisplayPanel>(hud, "containerPrefab");

@@ -63,6 +63,7 @@ public static class TitleScene
     static void Lab(LabPanel lab)
     {
         StandInAssets.Fill(lab, "baseChooseContainerPrefab", "buyPanel");
+        lab.baseChooseContainerPrefab.gameObject.AddComponent<Image>();
         var priceRow = new GameObject("Price row", typeof(RectTransform)).transform;
         priceRow.SetParent(lab.buyPanel.transform, false);
         StandInAssets.Fill(lab.buyPanel, "oreCountContainerPrefab");

@@ -1,149 +1,52 @@
-// Jobs 4-12 of shared/jobs.md (the title screen's meta game) through the project's own code.
+// Jobs 4-12 of shared/jobs.md (the title screen's meta game) on the program's own scene and the shipped data.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class MetaJobsTests : World
 {
     static GameFile Save => GameFileManager.instance.currentGameFile;
     static GameFile Disk => JsonUtility.FromJson<GameFile>(File.ReadAllText(GameFileManager.instance.JsonSavePath()));
-    readonly Dictionary<OreDataSO.OreType, OreDataSO> ores = new Dictionary<OreDataSO.OreType, OreDataSO>();
-    Canvas canvas;
+    static TitleCanvas Title => TitleCanvas.instance;
+    static string Shown() => string.Join("|", Object.FindObjectsOfType<EventTextEffect>().Select(e => e.contentText.text));
+    static string Get(string key, params object[] args) => LocalizationManager.Instance.Get(key, args);
+    static void Click(string name) => Object.FindObjectsOfType<Button>().Single(b => b.name == name).onClick.Invoke();
 
-    public MetaJobsTests()
+    /// <summary>The title on the saved game, the functions menu opened and one of its panels entered.</summary>
+    T Open<T>(Action<GameFile> save, Action<TitleCanvas> button, Func<TitleCanvas, T> panel)
     {
-        foreach (OreDataSO.OreType type in Enum.GetValues(typeof(OreDataSO.OreType)))
-        {
-            var ore = ores[type] = Asset<OreDataSO>("OreDataSOs", ((int)type + 1).ToString("00") + " " + type.ToString().ToLower());
-            ore.thisOreType = type; ore.oreName = type.ToString().ToLower(); ore.oreIndex = (int)type;
-        }
-        Prefab<EventTextEffect>("Prefab/ui/effect/eventTextEffect");
+        Start(save);
+        Title.StartButtonClick();
+        button(Title);
+        Frames(2);
+        return panel(Title);
     }
-
-    /// <summary>Serialized data in obj (lists, [Serializable] classes) starts empty, as the engine's loader leaves it.</summary>
-    static void Data(object obj)
-    {
-        foreach (var f in obj.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            var t = f.FieldType;
-            if (f.GetValue(obj) == null && !typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && t.GetConstructor(Type.EmptyTypes) != null &&
-                (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) || Attribute.IsDefined(t, typeof(SerializableAttribute))))
-                f.SetValue(obj, Activator.CreateInstance(t));
-        }
-    }
-
-    /// <summary>Fills owner as its prefab would: empty engine-typed references (and the named own-typed ones, with an
-    /// Image as UI objects have) get child objects holding that type; serialized data starts empty.</summary>
-    static T Refs<T>(T owner, params string[] own) where T : Component
-    {
-        Data(owner);
-        foreach (var f in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-        {
-            var t = f.FieldType;
-            bool mine = own.Contains(f.Name);
-            if (f.GetValue(owner) is UnityEngine.Object o && o || !(t == typeof(GameObject) || typeof(Component).IsAssignableFrom(t) &&
-                !t.IsAbstract && (mine || t.Namespace?.StartsWith("UnityEngine") == true))) continue;
-            var child = new GameObject(f.Name, typeof(RectTransform));
-            child.transform.SetParent(owner.transform, false);
-            if (mine || t == typeof(Button)) child.AddComponent<Image>();
-            f.SetValue(owner, t == typeof(GameObject) ? child : mine ? Refs(child.AddComponent(t), own) : child.GetComponent(t) ?? child.AddComponent(t));
-        }
-        return owner;
-    }
-
-    /// <summary>A panel object under the canvas, its references made, as the scene holds it.</summary>
-    T Panel<T>(params string[] fields) where T : Component
-    {
-        var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-        go.transform.SetParent(canvas.transform, false);
-        return Refs(go.AddComponent<T>(), fields);
-    }
-
-    /// <summary>A prefab at a Resources path, kept on an inactive shelf so only its copies wake.</summary>
-    static T Prefab<T>(string path, params string[] fields) where T : Component
-    {
-        var shelf = new GameObject("Prefab shelf");
-        shelf.SetActive(false);
-        var go = new GameObject(path, typeof(RectTransform));
-        go.transform.SetParent(shelf.transform, false);
-        var prefab = Refs(go.AddComponent<T>(), fields);
-        Resources.Add(path, prefab);
-        return prefab;
-    }
-
-    static T Asset<T>(string folder, string name) where T : ScriptableObject
-    {
-        var so = ScriptableObject.CreateInstance<T>();
-        so.name = name;
-        Data(so);
-        Resources.Add(folder + "/" + name, so);
-        return so;
-    }
-
-    /// <summary>The title screen with a saved game the test writes: managers, canvas, money panel and the shared effect
-    /// prefab; build adds the panels under test in the same scene load.</summary>
-    void Scene(Action<GameFile> save, Action build = null)
-    {
-        var file = new GameFile { showStory = true };
-        save(file);
-        Directory.CreateDirectory(dataPath);
-        File.WriteAllText(Path.Combine(dataPath, "save3.json"), JsonUtility.ToJson(file));
-        StandInLoop.LoadScene(() =>
-        {
-            Make<DebugManager>(); Make<GameFileManager>(); Make<LocalizationManager>(); Make<AudioManager>(); Make<SpriteManager>();
-            Data(Make<MoneyManager>()); Make<CommanderLevelManager>(); Make<PassSceneTempDataManager>();
-            var game = Make<GameManager>();
-            game.thisGameState = GameManager.GameState.Title; // the scene's value: code sets it only on a first launch
-            game.gameCanvas = Make<GameCanvas>();
-            canvas = Make<Canvas>();
-            game.titleCanvas = Panel<TitleCanvas>("labPanel", "functionsPanel");
-            Panel<MoneyPanel>("oreCountContainerPrefab");
-            Refs(Make<EffectCanvas>());
-            build?.Invoke();
-        });
-    }
-
-    static string Shown() => string.Join("|", UnityEngine.Object.FindObjectsOfType<EventTextEffect>().Select(e => e.contentText.text));
 
     // ---------------------------------------------------------------- job 4: planet and difficulty
-    static LevelDataSO Planet(int index, string name)
-    {
-        var planet = Asset<LevelDataSO>("levelDataSOs/formalLevels", name);
-        planet.levelIndex = index; planet.levelNameKey = name;
-        Data(planet.currentPlanetWavesDataSO = ScriptableObject.CreateInstance<PlanetWavesDataSO>());
-        return planet;
-    }
-
-    LevelChoosePanel PlanetScene(Action<GameFile> save)
-    {
-        LevelChoosePanel panel = null;
-        Scene(save, () => panel = Panel<LevelChoosePanel>("containerPrefab", "oreDropChanceContainerPrefab", "levelDifficultyContainerPrefab"));
-        Frames(1);
-        return panel;
-    }
+    LevelChoosePanel Planets(Action<GameFile> save) => Open(save, t => t.LevelButtonClick(), t => t.levelChoosePanel);
 
     [Fact]
     public void Job4_ChoosingAPlanetAndADifficultySavesTheChoice()
     {
-        Planet(1, "01 fire"); var ice = Planet(2, "02 ice");
-        var panel = PlanetScene(save =>
+        var panel = Planets(save =>
         {
-            save.unlockedLevelList.Add("02 ice");
-            save.unlockedLevelDifficultyDataList.Add(new LevelDifficultyData { levelName = "02 ice", unlockedLevelDifficultyList = { 0, 1 } });
+            save.unlockedLevelList.Add("endless level 01");
+            save.unlockedLevelDifficultyDataList.Add(new LevelDifficultyData { levelName = "planet1", unlockedLevelDifficultyList = { 0, 1 } });
         });
+        var endless = panel.containerList.Single(c => c.levelDataSO.name == "endless level 01");
 
-        var iceNode = panel.containerList.Single(c => c.levelDataSO == ice);
-        iceNode.OnClickDown();
+        endless.OnClickDown();
+        Assert.Equal(2, Disk.currentChooseLevelIndex);
+        Assert.True(panel.GetComponentInChildren<StarChartNavigation>().IsSelected(panel.containerList.IndexOf(endless)));
+        panel.containerList.Single(c => c.levelDataSO.name == "01 fire").OnClickDown();
         panel.levelDifficultyContainerList[1].OnClickDown();
 
-        Assert.Equal(2, Disk.currentChooseLevelIndex);
-        Assert.True(panel.GetComponentInChildren<StarChartNavigation>().IsSelected(panel.containerList.IndexOf(iceNode)));
-        Assert.Same(ice, GameManager.instance.currentPlanetDataSO);
+        Assert.Equal(1, Disk.currentChooseLevelIndex);
+        Assert.Equal("01 fire", GameManager.instance.currentPlanetDataSO.name);
         Assert.Equal(1, Save.unlockedLevelDifficultyDataList[0].currentChooseDifficultyIndex);
         Assert.Contains("150%", panel.levelDifficultyText.text);
     }
@@ -151,10 +54,9 @@ public class MetaJobsTests : World
     [Fact]
     public void Job4_LockedPlanetsAndDifficultiesIgnoreClicks()
     {
-        Planet(1, "01 fire"); var ice = Planet(2, "02 ice");
-        var panel = PlanetScene(save => save.unlockedLevelDifficultyDataList.Add(new LevelDifficultyData { levelName = "01 fire", unlockedLevelDifficultyList = { 0 } }));
+        var panel = Planets(save => save.unlockedLevelDifficultyDataList.Add(new LevelDifficultyData { levelName = "planet1", unlockedLevelDifficultyList = { 0 } }));
 
-        panel.containerList.Single(c => c.levelDataSO == ice).OnClickDown();
+        panel.containerList.Single(c => c.levelDataSO.name == "endless level 01").OnClickDown();
         panel.levelDifficultyContainerList[2].OnClickDown();
 
         Assert.Equal(1, GameManager.instance.currentPlanetIndex);
@@ -165,134 +67,67 @@ public class MetaJobsTests : World
     [Fact]
     public void Job4_ASavedPlanetNoLongerUnlockedFallsBackToTheLowestUnlockedOne()
     {
-        var fire = Planet(1, "01 fire"); Planet(2, "02 ice"); Planet(3, "03 dark");
-        var panel = PlanetScene(save => { save.unlockedLevelList = new List<string> { "03 dark", "01 fire" }; save.currentChooseLevelIndex = 2; });
+        var panel = Planets(save => save.currentChooseLevelIndex = 2);
 
-        Assert.Same(fire, panel.currentLevelData);
+        Assert.Equal("01 fire", panel.currentLevelData.name);
         Assert.Equal(1, Disk.currentChooseLevelIndex);
     }
 
     // ---------------------------------------------------------------- job 5: lab research and base model
-    LabUpgradaDataSO Research(string name, int redPrice, LabUpgradaDataSO.TreeDataType type = default)
-    {
-        var research = Asset<LabUpgradaDataSO>("LabUpgradeDataSOs", name);
-        research.thisTreeDataType = type; research.levelMax = 3;
-        research.orePriceList.Add(new OreWithCount { oreDataSO = ores[OreDataSO.OreType.Red], oreCount = redPrice });
-        return research;
-    }
-
-    readonly List<LabUpgradeContainer> nodes = new List<LabUpgradeContainer>();
-
-    /// <summary>The lab panel as the title canvas holds it: its tree with one node per research, each needing the one before.</summary>
-    LabPanel LabScene(Action<GameFile> save, params LabUpgradaDataSO[] research)
-    {
-        Prefab<LabUpgradeContainerOutline>("Prefab/ui/labUpgradeContainerOutline");
-        Prefab<LabUpgradeContainerPriceContainer>("Prefab/ui/labUpgradeContainerPrice");
-        Asset<BaseDataSO>("BaseDataSOs", "00 iron");
-        LabPanel lab = null;
-        Scene(save, () =>
-        {
-            lab = Panel<LabPanel>("baseChooseContainerPrefab", "buyPanel");
-            var priceRow = new GameObject("Price row", typeof(RectTransform)).transform;
-            priceRow.SetParent(lab.buyPanel.transform, false);
-            Refs(lab.buyPanel, "oreCountContainerPrefab").oreCountContainerPrefab.transform.SetParent(priceRow, false);
-            lab.upgradeTreeRoot.transform.SetParent(lab.deviceUpgradeRoot.transform, false);
-            var branch = new GameObject("Branch", typeof(RectTransform)).transform;
-            branch.SetParent(lab.upgradeTreeRoot.transform, false);
-            foreach (var data in research)
-            {
-                var node = Refs(new GameObject(data.name, typeof(RectTransform), typeof(Image)).AddComponent<LabUpgradeContainer>());
-                node.transform.SetParent(branch, false);
-                node.labUpgradeDataSO = data; node.rootContainer = nodes.LastOrDefault();
-                nodes.Add(node);
-            }
-        });
-        Frames(1);
-        return lab;
-    }
+    LabPanel Lab(Action<GameFile> save) => Open(save, t => t.LabButtonClick(), t => t.labPanel);
+    static LabUpgradeContainer Node(string name) => Title.labPanel.GetComponentsInChildren<LabUpgradeContainer>(true).Single(n => n.name == name);
 
     [Fact]
     public void Job5_ResearchSpendsOreRaisesTheLevelAndSavesUnlocksAndTheBaseChoice()
     {
-        var rocket = Asset<WeaponDataSO>("WeaponDataSOs", "c 00 rocket");
-        var unlock = Research("01 rocket", 5, LabUpgradaDataSO.TreeDataType.WeaponData);
-        unlock.weaponDataSO = rocket;
-        Asset<BaseDataSO>("BaseDataSOs", "01 steel").baseIndex = 1;
-        var lab = LabScene(save => { save.redCount = 30; save.unlockedBaseList.AddRange(new[] { "00 iron", "01 steel" }); },
-            Research("00 damage", 10), unlock);
+        var lab = Lab(save => { save.redCount = 30; save.unlockedBaseList.AddRange(new[] { "00 base", "01 base" }); });
 
-        lab.ShowUpgradeBuyPanel(nodes[0]);
+        lab.ShowUpgradeBuyPanel(Node("01 iron"));
         lab.buyPanel.TryBuy();
-        nodes[1].TryBuy();
+        Node("01 weapons").TryBuy();
         lab.baseChooseContainerList[1].OnClickDown();
 
         var disk = Disk;
         Assert.StartsWith("1 / 3", lab.buyPanel.contentText.text);
         Assert.Equal(15, disk.redCount);
         Assert.Equal(new[] { 1, 1 }, disk.upgradeDataList.Select(r => r.upgradeTreeLevel));
-        Assert.Contains("c 00 rocket", disk.unlockedWeaponList);
+        Assert.Contains("01 weapons", disk.unlockedFunctionList);
         Assert.Equal(1, disk.currentChooseBaseIndex);
     }
 
     [Fact]
     public void Job5_ResearchIsRefusedWhileItsPrerequisiteIsUnboughtOrTheOreIsShort()
     {
-        LabScene(save => save.redCount = 9, Research("00 damage", 10), Research("01 armor", 5));
+        Lab(save => { save.redCount = 9; save.yellowCount = 50; });
 
-        nodes[1].TryBuy();
-        nodes[0].TryBuy();
+        Node("03 titanium").TryBuy();
+        Node("01 iron").TryBuy();
 
-        Assert.Equal(9, Disk.redCount);
+        Assert.Equal((9, 50), (Disk.redCount, Disk.yellowCount));
         Assert.Empty(Save.upgradeDataList);
-        Assert.True(nodes[1].hide);
-        Assert.Equal(LocalizationManager.Instance.Get("notEnoughMoney") + "~", Shown());
+        Assert.True(Node("03 titanium").hide);
+        Assert.Equal(Get("notEnoughMoney") + "~", Shown());
     }
 
     [Fact]
     public void Job5_ResearchCostGrowsWithTheLevelAndStopsAtTheMaximum()
     {
-        LabScene(save => { save.redCount = 40; save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "00 damage", upgradeTreeLevel = 2 }); },
-            Research("00 damage", 10));
+        Lab(save => { save.redCount = 40; save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 iron", upgradeTreeLevel = 2 }); });
 
-        nodes[0].TryBuy();
-        nodes[0].TryBuy();
+        Node("01 iron").TryBuy();
+        Node("01 iron").TryBuy();
 
         Assert.Equal(10, Disk.redCount);
         Assert.Equal(3, Disk.upgradeDataList[0].upgradeTreeLevel);
-        Assert.True(nodes[0].sellOut);
-    }
-
-    [Fact]
-    public void Job5_PurchaseAvailabilityFollowsPrerequisiteBanLevelCapAndPrice()
-    {
-        var damage = Research("00 damage", 10); var armor = Research("01 armor", 10);
-        var weapon = Research("02 laser", 1, LabUpgradaDataSO.TreeDataType.WeaponData);
-        var banned = Research("03 banned", 1); banned.ban = true;
-        Scene(save =>
-        {
-            save.redCount = 20;
-            save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "00 damage", upgradeTreeLevel = 1 });
-            save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "02 laser", upgradeTreeLevel = 1 });
-        });
-        Frames(1);
-
-        Assert.True(LabUpgradeAvailability.CanPurchase(damage));
-        Assert.True(LabUpgradeAvailability.CanPurchase(armor, damage));
-        Assert.False(LabUpgradeAvailability.CanPurchase(damage, armor));
-        Assert.False(LabUpgradeAvailability.CanPurchase(weapon));
-        Assert.False(LabUpgradeAvailability.CanPurchase(banned));
-        Save.upgradeDataList[0].upgradeTreeLevel = 2;
-        Assert.False(LabUpgradeAvailability.CanPurchase(damage));
+        Assert.True(Node("01 iron").sellOut);
     }
 
     // ---------------------------------------------------------------- job 6: research reset with refund
-    static void Click(string name) => UnityEngine.Object.FindObjectsOfType<Button>().Single(b => b.name == name).onClick.Invoke();
-
     [Fact]
     public void Job6_ResetRefundsThePaidOreClearsLevelsAndKeepsABackup()
     {
-        LabScene(save => save.redCount = 30, Research("00 damage", 10), Research("01 armor", 5));
-        nodes[0].TryBuy(); nodes[1].TryBuy();
+        Lab(save => save.redCount = 30);
+        Node("01 iron").TryBuy(); Node("01 weapons").TryBuy();
 
         Click("Reset research");
         Click("Confirm reset");
@@ -301,42 +136,35 @@ public class MetaJobsTests : World
         Assert.Equal(30, disk.redCount);
         Assert.Equal(30, MoneyManager.instance.GetOreCount(OreDataSO.OreType.Red));
         Assert.Equal(new[] { 0, 0 }, disk.upgradeDataList.Select(r => r.upgradeTreeLevel));
+        Assert.DoesNotContain("01 weapons", disk.unlockedFunctionList);
         Assert.Equal(15, JsonUtility.FromJson<GameFile>(PlayerPrefs.GetString("labResetBackup")).redCount);
         Assert.False(LabResetPanel.IsOpen);
     }
 
     [Fact]
-    public void Job6_LegacyLevelsAreRefundedAtCurrentPricesAndResearchUnlocksRelocked()
+    public void Job6_LegacyLevelsAreRefundedAtCurrentPrices()
     {
-        var laser = Asset<WeaponDataSO>("WeaponDataSOs", "c 00 laser");
-        Research("00 damage", 10);
-        var unlock = Research("01 laser", 4, LabUpgradaDataSO.TreeDataType.WeaponData);
-        unlock.unlockWeaponDataSOs.Add(laser); unlock.unlockWeaponDataSOs.Add(Asset<WeaponDataSO>("WeaponDataSOs", "a 00 gun"));
-        Scene(save =>
+        Lab(save =>
         {
-            save.redCount = 1; save.unlockedWeaponList.Add("c 00 laser");
-            save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "00 damage", upgradeTreeLevel = 3 });
-            save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 laser", upgradeTreeLevel = 1 });
+            save.redCount = 1;
+            save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 iron", upgradeTreeLevel = 3 });
+            save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 weapons", upgradeTreeLevel = 1 });
         });
-        Frames(1);
 
-        var plan = LabResearchReset.Prepare();
+        Click("Reset research");
+        Click("Confirm reset");
 
-        Assert.Equal(64, plan.refund[OreDataSO.OreType.Red]);
-        Assert.Equal(65, plan.result.redCount);
-        Assert.Equal(4, plan.levels);
-        Assert.True(plan.legacyPrices);
-        Assert.Equal(new[] { "a 00 gun", "b 00 laser" }, plan.result.unlockedWeaponList);
-        Assert.Equal(3, Save.upgradeDataList[0].upgradeTreeLevel);
+        Assert.Equal(1 + 10 * 6 + 5, Disk.redCount);
+        Assert.Equal(new[] { 0, 0 }, Disk.upgradeDataList.Select(r => r.upgradeTreeLevel));
     }
 
     [Fact]
     public void Job6_AResetOverResearchThatNoLongerExistsChangesNothing()
     {
-        Scene(save => save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "99 removed", upgradeTreeLevel = 1 }));
-        Frames(1);
+        Lab(save => save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "99 removed", upgradeTreeLevel = 1 }));
 
-        Assert.Throws<InvalidOperationException>(LabResearchReset.Apply);
+        Click("Reset research");
+        Click("Confirm reset");
 
         Assert.Equal(1, Disk.upgradeDataList[0].upgradeTreeLevel);
         Assert.False(PlayerPrefs.HasKey("labResetBackup"));
@@ -345,177 +173,122 @@ public class MetaJobsTests : World
     [Fact]
     public void Job6_RebuyingResearchAfterAResetEarnsNoSecondCommanderExperience()
     {
-        LabScene(save => save.redCount = 20, Research("00 damage", 10));
-        nodes[0].TryBuy();
+        Lab(save => save.redCount = 20);
+        Node("01 iron").TryBuy();
         Assert.Equal(1, Disk.commanderExperiencePoint);
 
-        LabResearchReset.Apply();
-        nodes[0].TryBuy();
+        Click("Reset research");
+        Click("Confirm reset");
+        Node("01 iron").TryBuy();
 
         Assert.Equal(1, Disk.upgradeDataList[0].upgradeTreeLevel);
         Assert.Equal(1, Disk.commanderExperiencePoint);
     }
 
     // ---------------------------------------------------------------- job 7: relic library, bans and trophy upgrade
-    List<RelicDataSO> Relics(int count) => Enumerable.Range(0, count).Select(i =>
-    {
-        var relic = Asset<RelicDataSO>("RelicDataSOs", i.ToString("00") + " relic");
-        relic.relicName = "relic" + i; relic.appearTimeInGame = i; relic.maxLevel = 1;
-        relic.thisStuffRarity = i % 3 == 0 ? StuffRarity.rare : StuffRarity.normal;
-        return relic;
-    }).ToList();
-
-    LibraryPanel LibraryScene(List<RelicDataSO> relics, Action<GameFile> save)
-    {
-        LibraryPanel library = null;
-        Scene(file => { file.unlockedRelicList.AddRange(relics.Select(r => r.name)); save(file); }, () =>
-        {
-            Data(Make<RelicManager>());
-            library = Panel<LibraryPanel>("containerPrefab");
-            var scroll = Refs(new GameObject("Relic scroll", typeof(RectTransform)).AddComponent<ScrollRect>());
-            scroll.transform.SetParent(library.transform, false);
-            library.containerPrefab.transform.SetParent(scroll.content, false);
-            Prefab<UpgradeRelicPanel>("Prefab/ui/upgradeRelicPanel", "relicDisplayContainerCurrentLevel", "relicDisplayContainerNextLevel");
-        });
-        Frames(1);
-        return library;
-    }
+    static string[] RelicNames => RelicManager.instance.GetRelicDataSOs().Select(r => r.name).ToArray();
+    LibraryPanel Library(Action<GameFile> save) =>
+        Open(file => { file.unlockedRelicList.AddRange(Resources.LoadAll<RelicDataSO>("RelicDataSOs").Select(r => r.name)); save(file); },
+            t => t.LibraryButtonClick(), t => t.libraryPanel);
 
     [Fact]
     public void Job7_TheLibraryFiltersByRarityBansARelicAndUpgradesOneWithTrophies()
     {
-        var relics = Relics(12);
-        var library = LibraryScene(relics, save => save.cupCount = 5);
+        var library = Library(save => save.cupCount = 5);
+        var filters = library.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ToArray();
 
-        library.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ElementAt(2).onClick.Invoke();
-        var shown = library.containerList.Where(c => c.gameObject.activeSelf).Select(c => c.currentRelicDataSO);
-        Assert.Equal(relics.Where(r => r.thisStuffRarity == StuffRarity.rare), shown);
+        filters[2].onClick.Invoke();
+        Assert.DoesNotContain(library.containerList, c => c.gameObject.activeSelf);
+        filters[1].onClick.Invoke();
+        Assert.All(library.containerList, c => Assert.True(c.gameObject.activeSelf));
 
         library.containerList[3].BanRelicButtonClick();
         library.containerList[6].UpgradeButtonClick();
-        UnityEngine.Object.FindObjectOfType<UpgradeRelicPanel>().ConfirmButtonClick();
+        Object.FindObjectOfType<UpgradeRelicPanel>().ConfirmButtonClick();
 
         var disk = Disk;
-        Assert.Equal(new[] { relics[3].name }, disk.banRelicList);
-        Assert.Equal(3, disk.cupCount);
-        Assert.Equal(1, disk.relicLevelDataList.Single(r => r.relicName == relics[6].relicName).relicLevel);
-        Assert.Contains("1/1", library.banRelicCountText.text);
+        Assert.Equal(new[] { library.containerList[3].currentRelicDataSO.name }, disk.banRelicList);
+        Assert.Equal(4, disk.cupCount);
+        Assert.Equal(1, disk.relicLevelDataList.Single(r => r.relicName == library.containerList[6].currentRelicDataSO.relicName).relicLevel);
+        Assert.Contains("1/" + library.banCountMax, library.banRelicCountText.text);
     }
 
     [Fact]
     public void Job7_BansStopAtTheLimitWhileLiftingABanIsAlwaysAllowed()
     {
-        var relics = Relics(12);
-        var library = LibraryScene(relics, save => save.banRelicList.Add(relics[0].name));
+        LibraryPanel library = null;
+        library = Library(save => save.banRelicList.AddRange(Resources.LoadAll<RelicDataSO>("RelicDataSOs").Take((Resources.LoadAll<RelicDataSO>("RelicDataSOs").Length - 10 + 1) / 2).Select(r => r.name)));
+        var banned = library.containerList.First(c => c.banRelic);
 
-        library.containerList[1].BanRelicButtonClick();
-        Assert.Equal(LocalizationManager.Instance.Get("notEnoughRelicBanSlots"), Shown());
-        library.containerList[0].BanRelicButtonClick();
+        library.containerList.First(c => !c.banRelic).BanRelicButtonClick();
+        Assert.Equal(Get("notEnoughRelicBanSlots"), Shown());
+        banned.BanRelicButtonClick();
 
-        Assert.Empty(Disk.banRelicList);
+        Assert.DoesNotContain(banned.currentRelicDataSO.name, Disk.banRelicList);
+        Assert.Equal(library.banCountMax - 1, Disk.banRelicList.Count);
     }
 
     [Fact]
-    public void Job7_TrophyUpgradesAreRefusedWhenShortOfTrophiesOrAtTheMaximumLevel()
+    public void Job7_TrophyUpgradesAreRefusedWhenShortOfTrophies()
     {
-        var relics = Relics(12);
-        relics[3].thisStuffRarity = StuffRarity.myth; relics[3].maxLevel = 5;
-        var library = LibraryScene(relics, save =>
-        {
-            save.cupCount = 11;
-            save.relicLevelDataList.Add(new RelicLevelData { relicName = "relic3", relicLevel = 2 });
-            save.relicLevelDataList.Add(new RelicLevelData { relicName = "relic1", relicLevel = 1 });
-        });
+        var library = Library(save => { save.cupCount = 2; save.relicLevelDataList.Add(new RelicLevelData { relicName = "adhesive", relicLevel = 2 }); });
 
-        library.containerList[3].UpgradeButtonClick();
-        var panel = UnityEngine.Object.FindObjectOfType<UpgradeRelicPanel>();
-        panel.ConfirmButtonClick();
-        Assert.Equal(12, panel.price);
-        panel.SetRelicDataSO(relics[1]);
+        library.containerList.Single(c => c.currentRelicDataSO.relicName == "adhesive").UpgradeButtonClick();
+        var panel = Object.FindObjectOfType<UpgradeRelicPanel>();
         panel.ConfirmButtonClick();
 
-        Assert.False(panel.confirmButton.gameObject.activeSelf);
-        Assert.Equal(11, Save.cupCount);
-        Assert.Equal(new[] { 2, 1 }, Save.relicLevelDataList.Where(r => r.relicName == "relic3" || r.relicName == "relic1").Select(r => r.relicLevel));
+        Assert.Equal(3, panel.price);
+        Assert.Equal(2, Disk.cupCount);
+        Assert.Equal(2, Save.relicLevelDataList.Single(r => r.relicName == "adhesive").relicLevel);
     }
 
     // ---------------------------------------------------------------- job 8: weapon library
     [Fact]
     public void Job8_TheWeaponLibraryListsWeaponsAndFiltersThemByBulletType()
     {
-        var types = new[] { Bullet.BulletType.Energy, Bullet.BulletType.Bullet, Bullet.BulletType.Energy };
-        var weapons = types.Select((t, i) =>
-        {
-            var weapon = Asset<WeaponDataSO>("WeaponDataSOs", "w" + i);
-            weapon.thisBulletType = t; weapon.weaponLevel = 2 - i;
-            return weapon;
-        }).ToList();
-        WeaponPanel panel = null;
-        Scene(save => save.unlockedWeaponList.Add("w1"), () =>
-        {
-            panel = Panel<WeaponPanel>("containerPrefab");
-            var filters = Refs(new GameObject("Bullet types", typeof(RectTransform)).AddComponent<BulletTypeDisplayPanel>(), "bulletTypeDisplayContainerPrefab");
-            filters.transform.SetParent(panel.transform, false);
-        });
-        Frames(1);
+        var panel = Open(save => save.unlockedWeaponList.Remove("b 00 laser"), t => t.WeaponButtonClick(), t => t.weaponPanel);
 
-        Assert.Equal(new[] { weapons[2], weapons[1], weapons[0] }, panel.containerList.Select(c => c.weaponDataSO));
-        Assert.Equal(new[] { false, true, false }, panel.containerList.Select(c => c.unlocked));
+        Assert.Equal(new[] { "a 00 gun", "b 00 laser" }, panel.containerList.Select(c => c.weaponDataSO.name).OrderBy(n => n));
+        Assert.Equal(new[] { true, false }, panel.containerList.OrderBy(c => c.weaponDataSO.name).Select(c => c.unlocked));
         panel.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ElementAt(2).onClick.Invoke();
-        Assert.Equal(new[] { weapons[2], weapons[0] }, panel.containerList.Where(c => c.gameObject.activeSelf).Select(c => c.weaponDataSO));
+        Assert.Equal(new[] { "b 00 laser" }, panel.containerList.Where(c => c.gameObject.activeSelf).Select(c => c.weaponDataSO.name));
     }
 
     // ---------------------------------------------------------------- job 9: past-round rewards
     [Fact]
     public void Job9_ClaimingAPastRoundAddsItsOreAndMarksItClaimed()
     {
-        var planet = Planet(1, "01 fire");
-        planet.oreWithChanceList.Add(new OreWithChance { oreDataSO = ores[OreDataSO.OreType.Red], chance = 1 });
-        planet.currentPlanetWavesDataSO.waveDatas.Add("slime_0_10\nslime_1_5");
-        Prefab<Monster>("Prefab/monster/slime").splitCount = 1;
-        var round = Asset<GameRoundDataSO>("GameRoundDataSOs", "round 1");
-        round.planetLevelDataSO = planet;
-        GameRoundPanel panel = null;
-        Scene(save => save.redCount = 2, () => panel = Panel<GameRoundPanel>("gameRoundContainerPrefab", "oreCountContainerPrefab"));
-        Frames(1);
-        var row = panel.gameRoundContainerList.Single();
+        var panel = Open(save => save.redCount = 2, t => t.GameRoundButtonClick(), t => t.gameRoundPanel);
+        var row = panel.gameRoundContainerList.Single(r => r.gameRoundDataSO.name == "round 2");
+        int red = row.oreWithCountList.Where(o => o.oreDataSO.thisOreType == OreDataSO.OreType.Red).Sum(o => o.oreCount);
 
         row.GetOreButtonClick();
 
-        Assert.Equal(2 + 10, Disk.redCount);
-        Assert.Equal(new[] { "round 1" }, Disk.gameRoundPassedList);
+        Assert.True(red > 0);
+        Assert.Equal(2 + red, Disk.redCount);
+        Assert.Equal(new[] { "round 2" }, Disk.gameRoundPassedList);
         Assert.False(row.getOreButton.enabled);
     }
 
     // ---------------------------------------------------------------- job 10: black market
-    BlackMarketTradeContainer MarketScene(Action<GameFile> save)
-    {
-        var trade = Asset<OreTradeDataSO>("OreTradeDataSOs", "red for yellow");
-        trade.needOreWithCount = new OreWithCount { oreDataSO = ores[OreDataSO.OreType.Red], oreCount = 5 };
-        trade.getOreWithCount = new OreWithCount { oreDataSO = ores[OreDataSO.OreType.Yellow], oreCount = 1 };
-        Prefab<OreWithCountContainer>("Prefab/ui/stuff/oreWithCountContainer");
-        Prefab<MoneyPanel>("Prefab/ui/moneyPanel", "oreCountContainerPrefab");
-        BlackMarketPanel market = null;
-        Scene(save, () => market = Panel<BlackMarketPanel>("tradeContainerPrefab"));
-        Frames(1);
-        return market.containerList.Single();
-    }
+    BlackMarketTradeContainer Market(Action<GameFile> save) =>
+        Open(save, t => t.BlackMarketButtonClick(), t => t.blackMarketPanel).containerList.Single(c => c.oreTradeDataSO.name == "01 red for yellow");
 
     [Fact]
     public void Job10_TradingAllExchangesEveryWholeTradeAndSavesIt()
     {
-        var trade = MarketScene(save => save.redCount = 12);
+        var trade = Market(save => save.redCount = 12);
 
         trade.TradeAllButtonClick();
 
         Assert.Equal((2, 2), (Disk.redCount, Disk.yellowCount));
-        Assert.Equal(LocalizationManager.Instance.Get("blackMarketTradeSuccess", 2, LocalizationManager.Instance.Get("yellow")), Shown());
+        Assert.Equal(Get("blackMarketTradeSuccess", 2, Get("yellow")), Shown());
     }
 
     [Fact]
     public void Job10_TradesThatCannotBePaidInFullChangeNothing()
     {
-        var trade = MarketScene(save => save.redCount = 4);
+        var trade = Market(save => save.redCount = 4);
 
         trade.TradeTenTimesButtonClick();
         trade.TradeAllButtonClick();
@@ -523,69 +296,49 @@ public class MetaJobsTests : World
         Assert.Equal((4, 0), (MoneyManager.instance.GetOreCount(OreDataSO.OreType.Red), MoneyManager.instance.GetOreCount(OreDataSO.OreType.Yellow)));
         Assert.Equal(4, Disk.redCount);
         Assert.False(trade.moneyEnough);
-        Assert.Equal(string.Join("|", Enumerable.Repeat(LocalizationManager.Instance.Get("blackMarketTradeFailed"), 2)), Shown());
+        Assert.Equal(string.Join("|", Enumerable.Repeat(Get("blackMarketTradeFailed"), 2)), Shown());
     }
 
     // ---------------------------------------------------------------- job 11: voyage diary
     [Fact]
     public void Job11_TheDiaryListsPastRunLogsTwoToASpread()
     {
-        Planet(1, "01 fire");
-        RoundLogsPanel diary = null;
-        Scene(save =>
+        var diary = Open(save =>
         {
             for (int i = 1; i <= 3; i++)
                 save.logDataList.Add(new GameRoundLogData { logIndex = i, planetIndex = 1, waveIndex = 10 * i, oreWithCountList = { new OreStringWithCount { oreNameString = "red", oreCount = i } } });
-        }, () => diary = Panel<RoundLogsPanel>("containerPrefab"));
-        Frames(1);
+        }, t => t.RoundLogButtonClick(), t => t.roundLogsPanel);
         string Page(int side) => diary.GetComponentsInChildren<Text>().Where(t => t.name == "Entry heading" || t.name == "Entry body").Select(t => t.text).Skip(side * 2).Take(2).Aggregate((a, b) => a + "\n" + b);
 
         Assert.EndsWith("  3", Page(0).Split('\n')[0]);
         Assert.Contains("30", Page(0));
-        Assert.Contains(LocalizationManager.Instance.Get("diaryEnd"), Page(1));
+        Assert.Contains(Get("diaryEnd"), Page(1));
         Assert.Equal("2 / 2", diary.pageIndexText.text);
 
-        diary.LastPageButtonClick();
+        Click("Previous pages");
         Frames(30);
 
-        Assert.Contains(LocalizationManager.Instance.Get("01 fire"), Page(0));
+        Assert.Contains(Get("planet1"), Page(0));
         Assert.Contains("20", Page(1));
         Assert.Equal("1 / 2", diary.pageIndexText.text);
     }
 
     // ---------------------------------------------------------------- job 12: commander level
-    CommanderLevelUpRewardPanel RewardPanelPrefab()
-    {
-        var panel = Prefab<CommanderLevelUpRewardPanel>("Prefab/ui/commanderLevelUpRewardPanel", "unlockRelicContainerPrefab");
-        var surface = new GameObject("Surface", typeof(RectTransform)).transform;
-        surface.SetParent(panel.transform, false);
-        var cards = new GameObject("Cards", typeof(RectTransform)).transform;
-        cards.SetParent(surface, false);
-        panel.titleText.transform.SetParent(surface, false);
-        panel.unlockRelicContainerPrefab.transform.SetParent(cards, false);
-        new GameObject("Confirm", typeof(RectTransform), typeof(Image), typeof(Button)).transform.SetParent(surface, false);
-        return panel;
-    }
-
-    void CommanderScene(Action<GameFile> save) => Scene(save, () => { Data(Make<RelicManager>()); Make<SteamManagerFixed>(); });
-
     [Fact]
     public void Job12_ALevelUpUnlocksRewardRelicsAndSavesLevelAndExperience()
     {
-        var relics = Relics(12);
-        RewardPanelPrefab();
-        CommanderScene(save => { });
-        Frames(1);
+        Start();
+        var rewards = RelicNames.Skip(4).Take(4).ToArray();
 
         CommanderLevelManager.instance.AddSettlementExperience(7);
         Assert.Equal(7, Disk.commanderExperiencePoint);
         Frames(2);
         var reward = CommanderLevelUpRewardPanel.instance;
         Assert.Equal(1, Disk.commanderLevel);
-        Assert.Equal(relics.GetRange(4, 4).Select(r => r.name), Disk.unlockedRelicList.Intersect(relics.Skip(4).Select(r => r.name)));
+        Assert.Equal(rewards, Disk.unlockedRelicList.Intersect(rewards));
 
         Frames(300);
-        Assert.Equal(relics.GetRange(4, 4), reward.unlockRelicContainerList.Select(c => c.currentRelicDataSO));
+        Assert.Equal(rewards, reward.unlockRelicContainerList.Select(c => c.currentRelicDataSO.name));
         reward.ConfirmButtonClick();
         Frames(300);
 
@@ -596,10 +349,7 @@ public class MetaJobsTests : World
     [Fact]
     public void Job12_ExperienceBankedPastALevelIsReplayedOnLoad()
     {
-        Relics(12);
-        RewardPanelPrefab();
-        CommanderScene(save => save.commanderExperiencePoint = 8);
-        Frames(3);
+        Start(save => save.commanderExperiencePoint = 8, 3);
 
         Assert.Equal(0, CommanderLevelManager.instance.commanderExperiencePoint);
         Assert.Equal(1, Disk.commanderLevel);

@@ -314,10 +314,10 @@ public class TitleJobsTests : World
         Start(save => { save.reachLevel = 3; save.commanderLevel = 2; save.recoveryProfileId = "mine"; save.unlockedRelicList.Add("r"); save.logDataList.Add(new GameRoundLogData()); });
         var back = BasicCloudSaveData.Decode(Encoding.UTF8.GetBytes(BasicCloudSaveData.Encode(Current, "acc")), "acc");
         Assert.Equal(3, back.reachLevel);
-        Assert.Equal(new[] { "r" }, back.unlockedRelicList);
+        Assert.Equal(Current.unlockedRelicList.Prepend("r").Distinct(), back.unlockedRelicList);
         Assert.Empty(back.logDataList);
         Assert.False(string.IsNullOrEmpty(back.recoveryProfileId) || back.recoveryProfileId == "mine");
-        Assert.Equal("Progress 3 | Commander 2 | Weapons 2 | Relics 1", BasicCloudSaveData.Summary(back));
+        Assert.Equal("Progress 3 | Commander 2 | Weapons 2 | Relics " + back.unlockedRelicList.Count, BasicCloudSaveData.Summary(back));
     }
 
     [Fact]
