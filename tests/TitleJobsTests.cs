@@ -111,15 +111,20 @@ public class TitleJobsTests : World
     public void LanguageButtonChangesTextsAndSavesTheChoice()
     {
         Start();
-        Title.LangButtonClick();
-        Title.langButtonsPanel.SetEN();
-        Title.langButtonsPanel.SetZH();
+        Title.StartButtonClick();
+        Title.LevelButtonClick();
+        Frames(2);
+        var planets = Title.levelChoosePanel;
+        Assert.Equal("Normal", planets.levelDifficultyContainerList[0].difficultyIndexText.text);
+        var buttons = Options().GetComponentInChildren<LangButtons>();
+        buttons.SetZH();
+        Assert.Equal("普通", planets.levelDifficultyContainerList[0].difficultyIndexText.text);
+        Assert.StartsWith("怪物生命100%", planets.levelDifficultyText.text);
         Assert.EndsWith("更新日志", Title.versionText.text);
         Assert.True(Title.titleZH.gameObject.activeSelf);
-        Assert.Equal("购买", LocalizationManager.Instance.Get("buy"));
         Assert.Equal("zh", PlayerPrefs.GetString("LANG"));
-        Assert.Equal(Color.white, Title.langButtonsPanel.zhButton.color);
-        Assert.Equal(Color.gray, Title.langButtonsPanel.enButton.color);
+        Assert.Equal(Color.white, buttons.zhButton.color);
+        Assert.Equal(Color.gray, buttons.enButton.color);
     }
 
     [Fact]
@@ -314,7 +319,7 @@ public class TitleJobsTests : World
         Start(save => { save.reachLevel = 3; save.commanderLevel = 2; save.recoveryProfileId = "mine"; save.unlockedRelicList.Add("r"); save.logDataList.Add(new GameRoundLogData()); });
         var back = BasicCloudSaveData.Decode(Encoding.UTF8.GetBytes(BasicCloudSaveData.Encode(Current, "acc")), "acc");
         Assert.Equal(3, back.reachLevel);
-        Assert.Equal(Current.unlockedRelicList.Prepend("r").Distinct(), back.unlockedRelicList);
+        Assert.Equal(Current.unlockedRelicList, back.unlockedRelicList);
         Assert.Empty(back.logDataList);
         Assert.False(string.IsNullOrEmpty(back.recoveryProfileId) || back.recoveryProfileId == "mine");
         Assert.Equal("Progress 3 | Commander 2 | Weapons 2 | Relics " + back.unlockedRelicList.Count, BasicCloudSaveData.Summary(back));
