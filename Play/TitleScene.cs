@@ -12,7 +12,7 @@ public static class TitleScene
     static readonly (string research, string after)[] Tree =
     {
         ("base/01 iron", null), ("base/03 titanium", "base/01 iron"), ("base/05 wooden", "base/03 titanium"),
-        ("mining/Endless mode unlock", "base/05 wooden"), ("damage/01 all damage", null),
+        ("mining/Endless mode unlock", "base/05 wooden"),
         ("function/01 weapons", null), ("function/02 relics", "function/01 weapons"),
         ("function/03 round logs", "function/01 weapons"), ("function/04 black market", "function/02 relics"),
     };
