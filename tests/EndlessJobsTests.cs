@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 public class EndlessJobsTests : World
 {
-    const int Endless = 12; // levelIndex of "levelDataSOs/formalLevels/endless level 01"
+    const int Endless = 2; // levelIndex of "levelDataSOs/formalLevels/endless level 01"
     static GameManager Gm => GameManager.instance;
     static GameFile Save => GameFileManager.instance.currentGameFile;
     GameFile Disk => JsonUtility.FromJson<GameFile>(File.ReadAllText(Path.Combine(dataPath, "save3.json")));
@@ -33,6 +33,13 @@ public class EndlessJobsTests : World
 
     static void Press(KeyCode key) { Input.Press(key); Frames(1); Input.Release(key); }
 
+    /// <summary>Frames run until done (the landing takes some 300).</summary>
+    static void Until(Func<bool> done)
+    {
+        for (int i = 0; i < 1000 && !done(); i++) Frames(1);
+        Assert.True(done());
+    }
+
     /// <summary>The game reopened on the save and PlayerPrefs it left on disk.</summary>
     void Reopen()
     {
@@ -46,7 +53,7 @@ public class EndlessJobsTests : World
     {
         Start(s => s.currentChooseLevelIndex = planet);
         Gm.titleCanvas.GoButtonClick();
-        for (int i = 0; i < 400 && !WeaponChoosePanel.instance; i++) Frames(1);
+        Until(() => WeaponChoosePanel.instance);
         WeaponChoosePanel.instance.containerList[0].OnClickDown();
         Frames(20);
         Assert.Equal(GameManager.GameState.Mining, Gm.thisGameState);
@@ -445,7 +452,7 @@ public class EndlessJobsTests : World
         {
             Start(s => s.currentChooseLevelIndex = Endless);
             Gm.titleCanvas.GoButtonClick();
-            for (int i = 0; i < 400 && !WeaponChoosePanel.instance; i++) Frames(1);
+            Until(() => WeaponChoosePanel.instance);
             var panel = WeaponChoosePanel.instance;
             offered = string.Join(",", panel.containerList.Select(c => c.currentWeaponDataSO.thisWeaponType + ":0"));
             chosen = panel.containerList[0].currentWeaponDataSO.thisWeaponType + ":0";
