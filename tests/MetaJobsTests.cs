@@ -13,7 +13,6 @@ public class MetaJobsTests : World
     static GameFile Disk => JsonUtility.FromJson<GameFile>(File.ReadAllText(GameFileManager.instance.JsonSavePath()));
     static TitleCanvas Title => TitleCanvas.instance;
     static string Shown() => string.Join("|", Object.FindObjectsOfType<EventTextEffect>().Select(e => e.contentText.text));
-    static string Get(string key, params object[] args) => LocalizationManager.Instance.Get(key, args);
     static void Click(string name) => Object.FindObjectsOfType<Button>().Single(b => b.name == name).onClick.Invoke();
 
     /// <summary>The title on the saved game, the functions menu opened and one of its panels entered.</summary>
@@ -106,7 +105,7 @@ public class MetaJobsTests : World
         Assert.Equal((9, 50), (Disk.redCount, Disk.yellowCount));
         Assert.Empty(Save.upgradeDataList);
         Assert.True(Node("03 titanium").hide);
-        Assert.Equal(Get("notEnoughMoney") + "~", Shown());
+        Assert.Equal("Not enough ore~", Shown());
     }
 
     [Fact]
@@ -221,7 +220,7 @@ public class MetaJobsTests : World
         var banned = library.containerList.First(c => c.banRelic);
 
         library.containerList.First(c => !c.banRelic).BanRelicButtonClick();
-        Assert.Equal(Get("notEnoughRelicBanSlots"), Shown());
+        Assert.Equal("No ban slots left", Shown());
         banned.BanRelicButtonClick();
 
         Assert.DoesNotContain(banned.currentRelicDataSO.name, Disk.banRelicList);
@@ -282,7 +281,7 @@ public class MetaJobsTests : World
         trade.TradeAllButtonClick();
 
         Assert.Equal((2, 2), (Disk.redCount, Disk.yellowCount));
-        Assert.Equal(Get("blackMarketTradeSuccess", 2, Get("yellow")), Shown());
+        Assert.Equal("Got 2 Yellow ore", Shown());
     }
 
     [Fact]
@@ -296,7 +295,7 @@ public class MetaJobsTests : World
         Assert.Equal((4, 0), (MoneyManager.instance.GetOreCount(OreDataSO.OreType.Red), MoneyManager.instance.GetOreCount(OreDataSO.OreType.Yellow)));
         Assert.Equal(4, Disk.redCount);
         Assert.False(trade.moneyEnough);
-        Assert.Equal(string.Join("|", Enumerable.Repeat(Get("blackMarketTradeFailed"), 2)), Shown());
+        Assert.Equal("Not enough ore, no trade|Not enough ore, no trade", Shown());
     }
 
     // ---------------------------------------------------------------- job 11: voyage diary
@@ -312,13 +311,13 @@ public class MetaJobsTests : World
 
         Assert.EndsWith("  3", Page(0).Split('\n')[0]);
         Assert.Contains("30", Page(0));
-        Assert.Contains(Get("diaryEnd"), Page(1));
+        Assert.Contains("End of the diary", Page(1));
         Assert.Equal("2 / 2", diary.pageIndexText.text);
 
         Click("Previous pages");
         Frames(30);
 
-        Assert.Contains(Get("planet1"), Page(0));
+        Assert.Contains("Fire planet", Page(0));
         Assert.Contains("20", Page(1));
         Assert.Equal("1 / 2", diary.pageIndexText.text);
     }
