@@ -32,13 +32,19 @@ public static class TitleScene
             var tile = Obj<FunctionContainer>(menu);
             tile.name = name;
             tile.gameObject.AddComponent<Image>();
-            tile.gameObject.AddComponent<Button>();
             tile.functionDataSO = Resources.Load<FunctionDataSO>("FunctionDataSOs/" + name);
+            tile.gameObject.AddComponent<Button>().onClick.AddListener(tile.functionDataSO.thisFunctionType switch
+            {
+                FunctionType.labUpgrade => title.LabButtonClick, FunctionType.weaponDisplay => title.WeaponButtonClick,
+                FunctionType.relicLibrary => title.LibraryButtonClick, FunctionType.roundLog => title.RoundLogButtonClick,
+                _ => title.BlackMarketButtonClick,
+            });
             Object.Destroy(tile.questionMarkEffectImage.gameObject);
             tile.questionMarkEffectImage = null;
         }
         var planetButton = new GameObject("Planet button", typeof(RectTransform), typeof(Image), typeof(Button), typeof(RemindContainer));
         planetButton.transform.SetParent(menu, false);
+        planetButton.GetComponent<Button>().onClick.AddListener(title.LevelButtonClick);
 
         Lab(title.labPanel);
 

@@ -286,7 +286,7 @@ public class TitleJobsTests : World
     {
         Start(save => save.redCount = 5);
         Title.StartButtonClick();
-        Title.LabButtonClick();
+        Tile("00 upgrade lab").GetComponent<Button>().onClick.Invoke();
         Frames(1);
         Title.labPanel.GetComponentsInChildren<LabUpgradeContainer>().Single(n => n.name == "01 weapons").TryBuy();
         Title.BackButtonClick();
@@ -306,7 +306,7 @@ public class TitleJobsTests : World
         Assert.True(locked.questionMarkEffectImage.gameObject.activeSelf);
         Assert.True(Marked(planet));
 
-        Title.LevelButtonClick();
+        planet.GetComponent<Button>().onClick.Invoke();
         Title.RefreshMenuReminders();
         Assert.False(Marked(planet));
         Assert.Empty(Disk.remindUnlockedLevels);
