@@ -48,11 +48,26 @@ public class EndlessJobsTests : World
         Start(s => JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(disk), s));
     }
 
-    /// <summary>A run on the planet (the endless one unless told) as the Go button starts it, the opening weapon picked.</summary>
+    /// <summary>The level screen (the endless planet unlocked in the save) with the planet chosen.</summary>
+    void Level(int planet = Endless)
+    {
+        Start(s => s.unlockedLevelList.Add("endless level 01"));
+        Gm.titleCanvas.LevelButtonClick();
+        Frames(2);
+        Gm.titleCanvas.levelChoosePanel.containerList.First(c => c.levelDataSO.levelIndex == planet).OnClickDown();
+        Frames(1);
+    }
+
+    /// <summary>A run on the planet (the endless one unless told) as the Go button starts it, the opening choices made.</summary>
     void Run(int planet = Endless)
     {
-        Start(s => s.currentChooseLevelIndex = planet);
+        Level(planet);
         Gm.titleCanvas.GoButtonClick();
+        if (planet != Endless)
+        {
+            Until(() => MiningDeviceChoosePanel.instance);
+            MiningDeviceChoosePanel.instance.containerList[0].OnClickDown();
+        }
         Until(() => WeaponChoosePanel.instance);
         WeaponChoosePanel.instance.containerList[0].OnClickDown();
         Frames(20);
@@ -125,9 +140,7 @@ public class EndlessJobsTests : World
     [Fact]
     public void FiringRangeEntryFollowsItsSwitchAndOpensAWeaponSandboxOnACopyOfTheSave()
     {
-        Start();
-        Gm.titleCanvas.LevelButtonClick();
-        Frames(1);
+        Level();
         var entry = Gm.titleCanvas.levelChoosePanel.transform.Find("Report theme training entry");
         Assert.False(entry.gameObject.activeSelf);
         DebugManager.instance.SetValue("enableTrainingRange", true); // the testing page's toggle
@@ -295,48 +308,43 @@ public class EndlessJobsTests : World
     }
 
     // ---------------------------------------------------------------- job 41: endless leaderboard
-    [Fact]
-    public void ACompletedWaveIsUploadedToSteamAndTheResultScreenShowsItsRank()
+    /// <summary>Waves uploaded to the Steam board while a run on the endless planet clears wave 3 and ends.</summary>
+    int Uploads(Action before = null)
     {
+        int uploads = 0;
+        Action count = () => uploads++;
         SteamManager.Initialized = true;
+        EndlessLeaderboard.ScoreUploaded += count;
         try
         {
             Run();
+            before?.Invoke();
             Wave(3);
             Clear();
             Frames(5);
             Gm.GameOver();
             Frames(130);
-            Assert.True(Shows(Object.FindObjectOfType<EndlessReportLeaderboard>(), "#1   ·   3 WAVES"));
         }
-        finally { SteamManager.Initialized = false; }
+        finally { SteamManager.Initialized = false; EndlessLeaderboard.ScoreUploaded -= count; }
+        return uploads;
     }
 
     [Fact]
-    public void ARunWithACheatSwitchOnIsNotUploaded()
+    public void ACompletedWaveIsUploadedToSteamAndTheResultScreenShowsItsRank()
     {
-        SteamManager.Initialized = true;
-        try
-        {
-            Run();
-            string key = EndlessLeaderboard.BoardName + ".pending." + Steamworks.SteamUser.GetSteamID().m_SteamID;
-            Wave(4);
-            Clear();
-            Assert.Equal(4, PlayerPrefs.GetInt(key));
-            DebugManager.instance.SetValue("skipMiningTime", true);
-            Wave(6);
-            Clear();
-            Assert.Equal(4, PlayerPrefs.GetInt(key));
-        }
-        finally { SteamManager.Initialized = false; }
+        Assert.Equal(1, Uploads());
+        Assert.True(Shows(Object.FindObjectOfType<EndlessReportLeaderboard>(), "#1   ·   3 WAVES"));
     }
+
+    [Fact]
+    public void ARunWithACheatSwitchOnIsNotUploaded() =>
+        Assert.Equal(0, Uploads(() => DebugManager.instance.SetValue("skipMiningTime", true)));
 
     [Fact]
     public void TheLevelScreenBoardSaysWhenSteamIsOffline()
     {
-        Start(s => s.currentChooseLevelIndex = Endless);
-        Gm.titleCanvas.LevelButtonClick();
-        Frames(2);
+        Level();
+        Frames(1);
         Click(Gm.titleCanvas.levelChoosePanel.transform.Find("Wave leaderboard").GetComponent<Button>());
         Assert.True(Shows(Gm.titleCanvas, "Steam is offline. Sign in and refresh."));
     }
@@ -450,7 +458,7 @@ public class EndlessJobsTests : World
         string offered = null, chosen = null;
         var lines = Logged("[Analytics]", () =>
         {
-            Start(s => s.currentChooseLevelIndex = Endless);
+            Level();
             Gm.titleCanvas.GoButtonClick();
             Until(() => WeaponChoosePanel.instance);
             var panel = WeaponChoosePanel.instance;
