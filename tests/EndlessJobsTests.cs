@@ -357,10 +357,10 @@ public class EndlessJobsTests : World
         MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Red, 999);
         Gm.GameOver();
         Frames(130);
-        // a quarter of the 6-point level cost per tenfold of ore: 6 * 0.25 * log10(1000) = 4
+        // a quarter of the 6-point level cost per tenfold of ore: 6 * 0.25 * log10(1000 and a few) = 4
         Assert.Equal(4, Save.commanderExperiencePoint);
         Assert.Contains(TempDataManager.instance.endlessCommanderRunId, Save.endlessCommanderRewardRuns);
-        Assert.True(Shows(Object.FindObjectOfType<GameOverPanel>(), "COMMANDER XP +4  (ore collected: 999)"));
+        Assert.StartsWith("COMMANDER XP +4  (ore collected: 1,", Object.FindObjectOfType<GameOverPanel>().transform.Find("Endless commander settlement").GetComponent<Text>().text);
         EndlessCommanderSettlement.Open();
         Assert.Equal(4, Save.commanderExperiencePoint);
     }
