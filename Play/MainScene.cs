@@ -40,6 +40,7 @@ public static class MainScene
         Obj<WeaponDisplayPanel>(hud, "containerPrefab");
         Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
         Obj<RelicDisplayPanel>(hud, "containerPrefab");
+        Obj<DebugPanel>(hud);
         Obj<BaseLifeSliderPanel>().gameObject.AddComponent<Canvas>();
 
         game.planetRoot = new GameObject("PlanetRoot");

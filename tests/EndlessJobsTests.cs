@@ -92,14 +92,33 @@ public class EndlessJobsTests : World
         Assert.False(Gm.fightning);
     }
 
-    /// <summary>The weapon picked in the debug picker (hotkey G, testing page on) during a wave.</summary>
+    /// <summary>The options' testing page, unlocked as a player does (ten clicks on the System tab), opened from the pause menu.</summary>
+    static OptionsPanel TestingPage()
+    {
+        Press(KeyCode.Escape);
+        PausePanel.instance.OptionsButtonClick();
+        Frames(1);
+        var options = Object.FindObjectOfType<OptionsPanel>();
+        for (int i = 0; i < 10; i++) options.ChangePage(3);
+        options.ChangePage(4);
+        Frames(1);
+        return options;
+    }
+
+    /// <summary>The weapon of the type picked in the debug picker (hotkey G) during a wave, the testing page on.</summary>
     static void DebugAddWeapon(WeaponType type)
     {
-        GameFileManager.instance.currentOptionsFile.showDebugPage = true;
         Press(KeyCode.G);
         var picker = Object.FindObjectOfType<DebugAddWeaponPanel>();
         Frames(1);
         picker.containerList.First(c => c.currentWeaponDataSO.thisWeaponType == type).OnClickDown();
+    }
+
+    static void DebugAddRelic(string name)
+    {
+        Press(KeyCode.H);
+        Frames(1);
+        Object.FindObjectOfType<DebugAddRelicPanel>().containerList.First(c => c.currentRelicDataSO.relicName == name).OnClickDown();
     }
 
     static List<string> Logged(string part, Action act)
@@ -232,11 +251,10 @@ public class EndlessJobsTests : World
     public void MoonlightRewindGoesBackOnceToOneOfTheLastThreeWaves()
     {
         Run();
+        TestingPage();
+        PausePanel.instance.ResumeButtonClick();
         Wave(1);
-        GameFileManager.instance.currentOptionsFile.showDebugPage = true;
-        Press(KeyCode.H);
-        Frames(1);
-        Object.FindObjectOfType<DebugAddRelicPanel>().containerList.First(c => c.currentRelicDataSO.relicName == "moonlightBox").OnClickDown();
+        DebugAddRelic("moonlightBox");
         for (int w = 2; w <= 6; w++) Wave(w);
         Frames(10);
         Click(GameCanvas.instance.transform.Find("Utility relic 5").GetComponent<Button>());
@@ -281,6 +299,8 @@ public class EndlessJobsTests : World
     public void AfterWaveTenAWeaponCanBeRecycledForDoubleDamageShownOnTheHud()
     {
         Run();
+        TestingPage();
+        PausePanel.instance.ResumeButtonClick();
         Wave(10);
         DebugAddWeapon(Resources.LoadAll<WeaponDataSO>("WeaponDataSOs").Select(w => w.thisWeaponType).First(t => t != WeaponManager.instance.weaponsList[0].currentWeaponType));
         Clear();
@@ -410,23 +430,27 @@ public class EndlessJobsTests : World
 
     // ---------------------------------------------------------------- job 45: debug tools
     [Fact]
-    public void DebugHotkeysOpenThePickersOnlyWithTheTestingPageAndAddThePick()
+    public void TheTestingPageSwitchesCheatsAndUnlocksTheHotkeyPickersAndTheDebugPanel()
     {
         Run();
         Wave(1);
         Press(KeyCode.G);
         Assert.Null(Object.FindObjectOfType<DebugAddWeaponPanel>());
+        var toggle = TestingPage().GetComponentsInChildren<DebugToggleContainer>().Single(t => t.debugContent == "baseInvincible");
+        toggle.currentToggle.OnPointerClick(new PointerEventData(null));
+        Assert.True(DebugManager.instance.baseInvincible);
+        Assert.Equal(1, PlayerPrefs.GetInt("baseInvincible"));
+        PausePanel.instance.ResumeButtonClick();
         var type = Resources.LoadAll<WeaponDataSO>("WeaponDataSOs").Last().thisWeaponType;
         DebugAddWeapon(type);
         Assert.Contains(WeaponManager.instance.weaponsList, w => w.currentWeaponType == type);
         Object.FindObjectOfType<DebugAddWeaponPanel>().CloseButtonClick();
         Frames(1);
-        Press(KeyCode.H);
-        var picker = Object.FindObjectOfType<DebugAddRelicPanel>();
-        Frames(1);
-        var relic = picker.containerList[0].currentRelicDataSO;
-        picker.containerList[0].OnClickDown();
-        Assert.Equal(1, RelicManager.instance.GetRelicCount(relic.relicName));
+        DebugAddRelic("moonlightBox");
+        Assert.Equal(1, RelicManager.instance.GetRelicCount("moonlightBox"));
+        var gold = MoneyManager.instance.goldCount;
+        Object.FindObjectOfType<DebugPanel>().AddGold();
+        Assert.Equal(gold + 1000, MoneyManager.instance.goldCount);
     }
 
     // ---------------------------------------------------------------- job 46: Steam stats
@@ -434,11 +458,12 @@ public class EndlessJobsTests : World
     public void KillsAndCommanderLevelsReachSteamStatsOnlyWhileSteamRuns()
     {
         Run();
+        TestingPage();
+        PausePanel.instance.ResumeButtonClick();
         Wave(1);
         static int Stat(string name) { SteamManager.Initialized = true; Steamworks.SteamUserStats.GetStat(name, out int v); SteamManager.Initialized = false; return v; }
         int kills = Stat("killMonster"), level = Stat("reachCommanderLevel");
-        GameFileManager.instance.currentOptionsFile.showDebugPage = true;
-        Press(KeyCode.U); // Steam is not running: nothing is stored
+        Press(KeyCode.U); // a commander level up while Steam is not running: nothing is stored
         Assert.Equal(level, Stat("reachCommanderLevel"));
         SteamManager.Initialized = true;
         try
