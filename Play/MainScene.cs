@@ -25,6 +25,7 @@ public static class MainScene
             StandInAssets.Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t));
         foreach (var c in new Component[] { Obj<EffectCanvas>(), Obj<BottomEffectCanvas>() }) c.gameObject.AddComponent<Canvas>();
         Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 17).ToList();
+        UnityEngine.Object.FindObjectOfType<SpriteManager>().circleBgSprite = Resources.Load<Sprite>("Art/blank");
         new GameObject("MainCam", typeof(Camera), typeof(MainCam)).tag = "MainCamera";
 
         var game = Obj<GameManager>();

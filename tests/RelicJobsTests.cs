@@ -65,44 +65,59 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Job29_ActiveRelicButtonsShieldTheBaseTradeThePandoraBoxAndStartTheGodTrial()
+    public void Job29_ActiveRelicButtonsSnapShieldTradeAndStartTheGodTrial()
     {
         Run(armed: false);
-        Gain("ironCurtain", "pandoraBox", "godTrial");
+        Gain("infinityGauntlet", "ironCurtain", "pandoraBox", "godTrial", "gravitySwitch", "nuclearBomb", "stickyBomb");
         Fight(1);
-        Frames(2);
+        Until(() => MonsterManager.instance.monsterList.Count == 2);
+        var foes = MonsterManager.instance.monsterList.ToList();
+        Click("Infinity gauntlet snap");
+        Assert.Equal(1, foes.Count(m => m.dead));
+        Assert.True(InfinityGauntletRules.Spent(RelicManager.instance.GetModularRelic("infinityGauntlet")));
         Click("ironCurtain");
         float life = Base.lifeCurrent;
         Base.Hitted(5);
         Assert.Equal(life, Base.lifeCurrent);
         Click("pandoraBox ability");
-        Assert.Equal((0, 4), (RelicManager.instance.GetRelicCount("pandoraBox"), Owned()));
+        Assert.Equal((0, 8), (RelicManager.instance.GetRelicCount("pandoraBox"), Owned()));
         Assert.Equal(4, RelicManager.instance.GetModularRelic("ironCurtain").GetCounter("tacticalReadyWave"));
         Click("Utility relic 7");
         Assert.Equal(20f, Hit(new RelicContext()));
         Frames(620);
-        Assert.Equal((0, 3), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
+        Assert.Equal((0, 7), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
         Assert.Equal(10f, Hit(new RelicContext()));
     }
 
     [Fact]
-    public void Job30_NutWallsStopWalkersAndTakeTheirBlowsInsteadOfTheBase()
+    public void Job30_WallsAndTheDecoyTakeTheWalkersBlowsTheBarrierShieldsTheBaseAndACorpseBlasts()
     {
         Run(armed: false);
-        Gain("Expansion nutWall");
-        var walls = UnityEngine.Object.FindObjectsOfType<NutWall>();
+        Gain("Expansion nutWall", "miningMule");
+        Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
+        var wall = UnityEngine.Object.FindObjectsOfType<NutWall>().Single(w => w.transform.position.x > 0);
         Fight(1);
-        Until(() => MonsterManager.instance.monsterList.Any(m => m.attackingNut));
-        Frames(200);
-        var foe = MonsterManager.instance.monsterList.First(m => m.attackingNut);
-        var wall = walls.OrderBy(w => Mathf.Abs(w.transform.position.x - foe.transform.position.x)).First();
-        Assert.InRange(Mathf.Abs(foe.transform.position.x - wall.transform.position.x), .5f, 1.5f);
-        foe.AttackPoint();
-        Assert.Equal((9f, 20f), (wall.health, Base.lifeCurrent));
+        var foes = MonsterManager.instance.monsterList;
+        Until(() => foes.Count == 2 && foes.All(m => m.attackingNut));
+        Frames(100);
+        Assert.All(foes, m => Assert.InRange(m.transform.position.x - wall.transform.position.x, .5f, 1.5f));
+        foes.ForEach(m => m.AttackPoint());
+        Assert.Equal((8f, 20f), (wall.health, Base.lifeCurrent));
+        Gain("scarecrow");
+        var decoy = UnityEngine.Object.FindObjectOfType<ScarecrowDecoy>();
+        Until(() => foes.All(m => m.attackingScarecrow));
+        foes.ForEach(m => m.AttackPoint());
+        Assert.Equal((2f, 20f), (decoy.health, Base.lifeCurrent));
         Gain("energyBarrier");
         var life = new List<float>();
         for (int i = 0; i < 3; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }
         Assert.Equal(new[] { 20f, 20f, 15f }, life);
+        Gain("corpseExplosion");
+        var (foe, other) = (foes[0], foes[1]);
+        foe.Hitted(foe.lifeCurrent);
+        Frames(2);
+        ExplodableCorpse.HitArea(UnityEngine.Object.FindObjectOfType<ExplodableCorpse>().transform.position, .5f);
+        Assert.Equal(5f, other.lifeCurrent);
     }
 
     [Fact]
@@ -124,6 +139,8 @@ public class RelicJobsTests : World
     {
         Run();
         Gain("tipJar", "titaniumAlloy", "steelPlate");
+        Until(() => RelicChoosePanel.instnace);
+        RelicChoosePanel.instnace.CloseButtonClick();
         Until(() => gm.waveIndex == 2 && gm.thisGameState == GameManager.GameState.Mining);
         WaveReportFlow.OpenLatestReport();
         Click("Relic details button");
