@@ -44,7 +44,7 @@ public class RelicJobsTests : World
         Gain("gunpowder");
         Assert.Equal(15f, Hit(new RelicContext { bulletType = Bullet.BulletType.Explosive }));
         Assert.Equal(10f, Hit(new RelicContext { bulletType = Bullet.BulletType.Energy }));
-        Assert.Equal(0f, Raise(RelicEventType.CalculateAttackSpeed, new RelicContext { bulletType = Bullet.BulletType.Explosive }).damage);
+        Assert.Equal(10f, Raise(RelicEventType.CalculateAttackSpeed, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Explosive }).damage);
     }
 
     [Fact]
@@ -72,6 +72,12 @@ public class RelicJobsTests : World
         Fight(1);
         Until(() => MonsterManager.instance.monsterList.Count == 2);
         var foes = MonsterManager.instance.monsterList.ToList();
+        Click("Utility relic 8");
+        Frames(1);
+        Input.mousePosition = Camera.main.WorldToScreenPoint(foes[0].MonsterCenterPos());
+        Input.Press(KeyCode.Mouse0);
+        Frames(1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<TimeBombRelic>());
         Click("Infinity gauntlet snap");
         Assert.Equal(1, foes.Count(m => m.dead));
         Assert.True(InfinityGauntletRules.Spent(RelicManager.instance.GetModularRelic("infinityGauntlet")));
@@ -86,6 +92,7 @@ public class RelicJobsTests : World
         Assert.Equal(20f, Hit(new RelicContext()));
         Frames(620);
         Assert.Equal((0, 7), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
+        Assert.Null(UnityEngine.Object.FindObjectOfType<TimeBombRelic>());
         Assert.Equal(10f, Hit(new RelicContext()));
     }
 
