@@ -48,7 +48,7 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Conditions_PassOnTheirContextAndFailJustOutsideIt()
+    public void Conditions_PassOnTheirContextFailJustOutsideItAndCountTheirPeriods()
     {
         Run();
         Gain("unyielding", "healthAssessment", "bossProtocal", "preheat", "goldenDagger", "battery");
@@ -62,6 +62,15 @@ public class RelicJobsTests : World
             (new RelicContext { bulletType = Bullet.BulletType.Energy }, 11, new RelicContext { bulletType = Bullet.BulletType.Mechanical }),
         };
         foreach (var (pass, damage, fail) in cases) Assert.Equal((damage, 10f), (Hit(pass), Hit(fail)));
+        Gain("doubleStrike", "solarPanel", "electricShield");
+        var hits = new[] { 1, 1, 0, 1, 2, 1 }.Select(weapon => Raise(RelicEventType.CalculateHitCount, new RelicContext { weaponId = weapon, hitCount = 1 }).hitCount);
+        Assert.Equal(new[] { 1, 1, 1, 2, 1, 1 }, hits);
+        int gold = MoneyManager.instance.goldCount;
+        foreach (float dt in new[] { 6f, float.NaN, 6f, 7f, 1f }) Raise(RelicEventType.GameplayTick, new RelicContext { deltaTime = dt });
+        Assert.Equal(gold + 10, MoneyManager.instance.goldCount);
+        var life = new List<float>();
+        for (int i = 0; i < 2; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }
+        Assert.Equal(new[] { 20f, 15f }, life);
     }
 
     [Fact]
