@@ -25,6 +25,7 @@ public static class MainScene
             StandInAssets.Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t));
         foreach (var c in new Component[] { Obj<EffectCanvas>(), Obj<BottomEffectCanvas>() }) c.gameObject.AddComponent<Canvas>();
         Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 17).ToList();
+        UnityEngine.Object.FindObjectOfType<SpriteManager>().circleBgSprite = Resources.Load<Sprite>("Art/blank");
         new GameObject("MainCam", typeof(Camera), typeof(MainCam)).tag = "MainCamera";
 
         var game = Obj<GameManager>();
@@ -40,6 +41,7 @@ public static class MainScene
         Obj<WeaponDisplayPanel>(hud, "containerPrefab");
         Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
         Obj<RelicDisplayPanel>(hud, "containerPrefab");
+        Obj<DebugPanel>(hud);
         Obj<BaseLifeSliderPanel>().gameObject.AddComponent<Canvas>();
 
         game.planetRoot = new GameObject("PlanetRoot");

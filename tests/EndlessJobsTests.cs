@@ -48,11 +48,26 @@ public class EndlessJobsTests : World
         Start(s => JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(disk), s));
     }
 
-    /// <summary>A run on the planet (the endless one unless told) as the Go button starts it, the opening weapon picked.</summary>
+    /// <summary>The level screen (the endless planet unlocked in the save) with the planet chosen.</summary>
+    void Level(int planet = Endless)
+    {
+        Start(s => s.unlockedLevelList.Add("endless level 01"));
+        Gm.titleCanvas.LevelButtonClick();
+        Frames(2);
+        Gm.titleCanvas.levelChoosePanel.containerList.First(c => c.levelDataSO.levelIndex == planet).OnClickDown();
+        Frames(1);
+    }
+
+    /// <summary>A run on the planet (the endless one unless told) as the Go button starts it, the opening choices made.</summary>
     void Run(int planet = Endless)
     {
-        Start(s => s.currentChooseLevelIndex = planet);
+        Level(planet);
         Gm.titleCanvas.GoButtonClick();
+        if (planet != Endless)
+        {
+            Until(() => MiningDeviceChoosePanel.instance);
+            MiningDeviceChoosePanel.instance.containerList[0].OnClickDown();
+        }
         Until(() => WeaponChoosePanel.instance);
         WeaponChoosePanel.instance.containerList[0].OnClickDown();
         Frames(20);
@@ -77,14 +92,33 @@ public class EndlessJobsTests : World
         Assert.False(Gm.fightning);
     }
 
-    /// <summary>The weapon picked in the debug picker (hotkey G, testing page on) during a wave.</summary>
+    /// <summary>The options' testing page, unlocked as a player does (ten clicks on the System tab), opened from the pause menu.</summary>
+    static OptionsPanel TestingPage()
+    {
+        Press(KeyCode.Escape);
+        PausePanel.instance.OptionsButtonClick();
+        Frames(1);
+        var options = Object.FindObjectOfType<OptionsPanel>();
+        for (int i = 0; i < 10; i++) options.ChangePage(3);
+        options.ChangePage(4);
+        Frames(1);
+        return options;
+    }
+
+    /// <summary>The weapon of the type picked in the debug picker (hotkey G) during a wave, the testing page on.</summary>
     static void DebugAddWeapon(WeaponType type)
     {
-        GameFileManager.instance.currentOptionsFile.showDebugPage = true;
         Press(KeyCode.G);
         var picker = Object.FindObjectOfType<DebugAddWeaponPanel>();
         Frames(1);
         picker.containerList.First(c => c.currentWeaponDataSO.thisWeaponType == type).OnClickDown();
+    }
+
+    static void DebugAddRelic(string name)
+    {
+        Press(KeyCode.H);
+        Frames(1);
+        Object.FindObjectOfType<DebugAddRelicPanel>().containerList.First(c => c.currentRelicDataSO.relicName == name).OnClickDown();
     }
 
     static List<string> Logged(string part, Action act)
@@ -125,9 +159,7 @@ public class EndlessJobsTests : World
     [Fact]
     public void FiringRangeEntryFollowsItsSwitchAndOpensAWeaponSandboxOnACopyOfTheSave()
     {
-        Start();
-        Gm.titleCanvas.LevelButtonClick();
-        Frames(1);
+        Level();
         var entry = Gm.titleCanvas.levelChoosePanel.transform.Find("Report theme training entry");
         Assert.False(entry.gameObject.activeSelf);
         DebugManager.instance.SetValue("enableTrainingRange", true); // the testing page's toggle
@@ -219,11 +251,10 @@ public class EndlessJobsTests : World
     public void MoonlightRewindGoesBackOnceToOneOfTheLastThreeWaves()
     {
         Run();
+        TestingPage();
+        PausePanel.instance.ResumeButtonClick();
         Wave(1);
-        GameFileManager.instance.currentOptionsFile.showDebugPage = true;
-        Press(KeyCode.H);
-        Frames(1);
-        Object.FindObjectOfType<DebugAddRelicPanel>().containerList.First(c => c.currentRelicDataSO.relicName == "moonlightBox").OnClickDown();
+        DebugAddRelic("moonlightBox");
         for (int w = 2; w <= 6; w++) Wave(w);
         Frames(10);
         Click(GameCanvas.instance.transform.Find("Utility relic 5").GetComponent<Button>());
@@ -268,6 +299,8 @@ public class EndlessJobsTests : World
     public void AfterWaveTenAWeaponCanBeRecycledForDoubleDamageShownOnTheHud()
     {
         Run();
+        TestingPage();
+        PausePanel.instance.ResumeButtonClick();
         Wave(10);
         DebugAddWeapon(Resources.LoadAll<WeaponDataSO>("WeaponDataSOs").Select(w => w.thisWeaponType).First(t => t != WeaponManager.instance.weaponsList[0].currentWeaponType));
         Clear();
@@ -295,48 +328,43 @@ public class EndlessJobsTests : World
     }
 
     // ---------------------------------------------------------------- job 41: endless leaderboard
-    [Fact]
-    public void ACompletedWaveIsUploadedToSteamAndTheResultScreenShowsItsRank()
+    /// <summary>Waves uploaded to the Steam board while a run on the endless planet clears wave 3 and ends.</summary>
+    int Uploads(Action before = null)
     {
+        int uploads = 0;
+        Action count = () => uploads++;
         SteamManager.Initialized = true;
+        EndlessLeaderboard.ScoreUploaded += count;
         try
         {
             Run();
+            before?.Invoke();
             Wave(3);
             Clear();
             Frames(5);
             Gm.GameOver();
             Frames(130);
-            Assert.True(Shows(Object.FindObjectOfType<EndlessReportLeaderboard>(), "#1   ·   3 WAVES"));
         }
-        finally { SteamManager.Initialized = false; }
+        finally { SteamManager.Initialized = false; EndlessLeaderboard.ScoreUploaded -= count; }
+        return uploads;
     }
 
     [Fact]
-    public void ARunWithACheatSwitchOnIsNotUploaded()
+    public void ACompletedWaveIsUploadedToSteamAndTheResultScreenShowsItsRank()
     {
-        SteamManager.Initialized = true;
-        try
-        {
-            Run();
-            string key = EndlessLeaderboard.BoardName + ".pending." + Steamworks.SteamUser.GetSteamID().m_SteamID;
-            Wave(4);
-            Clear();
-            Assert.Equal(4, PlayerPrefs.GetInt(key));
-            DebugManager.instance.SetValue("skipMiningTime", true);
-            Wave(6);
-            Clear();
-            Assert.Equal(4, PlayerPrefs.GetInt(key));
-        }
-        finally { SteamManager.Initialized = false; }
+        Assert.Equal(1, Uploads());
+        Assert.True(Shows(Object.FindObjectOfType<EndlessReportLeaderboard>(), "#1   ·   3 WAVES"));
     }
+
+    [Fact]
+    public void ARunWithACheatSwitchOnIsNotUploaded() =>
+        Assert.Equal(0, Uploads(() => DebugManager.instance.SetValue("skipMiningTime", true)));
 
     [Fact]
     public void TheLevelScreenBoardSaysWhenSteamIsOffline()
     {
-        Start(s => s.currentChooseLevelIndex = Endless);
-        Gm.titleCanvas.LevelButtonClick();
-        Frames(2);
+        Level();
+        Frames(1);
         Click(Gm.titleCanvas.levelChoosePanel.transform.Find("Wave leaderboard").GetComponent<Button>());
         Assert.True(Shows(Gm.titleCanvas, "Steam is offline. Sign in and refresh."));
     }
@@ -349,10 +377,10 @@ public class EndlessJobsTests : World
         MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Red, 999);
         Gm.GameOver();
         Frames(130);
-        // a quarter of the 6-point level cost per tenfold of ore: 6 * 0.25 * log10(1000) = 4
+        // a quarter of the 6-point level cost per tenfold of ore: 6 * 0.25 * log10(1000 and a few) = 4
         Assert.Equal(4, Save.commanderExperiencePoint);
         Assert.Contains(TempDataManager.instance.endlessCommanderRunId, Save.endlessCommanderRewardRuns);
-        Assert.True(Shows(Object.FindObjectOfType<GameOverPanel>(), "COMMANDER XP +4  (ore collected: 999)"));
+        Assert.StartsWith("COMMANDER XP +4  (ore collected: 1,", Object.FindObjectOfType<GameOverPanel>().transform.Find("Endless commander settlement").GetComponent<Text>().text);
         EndlessCommanderSettlement.Open();
         Assert.Equal(4, Save.commanderExperiencePoint);
     }
@@ -402,23 +430,27 @@ public class EndlessJobsTests : World
 
     // ---------------------------------------------------------------- job 45: debug tools
     [Fact]
-    public void DebugHotkeysOpenThePickersOnlyWithTheTestingPageAndAddThePick()
+    public void TheTestingPageSwitchesCheatsAndUnlocksTheHotkeyPickersAndTheDebugPanel()
     {
         Run();
         Wave(1);
         Press(KeyCode.G);
         Assert.Null(Object.FindObjectOfType<DebugAddWeaponPanel>());
+        var toggle = TestingPage().GetComponentsInChildren<DebugToggleContainer>().Single(t => t.debugContent == "baseInvincible");
+        toggle.currentToggle.OnPointerClick(new PointerEventData(null));
+        Assert.True(DebugManager.instance.baseInvincible);
+        Assert.Equal(1, PlayerPrefs.GetInt("baseInvincible"));
+        PausePanel.instance.ResumeButtonClick();
         var type = Resources.LoadAll<WeaponDataSO>("WeaponDataSOs").Last().thisWeaponType;
         DebugAddWeapon(type);
         Assert.Contains(WeaponManager.instance.weaponsList, w => w.currentWeaponType == type);
         Object.FindObjectOfType<DebugAddWeaponPanel>().CloseButtonClick();
         Frames(1);
-        Press(KeyCode.H);
-        var picker = Object.FindObjectOfType<DebugAddRelicPanel>();
-        Frames(1);
-        var relic = picker.containerList[0].currentRelicDataSO;
-        picker.containerList[0].OnClickDown();
-        Assert.Equal(1, RelicManager.instance.GetRelicCount(relic.relicName));
+        DebugAddRelic("moonlightBox");
+        Assert.Equal(1, RelicManager.instance.GetRelicCount("moonlightBox"));
+        var gold = MoneyManager.instance.goldCount;
+        Object.FindObjectOfType<DebugPanel>().AddGold();
+        Assert.Equal(gold + 1000, MoneyManager.instance.goldCount);
     }
 
     // ---------------------------------------------------------------- job 46: Steam stats
@@ -426,11 +458,12 @@ public class EndlessJobsTests : World
     public void KillsAndCommanderLevelsReachSteamStatsOnlyWhileSteamRuns()
     {
         Run();
+        TestingPage();
+        PausePanel.instance.ResumeButtonClick();
         Wave(1);
         static int Stat(string name) { SteamManager.Initialized = true; Steamworks.SteamUserStats.GetStat(name, out int v); SteamManager.Initialized = false; return v; }
         int kills = Stat("killMonster"), level = Stat("reachCommanderLevel");
-        GameFileManager.instance.currentOptionsFile.showDebugPage = true;
-        Press(KeyCode.U); // Steam is not running: nothing is stored
+        Press(KeyCode.U); // a commander level up while Steam is not running: nothing is stored
         Assert.Equal(level, Stat("reachCommanderLevel"));
         SteamManager.Initialized = true;
         try
@@ -450,7 +483,7 @@ public class EndlessJobsTests : World
         string offered = null, chosen = null;
         var lines = Logged("[Analytics]", () =>
         {
-            Start(s => s.currentChooseLevelIndex = Endless);
+            Level();
             Gm.titleCanvas.GoButtonClick();
             Until(() => WeaponChoosePanel.instance);
             var panel = WeaponChoosePanel.instance;

@@ -44,11 +44,11 @@ public class RelicJobsTests : World
         Gain("gunpowder");
         Assert.Equal(15f, Hit(new RelicContext { bulletType = Bullet.BulletType.Explosive }));
         Assert.Equal(10f, Hit(new RelicContext { bulletType = Bullet.BulletType.Energy }));
-        Assert.Equal(0f, Raise(RelicEventType.CalculateAttackSpeed, new RelicContext { bulletType = Bullet.BulletType.Explosive }).damage);
+        Assert.Equal(10f, Raise(RelicEventType.CalculateAttackSpeed, new RelicContext { damage = 10, bulletType = Bullet.BulletType.Explosive }).damage);
     }
 
     [Fact]
-    public void Conditions_PassOnTheirContextAndFailJustOutsideIt()
+    public void Conditions_PassOnTheirContextFailJustOutsideItAndCountTheirPeriods()
     {
         Run();
         Gain("unyielding", "healthAssessment", "bossProtocal", "preheat", "goldenDagger", "battery");
@@ -62,47 +62,78 @@ public class RelicJobsTests : World
             (new RelicContext { bulletType = Bullet.BulletType.Energy }, 11, new RelicContext { bulletType = Bullet.BulletType.Mechanical }),
         };
         foreach (var (pass, damage, fail) in cases) Assert.Equal((damage, 10f), (Hit(pass), Hit(fail)));
+        Gain("doubleStrike", "solarPanel", "electricShield");
+        var hits = new[] { 1, 1, 0, 1, 2, 1 }.Select(weapon => Raise(RelicEventType.CalculateHitCount, new RelicContext { weaponId = weapon, hitCount = 1 }).hitCount);
+        Assert.Equal(new[] { 1, 1, 1, 2, 1, 1 }, hits);
+        int gold = MoneyManager.instance.goldCount;
+        foreach (float dt in new[] { 6f, float.NaN, 6f, 7f, 1f }) Raise(RelicEventType.GameplayTick, new RelicContext { deltaTime = dt });
+        Assert.Equal(gold + 10, MoneyManager.instance.goldCount);
+        var life = new List<float>();
+        for (int i = 0; i < 2; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }
+        Assert.Equal(new[] { 20f, 15f }, life);
     }
 
     [Fact]
-    public void Job29_ActiveRelicButtonsShieldTheBaseTradeThePandoraBoxAndStartTheGodTrial()
+    public void Job29_ActiveRelicButtonsSnapShieldTradeAndStartTheGodTrial()
     {
         Run(armed: false);
-        Gain("ironCurtain", "pandoraBox", "godTrial");
+        Gain("infinityGauntlet", "ironCurtain", "pandoraBox", "godTrial", "gravitySwitch", "nuclearBomb", "stickyBomb");
         Fight(1);
-        Frames(2);
+        Until(() => MonsterManager.instance.monsterList.Count == 2);
+        var foes = MonsterManager.instance.monsterList.ToList();
+        Click("Utility relic 8");
+        Frames(1);
+        Input.mousePosition = Camera.main.WorldToScreenPoint(foes[0].MonsterCenterPos());
+        Input.Press(KeyCode.Mouse0);
+        Frames(1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<TimeBombRelic>());
+        Click("Infinity gauntlet snap");
+        Assert.Equal(1, foes.Count(m => m.dead));
+        Assert.True(InfinityGauntletRules.Spent(RelicManager.instance.GetModularRelic("infinityGauntlet")));
         Click("ironCurtain");
         float life = Base.lifeCurrent;
         Base.Hitted(5);
         Assert.Equal(life, Base.lifeCurrent);
         Click("pandoraBox ability");
-        Assert.Equal((0, 4), (RelicManager.instance.GetRelicCount("pandoraBox"), Owned()));
+        Assert.Equal((0, 8), (RelicManager.instance.GetRelicCount("pandoraBox"), Owned()));
         Assert.Equal(4, RelicManager.instance.GetModularRelic("ironCurtain").GetCounter("tacticalReadyWave"));
         Click("Utility relic 7");
         Assert.Equal(20f, Hit(new RelicContext()));
         Frames(620);
-        Assert.Equal((0, 3), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
+        Assert.Equal((0, 7), (RelicManager.instance.GetRelicCount("godTrial"), Owned()));
+        Assert.Null(UnityEngine.Object.FindObjectOfType<TimeBombRelic>());
         Assert.Equal(10f, Hit(new RelicContext()));
     }
 
     [Fact]
-    public void Job30_NutWallsStopWalkersAndTakeTheirBlowsInsteadOfTheBase()
+    public void Job30_WallsAndTheDecoyTakeTheWalkersBlowsTheBarrierShieldsTheBaseAndACorpseBlasts()
     {
         Run(armed: false);
-        Gain("Expansion nutWall");
-        var walls = UnityEngine.Object.FindObjectsOfType<NutWall>();
+        Gain("Expansion nutWall", "miningMule");
+        Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
+        var wall = UnityEngine.Object.FindObjectsOfType<NutWall>().Single(w => w.transform.position.x > 0);
         Fight(1);
-        Until(() => MonsterManager.instance.monsterList.Any(m => m.attackingNut));
-        Frames(200);
-        var foe = MonsterManager.instance.monsterList.First(m => m.attackingNut);
-        var wall = walls.OrderBy(w => Mathf.Abs(w.transform.position.x - foe.transform.position.x)).First();
-        Assert.InRange(Mathf.Abs(foe.transform.position.x - wall.transform.position.x), .5f, 1.5f);
-        foe.AttackPoint();
-        Assert.Equal((9f, 20f), (wall.health, Base.lifeCurrent));
+        var foes = MonsterManager.instance.monsterList;
+        Until(() => foes.Count == 2 && foes.All(m => m.attackingNut));
+        Frames(100);
+        Assert.All(foes, m => Assert.InRange(m.transform.position.x - wall.transform.position.x, .5f, 1.5f));
+        foes.ForEach(m => m.AttackPoint());
+        Assert.Equal((8f, 20f), (wall.health, Base.lifeCurrent));
+        Gain("scarecrow");
+        var decoy = UnityEngine.Object.FindObjectOfType<ScarecrowDecoy>();
+        Until(() => foes.All(m => m.attackingScarecrow));
+        foes.ForEach(m => m.AttackPoint());
+        Assert.Equal((2f, 20f), (decoy.health, Base.lifeCurrent));
         Gain("energyBarrier");
         var life = new List<float>();
         for (int i = 0; i < 3; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }
         Assert.Equal(new[] { 20f, 20f, 15f }, life);
+        Gain("corpseExplosion");
+        var (foe, other) = (foes[0], foes[1]);
+        foe.Hitted(foe.lifeCurrent);
+        Frames(2);
+        ExplodableCorpse.HitArea(UnityEngine.Object.FindObjectOfType<ExplodableCorpse>().transform.position, .5f);
+        Assert.Equal(5f, other.lifeCurrent);
     }
 
     [Fact]
@@ -124,6 +155,8 @@ public class RelicJobsTests : World
     {
         Run();
         Gain("tipJar", "titaniumAlloy", "steelPlate");
+        Until(() => RelicChoosePanel.instnace);
+        RelicChoosePanel.instnace.CloseButtonClick();
         Until(() => gm.waveIndex == 2 && gm.thisGameState == GameManager.GameState.Mining);
         WaveReportFlow.OpenLatestReport();
         Click("Relic details button");
