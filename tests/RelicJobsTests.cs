@@ -167,6 +167,25 @@ public class RelicJobsTests : World
     }
 
     [Fact]
+    public void SupplyRules_TheForbiddenIndexBansOneOfferedRelicForTheRunAndAChosenCardIsAdded()
+    {
+        Run();
+        Gain("forbiddenIndex");
+        Until(() => RelicChoosePanel.instnace && RelicChoosePanel.instnace.contianerList.Count > 0);
+        var panel = RelicChoosePanel.instnace;
+        var offered = panel.contianerList.Select(c => c.currentRelicDataSO).ToList();
+        Click("Ban for this run");
+        var banned = offered.Single(RelicD3135.IsBanned);
+        Assert.DoesNotContain(banned, panel.contianerList.Select(c => c.currentRelicDataSO));
+        Assert.False(panel.CanBanCandidate);
+        var chosen = panel.contianerList[0].currentRelicDataSO;
+        int owned = RelicManager.instance.GetRelicCount(chosen.relicName);
+        panel.ChooseContainer(panel.contianerList[0]);
+        Gain(banned.name);
+        Assert.Equal((owned + 1, 0), (RelicManager.instance.GetRelicCount(chosen.relicName), RelicManager.instance.GetRelicCount(banned.relicName)));
+    }
+
+    [Fact]
     public void Effects_ChangeTheBaseGoldOreAndSuppliesByTheirRules()
     {
         Run();
