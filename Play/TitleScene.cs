@@ -1,6 +1,7 @@
 // The title side of the game's scene as the host builds it: the title canvas and the panels it holds (title page,
 // functions menu, lab with its research tree, libraries, planet choice, past rounds, languages, voyage diary).
 // Research, functions and the other data come from Resources; prefabs the panels spawn are loaded by the game.
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,13 +9,11 @@ using static MainScene;
 
 public static class TitleScene
 {
-    /// <summary>The lab's research tree as the scene lays it out: each research and the one it hangs from.</summary>
-    static readonly (string research, string after)[] Tree =
+    /// <summary>The research each node of the lab's tree hangs from (the others are roots; retrofit nodes the lab adds itself).</summary>
+    static readonly Dictionary<string, string> After = new()
     {
-        ("base/01 iron", null), ("base/03 titanium", "base/01 iron"), ("base/05 wooden", "base/03 titanium"),
-        ("mining/Endless mode unlock", "base/05 wooden"),
-        ("function/01 weapons", null), ("function/02 relics", "function/01 weapons"),
-        ("function/03 round logs", "function/01 weapons"), ("function/04 black market", "function/02 relics"),
+        ["03 titanium"] = "01 iron", ["05 wooden"] = "03 titanium", ["Endless mode unlock"] = "05 wooden",
+        ["02 relics"] = "01 weapons", ["03 round logs"] = "01 weapons", ["04 black market"] = "02 relics",
     };
 
     static readonly string[] Functions = { "00 upgrade lab", "01 weapons", "02 relics", "03 round logs", "04 black market" };
@@ -77,14 +76,14 @@ public static class TitleScene
         lab.upgradeTreeRoot.transform.SetParent(lab.deviceUpgradeRoot.transform, false);
         var branch = new GameObject("Branch", typeof(RectTransform)).transform;
         branch.SetParent(lab.upgradeTreeRoot.transform, false);
-        var nodes = Tree.ToDictionary(t => t.research, t =>
+        var nodes = Resources.LoadAll<LabUpgradaDataSO>("LabUpgradeDataSOs").Where(r => !r.name.StartsWith("Retrofit ")).ToDictionary(r => r.name, r =>
         {
             var node = Obj<LabUpgradeContainer>(branch);
             node.gameObject.AddComponent<Image>();
-            node.labUpgradeDataSO = Resources.Load<LabUpgradaDataSO>("LabUpgradeDataSOs/" + t.research);
-            node.name = node.labUpgradeDataSO.name;
+            node.name = r.name;
+            node.labUpgradeDataSO = r;
             return node;
         });
-        foreach (var (research, after) in Tree) if (after != null) nodes[research].rootContainer = nodes[after];
+        foreach (var (research, after) in After) nodes[research].rootContainer = nodes[after];
     }
 }

@@ -196,9 +196,11 @@ public class MetaJobsTests : World
         var library = Library(save => save.cupCount = 5);
         var filters = library.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ToArray();
 
-        filters[2].onClick.Invoke();
-        Assert.DoesNotContain(library.containerList, c => c.gameObject.activeSelf);
-        filters[1].onClick.Invoke();
+        filters[3].onClick.Invoke();
+        var shown = library.containerList.Where(c => c.gameObject.activeSelf).ToList();
+        Assert.Equal(library.containerList.Where(c => c.currentRelicDataSO.thisStuffRarity == StuffRarity.advanced), shown);
+        Assert.NotEmpty(shown);
+        filters[0].onClick.Invoke();
         Assert.All(library.containerList, c => Assert.True(c.gameObject.activeSelf));
 
         library.containerList[3].BanRelicButtonClick();
