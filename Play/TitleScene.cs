@@ -16,8 +16,6 @@ public static class TitleScene
         ["02 relics"] = "01 weapons", ["03 round logs"] = "01 weapons", ["04 black market"] = "02 relics",
     };
 
-    static readonly string[] Functions = { "00 upgrade lab", "01 weapons", "02 relics", "03 round logs", "04 black market" };
-
     public static TitleCanvas Build()
     {
         var title = Obj<TitleCanvas>(null, "functionsPanel", "labPanel", "weaponPanel", "libraryPanel", "gameRoundPanel", "langButtonsPanel", "roundLogsPanel");
@@ -26,19 +24,19 @@ public static class TitleScene
         Obj<MediaPanel>(title.basePanel.transform);
 
         var menu = title.functionsPanel.transform;
-        foreach (var name in Functions)
+        foreach (var function in Resources.LoadAll<FunctionDataSO>("FunctionDataSOs"))
         {
             var tile = Obj<FunctionContainer>(menu);
-            tile.name = name;
+            tile.name = function.name;
             tile.gameObject.AddComponent<Image>();
-            tile.functionDataSO = Resources.Load<FunctionDataSO>("FunctionDataSOs/" + name);
-            tile.gameObject.AddComponent<Button>().onClick.AddListener(tile.functionDataSO.thisFunctionType switch
+            tile.functionDataSO = function;
+            tile.gameObject.AddComponent<Button>().onClick.AddListener(function.thisFunctionType switch
             {
                 FunctionType.labUpgrade => title.LabButtonClick, FunctionType.weaponDisplay => title.WeaponButtonClick,
                 FunctionType.relicLibrary => title.LibraryButtonClick, FunctionType.roundLog => title.RoundLogButtonClick,
                 _ => title.BlackMarketButtonClick,
             });
-            Object.Destroy(tile.questionMarkEffectImage.gameObject);
+            Object.Destroy(tile.questionMarkEffectImage.gameObject); // the tile loads its own overlay
             tile.questionMarkEffectImage = null;
         }
         var planetButton = new GameObject("Planet button", typeof(RectTransform), typeof(Image), typeof(Button), typeof(RemindContainer));
