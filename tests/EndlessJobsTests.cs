@@ -92,17 +92,24 @@ public class EndlessJobsTests : World
         Assert.False(Gm.fightning);
     }
 
-    /// <summary>The options' testing page, unlocked as a player does (ten clicks on the System tab), opened from the pause menu.</summary>
-    static OptionsPanel TestingPage()
+    /// <summary>
+    /// The options' testing page unlocked as a player does (ten clicks on the System tab; in a run the options open from the
+    /// pause menu), the named switch clicked, the options closed.
+    /// </summary>
+    static void TestingPage(string toggle = null)
     {
-        Press(KeyCode.Escape);
-        PausePanel.instance.OptionsButtonClick();
+        bool title = Gm.thisGameState == GameManager.GameState.Title;
+        if (title) Gm.titleCanvas.OptionsButtonClick();
+        else { Press(KeyCode.Escape); PausePanel.instance.OptionsButtonClick(); }
         Frames(1);
         var options = Object.FindObjectOfType<OptionsPanel>();
         for (int i = 0; i < 10; i++) options.ChangePage(3);
         options.ChangePage(4);
         Frames(1);
-        return options;
+        if (toggle != null)
+            options.GetComponentsInChildren<DebugToggleContainer>().Single(t => t.debugContent == toggle).currentToggle.OnPointerClick(new PointerEventData(null));
+        if (title) options.CloseButtonClick();
+        else PausePanel.instance.ResumeButtonClick();
     }
 
     /// <summary>The weapon of the type picked in the debug picker (hotkey G) during a wave, the testing page on.</summary>
@@ -162,7 +169,7 @@ public class EndlessJobsTests : World
         Level();
         var entry = Gm.titleCanvas.levelChoosePanel.transform.Find("Report theme training entry");
         Assert.False(entry.gameObject.activeSelf);
-        DebugManager.instance.SetValue("enableTrainingRange", true); // the testing page's toggle
+        TestingPage("enableTrainingRange");
         var real = Save;
         Click(entry.GetComponent<Button>());
         Frames(2);
@@ -252,7 +259,6 @@ public class EndlessJobsTests : World
     {
         Run();
         TestingPage();
-        PausePanel.instance.ResumeButtonClick();
         Wave(1);
         DebugAddRelic("moonlightBox");
         for (int w = 2; w <= 6; w++) Wave(w);
@@ -274,7 +280,7 @@ public class EndlessJobsTests : World
         Gm.GameOver();
         Reopen();
         Assert.False(EndlessCheckpoint.RequestResume(5)); // the entry's switch is off
-        DebugManager.instance.SetValue("enableEndlessCheckpointEntry", true);
+        TestingPage("enableEndlessCheckpointEntry");
         Gm.titleCanvas.LevelButtonClick();
         Frames(2);
         var entry = Gm.titleCanvas.levelChoosePanel.transform.Find("Endless checkpoint resume").GetComponent<Button>();
@@ -300,7 +306,6 @@ public class EndlessJobsTests : World
     {
         Run();
         TestingPage();
-        PausePanel.instance.ResumeButtonClick();
         Wave(10);
         DebugAddWeapon(Resources.LoadAll<WeaponDataSO>("WeaponDataSOs").Select(w => w.thisWeaponType).First(t => t != WeaponManager.instance.weaponsList[0].currentWeaponType));
         Clear();
@@ -358,7 +363,7 @@ public class EndlessJobsTests : World
 
     [Fact]
     public void ARunWithACheatSwitchOnIsNotUploaded() =>
-        Assert.Equal(0, Uploads(() => DebugManager.instance.SetValue("skipMiningTime", true)));
+        Assert.Equal(0, Uploads(() => TestingPage("skipMiningTime")));
 
     [Fact]
     public void TheLevelScreenBoardSaysWhenSteamIsOffline()
@@ -415,12 +420,11 @@ public class EndlessJobsTests : World
     public void AutoPlayMakesTheOpenChoiceOnlyWhenItsSwitchIsOnAndThePlayerEnablesIt()
     {
         Run();
+        Assert.DoesNotContain(Object.FindObjectsOfType<Button>(), b => b.name == "Toggle auto play");
+        TestingPage("enableAutoPlay");
         EndlessRecycleUI.Open(true);
         Frames(120);
-        Assert.True(EndlessRecycleUI.IsOpen);
-        Assert.DoesNotContain(Object.FindObjectsOfType<Button>(), b => b.name == "Toggle auto play");
-        DebugManager.instance.SetValue("enableAutoPlay", true);
-        Frames(1);
+        Assert.True(EndlessRecycleUI.IsOpen); // the switch is on, the player has not enabled it
         Click(Object.FindObjectsOfType<Button>().Single(b => b.name == "Toggle auto play"));
         Frames(70);
         Assert.False(EndlessRecycleUI.IsOpen);
@@ -436,11 +440,9 @@ public class EndlessJobsTests : World
         Wave(1);
         Press(KeyCode.G);
         Assert.Null(Object.FindObjectOfType<DebugAddWeaponPanel>());
-        var toggle = TestingPage().GetComponentsInChildren<DebugToggleContainer>().Single(t => t.debugContent == "baseInvincible");
-        toggle.currentToggle.OnPointerClick(new PointerEventData(null));
+        TestingPage("baseInvincible");
         Assert.True(DebugManager.instance.baseInvincible);
         Assert.Equal(1, PlayerPrefs.GetInt("baseInvincible"));
-        PausePanel.instance.ResumeButtonClick();
         var type = Resources.LoadAll<WeaponDataSO>("WeaponDataSOs").Last().thisWeaponType;
         DebugAddWeapon(type);
         Assert.Contains(WeaponManager.instance.weaponsList, w => w.currentWeaponType == type);
@@ -459,7 +461,6 @@ public class EndlessJobsTests : World
     {
         Run();
         TestingPage();
-        PausePanel.instance.ResumeButtonClick();
         Wave(1);
         static int Stat(string name) { SteamManager.Initialized = true; Steamworks.SteamUserStats.GetStat(name, out int v); SteamManager.Initialized = false; return v; }
         int kills = Stat("killMonster"), level = Stat("reachCommanderLevel");
