@@ -293,11 +293,13 @@ public class EndlessJobsTests : World
     }
 
     [Fact]
-    public void CheckpointsAreTakenOnlyOnAnEndlessPlanet()
+    public void ANormalPlanetTakesNoCheckpointAndPaysNoEndlessCommanderXp() // jobs 39 and 42
     {
         Run(1);
         Wave(5);
         Assert.False(File.Exists(EndlessCheckpoint.PathFor(5)));
+        MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Red, 999);
+        Assert.False(EndlessCommanderSettlement.Eligible);
     }
 
     // ---------------------------------------------------------------- job 40: endless recycling
@@ -388,14 +390,6 @@ public class EndlessJobsTests : World
         Assert.StartsWith("COMMANDER XP +4  (ore collected: 1,", Object.FindObjectOfType<GameOverPanel>().transform.Find("Endless commander settlement").GetComponent<Text>().text);
         EndlessCommanderSettlement.Open();
         Assert.Equal(4, Save.commanderExperiencePoint);
-    }
-
-    [Fact]
-    public void ANormalPlanetPaysNoEndlessCommanderXp()
-    {
-        Run(1);
-        MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Red, 999);
-        Assert.False(EndlessCommanderSettlement.Eligible);
     }
 
     // ---------------------------------------------------------------- job 43: endless run export
