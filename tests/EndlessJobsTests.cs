@@ -467,6 +467,7 @@ public class EndlessJobsTests : World
             Press(KeyCode.U);
         }
         finally { SteamManager.Initialized = false; }
+        Assert.NotEqual(0, TempDataManager.instance.levelKillMonsterCount);
         Assert.Equal(TempDataManager.instance.levelKillMonsterCount, Stat("killMonster") - kills);
         Assert.Equal(Save.commanderLevel, Stat("reachCommanderLevel"));
     }
