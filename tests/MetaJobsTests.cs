@@ -204,29 +204,29 @@ public class MetaJobsTests : World
         Assert.All(library.containerList, c => Assert.True(c.gameObject.activeSelf));
 
         library.containerList[3].BanRelicButtonClick();
-        library.containerList[6].UpgradeButtonClick();
+        var adhesive = library.containerList.Single(c => c.currentRelicDataSO.relicName == "adhesive");
+        adhesive.UpgradeButtonClick();
         Object.FindObjectOfType<UpgradeRelicPanel>().ConfirmButtonClick();
 
         var disk = Disk;
         Assert.Equal(new[] { library.containerList[3].currentRelicDataSO.name }, disk.banRelicList);
         Assert.Equal(4, disk.cupCount);
-        Assert.Equal(1, disk.relicLevelDataList.Single(r => r.relicName == library.containerList[6].currentRelicDataSO.relicName).relicLevel);
+        Assert.Equal(1, disk.relicLevelDataList.Single(r => r.relicName == "adhesive").relicLevel);
         Assert.Contains("1/" + library.banCountMax, library.banRelicCountText.text);
     }
 
     [Fact]
     public void Job7_BansStopAtTheLimitWhileLiftingABanIsAlwaysAllowed()
     {
-        LibraryPanel library = null;
-        library = Library(save => save.banRelicList.AddRange(Resources.LoadAll<RelicDataSO>("RelicDataSOs").Take((Resources.LoadAll<RelicDataSO>("RelicDataSOs").Length - 10 + 1) / 2).Select(r => r.name)));
-        var banned = library.containerList.First(c => c.banRelic);
+        var library = Library(save => { });
+        var cards = library.containerList;
+        foreach (var card in cards.Take(library.banCountMax)) card.BanRelicButtonClick();
 
-        library.containerList.First(c => !c.banRelic).BanRelicButtonClick();
+        cards[library.banCountMax].BanRelicButtonClick();
         Assert.Equal("No ban slots left", Shown());
-        banned.BanRelicButtonClick();
+        cards[0].BanRelicButtonClick();
 
-        Assert.DoesNotContain(banned.currentRelicDataSO.name, Disk.banRelicList);
-        Assert.Equal(library.banCountMax - 1, Disk.banRelicList.Count);
+        Assert.Equal(cards.Skip(1).Take(library.banCountMax - 1).Select(c => c.currentRelicDataSO.name), Disk.banRelicList);
     }
 
     [Fact]
