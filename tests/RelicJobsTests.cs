@@ -36,6 +36,8 @@ public class RelicJobsTests : World
     static float Hit(RelicContext c) { c.damage = 10; return Raise(RelicEventType.BeforeWeaponDamage, c).damage; }
     static void Click(string name) => UnityEngine.Object.FindObjectsOfType<Button>().Last(b => b.name == name).onClick.Invoke();
     static int Owned() => RelicManager.instance.relicWithCountList.Sum(r => r.relicDataSOCount);
+    static int Count(string relic, string key = "triggers") => RelicManager.instance.GetModularRelic(relic).GetCounter(key);
+    static RelicContext Now(int wave) { var c = RelicContext.Capture(); c.waveIndex = wave; return c; }
 
     [Fact]
     public void Job28_AnOwnedRelicFiresItsEffectWhenItsEventComesAndItsConditionsHold()
@@ -71,6 +73,30 @@ public class RelicJobsTests : World
         var life = new List<float>();
         for (int i = 0; i < 2; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }
         Assert.Equal(new[] { 20f, 15f }, life);
+        var counted = new (string relic, RelicEventType on, RelicContext pass, RelicContext fail)[]
+        {
+            ("insurance", RelicEventType.AfterBaseHealthDamage, new RelicContext { damage = 1, previousBaseHealth = 51, baseHealth = 50, baseMaxHealth = 100 }, new RelicContext { damage = 1, previousBaseHealth = 50, baseHealth = 40, baseMaxHealth = 100 }),
+            ("timeRing", RelicEventType.WaveStarted, new RelicContext { waveIndex = 8 }, new RelicContext { waveIndex = 0 }),
+            ("bulletStorm", RelicEventType.AfterWeaponHit, new RelicContext { weaponId = 7, targetsHit = 5 }, new RelicContext { targetsHit = 9 }),
+            ("scrapMetal", RelicEventType.BeforeBaseHealthDamage, new RelicContext { damage = .05f }, new RelicContext()),
+            ("bouncyRounds", RelicEventType.AfterWeaponHit, new RelicContext { ricochets = 2 }, new RelicContext { ricochets = 1 }),
+            ("cursedGold", RelicEventType.WaveStarted, new RelicContext { gold = 9 }, new RelicContext { gold = 10 }),
+            ("crystalCollector", RelicEventType.RobotMined, new RelicContext { oreAmount = 11 }, new RelicContext { oreAmount = 10 }),
+            ("overload", RelicEventType.WeaponWaveCleared, new RelicContext { weaponWaveKills = 15 }, new RelicContext { weaponWaveKills = 14 }),
+            ("goldenWhistle", RelicEventType.GoldReceived, new RelicContext { goldAmount = 5 }, new RelicContext { goldAmount = 5, suppressGoldRewards = true }),
+            ("goldenWrap", RelicEventType.GoldReceived, new RelicContext { goldAmount = 5, suppressGoldRewards = true }, new RelicContext { goldAmount = 5, fromMining = true }),
+            ("luckyFind", RelicEventType.RobotMined, new RelicContext { targetId = 3 }, new RelicContext()),
+            ("steelBead", RelicEventType.BeforeWeaponDamage, new RelicContext { bulletType = Bullet.BulletType.Bullet }, new RelicContext { bulletType = Bullet.BulletType.Energy }),
+            ("detonator", RelicEventType.BeforeWeaponDamage, new RelicContext { bulletType = Bullet.BulletType.Explosive }, new RelicContext { bulletType = Bullet.BulletType.Bullet }),
+        };
+        Gain(counted.Select(c => c.relic).ToArray());
+        foreach (var (relic, on, pass, fail) in counted)
+        {
+            int before = Count(relic);
+            Raise(on, pass);
+            Raise(on, fail);
+            Assert.True(Count(relic) == before + 1, relic);
+        }
     }
 
     [Fact]
@@ -124,16 +150,26 @@ public class RelicJobsTests : World
         Until(() => foes.All(m => m.attackingScarecrow));
         foes.ForEach(m => m.AttackPoint());
         Assert.Equal((2f, 20f), (decoy.health, Base.lifeCurrent));
+        foes.ForEach(m => m.AttackPoint());
+        Frames(1);
         Gain("energyBarrier");
         var life = new List<float>();
         for (int i = 0; i < 3; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }
-        Assert.Equal(new[] { 20f, 20f, 15f }, life);
+        Raise(RelicEventType.WaveStarted);
+        Base.Hitted(5);
+        Assert.Equal(new[] { 20f, 20f, 15f, 10f }, life.Append(Base.lifeCurrent));
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<ScarecrowDecoy>());
         Gain("corpseExplosion");
         var (foe, other) = (foes[0], foes[1]);
         foe.Hitted(foe.lifeCurrent);
         Frames(2);
         ExplodableCorpse.HitArea(UnityEngine.Object.FindObjectOfType<ExplodableCorpse>().transform.position, .5f);
         Assert.Equal(5f, other.lifeCurrent);
+        Gain("afterLoss");
+        var mules = new List<int>();
+        foreach (int wave in new[] { 1, 2, 3 }) { Raise(RelicEventType.WaveCombatCompleted, Now(wave)); Frames(1); mules.Add(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>().Length); }
+        Assert.Equal(new[] { 1, 1, 0 }, mules);
+        Assert.Equal(1.5f, RelicD3135.MiningMultiplier());
     }
 
     [Fact]
@@ -186,11 +222,11 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Effects_ChangeTheBaseGoldOreAndSuppliesByTheirRules()
+    public void WorldEffects_ChangeTheBaseGoldOreAndSuppliesByTheirRules()
     {
         Run();
-        Gain("steelPlate", "titaniumAlloy", "shieldGenerator", "refinery", "doomBond", "goldenTicket", "giftBag");
-        Assert.Equal((25f, 25f, 2), (Base.lifeMax, Base.lifeCurrent, TempDataManager.instance.canUseRefreshTime));
+        Gain("steelPlate", "titaniumAlloy", "shieldGenerator", "refinery", "doomBond", "goldenTicket", "giftBag", "delayMachine");
+        Assert.Equal((25f, 25f, 3), (Base.lifeMax, Base.lifeCurrent, TempDataManager.instance.canUseRefreshTime));
         Base.Hitted(10);
         Raise(RelicEventType.WaveStarted);
         Assert.Equal((17f, 5f), (Base.lifeCurrent, Base.shieldValue));
@@ -200,21 +236,126 @@ public class RelicJobsTests : World
         Assert.Equal((12f, 100), (Base.lifeCurrent, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Red) + MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond)));
         Raise(RelicEventType.WaveCleared);
         Raise(RelicEventType.WaveCleared);
-        Assert.Equal(7f, Base.lifeCurrent);
+        Assert.Equal((7f, 4), (Base.lifeCurrent, gm.toDoEventList.Count(e => e == ToDoEventType.relicChoose)));
         Raise(RelicEventType.AfterUpgradePurchased, new RelicContext { upgradeName = "gunDamage" });
         Assert.Contains("gunDamage", TempDataManager.instance.freeUpgradeList);
         Assert.Equal(15f, Hit(new RelicContext()));
     }
 
     [Fact]
+    public void Effects_ChangeTheEventContextByTheirRules()
+    {
+        Run();
+        Gain("springCoil", "ironNail", "venomFang", "handyRepair", "goldVault", "scar", "emergencyReload", "warCompensation", "bargaining");
+        Assert.Equal(26f, Hit(new RelicContext()), 3);
+        Assert.Equal(30f, Raise(RelicEventType.AfterWeaponHit, new RelicContext { damage = 10, targetMaxHealth = 200 }).damage, 3);
+        Assert.Equal(6f, Raise(RelicEventType.BeforeBaseRepair, new RelicContext { repairAmount = 3 }).repairAmount);
+        Assert.Equal(120f, Raise(RelicEventType.CalculateBaseStats, new RelicContext { baseMaxHealth = 100, gold = 1000 }).baseMaxHealth);
+        Assert.Equal(80f, Raise(RelicEventType.BeforeBaseHealthDamage, new RelicContext { damage = 100 }).damage, 3);
+        Assert.Equal(.6f, Raise(RelicEventType.AfterWeaponFire, new RelicContext { cooldownProgress = .2f }).cooldownProgress, 3);
+        Assert.Equal((2, 1), (Raise(RelicEventType.AfterBaseHealthDamage, new RelicContext { damage = 5 }).rewardSteps, Raise(RelicEventType.AfterBaseHealthDamage, new RelicContext { damage = 1 }).rewardSteps));
+        Raise(RelicEventType.SupplyRerolled);
+        Raise(RelicEventType.SupplyRerolled);
+        var supply = Raise(RelicEventType.CalculateSupplyRefresh, new RelicContext { supplyType = ToDoEventType.relicChoose });
+        Assert.Equal((18, int.MaxValue), (supply.refreshPrice, supply.paidRefreshes));
+        Assert.Equal(0, Raise(RelicEventType.CalculateSupplyRefresh, new RelicContext { supplyType = ToDoEventType.weaponChoose }).paidRefreshes);
+    }
+
+    [Fact]
+    public void RelicValues_ScaleAnEffectByTheirSource()
+    {
+        Run();
+        Gain("energyFocus", "vein", "replicator", "goldTooth", "collector");
+        var cases = new (RelicContext c, float damage)[]
+        {
+            (new RelicContext { targetDistance = 2 }, 12.5f),
+            (new RelicContext { targetDistance = 3, baseHealth = 250 }, 20),
+            (new RelicContext { targetDistance = 3, waveIndex = 3 }, 25),
+            (new RelicContext { targetDistance = 3, gold = 20 }, 12),
+            (new RelicContext { targetDistance = 3, gold = 900 }, 15),
+        };
+        // The collector adds its value for each relic type held (five) to every hit: x3.5.
+        foreach (var (c, damage) in cases) Assert.Equal(damage * 3.5f, Hit(c), 3);
+    }
+
+    [Fact]
+    public void SupplyRelics_TheIouBorrowsTheScheduledSupplyAndTheGreedyPotPaysOncePerRun()
+    {
+        Run();
+        Gain("iou", "greedyPot", "greedyPot");
+        Assert.Equal((3, 2), (gm.toDoEventList.Count(e => e == ToDoEventType.relicChooseDirect), RelicManager.instance.GetRelicCount("greedyPot")));
+        for (int i = 0; i < 3; i++)
+        {
+            Until(() => RelicChoosePanel.instnace);
+            Assert.DoesNotContain("1", RelicChoosePanel.instnace.relicAppearWaveText.text);
+            RelicChoosePanel.instnace.CloseButtonClick();
+            Until(() => !RelicChoosePanel.instnace);
+        }
+        Until(() => gm.waveIndex == 2 && gm.thisGameState == GameManager.GameState.Mining);
+        Frames(60);
+        Assert.Equal((false, 0), ((bool)RelicChoosePanel.instnace, TempDataManager.instance.iouSupplyDebt));
+    }
+
+    [Fact]
+    public void WaveEndRelics_TheEggHatchesAfterThreeWavesAndTheDreamcatcherPaysOnlyForWavesTheBaseWasHit()
+    {
+        Run();
+        Gain("hatchingEgg", "dreamcatcher");
+        var held = new List<(int, int)>();
+        foreach (int wave in new[] { 1, 1, 2, 3 })
+        {
+            var c = Now(wave);
+            c.baseDamagedThisWave = wave == 2;
+            Raise(RelicEventType.WaveCombatCompleted, c);
+            Frames(1);
+            held.Add((RelicManager.instance.GetRelicCount("hatchingEgg"), Owned()));
+        }
+        Assert.Equal(new[] { (1, 2), (1, 2), (1, 3), (0, 4) }, held);
+    }
+
+    [Fact]
+    public void CombatRelics_TheHouseOfCardsStandsUntilTheBaseIsHitAndTheCartridgeRebootsACooldown()
+    {
+        Run();
+        Gain("houseOfCards", "houseOfCards", "houseOfCards", "nintendoCartridge", "ironCurtain");
+        Fight(1);
+        Assert.Equal(13f, Hit(RelicContext.Capture()), 3);
+        Base.Hitted(1);
+        Assert.Equal(10f, Hit(RelicContext.Capture()), 3);
+        Click("ironCurtain");
+        Assert.Single(RelicManager.instance.CooldownRelics(2));
+        Raise(RelicEventType.WaveStarted, Now(2));
+        Assert.Empty(RelicManager.instance.CooldownRelics(2));
+    }
+
+    [Fact]
+    public void ShotRelics_TheMuzzleSplitsAShotTheLotteryPaysAPurchaseAndTheStickyBombCoolsDown()
+    {
+        Run(armed: false);
+        Gain("splitMuzzle", "lottery", "stickyBomb");
+        var shot = Raise(RelicEventType.WeaponAttackStarted, new RelicContext());
+        Assert.Equal((1, 1), (shot.extraProjectiles, shot.splitProjectiles));
+        MoneyManager.instance.SpentGold(5);
+        Frames(1);
+        Assert.Equal(4, Owned());
+        Fight(1);
+        Until(() => MonsterManager.instance.monsterList.Count > 0);
+        var foe = MonsterManager.instance.monsterList[0];
+        Assert.Equal((true, false), (RelicD2630.AttachStickyBomb(foe), RelicD2630.AttachStickyBomb(foe)));
+        Raise(RelicEventType.GameplayTick, new RelicContext { deltaTime = 15 });
+        Assert.True(RelicD2630.AttachStickyBomb(foe));
+    }
+
+    [Fact]
     public void Runtime_StacksCopiesAmplifiesDamageBonusesAndEchoesOncePerCooldown()
     {
         Run();
-        Gain("gunpowder", "gunpowder");
+        Gain("electricShield", "gunpowder", "gunpowder");
+        Base.Hitted(5);
         Assert.Equal(20f, Hit(new RelicContext { bulletType = Bullet.BulletType.Explosive }));
         Gain("antiquityAmplifier");
         Assert.Equal(25f, Hit(new RelicContext { bulletType = Bullet.BulletType.Explosive }));
-        Assert.Equal(2, RelicManager.instance.OwnedRelicTypes);
+        Assert.Equal(3, RelicManager.instance.OwnedRelicTypes);
         Gain("titaniumAlloy", "echoCasket");
         Base.Hitted(15);
         var life = new List<float>();
@@ -223,6 +364,7 @@ public class RelicJobsTests : World
         Frames(190);
         Raise(RelicEventType.WaveStarted); life.Add(Base.lifeCurrent);
         Assert.Equal(new[] { 9f, 11f, 15f }, life);
+        Assert.Equal(1, Count("electricShield", "shieldUsed"));
     }
 
     [Fact]
