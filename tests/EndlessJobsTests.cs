@@ -487,7 +487,8 @@ public class EndlessJobsTests : World
             chosen = panel.containerList[0].currentWeaponDataSO.thisWeaponType + ":0";
             panel.containerList[0].OnClickDown();
             Gm.GameOver();
-            Gm.RestartGame();
+            Frames(130);
+            Object.FindObjectOfType<GameOverPanel>().RestartButtonClick(); // the restart reports the run no second time
         });
         Assert.Equal("[Analytics] planet_begin planet=endless level 01 difficulty=0", lines[0]);
         Assert.Equal("[Analytics] weapon_choice planet=endless level 01 chosen=" + chosen + " offered=" + offered, lines[1]);
