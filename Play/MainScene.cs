@@ -23,6 +23,8 @@ public static class MainScene
             typeof(MonsterManager), typeof(WeaponManager), typeof(RelicManager), typeof(UpgradeManager), typeof(MonsterHashGrid),
             typeof(GameObjectPoolManager) })
             StandInAssets.Fill(new GameObject(t.Name, typeof(RectTransform)).AddComponent(t));
+        var clouds = UnityEngine.Object.FindObjectOfType<SceneChangeCanvas>();
+        (clouds.curve, clouds.cloudSprites) = (new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1)), new[] { Resources.Load<Sprite>("Art/blank") });
         foreach (var c in new Component[] { Obj<EffectCanvas>(), Obj<BottomEffectCanvas>() }) c.gameObject.AddComponent<Canvas>();
         Obj<ColorManager>().monsterLifeSliderColorList = Enumerable.Repeat(Color.red, 17).ToList();
         new GameObject("MainCam", typeof(Camera), typeof(MainCam)).tag = "MainCamera";
@@ -39,7 +41,8 @@ public static class MainScene
         Obj<MiningRobotSliderPanel>(); // awake from the start: the title's save reset resumes its sliders
         Obj<WeaponDisplayPanel>(hud, "containerPrefab");
         Obj<UpgradePanel>(hud, "pageMarkPrefab", "containerPrefab");
-        Obj<RelicDisplayPanel>(hud, "containerPrefab");
+        Obj<RelicDisplayPanel>(hud, "containerPrefab").containerPrefab.thisContainerType = RelicDisplayContainer.ContainerType.InBattleRelicDisplayPanel;
+        Obj<DebugPanel>(hud).gameObject.SetActive(false);
         Obj<BaseLifeSliderPanel>().gameObject.AddComponent<Canvas>();
 
         game.planetRoot = new GameObject("PlanetRoot");
@@ -54,6 +57,9 @@ public static class MainScene
         rush.goldMovingCubePrefab = Obj<MovingCube>(rush.transform).gameObject;
         rush.goldMovingCubePrefab.GetComponent<MovingCube>().thisCubeType = MovingCube.CubeType.GoldBox;
         rush.goldMovingCubePrefab.SetActive(false);
+        var drop = Obj<MovingCube>(rush.transform);
+        (drop.thisCubeType, rush.goldDropCubePrefab) = (MovingCube.CubeType.DropingGold, drop.gameObject);
+        drop.gameObject.SetActive(false);
         rush.movingPathPoints.AddRange(new[] { new GameObject("path0"), new GameObject("path1") });
         rush.movingPathPoints[1].transform.position = Vector3.right;
         foreach (var device in new Component[] { devices.robotManager, rush, devices.missileDroneMiningController }) device.gameObject.SetActive(false);

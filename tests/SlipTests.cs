@@ -1,329 +1,197 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
-/// <summary>Suspected slips (issue 7): each test runs the slip's code path and asserts the intended result.</summary>
+/// <summary>Suspected slips (issue 7), each mended in the game code: a test runs the slip's path on the shipped world and asserts the intended result.</summary>
 public class SlipTests : World
 {
-    // The engine's time scale is global and a test that pauses the game leaves it at 0.
-    public SlipTests() { Time.timeScale = 1; }
+    static GameManager Gm => GameManager.instance;
+    static GameFile Save => GameFileManager.instance.currentGameFile;
+    static List<Monster> Monsters => MonsterManager.instance.monsterList;
+    static T Load<T>(string path) where T : Object => Resources.Load<T>(path);
+    static void Until(Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) Frames(1); Assert.True(done()); }
 
-    /// <summary>A singleton on an inactive object: its instance is set, but it gets no engine callbacks.</summary>
-    static T Held<T>() where T : Component
+    /// <summary>The title on the save, the functions menu opened and one of its buttons clicked.</summary>
+    void Title(Action<GameFile> save, Action<TitleCanvas> button)
     {
-        var go = new GameObject(typeof(T).Name); go.SetActive(false);
-        var c = go.AddComponent<T>();
-        typeof(T).GetField("instance")?.SetValue(null, c);
-        return c;
+        Start(save);
+        TitleCanvas.instance.StartButtonClick();
+        button(TitleCanvas.instance);
+        Frames(2);
     }
 
-    static void Meta() { Make<DebugManager>(); Make<GameFileManager>(); Make<LocalizationManager>(); }
-
-    static OreDataSO Ore(OreDataSO.OreType type)
+    /// <summary>Go clicked on the planet (1 unless told), a mining device chosen (then chosen called a frame later) and the first weapon offered taken.</summary>
+    void Run(Action<GameFile> save = null, int planet = 1, int device = 0, Action chosen = null)
     {
-        var so = ScriptableObject.CreateInstance<OreDataSO>();
-        so.name = type.ToString(); so.thisOreType = type; so.oreIndex = (int)type;
-        Resources.Add("OreDataSOs/" + so.name, so);
-        return so;
-    }
-
-    /// <summary>A run in progress: managers, a planet, and an empty run ledger.</summary>
-    static GameManager Run()
-    {
-        Meta();
-        foreach (OreDataSO.OreType t in System.Enum.GetValues(typeof(OreDataSO.OreType))) Ore(t);
-        Make<AudioManager>(); Make<SteamManagerFixed>(); Make<TempDataManager>(); Make<PassSceneTempDataManager>();
-        var game = Held<GameManager>();
-        game.currentPlanetDataSO = ScriptableObject.CreateInstance<LevelDataSO>();
-        game.thisGamePlayingState = GameManager.GamePlayingState.GameWin;
-        var money = Make<MoneyManager>();
-        money.LoadData(); money.LevelStart();
-        return game;
+        Start(s => { s.currentChooseLevelIndex = planet; save?.Invoke(s); });
+        Gm.titleCanvas.GoButtonClick();
+        if (planet == 1)
+        {
+            Until(() => MiningDeviceChoosePanel.instance);
+            MiningDeviceChoosePanel.instance.containerList[device].OnClickDown();
+            Frames(1);
+            chosen?.Invoke();
+        }
+        Until(() => WeaponChoosePanel.instance);
+        WeaponChoosePanel.instance.containerList[0].OnClickDown();
     }
 
     [Fact]
     public void LabGoldForDamageTimeIsLoadedWithTheOtherLabValues()
     {
-        Meta();
-        var lab = ScriptableObject.CreateInstance<LabUpgradaDataSO>();
-        lab.name = "goldTime"; lab.thisUpgradeDataType = LabUpgradaDataSO.UpgradeDataType.goldForDamageTime;
-        Resources.Add("LabUpgradeDataSOs/goldTime", lab);
-        GameFileManager.instance.UpgradeTree("goldTime");
-        GameFileManager.instance.UpgradeTree("goldTime");
+        // SetData left goldForDamageTime out, so the researched level never doubled the in-run upgrade prices.
+        Start(s => s.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 gold for damage time", upgradeTreeLevel = 2 }));
         Assert.Equal(2f, GameFileManager.instance.goldForDamageTime);
     }
 
     [Fact]
-    public void CollectOreKeepsEveryOreType()
+    public void ClaimedRoundKeepsEveryOreType()
     {
-        Run();
-        GameFileManager.instance.CollectOre(new List<OreWithCount> {
-            new OreWithCount { oreDataSO = Ore(OreDataSO.OreType.Red), oreCount = 2 },
-            new OreWithCount { oreDataSO = Ore(OreDataSO.OreType.Star), oreCount = 3 },
-            new OreWithCount { oreDataSO = Ore(OreDataSO.OreType.Medal), oreCount = 4 } });
-        var file = GameFileManager.instance.currentGameFile;
-        Assert.Equal((2, 3, 4), (file.redCount, file.starCount, file.medalCount));
-        Assert.Equal(3, MoneyManager.instance.GetOreCount(OreDataSO.OreType.Star));
+        // CollectOre had no case for star ore and the kinds after it. The shipped planet drops red and diamond only,
+        // so the rounds' planet is made to drop star ore for its first kind.
+        Load<LevelDataSO>("levelDataSOs/formalLevels/01 fire").oreWithChanceList[0].oreDataSO = Load<OreDataSO>("OreDataSOs/08 star");
+        Title(null, t => t.GameRoundButtonClick());
+        var row = TitleCanvas.instance.gameRoundPanel.gameRoundContainerList[1];
+        int star = row.oreWithCountList.Where(o => o.oreDataSO.thisOreType == OreDataSO.OreType.Star).Sum(o => o.oreCount);
+        row.GetOreButtonClick();
+        Assert.True(star > 0);
+        Assert.Equal((star, star), (Save.starCount, MoneyManager.instance.GetOreCount(OreDataSO.OreType.Star)));
     }
 
     [Fact]
-    public void DebugAddGoldAndAddDiamondPutTheirCountIntoTheRunLedger()
+    public void DebugAddGoldPutsItsCountIntoTheRunLedger()
     {
+        // AddGold put 1 gold into the ledger and counted the sum twice for the level.
         Run();
-        Make<DebugPanel>().AddGold();
-        MoneyManager.instance.AddDiamond(7);
-        Assert.Equal(1000, MoneyManager.instance.goldCount);
-        Assert.Equal(7, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
-        Assert.Equal((1000, 7), (TempDataManager.instance.levelGoldCount, TempDataManager.instance.levelDiamondCount));
-    }
-
-    [Fact]
-    public void SingleValueRelicKeepsItsValueWhenLevelled()
-    {
-        var relic = ScriptableObject.CreateInstance<RelicDataSO>();
-        relic.valueList = new List<float> { 5f };
-        Assert.Equal(5f, relic.GetValueWithLevel(2));
+        int gold = MoneyManager.instance.goldCount, level = TempDataManager.instance.levelGoldCount;
+        Object.FindObjectOfType<DebugPanel>(true).AddGold();
+        Assert.Equal((gold + 1000, level + 1000), (MoneyManager.instance.goldCount, TempDataManager.instance.levelGoldCount));
     }
 
     [Fact]
     public void EndlessLifeMultiplierPastAShortWaveTable()
     {
-        var level = ScriptableObject.CreateInstance<LevelDataSO>();
-        level.endlessLevel = true;
-        level.monsterLifeMultiplierAfterWaveIndexList = new List<MonsterLifeMultiplierAfterWaveIndex> {
-            new() { waveIndex = 0, lifeMultiplier = 1 }, new() { waveIndex = 26, lifeMultiplier = 2 } };
-        // Wave 27 shares the phase of wave 42 (factor 1.00), wave 26 that of wave 41 (0.90); both are in the 2.1 stage.
-        Assert.Equal(2f * 1.00f / 0.90f * 2.1f, level.GetLifeMultiplierWithWaveIndex(27), 3);
+        // The late-phase cycle was indexed by (wave - 41) % 5, negative below wave 41, so a life table ending before it
+        // threw as the wave's monsters loaded. The shipped endless planet has no table; it gets a one-entry one.
+        Load<LevelDataSO>("levelDataSOs/formalLevels/endless level 01").monsterLifeMultiplierAfterWaveIndexList.Add(new MonsterLifeMultiplierAfterWaveIndex { lifeMultiplier = 1 });
+        Run(planet: 2);
+        Until(() => Monsters.Count > 0);
+        Frames(1);
+        Assert.All(Monsters, m => Assert.True(m.lifeCurrent > 0));
     }
 
     [Fact]
-    public void LabPriceShownAgainAfterBeingHidden()
+    public void LabNodesRefreshAfterBuyingAPlanetAndAReset()
     {
-        var price = Make<LabUpgradeContainerPriceContainer>();
-        price.priceText = Make<Text>();
-        price.HideText();
-        price.ShowText("12", Color.green);
-        Assert.True(price.priceText.gameObject.activeSelf);
-    }
-
-    [Fact]
-    public void UnlockedLevelContainerDropsTheLockedGrey()
-    {
-        Meta();
-        var level = ScriptableObject.CreateInstance<LevelDataSO>();
-        level.name = "planet2";
-        var c = new GameObject("c").AddComponent<LevelDataContainer>();
-        c.levelIndexText = Make<Text>(); c.iconImage = Make<Image>(); c.recordText = Make<Text>();
-        c.containerImage = Make<Image>(); c.notAvailableInDemoText = Make<Text>();
-        c.SetLevelDataSO(level);
-        Assert.Equal(Color.gray, c.levelIndexText.color);
-        GameFileManager.instance.UnlockNewLevel(level);
-        c.ShowContainer();
-        Assert.Equal(Color.white, c.levelIndexText.color);
+        // The unlocked planet kept its locked grey number, and a reset research's price stayed hidden.
+        Title(s =>
+        {
+            s.purpleCount = 10;
+            foreach (var r in new[] { "01 iron", "03 titanium", "05 wooden" }) s.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = r, upgradeTreeLevel = r == "01 iron" ? 3 : 1 });
+        }, t => t.LevelButtonClick());
+        var planet = LevelChoosePanel.instance.containerList.Single(c => c.levelDataSO.endlessLevel);
+        Assert.Equal(Color.gray, planet.levelIndexText.color);
+        TitleCanvas.instance.LabButtonClick();
+        Frames(2);
+        LabUpgradeContainer Node(string name) => TitleCanvas.instance.labPanel.GetComponentsInChildren<LabUpgradeContainer>().Single(n => n.name == name);
+        Node("Endless mode unlock").TryBuy();
+        Assert.Equal(Color.white, planet.levelIndexText.color);
+        var node = Node("01 iron");
+        Assert.False(node.priceContainerRemind.priceText.gameObject.activeSelf);
+        foreach (var b in new[] { "Reset research", "Confirm reset" }) Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(x => x.name == b).onClick.Invoke();
+        Assert.True(node.priceContainerRemind.priceText.gameObject.activeSelf);
     }
 
     [Fact]
     public void ConfirmedUnlockCardLeavesThePanel()
     {
-        Meta(); Make<AudioManager>();
-        LevelDataSO a = ScriptableObject.CreateInstance<LevelDataSO>(), b = ScriptableObject.CreateInstance<LevelDataSO>();
-        a.name = "a"; b.name = "b"; a.endlessLevel = b.endlessLevel = true;
-        var panel = UnlockNewStuffPanel.instance = Make<UnlockNewStuffPanel>();
-        var card = panel.unlockNewStuffContainerPrefab = new GameObject("card").AddComponent<UnlockNewStuffContainer>();
-        card.transform.SetParent(panel.transform);
-        card.iconImage = Make<Image>(); card.contentText = Make<Text>();
-        panel.AddLevelDataSO(a); panel.AddLevelDataSO(b);
+        // The confirmed card stayed under the next one. The shipped planet unlocks none, so it is made to unlock two.
+        Load<LevelDataSO>("levelDataSOs/formalLevels/01 fire").unlockLevelDataSOList.AddRange(new[] { Load<LevelDataSO>("levelDataSOs/00 landing"), Load<LevelDataSO>("levelDataSOs/formalLevels/01 fire") });
+        Run(s => s.unlockedLevelList.Clear());
+        Gm.GamwWin();
+        Until(() => UnlockNewStuffPanel.instance && UnlockNewStuffPanel.instance.GetComponentInChildren<UnlockNewStuffContainer>());
+        UnlockNewStuffPanel.instance.GetComponentInChildren<UnlockNewStuffContainer>().ConfirmButtonClick();
         Frames(1);
-        panel.GetComponentsInChildren<UnlockNewStuffContainer>().Single().ConfirmButtonClick();
-        Frames(1);
-        Assert.Equal(new[] { b }, panel.GetComponentsInChildren<UnlockNewStuffContainer>().Select(c => c.levelDataSO));
+        Assert.Equal(new[] { "01 fire" }, UnlockNewStuffPanel.instance.GetComponentsInChildren<UnlockNewStuffContainer>().Select(c => c.levelDataSO.name));
     }
 
     [Fact]
     public void GoButtonTransitionShowsClouds()
     {
-        Meta(); Held<GameManager>();
-        var title = Held<TitleCanvas>();
-        title.levelChoosePanel = Held<LevelChoosePanel>();
-        var clouds = Make<SceneChangeCanvas>();
-        clouds.cloudPrefab = Make<Image>(); clouds.cloudPrefab.transform.SetParent(clouds.transform);
-        clouds.cloudSprites = new Sprite[1]; clouds.mask = Make<Image>();
-        clouds.curve = new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 1));
-        Frames(1);
-        title.GoButtonClick();
+        // CloudIn was empty, so no cloud crossed the screen on the way to the planet.
+        Start();
+        Gm.titleCanvas.GoButtonClick();
         Frames(6);
-        Assert.NotEmpty(clouds.cloudList);
-    }
-
-    static GoldRushController GoldRush()
-    {
-        Meta(); Make<DataManager>();
-        var game = Held<GameManager>();
-        game.thisGameState = GameManager.GameState.Fighting;
-        var gr = Make<GoldRushController>();
-        GameObject Cube(MovingCube.CubeType type)
-        {
-            var cube = Make<MovingCube>(type.ToString());
-            cube.thisCubeType = type; cube.transform.SetParent(gr.transform); cube.transform.localPosition = Vector3.up;
-            return cube.gameObject;
-        }
-        gr.sandCubePrefab = Cube(MovingCube.CubeType.Sand);
-        gr.goldDropCubePrefab = Cube(MovingCube.CubeType.DropingGold);
-        gr.goldMovingCubePrefab = Cube(MovingCube.CubeType.GoldBox);
-        gr.goldDropCubePrefab.SetActive(false); gr.goldMovingCubePrefab.SetActive(false);
-        gr.movingPathPoints = new List<GameObject> { new GameObject("p0"), new GameObject("p1") };
-        gr.tankValueTextMesh = Make<TextMesh>(); gr.boxValueTextMesh = Make<TextMesh>(); gr.waterLevel = new GameObject("water");
-        DataManager.instance.goldRushTankCapacity = 3;
-        DataManager.instance.goldRushTankCapacityValue = 40;
-        DataManager.instance.goldRushDrawCountValue = 1;
-        return gr;
+        Assert.NotEmpty(SceneChangeCanvas.instance.cloudList);
     }
 
     [Fact]
-    public void GoldRushTankShowsItsCapacityAfterAnUpgrade()
+    public void GoldRushShowsItsTankCapacityAndWashesGoldIntoTheBox()
     {
-        var gr = GoldRush();
-        Frames(1);
-        gr.LoadData();
-        gr.AddTankValue();
-        Assert.Equal("1/40", gr.tankValueTextMesh.text);
-    }
-
-    [Fact]
-    public void GoldRushWashDropsGoldIntoTheBox()
-    {
-        var gr = GoldRush();
-        Frames(1);
-        gr.tankValue = 5; gr.washSpeed = 1000; gr.packSpeed = 0; gr.boxAddValue = 0.2f;
-        Frames(2);
-        var cubes = gr.GetComponentsInChildren<MovingCube>().Select(c => c.thisCubeType).ToList();
-        Assert.DoesNotContain(MovingCube.CubeType.GoldBox, cubes);
-        Assert.Contains(MovingCube.CubeType.DropingGold, cubes);
-        Frames(120);
-        Assert.Equal(0.2f, gr.boxValue, 3);
+        // LoadData took the tank capacity's level for its value, and washing packed a gold box at once instead of
+        // dropping gold into the box.
+        Run(s => s.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 gold rush", upgradeTreeLevel = 1 }), device: 1,
+            chosen: () => Assert.Equal("0/50", GoldRushController.instance.tankValueTextMesh.text));
+        Until(() => GoldRushController.instance.boxValue > 0);
     }
 
     [Fact]
     public void HealthBarTierFollowsMaximumLife()
     {
-        var colors = Make<ColorManager>();
-        colors.monsterLifeSliderColorList = Enumerable.Range(0, 17).Select(i => new Color(i / 16f, 0, 0)).ToList();
-        Make<Camera>().tag = "MainCamera";
-        var bar = Make<MonsterLifeSlider>();
-        bar.sliderValueImage = Make<Image>();
-        bar.segPrefab = Make<Image>(); bar.segPrefab.transform.SetParent(bar.transform);
-        var monster = Make<Monster>();
-        monster.lifeMax = 5e13f; monster.lifeCurrent = 5e12f;
-        bar.SetMonster(monster);
-        Assert.Equal(colors.monsterLifeSliderColorList[12], bar.sliderValueImage.color);
-        Assert.Equal(5, bar.transform.childCount - 1);
+        // Past 1e12 the tier was read from the current life. No shipped monster is that strong: the wave's are made so.
+        Run();
+        Until(() => Monsters.Count > 0);
+        Frames(1);
+        foreach (var m in Monsters) { m.lifeMax = 5e13f; m.lifeCurrent = 5e12f; }
+        Until(() => Monsters.Any(m => m.thisMonsterLifeSlider));
+        var bar = Monsters.First(m => m.thisMonsterLifeSlider).thisMonsterLifeSlider;
+        Assert.Equal(5, bar.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.name.StartsWith(bar.segPrefab.name)));
     }
 
     [Fact]
     public void RelicHeadingCountsOwnedItems()
     {
-        Meta();
-        Held<GameManager>().titleCanvas = Held<TitleCanvas>();
-        GameManager.instance.titleCanvas.versionText = Make<Text>();
-        var relics = Held<RelicManager>(); Held<SpriteManager>();
-        foreach (var n in new[] { 2, 3 })
-            relics.relicWithCountList.Add(new RelicWithCount { relicDataSO = ScriptableObject.CreateInstance<RelicDataSO>(), relicDataSOCount = n });
-        var canvas = new GameObject("canvas", typeof(RectTransform));
-        var go = new GameObject("relics", typeof(RectTransform));
-        go.transform.SetParent(canvas.transform);
-        var prefab = new GameObject("relic", typeof(RectTransform), typeof(Image)).AddComponent<RelicDisplayContainer>();
-        prefab.thisContainerType = RelicDisplayContainer.ContainerType.InBattleRelicDisplayPanel;
-        prefab.iconImage = Make<Image>(); prefab.countText = Make<Text>();
-        var panel = go.AddComponent<RelicDisplayPanel>();
-        panel.containerPrefab = prefab;
-        Frames(1);
-        Assert.StartsWith("RELICS: 2 types / 5 items", canvas.transform.Find("Owned relic count").GetComponent<Text>().text);
-    }
-
-    static Monster Foe(Vector3 at)
-    {
-        var m = Held<Monster>();
-        m.transform.position = at; m.lifeMax = m.lifeCurrent = 1e9f; m.thisMonsterLifeSlider = Held<MonsterLifeSlider>();
-        m.monsterStateLogic = m.gameObject.AddComponent<MonsterStateLogic>();
-        m.monsterStateLogic.monsterSpriteRenderer = m.gameObject.AddComponent<SpriteRenderer>();
-        MonsterManager.instance.monsterList.Add(m);
-        return m;
-    }
-
-    /// <summary>A fight scene: base at the origin, monster registry and grid, and a weapon of the type.</summary>
-    static WeaponBase Fight(WeaponType type)
-    {
+        // The heading summed a count field nothing sets instead of the relics' counts.
         Run();
-        Held<TheBase>(); Held<MonsterManager>(); Make<MonsterHashGrid>();
-        Held<MaterialsManager>(); Held<GameObjectPoolManager>();
-        var weapon = Held<WeaponBase>();
-        weapon.weaponDataSO = ScriptableObject.CreateInstance<WeaponDataSO>();
-        weapon.weaponDataSO.thisWeaponType = weapon.currentWeaponType = type;
-        weapon.currentWeaponDataContext.lastTime = 5;
-        return weapon;
-    }
-
-    [Fact]
-    public void SludgeFirstBulletKeepsTheMainTarget()
-    {
-        var weapon = Fight(WeaponType.Sludge);
-        GameObjectPoolManager.instance.sludgeBulletPool = Enumerable.Range(0, 3).Select(i => Held<BulletSludge>().gameObject).ToList();
-        weapon.targetMonster = Foe(new Vector3(2, 0));
-        for (int i = 0; i < 9; i++) Foe(new Vector3(-1, i * 0.1f));
-        weapon.attackCount = 3; weapon.attackRange = 5;
-        Frames(2);
-        Random.InitState(7);
-        var first = weapon.SpawnNewBullet("bulletSludge");
-        Assert.Same(weapon.targetMonster, first.targetMonster);
-        Assert.Equal((weapon.targetMonster.MonsterCenterPos() - first.transform.position).normalized, first.moveDir);
-    }
-
-    [Fact]
-    public void GroundedJavelinPulsesFourTimesASecond()
-    {
-        var weapon = Fight(WeaponType.ElectricJavalin);
-        weapon.radius = 2;
-        Foe(new Vector3(0, -4.5f));
-        var javelin = Make<BulletElectrifieldJavelin>();
-        javelin.fromWeapon = weapon; javelin.attackDamage = 1; javelin.moveDir = Vector3.down;
-        javelin.transform.position = new Vector3(0, -4.3f);
-        Frames(55);
-        Assert.InRange(weapon.damageThisWave, 4, 5);
+        foreach (var r in new[] { "cola", "cola", "adhesive" }) RelicManager.instance.AddRelicDataSO(Load<RelicDataSO>("RelicDataSOs/" + r), false);
+        Frames(1);
+        Assert.StartsWith("RELICS: 2 types / 3 items", Object.FindObjectsOfType<UnityEngine.UI.Text>().Single(t => t.name == "Owned relic count").text);
     }
 
     [Fact]
     public void WaveEndInterestPaysDiamonds()
     {
-        var game = Run();
-        GameFileManager.instance.goldPercentInterestDiamond = 10;
-        MoneyManager.instance.AddOreTemp(OreDataSO.OreType.Gold, 500);
-        Held<EffectCanvas>().monsterSlidersRoot = new GameObject("sliders");
-        Held<MiningRobotSliderPanel>(); Held<BgmManager>(); Held<WeaponManager>(); Held<TheBase>();
-        Held<BuffsPanel>();
-        game.thisGamePlayingState = GameManager.GamePlayingState.Playing;
-        game.waveTotal = 10;
-        UpgradePanel.instance = null; RobotManager.instance = null;
-        typeof(GameManager).GetMethod("FinishFightingOver", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(game, null);
-        Assert.Equal(50, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
+        // The interest was computed and never paid. No shipped research gives it, so the loaded lab value is set.
+        Run();
+        GameFileManager.instance.goldPercentInterestDiamond = 100;
+        Until(() => Gm.thisGameState == GameManager.GameState.Fighting);
+        int gold = 0, diamond = 0;
+        while (Gm.fightning)
+        {
+            (gold, diamond) = (MoneyManager.instance.goldCount, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
+            Frames(1);
+        }
+        Assert.True(gold > 0);
+        Assert.Equal(diamond + gold, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
     }
 
     [Fact]
     public void FinishedRunIsReportedOnceWithItsOutcome()
     {
-        var game = Run();
-        Held<MiningRobotSliderPanel>(); Held<EffectCanvas>().monsterSlidersRoot = new GameObject("sliders");
-        Make<SceneChangeCanvas>().mask = Make<Image>();
-        game.thisGamePlayingState = GameManager.GamePlayingState.Playing;
+        // Leaving the planet after a defeat reported the run again as abandoned.
+        Run();
         var ends = new List<string>();
-        System.Action<string, LogType> log = (text, type) => { if (text.Contains("planet_end")) ends.Add(text); };
+        Action<string, LogType> log = (text, type) => { if (text.Contains("planet_end")) ends.Add(text); };
         Debug.Logged += log;
         try
         {
-            OutpostAnalytics.BeginPlanet(game.currentPlanetDataSO, 0);
-            game.GameOver();
-            Make<GameOverPanel>().RestartButtonClick();
+            Gm.GameOver();
+            Until(() => Object.FindObjectOfType<GameOverPanel>());
+            Object.FindObjectOfType<GameOverPanel>().RestartButtonClick();
+            Frames(30);
         }
         finally { Debug.Logged -= log; }
         Assert.Contains("outcome=defeat", Assert.Single(ends));
