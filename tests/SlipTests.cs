@@ -162,6 +162,19 @@ public class SlipTests : World
     }
 
     [Fact]
+    public void SludgeFirstBulletKeepsTheMainTarget()
+    {
+        // Every sludge bullet took a random monster in range, the first one too. No sludge weapon is shipped: the gun is made one.
+        Run();
+        var weapon = WeaponManager.instance.weaponsList[0];
+        Until(() => weapon.targetMonster && MonsterManager.instance.GetMonstersInCircle(weapon.transform.position, weapon.attackRange).Count > 1);
+        weapon.currentWeaponType = weapon.weaponDataSO.thisWeaponType = WeaponType.Sludge;
+        for (int i = 0; i < 8; i++) weapon.Fire();
+        var shot = GameObjectPoolManager.instance.sludgeBulletPool.Where(b => b.activeSelf).Select(b => b.GetComponent<Bullet>().targetMonster).ToList();
+        Assert.Equal(Enumerable.Repeat(weapon.targetMonster, 8), shot);
+    }
+
+    [Fact]
     public void WaveEndInterestPaysDiamonds()
     {
         // The interest was computed and never paid. No shipped research gives it, so the loaded lab value is set.
