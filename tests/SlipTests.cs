@@ -175,6 +175,25 @@ public class SlipTests : World
     }
 
     [Fact]
+    public void GroundedJavelinPulsesFourTimesASecond()
+    {
+        // Below the ground line the landing ran again on every physics step, each time adding a pulse every 0.25 s.
+        // No javelin weapon is shipped (its bullet is): the gun is made one reaching 4 units, and the wave's monsters last.
+        Run();
+        var weapon = WeaponManager.instance.weaponsList[0];
+        (weapon.attackSpeed, weapon.radius, weapon.currentWeaponType) = (0, 4, WeaponType.ElectricJavalin);
+        Until(() => Monsters.Any(m => m.transform.position.x < 3));
+        foreach (var m in Monsters) m.lifeMax = m.lifeCurrent = 1e9f;
+        var hits = Monsters.ToDictionary(m => m, m => m.hittedTime);
+        weapon.Fire();
+        var javelin = Object.FindObjectOfType<BulletElectrifieldJavelin>();
+        Until(() => javelin.hitGround);
+        Assert.True(javelin.transform.position.y < -4.2f);
+        Frames(59);
+        Assert.InRange(hits.Max(h => h.Key.hittedTime - h.Value), 4, 5);
+    }
+
+    [Fact]
     public void WaveEndInterestPaysDiamonds()
     {
         // The interest was computed and never paid. No shipped research gives it, so the loaded lab value is set.
