@@ -201,11 +201,12 @@ public class SlipTests : World
         GameFileManager.instance.goldPercentInterestDiamond = 100;
         Until(() => Gm.thisGameState == GameManager.GameState.Fighting);
         int gold = 0, diamond = 0;
-        while (Gm.fightning)
+        Until(() => // the wave is played out; gold and diamonds as held on its last frame
         {
+            if (!Gm.fightning) return true;
             (gold, diamond) = (MoneyManager.instance.goldCount, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
-            Frames(1);
-        }
+            return false;
+        });
         Assert.True(gold > 0);
         Assert.Equal(diamond + gold, MoneyManager.instance.GetOreCountTemp(OreDataSO.OreType.Diamond));
     }
