@@ -42,8 +42,5 @@ public abstract class World : IDisposable
         Frames(frames);
     }
 
-    // TODO(issue 12): goes once no test builds its own objects.
-    protected static T Make<T>(string name = null) where T : Component => new GameObject(name ?? typeof(T).Name).AddComponent<T>();
-
     protected static void Frames(int n) { for (int i = 0; i < n; i++) StandInLoop.Step(); }
 }
