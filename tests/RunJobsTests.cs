@@ -109,8 +109,8 @@ public class RunJobsTests : World
     {
         Mine();
         Assert.Equal(new[] { "zombie(Clone)/Walker/10", "zombie(Clone)/Walker/10" }, Wave(m => m.name + "/" + m.thisMonsterType + "/" + m.lifeMax)); // "zombie_0_2"
-        Assert.Equal(new[] { "wing(Clone)/Flying/6", "zombie(Clone)/Walker/10", "zombie(Clone)/Walker/10" }, Wave(m => m.name + "/" + m.thisMonsterType + "/" + m.lifeMax));
-        Assert.Equal(new[] { "boss(Clone)/0/100", "zombie(Clone)/1/20", "zombie(Clone)/1/20" }, Wave(m => m.name + "/" + m.level + "/" + m.lifeMax));
+        Assert.Equal(new[] { "boss(Clone)/Walker/200", "wing(Clone)/Flying/6" }, Wave(m => m.name + "/" + m.thisMonsterType + "/" + m.lifeMax));
+        Assert.Equal(new[] { "boss(Clone)/0/200", "zombie(Clone)/1/20", "zombie(Clone)/1/20" }, Wave(m => m.name + "/" + m.level + "/" + m.lifeMax));
     }
 
     // ---- job 23: monsters move, attack, take damage, die, drop ore ----
@@ -142,20 +142,24 @@ public class RunJobsTests : World
 
     // ---- job 24: base health ----
     [Fact]
-    public void BaseLosesHealthToAttacksIsRepairedAndItsDestructionEndsTheRun()
+    public void BaseLosesHealthToAttacksIsRepairedRestoredAfterTheWaveAndItsDestructionEndsTheRun()
     {
-        Mine(gun: false);
-        Until(() => Monsters.Count > 0 && Monsters.All(m => m.thisMonsterState == Monster.MonsterState.Attacking));
+        Mine();
         var b = TheBase.instance;
         Assert.Equal(20f, b.lifeMax);
-        foreach (var m in Monsters) m.AttackPoint(); // the engine calls it from the attack clip's event
-        Assert.Equal(18f, b.lifeCurrent);
-        Until(() => Money.goldCount >= 10);
+        Monster boss = null;
+        Run(() => (boss = Monsters.FirstOrDefault(m => m.name == "boss(Clone)")) && boss.thisMonsterState == Monster.MonsterState.Attacking); // wave 2's boss outlasts the gun
+        boss.AttackPoint(); // the engine calls it from the attack clip's event
+        Assert.Equal(15f, b.lifeCurrent);
         Gm.gameCanvas.SpawnUpgradePanel();
         Frames(2);
         UpgradePanel.instance.containerList.Single(c => c.upgradeNameString == "baseRepair").OnClickDown();
-        Assert.Equal(20f, b.lifeCurrent);
-        for (int i = 0; i < 10; i++) foreach (var m in Monsters) m.AttackPoint();
+        Assert.Equal(18f, b.lifeCurrent);
+        UpgradePanel.instance.CloseButtonClick();
+        Until(() => !Gm.fightning);
+        Assert.Equal(19f, b.lifeCurrent); // the wave's restore
+        Run(() => (boss = Monsters.FirstOrDefault(m => m.name == "boss(Clone)")) && boss.thisMonsterState == Monster.MonsterState.Attacking);
+        for (int i = 0; i < 4; i++) boss.AttackPoint();
         Assert.Equal(0f, b.lifeCurrent);
         Assert.Equal(GameManager.GamePlayingState.GameOver, Gm.thisGamePlayingState);
     }
