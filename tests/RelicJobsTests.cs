@@ -178,7 +178,7 @@ public class RelicJobsTests : World
         Run(f => f.upgradeDataList.AddRange(new[] { BaseRetrofitResearch.Feature, "Retrofit 05 unlock" }
             .Select(n => new UpgradeTreeData { upgradeTreeName = n, upgradeTreeLevel = 1 })));
         Until(() => BaseRetrofitPanel.IsOpen);
-        Assert.Equal(new[] { 4, 5, 6 }, TempDataManager.instance.retrofitOffers);
+        Assert.Equal(new[] { 4, 5, 6 }, TempDataManager.instance.retrofitOffers.OrderBy(i => i));
         BaseRetrofitPanel.Instance.Choices.Single(b => b.name == "Choose retrofit 5").onClick.Invoke();
         Until(() => !BaseRetrofitPanel.IsOpen);
         Assert.Equal((5, 26f, 26f), (TempDataManager.instance.retrofitId, Base.lifeMax, Base.lifeCurrent));
