@@ -234,6 +234,25 @@ public class RunJobsTests : World
         Assert.Equal(30f, TheBase.instance.lifeMax);
     }
 
+    [Fact]
+    public void LoanSharkLendsTheShortfallAndLaterGoldRepaysIt()
+    {
+        Mine();
+        Gm.gameCanvas.SpawnUpgradePanel();
+        Frames(2);
+        var card = UpgradePanel.instance.containerList.Single(c => c.upgradeNameString == "baseLifeMax");
+        int gold = Money.goldCount;
+        Assert.InRange(gold, 0, 9);
+        card.OnClickDown();
+        Assert.Equal(0, DataManager.instance.baseLifeMax);
+        RelicManager.instance.AddRelicDataSO(Resources.Load<RelicDataSO>("RelicDataSOs/loanShark"), false);
+        card.OnClickDown();
+        Assert.Equal((1, 0, 10 - gold), (DataManager.instance.baseLifeMax, Money.goldCount, TempDataManager.instance.loanDebt));
+        UpgradePanel.instance.CloseButtonClick();
+        Until(() => Money.goldCount > 0);
+        Assert.Equal(0, TempDataManager.instance.loanDebt);
+    }
+
     // ---- job 32: mining devices ----
     [Fact]
     public void RobotAndGoldRushDeliverGold()
