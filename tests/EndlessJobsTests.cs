@@ -225,6 +225,8 @@ public class EndlessJobsTests : World
         Wave(3);
         var weapons = WeaponManager.instance.weaponsList.Select(w => w.currentWeaponType).ToList();
         Reopen(); // the game closed mid-wave
+        Frames(40);
+        Press(KeyCode.Escape); // the update log that opens on a returning player's start is closed
         Frames(20);
         Click(Gm.titleCanvas.transform.Find("Continue unfinished exploration").GetComponent<Button>());
         Click(ButtonOf(Gm.titleCanvas, "CONTINUE"));

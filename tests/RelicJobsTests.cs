@@ -137,14 +137,15 @@ public class RelicJobsTests : World
         Run(armed: false);
         Gain("Expansion nutWall", "miningMule");
         Assert.Single(RobotManager.instance.GetComponentsInChildren<MiningMuleAgent>());
-        var wall = UnityEngine.Object.FindObjectsOfType<NutWall>().Single(w => w.transform.position.x > 0);
+        var walls = UnityEngine.Object.FindObjectsOfType<NutWall>();
+        UnityEngine.Random.InitState(2); // a draw in which both walkers of wave 1 come from the same side, so the corpse has a neighbour
         Fight(1);
         var foes = MonsterManager.instance.monsterList;
         Until(() => foes.Count == 2 && foes.All(m => m.attackingNut));
         Frames(100);
-        Assert.All(foes, m => Assert.InRange(m.transform.position.x - wall.transform.position.x, .5f, 1.5f));
+        Assert.All(foes, m => Assert.InRange(walls.Min(w => Mathf.Abs(m.transform.position.x - w.transform.position.x)), .5f, 1.5f));
         foes.ForEach(m => m.AttackPoint());
-        Assert.Equal((8f, 20f), (wall.health, Base.lifeCurrent));
+        Assert.Equal((18f, 20f), (walls.Sum(w => w.health), Base.lifeCurrent));
         Gain("scarecrow");
         var decoy = UnityEngine.Object.FindObjectOfType<ScarecrowDecoy>();
         Until(() => foes.All(m => m.attackingScarecrow));

@@ -374,12 +374,13 @@ namespace UnityEngine
             go.destroyed = true;
         }
 
-        /// <summary>Destroys every object, kept ones too, and drops pending work: a fresh start.</summary>
+        /// <summary>Destroys every object, kept ones too, drops pending work and sets the clocks back: a fresh start.</summary>
         public static void Clear()
         {
             foreach (var go in GameObject.all.ToArray()) if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
             coroutines.Clear(); invokes.Clear(); doomed.Clear(); pendingScene = null; QuitRequested = false;
-            Time.timeScale = 1;
+            Time.timeScale = 1; fixedAccumulator = 0;
+            Time.time = Time.unscaledTime = Time.fixedTime = Time.deltaTime = Time.unscaledDeltaTime = 0; Time.frameCount = 0;
         }
 
         /// <summary>Destroys every object that DontDestroyOnLoad did not keep (a scene unload).</summary>
