@@ -16,8 +16,7 @@ namespace UnityEngine
         public static bool RealTime;
         public static float FrameTime = 1f / 60f;
         internal static int suspended;
-        static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        // The awoken behaviours in the same order (execution order, then registration): the frame runs over these only,
+        // The awoken behaviours in execution order, then registration order: the frame runs over these only,
         // so a scene holding many never-activated objects (pooled clones) costs nothing per frame.
         static readonly List<MonoBehaviour> live = new List<MonoBehaviour>();
         static long registered;
@@ -39,9 +38,6 @@ namespace UnityEngine
 
         internal static void Register(MonoBehaviour mb)
         {
-            int order = Order(mb), i = behaviours.Count;
-            while (i > 0 && Order(behaviours[i - 1]) > order) i--;
-            behaviours.Insert(i, mb);
             mb.seq = ++registered;
             if (suspended == 0 && mb.gameObject.activeInHierarchy) Wake(mb);
         }
@@ -219,7 +215,7 @@ namespace UnityEngine
         /// <summary>Calls OnApplicationQuit on every live behaviour, as the engine does when the player closes.</summary>
         public static void Quit()
         {
-            foreach (var mb in behaviours.ToArray()) if (!mb.destroyed) CallMethod(mb, "OnApplicationQuit");
+            foreach (var mb in live.ToArray()) if (!mb.destroyed) CallMethod(mb, "OnApplicationQuit");
         }
 
         /// <summary>Runs the static methods marked [RuntimeInitializeOnLoadMethod] of the given load types.</summary>
@@ -340,8 +336,7 @@ namespace UnityEngine
                     if (mb.awoken) CallMethod(mb, "OnDestroy");
                 go.transform.Detach();
                 Kill(go);
-                behaviours.RemoveAll(mb => mb.destroyed); // once per destroyed tree, not once per object
-                live.RemoveAll(mb => mb.destroyed);
+                live.RemoveAll(mb => mb.destroyed); // once per destroyed tree, not once per object
                 GameObject.all.RemoveAll(g => g.destroyed);
             }
             else if (obj is Component c)
@@ -350,7 +345,6 @@ namespace UnityEngine
                 {
                     if (mb.isActiveAndEnabled) Call(mb, "OnDisable");
                     if (mb.awoken) CallMethod(mb, "OnDestroy");
-                    behaviours.Remove(mb);
                     live.Remove(mb);
                 }
                 c.destroyed = true;

@@ -212,9 +212,11 @@ namespace UnityEngine
                 if (!File.Exists(file)) continue;
                 Object asset;
                 if (ext == ".png" || ext == ".wav") asset = StandInAssets.Placeholder(ext, type);
-                else if (ext == ".json" && (asset = StandInAssets.Read(File.ReadAllText(file), type)) != null) { }
-                else if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(File.ReadAllText(file));
-                else continue;
+                else
+                {
+                    var text = File.ReadAllText(file);
+                    asset = (ext == ".json" ? StandInAssets.Read(text, type) : null) ?? (type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(text) : null);
+                }
                 if (asset == null) continue;
                 asset.name = Path.GetFileName(path);
                 return loaded[path] = asset;
