@@ -31,14 +31,9 @@ public class EndlessJobsTests : World
 
     static bool Shows(Component root, string text) => root.GetComponentsInChildren<Text>().Any(t => t.text == text);
 
-    static void Press(KeyCode key) { Input.Press(key); Frames(1); Input.Release(key); }
 
     /// <summary>Frames run until done (the landing takes some 300).</summary>
-    static void Until(Func<bool> done)
-    {
-        for (int i = 0; i < 1000 && !done(); i++) Frames(1);
-        Assert.True(done());
-    }
+    static void Until(Func<bool> done) => World.Until(done, 1000);
 
     /// <summary>The game reopened on the save and PlayerPrefs it left on disk.</summary>
     void Reopen()

@@ -25,7 +25,6 @@ public class RelicJobsTests : World
         Until(() => !WeaponChoosePanel.instance && gm.toDoEventList.Count == 0);
     }
 
-    static void Until(Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) Frames(1); Assert.True(done()); }
     /// <summary>Plays on until the given wave is being fought.</summary>
     static void Fight(int wave) => Until(() => gm.waveIndex == wave && gm.thisGameState == GameManager.GameState.Fighting);
     static RelicDataSO Data(string name) => Resources.Load<RelicDataSO>("RelicDataSOs/" + name);

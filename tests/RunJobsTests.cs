@@ -37,8 +37,6 @@ public class RunJobsTests : World
 
     static WeaponChooseContainer Card(string weapon) => WeaponChoosePanel.instance.containerList.Single(c => c.currentWeaponDataSO.name == weapon);
 
-    static void Until(Func<bool> done, int frames = 3000) { for (int i = 0; i < frames && !done(); i++) Frames(1); Assert.True(done()); }
-
     /// <summary>Plays until done, choosing the first relic each relic supply offers.</summary>
     static void Run(Func<bool> done)
     {
@@ -59,7 +57,6 @@ public class RunJobsTests : World
         return seen.Values.OrderBy(s => s).ToArray();
     }
 
-    static void Key(KeyCode key) { Input.Press(key); Frames(1); Input.Release(key); }
 
     // ---- job 20: start a planet run ----
     [Fact]
@@ -88,10 +85,10 @@ public class RunJobsTests : World
         Mine();
         Gm.GameSpeedUp();
         Assert.Equal(2f, Time.timeScale);
-        Key(KeyCode.Escape);
+        Press(KeyCode.Escape);
         Assert.True(PausePanel.instance && Gm.paused);
         Assert.Equal(0f, Time.timeScale);
-        Key(KeyCode.Escape);
+        Press(KeyCode.Escape);
         Assert.False(Gm.paused);
         Assert.Equal(2f, Time.timeScale);
         Until(() => Gm.thisGameState == GameManager.GameState.Fighting);
@@ -281,7 +278,7 @@ public class RunJobsTests : World
         Run(() => (meteor = Object.FindObjectOfType<OreRainDropSingle>()) && meteor.transform.position.y <= -3.5f && !Gm.fightning); // landed in a mining phase
         int red = Money.GetOreCountTemp(OreDataSO.OreType.Red), diamond = Money.GetOreCountTemp(OreDataSO.OreType.Diamond);
         Input.mousePosition = Camera.main.WorldToScreenPoint(meteor.transform.position);
-        Key(KeyCode.Mouse0);
+        Press(KeyCode.Mouse0);
         Assert.False(meteor);
         Frames(120);
         Assert.InRange(Money.GetOreCountTemp(OreDataSO.OreType.Red) - red + Money.GetOreCountTemp(OreDataSO.OreType.Diamond) - diamond, 3, 8);
@@ -295,7 +292,7 @@ public class RunJobsTests : World
         Until(() => Object.FindObjectsOfType<CoinFlyEffect>().Any(c => c.transform.parent == EffectCanvas.instance.coinFlyEffectRoot.transform)); // pooled coins fly
         Until(() => Money.GetOreCountTemp(OreDataSO.OreType.Red) >= 1 && Money.goldCount >= 7);
         int red = Money.GetOreCountTemp(OreDataSO.OreType.Red);
-        Key(KeyCode.Escape);
+        Press(KeyCode.Escape);
         PausePanel.instance.QuitLevelButtonClick();
         Frames(1);
         Assert.Equal(GameManager.GamePlayingState.GameOver, Gm.thisGamePlayingState);

@@ -13,7 +13,6 @@ public class SlipTests : World
     static GameFile Save => GameFileManager.instance.currentGameFile;
     static List<Monster> Monsters => MonsterManager.instance.monsterList;
     static T Load<T>(string path) where T : Object => Resources.Load<T>(path);
-    static void Until(Func<bool> done) { for (int i = 0; i < 3000 && !done(); i++) Frames(1); Assert.True(done()); }
 
     /// <summary>The title on the save, the functions menu opened and one of its buttons clicked.</summary>
     void Title(Action<GameFile> save, Action<TitleCanvas> button)

@@ -43,4 +43,10 @@ public abstract class World : IDisposable
     }
 
     protected static void Frames(int n) { for (int i = 0; i < n; i++) StandInLoop.Step(); }
+
+    /// <summary>Frames run until done, at most frames of them.</summary>
+    protected static void Until(Func<bool> done, int frames = 3000) { for (int i = 0; i < frames && !done(); i++) Frames(1); Assert.True(done()); }
+
+    /// <summary>A key or mouse button pressed for one frame.</summary>
+    protected static void Press(KeyCode key) { Input.Press(key); Frames(1); Input.Release(key); }
 }
