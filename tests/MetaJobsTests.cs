@@ -193,7 +193,9 @@ public class MetaJobsTests : World
     [Fact]
     public void Job7_TheLibraryFiltersByRarityBansARelicAndUpgradesOneWithTrophies()
     {
-        var library = Library(save => save.cupCount = 5);
+        var library = Library(save => { save.cupCount = 5; save.unlockedRelicList.Remove("godTrial"); });
+        var locked = library.containerList.Single(c => c.currentRelicDataSO.name == "godTrial");
+        Assert.Equal((false, false, "?????\n?????"), (locked.banRelicButton.gameObject.activeSelf, locked.upgradeButton.gameObject.activeSelf, locked.contentText.text));
         var filters = library.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ToArray();
 
         filters[3].onClick.Invoke();
@@ -205,6 +207,7 @@ public class MetaJobsTests : World
 
         library.containerList[3].BanRelicButtonClick();
         var adhesive = library.containerList.Single(c => c.currentRelicDataSO.relicName == "adhesive");
+        Assert.Equal((adhesive.currentRelicDataSO.GetDesc(), "Upgrade(lv 0/∞)"), (adhesive.contentText.text, adhesive.upgradeButtonText.text));
         adhesive.UpgradeButtonClick();
         Object.FindObjectOfType<UpgradeRelicPanel>().ConfirmButtonClick();
 

@@ -229,6 +229,11 @@ public class RunJobsTests : World
         Assert.Equal(gold - 10, Money.goldCount);
         Assert.Equal(1, DataManager.instance.baseLifeMax);
         Assert.Equal(30f, TheBase.instance.lifeMax);
+        UpgradePanel.instance.CloseButtonClick();
+        int counted = TempDataManager.instance.levelGoldCount;
+        Run(() => Gm.waveIndex == 3);
+        Until(() => Object.FindObjectOfType<GameWinPanel>());
+        Assert.True(TempDataManager.instance.levelGoldCount > counted);
     }
 
     [Fact]

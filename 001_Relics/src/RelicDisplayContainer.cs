@@ -171,9 +171,9 @@ public class RelicDisplayContainer : ContainerBase
 
         RefreshRarityOutline();
 
-        // Unlock, level and description refresh only at game end or in the commander reward panel.
-        // In other states contentText is not written here.
-        if (GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing || thisContainerType == ContainerType.CommanderLevelUpRewardPanel)
+        // Unlock, level and description refresh only on the title screen, at game end or in the commander
+        // reward panel. In other states contentText is not written here.
+        if (GameManager.instance.thisGameState == GameManager.GameState.Title || GameManager.instance.thisGamePlayingState != GameManager.GamePlayingState.Playing || thisContainerType == ContainerType.CommanderLevelUpRewardPanel)
         {
             unlocked = true;
             iconImage.color = Color.white;

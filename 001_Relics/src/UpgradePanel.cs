@@ -634,9 +634,12 @@ public class UpgradePanel : MonoBehaviour
     public bool hideUpgradeDetail;
     public Button showOrHideDetailButton;
 
+    UpgradePanel previousInstance;
+
     private void Awake()
     {
-        // Only the last panel to wake is reachable through instance.
+        // The last panel to wake is reachable through instance; closing it hands back the one before.
+        previousInstance = instance;
         instance = this;
         RefreshShowOrHideUpgradeDetailButton();
     }
@@ -880,6 +883,7 @@ public class UpgradePanel : MonoBehaviour
         // The panel is destroyed, not hidden, so reopening it builds a new one and reads the last
         // branch from TempDataManager.
         Destroy(gameObject);
+        if (instance == this) instance = previousInstance;
         GameManager.instance.GameUnPause();
     }
 
