@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -150,7 +151,13 @@ public class TitleJobsTests : World
     public void SoundAndVisualOptionsAreSaved()
     {
         Start();
+        Title.StartButtonClick();
+        int Sounds() { Tile("00 upgrade lab").OnPointerDown(new PointerEventData(null)); return AudioManager.instance.GetComponentsInChildren<AudioSource>().Count(s => s.clip); }
+        Assert.Equal(1, Sounds()); // a click's clip
         var panel = Options();
+        panel.noAudioToggle.isOn = true;
+        panel.NoAudioToggle(true);
+        Assert.Equal(1, Sounds()); // none more with sound off
         panel.noBgmToggle.isOn = true;
         panel.NoBgmToggle(true);
         panel.bgmVolumeSlider.value = 0.4f;
