@@ -62,6 +62,10 @@ public static class MainScene
         rush.goldMovingCubePrefab.SetActive(false);
         rush.movingPathPoints.AddRange(new[] { new GameObject("path0"), new GameObject("path1") });
         rush.movingPathPoints[1].transform.position = Vector3.right;
+        var drones = devices.missileDroneMiningController;
+        (drones.dronePrefab, drones.missilePrefab, drones.piecePrefab) = (Obj<MiningDrone>(drones.transform), Obj<MissileToMine>(drones.transform), Obj<GoldMinePiece>(drones.transform));
+        (drones.missilePrefab.flyingSpeed, drones.piecePrefab.gravity) = (3, 10); // pieces fall back by the mine
+        foreach (var part in new Component[] { drones.dronePrefab, drones.missilePrefab, drones.piecePrefab }) part.gameObject.SetActive(false);
         foreach (var device in new Component[] { devices.robotManager, rush, devices.missileDroneMiningController }) device.gameObject.SetActive(false);
         Obj<OreSpawnerManager>(planet, "*");
         Obj<OreRainDropManager>(planet);

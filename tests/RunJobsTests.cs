@@ -21,7 +21,7 @@ public class RunJobsTests : World
         Frames(330);
     }
 
-    /// <summary>Landed, a mining device chosen (0 robot, 1 gold rush) and the opening weapon supply answered: the gun taken, or skipped.</summary>
+    /// <summary>Landed, a mining device chosen (0 robot, 1 gold rush, 2 missile drone) and the opening weapon supply answered: the gun taken, or skipped.</summary>
     void Mine(bool gun = true, int device = 0, Action<GameFile> save = null)
     {
         Land(save);
@@ -73,7 +73,7 @@ public class RunJobsTests : World
         Assert.Equal(0f, Time.timeScale); // the landing holds the world
         Frames(310);
         Assert.Equal(new[] { ToDoEventType.miningDeviceChoose, ToDoEventType.weaponChoose }, Gm.toDoEventList);
-        Assert.Equal(new[] { "robot", "goldRush" }, MiningDeviceChoosePanel.instance.containerList.Select(c => c.miningDeviceDataSO.deviceKey));
+        Assert.Equal(new[] { "robot", "goldRush", "missileDrone" }, MiningDeviceChoosePanel.instance.containerList.Select(c => c.miningDeviceDataSO.deviceKey));
         Assert.False(WeaponChoosePanel.instance);
         Assert.True(Gm.paused);
     }
@@ -252,15 +252,16 @@ public class RunJobsTests : World
 
     // ---- job 32: mining devices ----
     [Fact]
-    public void RobotAndGoldRushDeliverGold()
+    public void RobotGoldRushAndMissileDronesDeliverGold()
     {
-        Mine(device: 1, save: Research("01 gold rush"));
-        Assert.Equal(MiningDeviceManager.DeviceType.goldRush, MiningDeviceManager.instance.thisDeviceType);
+        Mine(device: 2, save: Research("01 gold rush", "04 missile drone"));
+        Assert.Equal(MiningDeviceManager.DeviceType.missileDrone, MiningDeviceManager.instance.thisDeviceType);
         Assert.Single(RobotManager.instance.robotList);
         Assert.True(GoldRushController.instance.isActiveAndEnabled);
+        Assert.Single(MissileDroneMiningController.instance.droneList);
         var paid = new Dictionary<GetGoldEffect, int>(); // each mined delivery's gold
         bool Watch() { foreach (var g in Object.FindObjectsOfType<GetGoldEffect>()) if (g.fromMining && !paid.ContainsKey(g)) paid[g] = g.goldCount; return true; }
-        Until(() => Watch() && paid.ContainsValue(7) && paid.ContainsValue(3)); // the robot's mining value, a gold box of the rush's quality
+        Until(() => Watch() && paid.ContainsValue(7) && paid.ContainsValue(3) && paid.ContainsValue(50)); // the robot's mining value, a gold box of the rush's quality, a drone's piece
         Until(() => Watch() && Money.goldCount == paid.Values.Sum()); // all of it delivered into the ledger
     }
 
