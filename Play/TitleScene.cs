@@ -1,5 +1,5 @@
 // The title side of the game's scene as the host builds it: the title canvas and the panels it holds (title page,
-// functions menu, lab with its research tree, libraries, planet choice, past rounds, languages, voyage diary).
+// commander level, functions menu, lab with its research tree, libraries, planet choice, past rounds, languages, voyage diary).
 // Research, functions and the other data come from Resources; prefabs the panels spawn are loaded by the game.
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +22,7 @@ public static class TitleScene
         title.gameObject.AddComponent<Canvas>();
         title.versionText.font = Resources.GetBuiltinResource<Font>("LegacyRuntime.ttf");
         Obj<MediaPanel>(title.basePanel.transform);
+        Obj<CommanderLevelPanel>(title.transform); // the commander's level and XP bar, on every title page
 
         var menu = title.functionsPanel.transform;
         foreach (var function in Resources.LoadAll<FunctionDataSO>("FunctionDataSOs"))

@@ -175,6 +175,7 @@ public class MetaJobsTests : World
         Lab(save => save.redCount = 20);
         Node("01 iron").TryBuy();
         Assert.Equal(1, Disk.commanderExperiencePoint);
+        Until(() => CommanderLevelPanel.instance.experienceSlider.value == 1); // the point flies into the title's XP bar
 
         Click("Reset research");
         Click("Confirm reset");
@@ -333,7 +334,7 @@ public class MetaJobsTests : World
 
         CommanderLevelManager.instance.AddSettlementExperience(7);
         Assert.Equal(7, Disk.commanderExperiencePoint);
-        Frames(2);
+        Until(() => CommanderLevelUpRewardPanel.instance); // after the bar's absorb and the level-up notice
         var reward = CommanderLevelUpRewardPanel.instance;
         Assert.Equal(1, Disk.commanderLevel);
         Assert.Equal(rewards, Disk.unlockedRelicList.Intersect(rewards));
@@ -350,7 +351,8 @@ public class MetaJobsTests : World
     [Fact]
     public void Job12_ExperienceBankedPastALevelIsReplayedOnLoad()
     {
-        Start(save => save.commanderExperiencePoint = 8, 3);
+        Start(save => save.commanderExperiencePoint = 8);
+        Until(() => CommanderLevelUpRewardPanel.instance);
 
         Assert.Equal(0, CommanderLevelManager.instance.commanderExperiencePoint);
         Assert.Equal(1, Disk.commanderLevel);
