@@ -141,17 +141,14 @@ public class RelicJobsTests : World
         Fight(1);
         var foes = MonsterManager.instance.monsterList;
         Until(() => foes.Count == 2 && foes.All(m => m.attackingNut));
-        Frames(100);
+        Until(() => walls.Sum(w => w.health) < 19); // their blows, struck at their attack clips' event
         Assert.All(foes, m => Assert.InRange(walls.Min(w => Mathf.Abs(m.transform.position.x - w.transform.position.x)), .5f, 1.5f));
-        foes.ForEach(m => m.AttackPoint());
         Assert.Equal((18f, 20f), (walls.Sum(w => w.health), Base.lifeCurrent));
         Gain("scarecrow");
         var decoy = UnityEngine.Object.FindObjectOfType<ScarecrowDecoy>();
-        Until(() => foes.All(m => m.attackingScarecrow));
-        foes.ForEach(m => m.AttackPoint());
+        Until(() => decoy.health < 3);
         Assert.Equal((2f, 20f), (decoy.health, Base.lifeCurrent));
-        foes.ForEach(m => m.AttackPoint());
-        Frames(1);
+        Until(() => !decoy);
         Gain("energyBarrier");
         var life = new List<float>();
         for (int i = 0; i < 3; i++) { Base.Hitted(5); life.Add(Base.lifeCurrent); }

@@ -146,7 +146,7 @@ public class RunJobsTests : World
         Assert.Equal(20f, b.lifeMax);
         Monster boss = null;
         Run(() => (boss = Monsters.FirstOrDefault(m => m.name == "boss(Clone)")) && boss.thisMonsterState == Monster.MonsterState.Attacking); // wave 2's boss outlasts the gun
-        boss.AttackPoint(); // the engine calls it from the attack clip's event
+        Until(() => b.lifeCurrent < 20); // its blow, struck at its attack clip's event
         Assert.Equal(15f, b.lifeCurrent);
         Gm.gameCanvas.SpawnUpgradePanel();
         Frames(2);
@@ -154,11 +154,12 @@ public class RunJobsTests : World
         Assert.Equal(18f, b.lifeCurrent);
         UpgradePanel.instance.CloseButtonClick();
         Until(() => !Gm.fightning);
-        Assert.Equal(19f, b.lifeCurrent); // the wave's restore
-        Run(() => (boss = Monsters.FirstOrDefault(m => m.name == "boss(Clone)")) && boss.thisMonsterState == Monster.MonsterState.Attacking);
-        for (int i = 0; i < 4; i++) boss.AttackPoint();
-        Assert.Equal(0f, b.lifeCurrent);
-        Assert.Equal(GameManager.GamePlayingState.GameOver, Gm.thisGamePlayingState);
+        Assert.Equal(14f, b.lifeCurrent); // a second blow before the gun downs the boss, then the wave's restore
+        StandInLoop.Clear();
+        Mine(gun: false); // the game started again, no weapon taken: wave 1's walkers strike until the base falls
+        Until(() => Gm.thisGamePlayingState == GameManager.GamePlayingState.GameOver, 4000);
+        Assert.Equal(0f, TheBase.instance.lifeCurrent);
+        Until(() => Object.FindObjectOfType<GameOverPanel>());
     }
 
     // ---- job 25: weapons and bullets ----

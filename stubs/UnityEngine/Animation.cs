@@ -1,15 +1,54 @@
-// Stand-in for the engine's animation and particle components: they hold the parameters and settings set on
-// them and play nothing.
+// Stand-in for the engine's animation and particle components. An animator plays its clips (the prefab's data) in
+// the controller's plainest form: a clip loops while its bool parameter is true, at its float parameter times the
+// animator's speed, and at its event's time calls the event's method on the object's behaviours. Particles play nothing.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Animator : Behaviour
     {
+        [Serializable]
+        class Clip
+        {
+            public string whileBool, speedFloat, eventMethod;
+            public float length, eventTime;
+            [NonSerialized] public float time;
+            /// <summary>How many times the clip, played time seconds, has passed its event.</summary>
+            public int Passed() => time < eventTime ? 0 : (int)((time - eventTime) / length) + 1;
+        }
+
+        static readonly List<Animator> playing = new();
         readonly Dictionary<string, object> parameters = new();
+        [SerializeField] List<Clip> clips = new();
         public float speed { get; set; } = 1;
-        public void SetBool(string name, bool value) => parameters[name] = value;
+        public void SetBool(string name, bool value)
+        {
+            parameters[name] = value;
+            if (value && !playing.Contains(this)) playing.Add(this);
+        }
         public void SetFloat(string name, float value) => parameters[name] = value;
+
+        /// <summary>Plays the frame's time on each animator a bool set playing (the loop calls it after Update, as the engine animates).</summary>
+        internal static void Animate()
+        {
+            foreach (var a in playing.ToArray())
+            {
+                if (a.destroyed) { playing.Remove(a); continue; }
+                if (!a.isActiveAndEnabled) continue;
+                bool any = false;
+                foreach (var c in a.clips)
+                {
+                    if (!(a.parameters.GetValueOrDefault(c.whileBool) is true)) { c.time = 0; continue; }
+                    any = true;
+                    int before = c.Passed();
+                    c.time += Time.deltaTime * a.speed * (a.parameters.GetValueOrDefault(c.speedFloat) as float? ?? 1);
+                    for (int i = before; i < c.Passed(); i++)
+                        foreach (var mb in a.GetComponents<MonoBehaviour>()) StandInLoop.CallMethod(mb, c.eventMethod);
+                }
+                if (!any) playing.Remove(a);
+            }
+        }
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }

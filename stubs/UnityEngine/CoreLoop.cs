@@ -188,6 +188,7 @@ namespace UnityEngine
             RunInvokes();
             Resume(y => !(y is WaitForEndOfFrame) && !(y is WaitForFixedUpdate));
             RunStarts();
+            Animator.Animate();
             Each(mb => { if (mb.started) Guard(mb, "LateUpdate"); });
             try { Tick?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             Resume(y => y is WaitForEndOfFrame);
