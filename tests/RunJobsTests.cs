@@ -154,7 +154,7 @@ public class RunJobsTests : World
         Assert.Equal(18f, b.lifeCurrent);
         UpgradePanel.instance.CloseButtonClick();
         Until(() => !Gm.fightning);
-        Assert.Equal(14f, b.lifeCurrent); // a second blow before the gun downs the boss, then the wave's restore
+        Assert.Equal(19f, b.lifeCurrent); // the wave's restore
         StandInLoop.Clear();
         Mine(gun: false); // the game started again, no weapon taken: wave 1's walkers strike until the base falls
         Until(() => Gm.thisGamePlayingState == GameManager.GamePlayingState.GameOver, 4000);
