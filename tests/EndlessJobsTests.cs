@@ -188,7 +188,7 @@ public class EndlessJobsTests : World
         PausePanel.instance.QuitLevelButtonClick();
         Frames(1);
         var over = Object.FindObjectOfType<GameOverPanel>();
-        Assert.Equal("#endlessRetiredTitle", over.transform.Find("titleText").GetComponent<Text>().text);
+        Assert.Equal("Endless run retired", over.transform.Find("titleText").GetComponent<Text>().text);
         Assert.StartsWith("Waves:2/", over.GetComponentInChildren<LevelStatisticsPanel>().dataText.text);
         Gm.GameOver(); // the base falling afterwards ends nothing more
         Frames(130);
