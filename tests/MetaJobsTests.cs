@@ -1,6 +1,7 @@
 // Jobs 4-12 of shared/jobs.md (the title screen's meta game) on the program's own scene and the shipped data.
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -253,10 +254,18 @@ public class MetaJobsTests : World
     {
         var panel = Open(save => save.unlockedWeaponList.Remove("b 00 laser"), t => t.WeaponButtonClick(), t => t.weaponPanel);
 
-        Assert.Equal(new[] { "a 00 gun", "b 00 laser" }, panel.containerList.Select(c => c.weaponDataSO.name).OrderBy(n => n));
-        Assert.Equal(new[] { true, false }, panel.containerList.OrderBy(c => c.weaponDataSO.name).Select(c => c.unlocked));
-        panel.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ElementAt(2).onClick.Invoke();
-        Assert.Equal(new[] { "b 00 laser" }, panel.containerList.Where(c => c.gameObject.activeSelf).Select(c => c.weaponDataSO.name));
+        Assert.Equal(40, panel.containerList.Count); // every shipped weapon
+        Assert.Equal(new[] { "a 00 gun" }, panel.containerList.Where(c => c.unlocked).Select(c => c.weaponDataSO.name));
+        var filters = panel.GetComponentsInChildren<Button>().Where(b => b.name == "Catalog filter").ToList();
+        var shown = new List<int>();
+        for (int type = 0; type < 5; type++) // the filters after "all", one a bullet type
+        {
+            filters[type + 1].onClick.Invoke();
+            var listed = panel.containerList.Where(c => c.gameObject.activeSelf).Select(c => c.weaponDataSO).ToList();
+            Assert.All(listed, w => Assert.Equal((Bullet.BulletType)type, w.thisBulletType));
+            shown.Add(listed.Count);
+        }
+        Assert.Equal(new[] { 8, 9, 7, 9, 7 }, shown);
     }
 
     // ---------------------------------------------------------------- job 9: past-round rewards

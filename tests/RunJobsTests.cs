@@ -37,13 +37,14 @@ public class RunJobsTests : World
 
     static WeaponChooseContainer Card(string weapon) => WeaponChoosePanel.instance.containerList.Single(c => c.currentWeaponDataSO.name == weapon);
 
-    /// <summary>Plays until done, choosing the first relic each relic supply offers.</summary>
+    /// <summary>Plays until done, choosing the first relic each relic supply offers and passing each later weapon supply.</summary>
     static void Run(Func<bool> done)
     {
         for (int i = 0; i < 20 && !done(); i++)
         {
-            Until(() => RelicChoosePanel.instnace || done());
+            Until(() => RelicChoosePanel.instnace || WeaponChoosePanel.instance || done());
             if (RelicChoosePanel.instnace) { RelicChoosePanel.instnace.contianerList[0].OnClickDown(); Frames(2); }
+            else if (WeaponChoosePanel.instance && !done()) { WeaponChoosePanel.instance.CloseButtonClick(); Frames(2); }
         }
         Assert.True(done());
     }
@@ -176,6 +177,25 @@ public class RunJobsTests : World
         Assert.Equal(2, gun.killMonstersCount);
     }
 
+    [Theory]
+    [InlineData("c 00 gear")]
+    [InlineData("d 00 flameThrower")]
+    [InlineData("e 00 missile")]
+    public void AWeaponOfEachOtherBulletTypeTakenFromTheSupplyDamagesTheWave(string weapon)
+    {
+        // The gun (bullet) and the laser (energy) have their tests above and below; these are the mechanical, biochemical
+        // and explosive weapons of level 0, unlocked in the save.
+        Land(s => s.unlockedWeaponList.Add(weapon));
+        MiningDeviceChoosePanel.instance.containerList[0].OnClickDown();
+        Frames(160);
+        Card(weapon).OnClickDown();
+        Frames(2);
+        var taken = Assert.Single(WeaponManager.instance.weaponsList);
+        Wave(m => m.name);
+        Assert.Equal(20, taken.damageThisWave, 3); // two zombies of 10
+        Assert.Equal(2, taken.killMonstersCount);
+    }
+
     // ---- job 26: weapon supply ----
     [Fact]
     public void WeaponSupplyOffersTheUnlockedWeaponsRerollsOnceAndAddsTheChosenOne()
@@ -198,6 +218,20 @@ public class RunJobsTests : World
         Assert.False(Gm.paused);
         Wave(m => m.name);
         Assert.Equal((20d, 2), (laser.damageThisWave, laser.killMonstersCount)); // its beam kills each zombie of 10 with one hit of 10
+    }
+
+    [Fact]
+    public void TheSupplyAfterWave2OffersThePlanetsLevel1Weapons()
+    {
+        Mine();
+        Run(() => WeaponChoosePanel.instance);
+        Assert.Equal(2, Gm.waveIndex);
+        var offered = WeaponChoosePanel.instance.containerList.Select(c => c.currentWeaponDataSO).ToList();
+        Assert.Equal(3, offered.Count);
+        Assert.All(offered, w => Assert.True(w.weaponLevel == 1 && Gm.currentPlanetDataSO.customUnlockWeaponDataSOList.Contains(w)));
+        WeaponChoosePanel.instance.containerList[0].OnClickDown();
+        Frames(2);
+        Assert.Equal(2, WeaponManager.instance.weaponsList.Count);
     }
 
     // ---- job 27: relic supply ----
