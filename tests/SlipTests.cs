@@ -178,10 +178,13 @@ public class SlipTests : World
     public void GroundedJavelinPulsesFourTimesASecond()
     {
         // Below the ground line the landing ran again on every physics step, each time adding a pulse every 0.25 s.
-        // No javelin weapon is shipped (its bullet is): the gun is made one reaching 4 units, and the wave's monsters last.
+        // The shipped javelin thrower is added as the debug picker adds it; neither it nor the gun fires on its own, and the
+        // wave's monsters last.
         Run();
-        var weapon = WeaponManager.instance.weaponsList[0];
-        (weapon.attackSpeed, weapon.radius, weapon.currentWeaponType) = (0, 4, WeaponType.ElectricJavalin);
+        UpgradeManager.instance.AddWeapon(Load<WeaponDataSO>("WeaponDataSOs/b 02 electricJavalin"));
+        Gm.AddWeapon();
+        foreach (var w in WeaponManager.instance.weaponsList) w.attackSpeed = 0;
+        var weapon = WeaponManager.instance.weaponsList.Single(w => w.currentWeaponType == WeaponType.ElectricJavalin);
         Until(() => Monsters.Any(m => m.transform.position.x < 3));
         foreach (var m in Monsters) m.lifeMax = m.lifeCurrent = 1e9f;
         var hits = Monsters.ToDictionary(m => m, m => m.hittedTime);
