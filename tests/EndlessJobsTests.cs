@@ -1,6 +1,7 @@
-// Jobs 16, 17 and 37-49 of shared/jobs.md on the shipped world: ad gift (and the ad bridge, 49), firing range, end of
-// run, run recovery, the endless extras (checkpoints, recycling, leaderboard, commander settlement, export),
-// auto-play, debug tools, Steam stats, analytics and one presentation check.
+// Jobs 16, 17, 23 (the endless planet's shooter and bomber) and 37-49 of shared/jobs.md on the shipped world: ad gift
+// (and the ad bridge, 49), firing range, monsters' attacks, end of run, run recovery, the endless extras (checkpoints,
+// recycling, leaderboard, commander settlement, export), auto-play, debug tools, Steam stats, analytics and one
+// presentation check.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -176,6 +177,25 @@ public class EndlessJobsTests : World
         Assert.NotSame(real, Save);
         Click(ButtonOf(range, "EXIT RANGE"));
         Assert.Same(real, Save);
+    }
+
+    // ---------------------------------------------------------------- job 23: the endless shooter and bomber attack
+    [Fact]
+    public void InTheFirstEndlessWaveAShootersBulletAndABombersBlastLowerTheBase()
+    {
+        Run();
+        TestingPage("monsterCantHurt"); // the gun's hits leave both alive until they attack
+        Until(() => MonsterManager.instance.monsterList.OfType<MonsterWalkerShooting>().Any()); // wave 1, as the mining timer begins it
+        var shooter = MonsterManager.instance.monsterList.OfType<MonsterWalkerShooting>().Single();
+        Until(() => Object.FindObjectOfType<BulletFromMonster>());
+        var bullet = Object.FindObjectOfType<BulletFromMonster>();
+        float life = TheBase.instance.lifeCurrent;
+        Until(() => !bullet);
+        Assert.Equal(life - shooter.attackDamage, TheBase.instance.lifeCurrent, 4);
+        var bomber = MonsterManager.instance.monsterList.OfType<MonsterWalkerBomb>().Single();
+        life = TheBase.instance.lifeCurrent;
+        Until(() => !bomber);
+        Assert.Equal(life - bomber.attackDamage, TheBase.instance.lifeCurrent, 4);
     }
 
     // ---------------------------------------------------------------- job 37: end of run
