@@ -318,7 +318,10 @@ namespace UnityEngine
         // ---- destruction ----
         internal static void ScheduleDestroy(Object obj, float t)
         {
-            if (!doomed.Any(d => ReferenceEquals(d.obj, obj))) doomed.Add((obj, Time.time + t));
+            // A later Destroy with an earlier time (a bullet's hit before its lifetime ends) wins, as in the engine.
+            int i = doomed.FindIndex(d => ReferenceEquals(d.obj, obj));
+            if (i < 0) doomed.Add((obj, Time.time + t));
+            else if (Time.time + t < doomed[i].at) doomed[i] = (obj, Time.time + t);
         }
 
         static void FlushDestroyed()
