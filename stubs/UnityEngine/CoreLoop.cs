@@ -318,7 +318,10 @@ namespace UnityEngine
         // ---- destruction ----
         internal static void ScheduleDestroy(Object obj, float t)
         {
-            if (!doomed.Any(d => ReferenceEquals(d.obj, obj))) doomed.Add((obj, Time.time + t));
+            // A second Destroy of the same object keeps the earlier time (Destroy(go, 5) then Destroy(go) destroys it now).
+            var i = doomed.FindIndex(d => ReferenceEquals(d.obj, obj));
+            if (i < 0) doomed.Add((obj, Time.time + t));
+            else if (Time.time + t < doomed[i].at) doomed[i] = (obj, Time.time + t);
         }
 
         static void FlushDestroyed()
