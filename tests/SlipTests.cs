@@ -164,13 +164,26 @@ public class SlipTests : World
     [Fact]
     public void SludgeFirstBulletKeepsTheMainTarget()
     {
-        // Every sludge bullet took a random monster in range, the first one too. No sludge weapon is shipped: the gun is made one.
-        Run();
-        var weapon = WeaponManager.instance.weaponsList[0];
+        // Every sludge bullet took a random monster in range, the first one too. The shipped sludge weapon is taken (added as
+        // the debug picker adds it, the gun declined); a shot fires two, its first bullet the first one it takes from the pool.
+        Start(s => s.currentChooseLevelIndex = 1);
+        Gm.titleCanvas.GoButtonClick();
+        Until(() => MiningDeviceChoosePanel.instance);
+        MiningDeviceChoosePanel.instance.containerList[0].OnClickDown();
+        Until(() => WeaponChoosePanel.instance);
+        WeaponChoosePanel.instance.CloseButtonClick();
+        UpgradeManager.instance.AddWeapon(Load<WeaponDataSO>("WeaponDataSOs/d 02 sludge"));
+        Gm.AddWeapon();
+        var weapon = WeaponManager.instance.weaponsList.Single();
         Until(() => weapon.targetMonster && MonsterManager.instance.GetMonstersInCircle(weapon.transform.position, weapon.attackRange).Count > 1);
-        weapon.currentWeaponType = weapon.weaponDataSO.thisWeaponType = WeaponType.Sludge;
-        for (int i = 0; i < 8; i++) weapon.Fire();
-        var shot = GameObjectPoolManager.instance.sludgeBulletPool.Where(b => b.activeSelf).Select(b => b.GetComponent<Bullet>().targetMonster).ToList();
+        var pool = GameObjectPoolManager.instance.sludgeBulletPool;
+        var shot = new List<Monster>();
+        for (int i = 0; i < 8; i++)
+        {
+            var flying = pool.Where(b => b.activeSelf).ToList();
+            weapon.Fire();
+            shot.Add(pool.First(b => b.activeSelf && !flying.Contains(b)).GetComponent<Bullet>().targetMonster);
+        }
         Assert.Equal(Enumerable.Repeat(weapon.targetMonster, 8), shot);
     }
 

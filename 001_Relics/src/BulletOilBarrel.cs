@@ -20,6 +20,8 @@ public class BulletOilBarrel : Bullet {
         // Keeps only the horizontal direction so the barrel rolls along the ground.
         moveDir = new Vector3(moveDir.x, 0f, 0f).normalized;
         flameParticleSys.gameObject.SetActive(false);
+        // A barrel that touches nothing is gone after the weapon's lastTime, as the base bullet is.
+        Invoke("Disappear", fromWeapon.currentWeaponDataContext.lastTime);
     }
 
     public override void FixedUpdate() {
@@ -44,6 +46,7 @@ public class BulletOilBarrel : Bullet {
         if (burning) {
         } else {
             burning = true;
+            CancelInvoke("Disappear");
             DealDamageToMonster(targetMonster);
             // The burn length starts at 5 s before the weapon's retrofit changes.
             Destroy(gameObject, BaseRetrofit.DotDuration(5f, fromWeapon));
