@@ -21,13 +21,13 @@ public class RunJobsTests : World
         Frames(330);
     }
 
-    /// <summary>Landed, a mining device chosen (0 robot, 1 gold rush, 2 missile drone) and the opening weapon supply answered: the gun taken, or skipped.</summary>
-    void Mine(bool gun = true, int device = 0, Action<GameFile> save = null)
+    /// <summary>Landed, a mining device chosen (0 robot, 1 gold rush, 2 missile drone) and the opening weapon supply answered: the weapon (the gun unless told) taken, or skipped.</summary>
+    void Mine(bool gun = true, int device = 0, Action<GameFile> save = null, string weapon = "a 00 gun")
     {
         Land(save);
         MiningDeviceChoosePanel.instance.containerList[device].OnClickDown();
         Frames(160);
-        if (gun) Card("a 00 gun").OnClickDown(); else WeaponChoosePanel.instance.CloseButtonClick();
+        if (gun) Card(weapon).OnClickDown(); else WeaponChoosePanel.instance.CloseButtonClick();
         Frames(2);
     }
 
@@ -185,11 +185,7 @@ public class RunJobsTests : World
     {
         // The gun (bullet) and the laser (energy) have their tests above and below; these are the mechanical, biochemical
         // and explosive weapons of level 0, unlocked in the save.
-        Land(s => s.unlockedWeaponList.Add(weapon));
-        MiningDeviceChoosePanel.instance.containerList[0].OnClickDown();
-        Frames(160);
-        Card(weapon).OnClickDown();
-        Frames(2);
+        Mine(save: s => s.unlockedWeaponList.Add(weapon), weapon: weapon);
         var taken = Assert.Single(WeaponManager.instance.weaponsList);
         Wave(m => m.name);
         Assert.Equal(20, taken.damageThisWave, 3); // two zombies of 10

@@ -23,6 +23,16 @@ public class SlipTests : World
         Frames(2);
     }
 
+    /// <summary>The shipped weapon added as the debug picker adds it, then no weapon firing on its own (the test fires it).</summary>
+    static WeaponBase Silenced(string weapon)
+    {
+        var data = Load<WeaponDataSO>("WeaponDataSOs/" + weapon);
+        UpgradeManager.instance.AddWeapon(data);
+        Gm.AddWeapon();
+        foreach (var w in WeaponManager.instance.weaponsList) w.attackSpeed = 0;
+        return WeaponManager.instance.weaponsList.Single(w => w.currentWeaponType == data.thisWeaponType);
+    }
+
     /// <summary>Go clicked on the planet (1 unless told), a mining device chosen (then chosen called a frame later) and the first weapon offered taken.</summary>
     void Run(Action<GameFile> save = null, int planet = 1, int device = 0, Action chosen = null)
     {
@@ -164,18 +174,11 @@ public class SlipTests : World
     [Fact]
     public void SludgeFirstBulletKeepsTheMainTarget()
     {
-        // Every sludge bullet took a random monster in range, the first one too. The shipped sludge weapon is taken (added as
-        // the debug picker adds it, the gun declined); a shot fires two, its first bullet the first one it takes from the pool.
-        Start(s => s.currentChooseLevelIndex = 1);
-        Gm.titleCanvas.GoButtonClick();
-        Until(() => MiningDeviceChoosePanel.instance);
-        MiningDeviceChoosePanel.instance.containerList[0].OnClickDown();
-        Until(() => WeaponChoosePanel.instance);
-        WeaponChoosePanel.instance.CloseButtonClick();
-        UpgradeManager.instance.AddWeapon(Load<WeaponDataSO>("WeaponDataSOs/d 02 sludge"));
-        Gm.AddWeapon();
-        var weapon = WeaponManager.instance.weaponsList.Single();
-        Until(() => weapon.targetMonster && MonsterManager.instance.GetMonstersInCircle(weapon.transform.position, weapon.attackRange).Count > 1);
+        // Every sludge bullet took a random monster in range, the first one too. A shot fires two, its first bullet the first
+        // one it takes from the pool.
+        Run();
+        var weapon = Silenced("d 02 sludge");
+        Until(() => { weapon.GetTargetMonster(); return weapon.targetMonster && MonsterManager.instance.GetMonstersInCircle(weapon.transform.position, weapon.attackRange).Count > 1; });
         var pool = GameObjectPoolManager.instance.sludgeBulletPool;
         var shot = new List<Monster>();
         for (int i = 0; i < 8; i++)
@@ -191,13 +194,9 @@ public class SlipTests : World
     public void GroundedJavelinPulsesFourTimesASecond()
     {
         // Below the ground line the landing ran again on every physics step, each time adding a pulse every 0.25 s.
-        // The shipped javelin thrower is added as the debug picker adds it; neither it nor the gun fires on its own, and the
-        // wave's monsters last.
+        // The wave's monsters last.
         Run();
-        UpgradeManager.instance.AddWeapon(Load<WeaponDataSO>("WeaponDataSOs/b 02 electricJavalin"));
-        Gm.AddWeapon();
-        foreach (var w in WeaponManager.instance.weaponsList) w.attackSpeed = 0;
-        var weapon = WeaponManager.instance.weaponsList.Single(w => w.currentWeaponType == WeaponType.ElectricJavalin);
+        var weapon = Silenced("b 02 electricJavalin");
         Until(() => Monsters.Any(m => m.transform.position.x < 3));
         foreach (var m in Monsters) m.lifeMax = m.lifeCurrent = 1e9f;
         var hits = Monsters.ToDictionary(m => m, m => m.hittedTime);
