@@ -191,6 +191,18 @@ public class SlipTests : World
     }
 
     [Fact]
+    public void ShotgunVolleyIsDrawn()
+    {
+        // Its pellets were hidden and skipped in the batch, and its muzzle burst, which draws them, was never emitted.
+        Run();
+        var weapon = Silenced("a 02 shotGun");
+        Until(() => { weapon.GetTargetMonster(); return weapon.targetMonster; });
+        weapon.Fire();
+        Frames(1);
+        Assert.NotEmpty(Object.FindObjectOfType<BallisticVfx>().GetComponent<MeshFilter>().sharedMesh.vertices);
+    }
+
+    [Fact]
     public void GroundedJavelinPulsesFourTimesASecond()
     {
         // Below the ground line the landing ran again on every physics step, each time adding a pulse every 0.25 s.

@@ -67,9 +67,8 @@ public sealed class BallisticVfx : MonoBehaviour
             fx.Show(bullet);
         }
         Bullet first = bullets[0];
-        if (weapon.currentWeaponType != WeaponType.ShotGun)
-            Get().Emit(weapon.currentWeaponType, first.transform.position, first.moveDir, false,
-                       Time.time, weapon.bulletLength, weapon.bulletWidth);
+        Get().Emit(weapon.currentWeaponType, first.transform.position, first.moveDir, false,
+                   Time.time, weapon.bulletLength, weapon.bulletWidth);
     }
     public static void Hit(WeaponType weapon, Vector3 point, Vector3 direction)
     {
