@@ -17,6 +17,7 @@ public sealed class BioProjectileVfx : MonoBehaviour
         bullet = source;
         type = source.fromWeapon.currentWeaponType;
         born = Time.time;
+        ignited = false;
         previous = transform.position;
         // Falls back to +x when the bullet has no meaningful move direction. Sample refines it
         // from actual movement afterward.
@@ -43,8 +44,8 @@ public sealed class BioProjectileVfx : MonoBehaviour
 
     public void Ignite()
     {
-        // Runs at most once per component. ignited is never reset here, so a reused component will
-        // not ignite again.
+        // Runs at most once per Show. ignited is reset in Show, so a reused component can
+        // ignite again.
         if (ignited || !bullet || !bullet.fromWeapon) return;
         ignited = true;
         foreach (var renderer in legacyRenderers) if (renderer) renderer.enabled = false;
