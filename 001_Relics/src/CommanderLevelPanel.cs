@@ -84,11 +84,11 @@ public class CommanderLevelPanel : MonoBehaviour
         targetExperiencePointValue= CommanderLevelManager.instance.commanderExperiencePoint;
         levelText.text = "LV:"+CommanderLevelManager.instance.commanderLevel.ToString();
 
-        // The slider is only snapped down when the experience is zero; otherwise FixedUpdate
+        // The slider is snapped down when it sits above the target; otherwise FixedUpdate
         // climbs toward the target and never lowers the value.
-        if(CommanderLevelManager.instance.commanderExperiencePoint==0)
+        if(experienceSlider.value>targetExperiencePointValue)
         {
-            experienceSlider.value=0f;
+            experienceSlider.value=targetExperiencePointValue;
         }
     }
 
