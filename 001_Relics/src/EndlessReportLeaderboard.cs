@@ -32,7 +32,7 @@ public sealed class EndlessReportLeaderboard : MonoBehaviour
         GameManager manager = GameManager.instance;
         if (!manager || !manager.currentPlanetDataSO || !manager.currentPlanetDataSO.endlessLevel) return;
         RectTransform parent = statistics.transform.parent as RectTransform;
-        if (!parent || parent.Find("Final results with leaderboard")) return;
+        if (!parent || parent.name == "Final results with leaderboard" || parent.Find("Final results with leaderboard")) return;
 
         GameObject container = new GameObject("Final results with leaderboard", typeof(RectTransform));
         RectTransform c = (RectTransform)container.transform;
