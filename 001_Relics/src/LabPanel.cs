@@ -510,9 +510,12 @@ public class LabPanel : MonoBehaviour
     public void ShowChooseBaseContainer()
     {
         int currentIndex=GameFileManager.instance.currentGameFile.currentChooseBaseIndex;
-        // The saved index is used directly as a list position, so it must match the load order of
-        // BaseDataSOs and stay in range.
-        currentSelectedBaseContainer=baseChooseContainerList[currentIndex];
+        // The saved index is a baseIndex, so the card whose base carries that index is selected.
+        currentSelectedBaseContainer=null;
+        foreach(var bcc in baseChooseContainerList)
+        {
+            if(bcc.baseDataSO.baseIndex==currentIndex) currentSelectedBaseContainer=bcc;
+        }
 
         foreach(var bcc in baseChooseContainerList)
         {
@@ -522,8 +525,8 @@ public class LabPanel : MonoBehaviour
     public void ChooseBaseContainer(BaseChooseContainer container)
     {
 
-        // The saved value is the base's baseIndex, which ShowChooseBaseContainer then reads as a
-        // list position.
+        // The saved value is the base's baseIndex, which ShowChooseBaseContainer then matches
+        // against each card's base.
         GameFileManager.instance.currentGameFile.currentChooseBaseIndex=container.baseDataSO.baseIndex;
         GameFileManager.instance.SaveGameFile();
 
