@@ -307,7 +307,7 @@ public class LabUpgradeContainer : ContainerBase, IPointerClickHandler, IBeginDr
 
 	private void ContainerJumpOut() {
 		transform.localScale = Vector3.zero;
-		transform.DOScale(1f, 0.15f);
+		transform.DOScale(1f, 0.15f).SetUpdate(true);
 		transform.DOShakeRotation(0.15f, 20f, 5, 20).SetUpdate(true);
 	}
 
