@@ -157,7 +157,7 @@ public class LabUpgradeFeedback : MaskableGraphic {
         affordable = false;
         nextAffordabilityCheck = nextIdleFrame = 0f;
         if (toast) toast.gameObject.SetActive (false);
-        if (badge) badge.gameObject.SetActive (completed || (owner && owner.PlatformBlocked));
+        if (badge) badge.gameObject.SetActive ((completed || (owner && owner.PlatformBlocked)) && !(owner && owner.hide));
         base.OnDisable();
     }
 
