@@ -24,6 +24,7 @@ public class MissileToMine : MonoBehaviour
         float distance = Vector3.Distance(transform.position, targetPos);
         if (distance < 0.2f)
         {
+            enabled = false;
             Destroy(gameObject);
             // Destroy takes effect at end of frame, so the drop still runs on this frame.
             MissileDroneMiningController.instance.DropPieces();
