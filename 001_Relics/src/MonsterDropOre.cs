@@ -28,6 +28,7 @@ void FixedUpdate()
         if (landed == true && GameManager.instance.fightning == false)
         {
             Destroy(this.gameObject);
+            enabled = false;
             GetGoldEffect.NewGetGoldEffect(transform.position, count).thisOreType = thisOreType;
         }
     }
