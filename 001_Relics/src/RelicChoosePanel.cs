@@ -18,7 +18,7 @@ public class RelicChoosePanel : MonoBehaviour {
     /// A ban is allowed only before a pick is made and while the per-panel count stays under the
     /// limit; a pick locks bans for good.
     /// </summary>
-    public bool CanBanCandidate { get { return bansUsed < RelicD3135.BanLimit && SelectionMade == false; } }
+    public bool CanBanCandidate { get { return bansUsed < RelicD3135.BanLimit && SelectionMade == false && extraChoicePending == false; } }
 
     /// <summary>
     /// A ban is ignored unless the relic is on an offered card and the ban is accepted. The other
