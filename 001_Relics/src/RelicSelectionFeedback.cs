@@ -392,11 +392,11 @@ public class RelicSelectionFeedback : MonoBehaviour
             float x = Mathf.Max(flightSpace.rect.xMin + cardWidth, Mathf.Min(local.x - 220, destination.x));
             departure = new Vector3(x, local.y, local.z);
         });
-        sequence.Append(DOTween.To(() => 0, progress =>
+        sequence.Append(DOTween.To(() => 0f, progress =>
         {
             card.localPosition = Vector3.LerpUnclamped(legStart, departure, progress);
             EmitTrail();
-        }, 1, .24f).SetEase(Ease.OutExpo).OnStart(() => legStart = card.localPosition));
+        }, 1f, .24f).SetEase(Ease.OutExpo).OnStart(() => legStart = card.localPosition));
         sequence.Join(card.DOScale(initialScale * .58f, .24f).SetEase(Ease.OutCubic));
         sequence.Join(card.DOLocalRotate(new Vector3(0, 0, 13), .15f).SetEase(Ease.OutQuad));
         sequence.Append(card.DOLocalRotate(new Vector3(0, 0, -5), .07f).SetEase(Ease.OutQuad));
@@ -407,7 +407,7 @@ public class RelicSelectionFeedback : MonoBehaviour
             departure = card.localPosition; departureScale = card.localScale;
             landingScale = GetLandingScale(initialScale);
         });
-        sequence.Append(DOTween.To(() => 0, progress =>
+        sequence.Append(DOTween.To(() => 0f, progress =>
         {
             // Recomputed every frame so the card tracks a bar slot that moves or lays out during
             // flight.
@@ -416,7 +416,7 @@ public class RelicSelectionFeedback : MonoBehaviour
             card.localScale = Vector3.LerpUnclamped(departureScale, landingScale, progress);
             card.localRotation = Quaternion.Euler(0, 0, Mathf.Lerp(-5, 0, progress));
             EmitTrail();
-        }, 1, .34f).SetEase(Ease.InCubic));
+        }, 1f, .34f).SetEase(Ease.InCubic));
         sequence.AppendCallback(() =>
         {
             if (destinationOverride)
