@@ -21,7 +21,8 @@ public class ReportBugPanel : MonoBehaviour
 
     private void OnDisable()
     {
-        LocalizationManager.Instance.OnLanguageChanged -= ShowPanel;
+        if (LocalizationManager.Instance != null)
+            LocalizationManager.Instance.OnLanguageChanged -= ShowPanel;
         linked = false;
     }
 
@@ -29,8 +30,11 @@ public class ReportBugPanel : MonoBehaviour
     {
         // OnEnable skips subscribing when the localization instance did not yet exist; Start
         // subscribes here so the panel still follows language changes.
-        if (!linked)
+        if (!linked && LocalizationManager.Instance != null)
+        {
             LocalizationManager.Instance.OnLanguageChanged += ShowPanel;
+            linked = true;
+        }
         ShowPanel();
     }
 
