@@ -518,10 +518,16 @@ public class EndlessJobsTests : World
     public void FloatingTextComesFromItsPoolAtThePlaceAskedAndGoesBackAfterItsLife()
     {
         Start();
+        var damage = TextEffect.SpawnText("9");
+        damage.PlayDamage(false); // a hit's damage number, back in the pool after its 0.6 s
+        Frames(60);
         var text = TextEffect.SpawnText("+25", new Vector3(1, 2, 0));
+        Assert.Same(damage, text);
         Assert.Equal("+25", text.textMesh.text);
         Assert.Equal(new Vector3(1, 2, 0), text.transform.position);
-        Frames(100);
+        Frames(60);
+        Assert.True(text.gameObject.activeSelf); // plain text keeps its own 1.5 s, not the damage number's
+        Frames(40);
         Assert.False(text.gameObject.activeSelf);
     }
 }

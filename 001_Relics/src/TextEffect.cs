@@ -50,7 +50,13 @@ public class TextEffect : MonoBehaviour
         // Start runs only once per pooled object, so this order is not applied again on reuse.
         if (!damageMotion) textMesh.GetComponent<MeshRenderer>().sortingOrder = 10;
         moveSpeed *= Random.Range(0.85f, 1.15f);
+        baseMoveSpeed = moveSpeed;
         lastTime = GetComponent<PoolObject>().lastTime;
+    }
+    private void Awake()
+    {
+        baseMoveSpeed = moveSpeed;
+        defaultLastTime = GetComponent<PoolObject>().lastTime;
     }
     /// <summary>
     /// A pooled object keeps its state, so every per-use flag is reset here.
@@ -67,6 +73,10 @@ public class TextEffect : MonoBehaviour
         textMesh.fontStyle = FontStyle.Normal;
         textMesh.color = Color.white;
         timer = 0;
+        moveSpeed = baseMoveSpeed;
+        lastTime = defaultLastTime;
+        GetComponent<PoolObject>().lastTime = defaultLastTime;
+        GetComponent<PoolObject>().ReStart();
         MoveUp();
     }
     private void OnDisable()
@@ -111,6 +121,8 @@ public class TextEffect : MonoBehaviour
     }
 
     public float moveSpeed = 1f;
+    float baseMoveSpeed;
+    float defaultLastTime;
     public float gravity = 1f;
     public bool movingUp;
     public Vector3 moveDir;
@@ -144,7 +156,7 @@ public class TextEffect : MonoBehaviour
             transform.rotation = Quaternion.Euler(0, 0, -20f * Random.Range(0.5f, 1.5f));
             rotateSpeed = 3f * Random.Range(0.5f, 1.5f);
         }
-        // The multiplier stacks on any earlier value, because moveSpeed is never reset on reuse.
+        // The multiplier applies to the speed restored when the object is enabled.
         moveSpeed *= speedMultiplier;
     }
 
