@@ -102,7 +102,7 @@ public sealed class UpgradeBackingFrame : MaskableGraphic
             rect.sizeDelta = size;
             rect.localScale = Vector3.one; rect.localRotation = Quaternion.identity;
         }
-        if (!fitted) { fitted = true; canvasRenderer.SetAlpha(1f); }
+        if (!fitted || canvasRenderer.GetAlpha() < 1f) { fitted = true; canvasRenderer.SetAlpha(1f); }
     }
 
     private static void Include(RectTransform child, Vector2 parentOffset, ref Vector2 min, ref Vector2 max)

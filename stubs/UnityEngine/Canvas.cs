@@ -87,6 +87,7 @@ namespace UnityEngine
         public bool cull { get; set; }
         public void SetColor(Color value) => color = value;
         public void SetAlpha(float alpha) => color.a = alpha;
+        public float GetAlpha() => color.a;
     }
 
     public static class RectTransformUtility
