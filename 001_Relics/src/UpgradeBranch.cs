@@ -185,10 +185,10 @@ public struct UpgradeBranch
                 break;
 
             case DataUpgradeType.AddOne:
-                List<float> priceAdd = new List<float> { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12 };
+                List<float> priceAdd = new List<float> { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 };
                 for (int i = 0; i < priceList.Count; i++)
                 {
-                    // The offsets start at 1, so a first price of 10 becomes 11, 12, 13, and so
+                    // The offsets start at 0, so a first price of 10 becomes 10, 11, 12, and so
                     // on.
                     priceList[i] = (int)priceAdd[i] + priceFirst;
                 }
