@@ -140,9 +140,9 @@ public class WeaponManager : MonoBehaviour
         
         foreach (UpgradeBranchDataSO upgradeBranchDataSO in UpgradeManager.instance.currentGotBranchDataSOsList)
         {
-            // Branches not allowed on this platform or whose type was permanently destroyed are
-            // skipped.
-            if (!MobileWeaponAccess.IsAllowed(upgradeBranchDataSO) || IsWeaponDestroyed(upgradeBranchDataSO.thisWeaponType)) continue;
+            // Branches not allowed on this platform are skipped; permanently destroyed copies are
+            // subtracted from the count in InitWeapon.
+            if (!MobileWeaponAccess.IsAllowed(upgradeBranchDataSO)) continue;
             if (CheckContains(upgradeBranchDataSO)==false)
             {
                 foreach (WeaponBase prefeffWeaponBase in Resources.LoadAll<WeaponBase>("Prefab/weapon"))
