@@ -42,7 +42,7 @@ namespace Outpost4.Relics
         public override void Execute(ref RelicContext context, RelicInstance relic)
         {
             // Kind values are ordered, so everything from AfterLoss onward is handed to RelicD3135
-            // and everything from SplitMuzzle up to Dreamcatcher to RelicD2630. Reordering the
+            // and everything from SplitMuzzle up to Lottery to RelicD2630. Reordering the
             // enum changes that routing.
             if (kind >= Kind.AfterLoss)
             {
