@@ -1,7 +1,6 @@
-// Jobs 16, 17, 23 (the endless planet's shooter and bomber) and 37-49 of shared/jobs.md on the shipped world: ad gift
-// (and the ad bridge, 49), firing range, monsters' attacks, end of run, run recovery, the endless extras (checkpoints,
-// recycling, leaderboard, commander settlement, export), auto-play, debug tools, Steam stats, analytics and one
-// presentation check.
+// On the shipped world: the ad gift and the ad bridge, firing range, the endless planet's shooter and bomber, end of
+// run, run recovery, the endless extras (checkpoints, recycling, leaderboard, commander settlement, export), auto-play,
+// debug tools, Steam stats, analytics and one presentation check.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -133,7 +132,7 @@ public class EndlessJobsTests : World
         return lines;
     }
 
-    // ---------------------------------------------------------------- job 16 (and 49): ad gift
+    // ---------------------------------------------------------------- ad gift and the ad bridge
     [Fact]
     public void AdGiftShowsAFailedLoadThenAWatchedVideoSavesHundredOfEachOre()
     {
@@ -158,7 +157,7 @@ public class EndlessJobsTests : World
         finally { MirivioAdNetwork.FailLoads = null; StandInLoop.Step(11f); }
     }
 
-    // ---------------------------------------------------------------- job 17: firing range
+    // ---------------------------------------------------------------- firing range
     [Fact]
     public void FiringRangeEntryFollowsItsSwitchAndOpensAWeaponSandboxOnACopyOfTheSave()
     {
@@ -179,7 +178,7 @@ public class EndlessJobsTests : World
         Assert.Same(real, Save);
     }
 
-    // ---------------------------------------------------------------- job 23: the endless shooter and bomber attack
+    // ---------------------------------------------------------------- the endless shooter and bomber attack
     [Fact]
     public void InTheFirstEndlessWaveAShootersBulletAndABombersBlastLowerTheBase()
     {
@@ -198,7 +197,7 @@ public class EndlessJobsTests : World
         Assert.Equal(life - bomber.attackDamage, TheBase.instance.lifeCurrent, 4);
     }
 
-    // ---------------------------------------------------------------- job 37: end of run
+    // ---------------------------------------------------------------- end of run
     [Fact]
     public void QuittingAnEndlessRunRetiresItOnceShowsTheResultAndRestartReloads()
     {
@@ -232,7 +231,7 @@ public class EndlessJobsTests : World
         Assert.True(Save.reachLevel > reach);
     }
 
-    // ---------------------------------------------------------------- job 38: run recovery and Moonlight rewind
+    // ---------------------------------------------------------------- run recovery and Moonlight rewind
     [Fact]
     public void AnInterruptedRunIsOfferedOnTheTitleAndResumesAtTheWaveItReached()
     {
@@ -287,7 +286,7 @@ public class EndlessJobsTests : World
         Assert.False(MoonlightRewind.CanUse);
     }
 
-    // ---------------------------------------------------------------- job 39: endless checkpoints
+    // ---------------------------------------------------------------- endless checkpoints
     [Fact]
     public void AMilestoneWaveSavesACheckpointThatTheLevelScreenEntryResumes()
     {
@@ -319,7 +318,7 @@ public class EndlessJobsTests : World
         Assert.False(EndlessCommanderSettlement.Eligible);
     }
 
-    // ---------------------------------------------------------------- job 40: endless recycling
+    // ---------------------------------------------------------------- endless recycling
     [Fact]
     public void AfterWaveTenAWeaponCanBeRecycledForDoubleDamageShownOnTheHud()
     {
@@ -351,7 +350,7 @@ public class EndlessJobsTests : World
         Assert.False(EndlessRecycleUI.IsOpen);
     }
 
-    // ---------------------------------------------------------------- job 41: endless leaderboard
+    // ---------------------------------------------------------------- endless leaderboard
     /// <summary>Waves uploaded to the Steam board while a run on the endless planet clears wave 3 and ends.</summary>
     int Uploads(Action before = null)
     {
@@ -393,7 +392,7 @@ public class EndlessJobsTests : World
         Assert.True(Shows(Gm.titleCanvas, "Steam is offline. Sign in and refresh."));
     }
 
-    // ---------------------------------------------------------------- job 42: endless commander settlement
+    // ---------------------------------------------------------------- endless commander settlement
     [Fact]
     public void TheResultScreenOfAnEndlessRunPaysCommanderXpOnceForTheOreCollected()
     {
@@ -409,7 +408,7 @@ public class EndlessJobsTests : World
         Assert.Equal(4, Save.commanderExperiencePoint);
     }
 
-    // ---------------------------------------------------------------- job 43: endless run export
+    // ---------------------------------------------------------------- endless run export
     [Fact]
     public void AnEndedEndlessRunIsExportedWithItsWavesAndOutcome()
     {
@@ -426,7 +425,7 @@ public class EndlessJobsTests : World
         Assert.Single(run.waves[0].weaponsAtStart);
     }
 
-    // ---------------------------------------------------------------- job 44: auto-play
+    // ---------------------------------------------------------------- auto-play
     [Fact]
     public void AutoPlayMakesTheOpenChoiceOnlyWhenItsSwitchIsOnAndThePlayerEnablesIt()
     {
@@ -443,7 +442,7 @@ public class EndlessJobsTests : World
         Assert.True(run.decisions.Single(d => d.kind == "weapon_recycle_skip").automatic);
     }
 
-    // ---------------------------------------------------------------- job 45: debug tools
+    // ---------------------------------------------------------------- debug tools
     [Fact]
     public void TheTestingPageSwitchesCheatsAndUnlocksTheHotkeyPickersAndTheDebugPanel()
     {
@@ -466,7 +465,7 @@ public class EndlessJobsTests : World
         Assert.Equal(gold + 1000, MoneyManager.instance.goldCount);
     }
 
-    // ---------------------------------------------------------------- job 46: Steam stats
+    // ---------------------------------------------------------------- Steam stats
     [Fact]
     public void KillsAndCommanderLevelsReachSteamStatsOnlyWhileSteamRuns()
     {
@@ -489,7 +488,7 @@ public class EndlessJobsTests : World
         Assert.Equal(Save.commanderLevel, Stat("reachCommanderLevel"));
     }
 
-    // ---------------------------------------------------------------- job 47: analytics
+    // ---------------------------------------------------------------- analytics
     [Fact]
     public void ARunLogsItsBeginTheWeaponPickedAndOneEnd()
     {
@@ -513,7 +512,7 @@ public class EndlessJobsTests : World
         Assert.Equal(3, lines.Count);
     }
 
-    // ---------------------------------------------------------------- job 48: presentation
+    // ---------------------------------------------------------------- presentation
     [Fact]
     public void FloatingTextComesFromItsPoolAtThePlaceAskedAndGoesBackAfterItsLife()
     {

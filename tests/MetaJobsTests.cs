@@ -1,4 +1,4 @@
-// Jobs 4-12 of shared/jobs.md (the title screen's meta game) on the program's own scene and the shipped data.
+// The title screen's meta game on the program's own scene and the shipped data.
 using System;
 using System.IO;
 using System.Collections.Generic;
@@ -26,11 +26,11 @@ public class MetaJobsTests : World
         return panel(Title);
     }
 
-    // ---------------------------------------------------------------- job 4: planet and difficulty
+    // ---------------------------------------------------------------- planet and difficulty
     LevelChoosePanel Planets(Action<GameFile> save) => Open(save, t => t.LevelButtonClick(), t => t.levelChoosePanel);
 
     [Fact]
-    public void Job4_ChoosingAPlanetAndADifficultySavesTheChoice()
+    public void ChoosingAPlanetAndADifficultySavesTheChoice()
     {
         var panel = Planets(save =>
         {
@@ -52,7 +52,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job4_LockedPlanetsAndDifficultiesIgnoreClicks()
+    public void LockedPlanetsAndDifficultiesIgnoreClicks()
     {
         var panel = Planets(save => save.unlockedLevelDifficultyDataList.Add(new LevelDifficultyData { levelName = "planet1", unlockedLevelDifficultyList = { 0 } }));
 
@@ -65,7 +65,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job4_ASavedPlanetNoLongerUnlockedFallsBackToTheLowestUnlockedOne()
+    public void ASavedPlanetNoLongerUnlockedFallsBackToTheLowestUnlockedOne()
     {
         var panel = Planets(save => save.currentChooseLevelIndex = 2);
 
@@ -73,12 +73,12 @@ public class MetaJobsTests : World
         Assert.Equal(1, Disk.currentChooseLevelIndex);
     }
 
-    // ---------------------------------------------------------------- job 5: lab research and base model
+    // ---------------------------------------------------------------- lab research and base model
     LabPanel Lab(Action<GameFile> save) => Open(save, t => t.LabButtonClick(), t => t.labPanel);
     static LabUpgradeContainer Node(string name) => Title.labPanel.GetComponentsInChildren<LabUpgradeContainer>(true).Single(n => n.name == name);
 
     [Fact]
-    public void Job5_ResearchSpendsOreRaisesTheLevelAndSavesUnlocksAndTheBaseChoice()
+    public void ResearchSpendsOreRaisesTheLevelAndSavesUnlocksAndTheBaseChoice()
     {
         var lab = Lab(save => { save.redCount = 30; save.unlockedBaseList.AddRange(new[] { "00 base", "01 base" }); });
 
@@ -96,7 +96,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job5_ResearchIsRefusedWhileItsPrerequisiteIsUnboughtOrTheOreIsShort()
+    public void ResearchIsRefusedWhileItsPrerequisiteIsUnboughtOrTheOreIsShort()
     {
         Lab(save => { save.redCount = 9; save.yellowCount = 50; });
 
@@ -110,7 +110,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job5_ResearchCostGrowsWithTheLevelAndStopsAtTheMaximum()
+    public void ResearchCostGrowsWithTheLevelAndStopsAtTheMaximum()
     {
         Lab(save => { save.redCount = 40; save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "01 iron", upgradeTreeLevel = 2 }); });
 
@@ -122,9 +122,9 @@ public class MetaJobsTests : World
         Assert.True(Node("01 iron").sellOut);
     }
 
-    // ---------------------------------------------------------------- job 6: research reset with refund
+    // ---------------------------------------------------------------- research reset with refund
     [Fact]
-    public void Job6_ResetRefundsThePaidOreClearsLevelsAndKeepsABackup()
+    public void ResetRefundsThePaidOreClearsLevelsAndKeepsABackup()
     {
         Lab(save => save.redCount = 30);
         Node("01 iron").TryBuy(); Node("01 weapons").TryBuy();
@@ -142,7 +142,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job6_LegacyLevelsAreRefundedAtCurrentPrices()
+    public void LegacyLevelsAreRefundedAtCurrentPrices()
     {
         Lab(save =>
         {
@@ -159,7 +159,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job6_AResetOverResearchThatNoLongerExistsChangesNothing()
+    public void AResetOverResearchThatNoLongerExistsChangesNothing()
     {
         Lab(save => save.upgradeDataList.Add(new UpgradeTreeData { upgradeTreeName = "99 removed", upgradeTreeLevel = 1 }));
 
@@ -171,7 +171,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job6_RebuyingResearchAfterAResetEarnsNoSecondCommanderExperience()
+    public void RebuyingResearchAfterAResetEarnsNoSecondCommanderExperience()
     {
         Lab(save => save.redCount = 20);
         Node("01 iron").TryBuy();
@@ -186,14 +186,14 @@ public class MetaJobsTests : World
         Assert.Equal(1, Disk.commanderExperiencePoint);
     }
 
-    // ---------------------------------------------------------------- job 7: relic library, bans and trophy upgrade
+    // ---------------------------------------------------------------- relic library, bans and trophy upgrade
     static string[] RelicNames => RelicManager.instance.GetRelicDataSOs().Select(r => r.name).ToArray();
     LibraryPanel Library(Action<GameFile> save) =>
         Open(file => { file.unlockedRelicList.AddRange(Resources.LoadAll<RelicDataSO>("RelicDataSOs").Select(r => r.name)); save(file); },
             t => t.LibraryButtonClick(), t => t.libraryPanel);
 
     [Fact]
-    public void Job7_TheLibraryFiltersByRarityBansARelicAndUpgradesOneWithTrophies()
+    public void TheLibraryFiltersByRarityBansARelicAndUpgradesOneWithTrophies()
     {
         var library = Library(save => { save.cupCount = 5; save.unlockedRelicList.Remove("godTrial"); });
         var locked = library.containerList.Single(c => c.currentRelicDataSO.name == "godTrial");
@@ -221,7 +221,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job7_BansStopAtTheLimitWhileLiftingABanIsAlwaysAllowed()
+    public void BansStopAtTheLimitWhileLiftingABanIsAlwaysAllowed()
     {
         var library = Library(save => { });
         var cards = library.containerList;
@@ -235,7 +235,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job7_TrophyUpgradesAreRefusedWhenShortOfTrophies()
+    public void TrophyUpgradesAreRefusedWhenShortOfTrophies()
     {
         var library = Library(save => { save.cupCount = 2; save.relicLevelDataList.Add(new RelicLevelData { relicName = "adhesive", relicLevel = 2 }); });
 
@@ -248,9 +248,9 @@ public class MetaJobsTests : World
         Assert.Equal(2, Save.relicLevelDataList.Single(r => r.relicName == "adhesive").relicLevel);
     }
 
-    // ---------------------------------------------------------------- job 8: weapon library
+    // ---------------------------------------------------------------- weapon library
     [Fact]
-    public void Job8_TheWeaponLibraryListsWeaponsAndFiltersThemByBulletType()
+    public void TheWeaponLibraryListsWeaponsAndFiltersThemByBulletType()
     {
         var panel = Open(save => save.unlockedWeaponList.Remove("b 00 laser"), t => t.WeaponButtonClick(), t => t.weaponPanel);
 
@@ -268,9 +268,9 @@ public class MetaJobsTests : World
         Assert.Equal(new[] { 8, 9, 7, 9, 7 }, shown);
     }
 
-    // ---------------------------------------------------------------- job 9: past-round rewards
+    // ---------------------------------------------------------------- past-round rewards
     [Fact]
-    public void Job9_ClaimingAPastRoundAddsItsOreAndMarksItClaimed()
+    public void ClaimingAPastRoundAddsItsOreAndMarksItClaimed()
     {
         var panel = Open(save => save.redCount = 2, t => t.GameRoundButtonClick(), t => t.gameRoundPanel);
         var row = panel.gameRoundContainerList.Single(r => r.gameRoundDataSO.name == "round 2");
@@ -284,12 +284,12 @@ public class MetaJobsTests : World
         Assert.False(row.getOreButton.enabled);
     }
 
-    // ---------------------------------------------------------------- job 10: black market
+    // ---------------------------------------------------------------- black market
     BlackMarketTradeContainer Market(Action<GameFile> save) =>
         Open(save, t => t.BlackMarketButtonClick(), t => t.blackMarketPanel).containerList.Single(c => c.oreTradeDataSO.name == "01 red for yellow");
 
     [Fact]
-    public void Job10_TradingAllExchangesEveryWholeTradeAndSavesIt()
+    public void TradingAllExchangesEveryWholeTradeAndSavesIt()
     {
         var trade = Market(save => save.redCount = 12);
 
@@ -300,7 +300,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job10_TradesThatCannotBePaidInFullChangeNothing()
+    public void TradesThatCannotBePaidInFullChangeNothing()
     {
         var trade = Market(save => save.redCount = 4);
 
@@ -313,9 +313,9 @@ public class MetaJobsTests : World
         Assert.Equal("Not enough ore, no trade|Not enough ore, no trade", Shown());
     }
 
-    // ---------------------------------------------------------------- job 11: voyage diary
+    // ---------------------------------------------------------------- voyage diary
     [Fact]
-    public void Job11_TheDiaryListsPastRunLogsTwoToASpread()
+    public void TheDiaryListsPastRunLogsTwoToASpread()
     {
         var diary = Open(save =>
         {
@@ -337,9 +337,9 @@ public class MetaJobsTests : World
         Assert.Equal("1 / 2", diary.pageIndexText.text);
     }
 
-    // ---------------------------------------------------------------- job 12: commander level
+    // ---------------------------------------------------------------- commander level
     [Fact]
-    public void Job12_ALevelUpUnlocksRewardRelicsAndSavesLevelAndExperience()
+    public void ALevelUpUnlocksRewardRelicsAndSavesLevelAndExperience()
     {
         Start();
         var rewards = RelicNames.Skip(4).Take(4).ToArray();
@@ -361,7 +361,7 @@ public class MetaJobsTests : World
     }
 
     [Fact]
-    public void Job12_ExperienceBankedPastALevelIsReplayedOnLoad()
+    public void ExperienceBankedPastALevelIsReplayedOnLoad()
     {
         Start(save => save.commanderExperiencePoint = 8);
         Until(() => CommanderLevelUpRewardPanel.instance);

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Relic jobs (28-30, 35, 36) on the shipped world: a run on the first planet entered from the title, relics taken as a supply hands them over.</summary>
+/// <summary>Relic jobs on the shipped world: a run on the first planet entered from the title, relics taken as a supply hands them over.</summary>
 public class RelicJobsTests : World
 {
     static GameManager gm => GameManager.instance;
@@ -39,7 +39,7 @@ public class RelicJobsTests : World
     static RelicContext Now(int wave) { var c = RelicContext.Capture(); c.waveIndex = wave; return c; }
 
     [Fact]
-    public void Job28_AnOwnedRelicFiresItsEffectWhenItsEventComesAndItsConditionsHold()
+    public void AnOwnedRelicFiresItsEffectWhenItsEventComesAndItsConditionsHold()
     {
         Run();
         Gain("gunpowder");
@@ -99,7 +99,7 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Job29_ActiveRelicButtonsSnapShieldTradeAndStartTheGodTrial()
+    public void ActiveRelicButtonsSnapShieldTradeAndStartTheGodTrial()
     {
         Run(armed: false);
         Gain("infinityGauntlet", "ironCurtain", "pandoraBox", "godTrial", "gravitySwitch", "nuclearBomb", "stickyBomb");
@@ -131,7 +131,7 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Job30_WallsAndTheDecoyTakeTheWalkersBlowsTheBarrierShieldsTheBaseAndACorpseBlasts()
+    public void WallsAndTheDecoyTakeTheWalkersBlowsTheBarrierShieldsTheBaseAndACorpseBlasts()
     {
         Run(armed: false);
         Gain("Expansion nutWall", "miningMule");
@@ -170,7 +170,7 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Job35_ARetrofitOfferedAfterWaveOneIsChosenAndItsStyleApplied()
+    public void ARetrofitOfferedAfterWaveOneIsChosenAndItsStyleApplied()
     {
         Run(f => f.upgradeDataList.AddRange(new[] { BaseRetrofitResearch.Feature, "Retrofit 05 unlock" }
             .Select(n => new UpgradeTreeData { upgradeTreeName = n, upgradeTreeLevel = 1 })));
@@ -184,7 +184,7 @@ public class RelicJobsTests : World
     }
 
     [Fact]
-    public void Job36_TheWaveReportListsEachRelicsFiguresForTheWaveAndTheRun()
+    public void TheWaveReportListsEachRelicsFiguresForTheWaveAndTheRun()
     {
         Run();
         Gain("tipJar", "titaniumAlloy", "steelPlate");

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Jobs of a planet run (20-27, 31-34), played from the title screen on the shipped planet "01 fire".</summary>
+/// <summary>Jobs of a planet run, played from the title screen on the shipped planet "01 fire".</summary>
 public class RunJobsTests : World
 {
     static GameManager Gm => GameManager.instance;
@@ -59,7 +59,7 @@ public class RunJobsTests : World
     }
 
 
-    // ---- job 20: start a planet run ----
+    // ---- start a planet run ----
     [Fact]
     public void GoButtonLandsOnThePlanetAndOpensTheOpeningSuppliesOneAtATime()
     {
@@ -79,7 +79,7 @@ public class RunJobsTests : World
         Assert.True(Gm.paused);
     }
 
-    // ---- job 21: wave loop ----
+    // ---- wave loop ----
     [Fact]
     public void MiningTimerStartsAWaveClearingItReturnsToMiningAndEscapePauses()
     {
@@ -101,7 +101,7 @@ public class RunJobsTests : World
         Assert.True(Gm.paused);
     }
 
-    // ---- job 22: monster waves ----
+    // ---- monster waves ----
     [Fact]
     public void EachWaveSpawnsTheMonstersItsLinesName()
     {
@@ -111,7 +111,7 @@ public class RunJobsTests : World
         Assert.Equal(new[] { "boss(Clone)/0/200", "zombie(Clone)/1/20", "zombie(Clone)/1/20" }, Wave(m => m.name + "/" + m.level + "/" + m.lifeMax));
     }
 
-    // ---- job 23: monsters move, attack, take damage, die, drop ore ----
+    // ---- monsters move, attack, take damage, die, drop ore ----
     [Fact]
     public void MonstersWalkInAreShotDownAndLeaveCorpsesAndOre()
     {
@@ -138,7 +138,7 @@ public class RunJobsTests : World
         Until(() => Money.GetOreCountTemp(type) >= before + count);
     }
 
-    // ---- job 24: base health ----
+    // ---- base health ----
     [Fact]
     public void BaseLosesHealthToAttacksIsRepairedRestoredAfterTheWaveAndItsDestructionEndsTheRun()
     {
@@ -163,7 +163,7 @@ public class RunJobsTests : World
         Until(() => Object.FindObjectOfType<GameOverPanel>());
     }
 
-    // ---- job 25: weapons and bullets ----
+    // ---- weapons and bullets ----
     [Fact]
     public void TheGunShootsTheWaveDownAndCountsItsDamageAndKills()
     {
@@ -192,7 +192,7 @@ public class RunJobsTests : World
         Assert.Equal(2, taken.killMonstersCount);
     }
 
-    // ---- job 26: weapon supply ----
+    // ---- weapon supply ----
     [Fact]
     public void WeaponSupplyOffersTheUnlockedWeaponsRerollsOnceAndAddsTheChosenOne()
     {
@@ -230,7 +230,7 @@ public class RunJobsTests : World
         Assert.Equal(2, WeaponManager.instance.weaponsList.Count);
     }
 
-    // ---- job 27: relic supply ----
+    // ---- relic supply ----
     [Fact]
     public void RelicSupplyOffersTheUnlockedUnbannedRelicsAndAddsTheChosenOne()
     {
@@ -247,7 +247,7 @@ public class RunJobsTests : World
         Assert.False(Gm.paused);
     }
 
-    // ---- job 31: in-run upgrade shop ----
+    // ---- in-run upgrade shop ----
     [Fact]
     public void BuyingAnUpgradeSpendsGoldAndRaisesItsLevel()
     {
@@ -286,7 +286,7 @@ public class RunJobsTests : World
         Assert.Equal(0, TempDataManager.instance.loanDebt);
     }
 
-    // ---- job 32: mining devices ----
+    // ---- mining devices ----
     [Fact]
     public void RobotGoldRushAndMissileDronesDeliverGold()
     {
@@ -301,7 +301,7 @@ public class RunJobsTests : World
         Until(() => Watch() && Money.goldCount == paid.Values.Sum()); // all of it delivered into the ledger
     }
 
-    // ---- job 33: ore rain and ore spawners ----
+    // ---- ore rain and ore spawners ----
     [Fact]
     public void ClickedMeteorAndTheRedOreSpawnerPayTheirOre()
     {
@@ -321,7 +321,7 @@ public class RunJobsTests : World
         Assert.InRange(Money.GetOreCountTemp(OreDataSO.OreType.Red) - red + Money.GetOreCountTemp(OreDataSO.OreType.Diamond) - diamond, 3, 8);
     }
 
-    // ---- job 34: run economy ----
+    // ---- run economy ----
     [Fact]
     public void MinedOreFliesIntoTheLedgerAndQuittingSettlesTheRun()
     {

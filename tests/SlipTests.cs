@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>Suspected slips (issue 7), each mended in the game code: a test runs the slip's path on the shipped world and asserts the intended result.</summary>
-// A levelled single-value relic (RelicDataSO.GetValueWithLevel) is upgraded by MetaJobsTests.Job7_TheLibraryFiltersByRarityBansARelicAndUpgradesOneWithTrophies.
+/// <summary>Suspected slips, each mended in the game code: a test runs the slip's path on the shipped world and asserts the intended result.</summary>
+// A levelled single-value relic (RelicDataSO.GetValueWithLevel) is upgraded by MetaJobsTests.TheLibraryFiltersByRarityBansARelicAndUpgradesOneWithTrophies.
 public class SlipTests : World
 {
     static GameManager Gm => GameManager.instance;

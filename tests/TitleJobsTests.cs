@@ -1,5 +1,5 @@
-// Jobs 1, 2, 3, 13, 14, 15, 18 and 19 of shared/jobs.md on the program's own scene: boot, save file, language,
-// options, update log, links, menu reminders and the cloud save envelope.
+// The title screen's jobs on the program's own scene: boot, save file, language, options, update log, links, menu
+// reminders and the cloud save envelope.
 using System;
 using System.Globalization;
 using System.IO;
@@ -43,7 +43,6 @@ public class TitleJobsTests : World
         return log.ToString();
     }
 
-    // Job 1
     [Fact]
     public void BootCreatesTheSaveShowsTitleAndTheNextBootReadsIt()
     {
@@ -60,7 +59,6 @@ public class TitleJobsTests : World
         Assert.True(Title.basePanel.activeSelf);
     }
 
-    // Job 2
     [Fact]
     public void SaveWritesFileAndBackupAndTheNextLoadReadsThem()
     {
@@ -107,7 +105,6 @@ public class TitleJobsTests : World
         finally { DebugManager.useLocalSaveFile = false; }
     }
 
-    // Job 3
     [Fact]
     public void LanguageButtonChangesTextsAndSavesTheChoice()
     {
@@ -146,7 +143,6 @@ public class TitleJobsTests : World
         finally { CultureInfo.CurrentUICulture = culture; }
     }
 
-    // Job 13
     [Fact]
     public void SoundAndVisualOptionsAreSaved()
     {
@@ -222,7 +218,6 @@ public class TitleJobsTests : World
         Assert.NotNull(Object.FindObjectOfType<StoryCanvas>());
     }
 
-    // Job 14
     [Fact]
     public void VersionLabelOpensTheUpdateLog()
     {
@@ -251,7 +246,6 @@ public class TitleJobsTests : World
         Assert.False(UpdateLogPanel.ModalOpen);
     }
 
-    // Job 15
     [Fact]
     public void LinkButtonsOpenTheirPages()
     {
@@ -284,7 +278,6 @@ public class TitleJobsTests : World
         Assert.True(media.discordImage.gameObject.activeSelf && report.reportButtonImage.activeSelf);
     }
 
-    // Job 18
     static FunctionContainer Tile(string name) => Title.functionsPanel.GetComponentsInChildren<FunctionContainer>(true).Single(f => f.name == name);
     static bool Marked(Component c) => c.transform.Find("Remind mark") is Transform m && m.gameObject.activeSelf;
 
@@ -319,7 +312,6 @@ public class TitleJobsTests : World
         Assert.Empty(Disk.remindUnlockedLevels);
     }
 
-    // Job 19
     [Fact]
     public void CloudEnvelopeRoundTripsProgressWithoutLocalData()
     {
