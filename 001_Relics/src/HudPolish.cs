@@ -236,8 +236,8 @@ public static class DuplicateRelicToast
         sequence.Append(canvas.DOFade(1, 0.18f));
         sequence.Join(root.DOScale(1, 0.3f).SetEase(DG.Tweening.Ease.OutBack));
         sequence.Insert(0.12f, icon.DOPunchScale(Vector3.one * 0.35f, 0.45f, 6, 0.6f));
-        // The full toast lasts about 2.45 seconds: a 0.3 second entrance, a 1.8 second hold and a
-        // 0.35 second exit.
+        // The full toast lasts about 2.72 seconds: a 0.57 second entrance (the icon punch inserted
+        // at 0.12 s outlasts the 0.3 second scale), a 1.8 second hold and a 0.35 second exit.
         sequence.AppendInterval(1.8f);
         sequence.Append(canvas.DOFade(0, 0.35f));
         sequence.Join(root.DOAnchorPosY(root.anchoredPosition.y + 30, 0.35f));
