@@ -195,7 +195,7 @@ public sealed class MissileVfx : MonoBehaviour {
         }
         if (age < 0.32f) {
             float t = age / 0.32f;
-            // Size peaks at 0.9 when t is about 0.71, then shrinks to about 0.69 by the end of the
+            // Size peaks at 0.9 when t is about 0.71, then shrinks to about 0.77 by the end of the
             // 0.32 s fireball.
             float size = 0.2f + 0.7f * Mathf.Sin(t * Mathf.PI * 0.7f);
             Disc(b.position, Vector2.one * r * size * 0.48f, 0f, Tint(Orange, (1f - t) * 0.9f), 14);
@@ -226,8 +226,8 @@ public sealed class MissileVfx : MonoBehaviour {
             float angle = b.seed + index * 2.39996f;
             var direction = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f);
             float persistence = BlastSmokeDuration + 1.2f * Mathf.Sin(index * 6.71f + b.seed);
-            // Outward travel slows with age because of the 1 + 2·age divisor, and line 181 adds a
-            // falling arc.
+            // Outward travel slows with age because of the 1 + 2·age divisor, and the y drop right
+            // after adds a falling arc.
             var position = b.position + direction * r * (age * persistence / (1f + age * 2f));
             position.y -= r * age * age * 0.7f;
             Disc(position, new Vector2(0.085f * (1f - t) + 0.015f, 0.018f) * r, angle, Tint(index % 3 == 0 ? Hot : Gold, 1f - t), 6);
