@@ -187,7 +187,7 @@ public class GameManager : MonoBehaviour
                     EnterFighting();
                 }
 
-                // The slider shows the time left: 0 when a phase begins and 1 just before the
+                // The slider shows the time left: 1 when a phase begins and 0 just before the
                 // wave.
                 WaveTimerPanel.instance.UpdateSlider(1f - timer / miningInterval);
                 break;
