@@ -66,7 +66,7 @@ public class LabPanel : MonoBehaviour
                    upgradeContainer.labUpgradeDataSO.thisUpgradeDataType==LabUpgradaDataSO.UpgradeDataType.pinkOreCountAdditionalMultiplier)
                 {
                     // The first active pink-ore multiplier node is the head of the ore chain; if
-                    // none exists the ore checks below are all skipped.
+                    // none exists only the first ore check below is skipped.
                     reminderOrePrerequisite=upgradeContainer.labUpgradeDataSO;
                     break;
                 }
@@ -78,7 +78,7 @@ public class LabPanel : MonoBehaviour
         for(int index=0;index<4;index++)
         {
             // A null predecessor stops only that step's check; the loop still moves on, so a break
-            // in the chain disables all later ore checks.
+            // in the chain skips just the check of the node after it.
             if(previous && LabUpgradeAvailability.CanPurchase(reminderExtraResearch[index],previous)) return true;
             previous=reminderExtraResearch[index];
         }
