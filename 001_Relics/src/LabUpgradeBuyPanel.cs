@@ -185,7 +185,7 @@ public class LabUpgradeBuyPanel : MonoBehaviour
     }
     private void OnEnable()
     {
-        // Starting transparent avoids a one-frame flash at full opacity before SetUpdateContainer
+        // Starting transparent avoids a one-frame flash at full opacity before SetUpgradeContainer
         // fades the panel in.
         if (hoverGroup) hoverGroup.alpha = 0f;
         if (TouchDetails && touchBackdrop)
