@@ -20,7 +20,7 @@ public class MiningRobotProgressSlider : MonoBehaviour
 
     private void FixedUpdate()
     {
-        if ((bool)currentMiningRobot)
+        if (currentMiningRobot)
         {
             // The slider's range must match the robot's timer range for the bar to fill correctly.
             miningRobotSlider.value = currentMiningRobot.timer;
