@@ -70,7 +70,7 @@ public class GameCanvas : MonoBehaviour
                 // On mobile the bars are wider, taller and further apart to match the 88 by 88
                 // button.
                 if (MobilePlanetAccess.IsMobile) { xf.anchoredPosition = new Vector2(bar == 0 ? -11 : 11, 0); xf.sizeDelta = new Vector2(8, 36); }
-                ((Graphic)img.GetComponent<Image>()).color = Color.white; ((Graphic)img.GetComponent<Image>()).raycastTarget = false;
+                img.GetComponent<Image>().color = Color.white; img.GetComponent<Image>().raycastTarget = false;
             }
         }
     }
