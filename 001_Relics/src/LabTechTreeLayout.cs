@@ -309,8 +309,8 @@ public class LabTechTreeRoutes : MaskableGraphic {
         foreach (LabUpgradeContainer node in graph.nodes) {
             LabUpgradeContainer parent = node.rootContainer;
             if (!parent || parent.hide || node.hide || !node.isActiveAndEnabled) continue;
-            Vector2 start = (Vector2)graph.content.InverseTransformPoint(parent.transform.position);
-            Vector2 end = (Vector2)graph.content.InverseTransformPoint(node.transform.position);
+            Vector2 start = graph.content.InverseTransformPoint(parent.transform.position);
+            Vector2 end = graph.content.InverseTransformPoint(node.transform.position);
             Vector2 direction = (end - start).normalized;
             // Pulls the ends back to the card edges, which are larger on endless-research cards,
             // so the line and arrow aren't hidden under the nodes.
