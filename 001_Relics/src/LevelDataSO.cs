@@ -263,7 +263,7 @@ public class LevelDataSO : ScriptableObject // 关卡(纵轴排布的星球)所�
         {
             // Pin waves 26-30, then add a mild ratio per 5-wave stage.
             int pressure = (_waveIndex - 6) / 5 - (last.waveIndex - 6) / 5;
-            double endlessHealth = (double)last.lifeMultiplier * Math.Pow((double)1.14f, (double)pressure) * LatePhaseFactor(_waveIndex) / LatePhaseFactor(last.waveIndex);
+            double endlessHealth = last.lifeMultiplier * Math.Pow(1.14f, pressure) * LatePhaseFactor(_waveIndex) / LatePhaseFactor(last.waveIndex);
             // This is clamped to 1e18 so the float cast stays finite. The bonuses count as 0 when
             // TempDataManager is absent.
             return (float)Math.Min(1e18, endlessHealth * GetEndlessLateHealthFactor(_waveIndex) * LateRecyclePressure(_waveIndex, TempDataManager.instance ? TempDataManager.instance.recycleDamageBonus : 0, TempDataManager.instance ? TempDataManager.instance.recycleOreBonus : 0));
