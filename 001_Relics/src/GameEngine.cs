@@ -25,8 +25,7 @@ public static class GameEngine
     {
         // Needs at least one character. Substring(1) throws on an empty string.
         string _substring = _string.Substring(1);
-        string _nowString = _string.ToUpper()[0] + _substring;
-        return _nowString;
+        return _string.ToUpper()[0] + _substring;
     }
 
     /// <summary>
@@ -38,8 +37,7 @@ public static class GameEngine
     {
         // Needs at least one character. Substring(1) throws on an empty string.
         string _substring = _string.Substring(1);
-        string _nowString = _string.ToLower()[0] + _substring;
-        return _nowString;
+        return _string.ToLower()[0] + _substring;
     }
 
 
@@ -125,9 +123,7 @@ public static class GameEngine
     /// </summary>
     public static string FloatToString(float f)
     {
-        string str = f.ToString("0.#");
-         
-        return str;
+        return f.ToString("0.#");
     }
 
     /// <summary>
@@ -135,10 +131,7 @@ public static class GameEngine
     /// </summary>
     public static string floatToPercentString(float f)
     {
-        string str;
-
-        str = (f*100).ToString("0.#") + "%";
-        return str;
+        return (f*100).ToString("0.#") + "%";
     }
 
     /// <summary>
