@@ -15,7 +15,6 @@ public class ImportantRemindEffect : MonoBehaviour
 
     public static ImportantRemindEffect NewImportRemindEffect()
     {
-        var importRemindEffect = Instantiate(Resources.Load<ImportantRemindEffect>("Prefab/ui/effect/importantRemindEffect"));
-        return importRemindEffect;
+        return Instantiate(Resources.Load<ImportantRemindEffect>("Prefab/ui/effect/importantRemindEffect"));
     }
 }
