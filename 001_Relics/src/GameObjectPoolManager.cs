@@ -90,8 +90,7 @@ public class GameObjectPoolManager : MonoBehaviour
         // Creates a named child root so each pool's objects are grouped under this manager.
         GameObject rootObj = new GameObject(_rootName);
         rootObj.transform.parent = this.transform;
-        List<GameObject> targetPool = InitPool(_objPrefab, _count, rootObj);
-        return targetPool;
+        return InitPool(_objPrefab, _count, rootObj);
     }
     public List<GameObject> InitPool(GameObject _objPrefab, int _count, GameObject _rootObj)
     {
