@@ -20,9 +20,9 @@ public class GetGoldEffect : MonoBehaviour
     {
         GetOreDataSO();
         if (CollectWithoutFlight()) yield break;
-        int _i = goldCount / 10;
-        int _j = goldCount - _i * 10;
-        for (int i = 0; i < _i; i++)
+        int _tens = goldCount / 10;
+        int _ones = goldCount - _tens * 10;
+        for (int i = 0; i < _tens; i++)
         {
             yield return new WaitForSeconds(0.1f);
             // The hide-flight option is checked again after every wait, so a change made
@@ -31,7 +31,7 @@ public class GetGoldEffect : MonoBehaviour
             // The index runs 0 to 9 and repeats, for 10, 11 and so on.
             SpawnCoinFlyEffect(10, i % 10);
         }
-        for (int i = 0; i < _j; i++)
+        for (int i = 0; i < _ones; i++)
         {
             yield return new WaitForSeconds(0.1f);
             if (CollectWithoutFlight()) yield break;
