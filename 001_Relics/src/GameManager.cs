@@ -306,8 +306,8 @@ public class GameManager : MonoBehaviour
         else Invoke(nameof(GameWinResult), 3f);
         PassSceneTempDataManager.instance.backFromFight = true;
         // Cups scale with difficulty: index 0 gives 1 and index 2 gives 3.
-        int diamondCont = levelDifficultyIndex + 1; // 难度越高 奖励杯子越多
-        var fly = GetGoldEffect.NewGetGoldEffect(Vector3.zero, diamondCont);
+        int cupCount = levelDifficultyIndex + 1; // 难度越高 奖励杯子越多
+        var fly = GetGoldEffect.NewGetGoldEffect(Vector3.zero, cupCount);
         fly.thisOreType = OreDataSO.OreType.Cup;
         fly.remind = true;
         LeavePlanet();
