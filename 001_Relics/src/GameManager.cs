@@ -187,7 +187,7 @@ public class GameManager : MonoBehaviour
                     EnterFighting();
                 }
 
-                // The slider shows the time left: 0 when a phase begins and 1 just before the
+                // The slider shows the time left: 1 when a phase begins and 0 just before the
                 // wave.
                 WaveTimerPanel.instance.UpdateSlider(1f - timer / miningInterval);
                 break;
@@ -306,8 +306,8 @@ public class GameManager : MonoBehaviour
         else Invoke(nameof(GameWinResult), 3f);
         PassSceneTempDataManager.instance.backFromFight = true;
         // Cups scale with difficulty: index 0 gives 1 and index 2 gives 3.
-        int diamondCont = levelDifficultyIndex + 1; // 难度越高 奖励杯子越多
-        var fly = GetGoldEffect.NewGetGoldEffect(Vector3.zero, diamondCont);
+        int cupCount = levelDifficultyIndex + 1; // 难度越高 奖励杯子越多
+        var fly = GetGoldEffect.NewGetGoldEffect(Vector3.zero, cupCount);
         fly.thisOreType = OreDataSO.OreType.Cup;
         fly.remind = true;
         LeavePlanet();
