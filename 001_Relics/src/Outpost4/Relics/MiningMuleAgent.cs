@@ -121,7 +121,7 @@ namespace Outpost4.Relics
         {
             // Odd serials land to the right of the mine and even ones to the left. The offset
             // steps out by .25 over every three serials, so serial 1 sits at +0.9, serial 4 at
-            // +0.9 again, and serial 5 at -1.15.
+            // -0.9, and serial 5 at +1.15.
             float side = serial % 2 == 0 ? -1f : 1f;
             landing = new Vector3(Mine.goldMine.transform.position.x + side * (.9f + .25f * ((serial - 1) % 3)), TheBase.instance.transform.position.y, 0f);
             // The capsule starts 9 units up and 4 units sideways, away from its landing side.
