@@ -88,8 +88,8 @@ public class RelicDetailPopup : MonoBehaviour
         title.text = heading;
         body.text = description;
         title.gameObject.SetActive(!string.IsNullOrEmpty(heading));
-        // The width is 540 at most and the canvas width minus 32 at least, with a floor of 100. On
-        // a 400-wide canvas that gives 368.
+        // The width is the canvas width minus 32, capped at 540, with a floor of 100. On a
+        // 400-wide canvas that gives 368.
         float width = Mathf.Min(540f, Mathf.Max(100f, canvasRect.rect.width - 32f));
         float closeWidth = dismiss != null ? 80f : 0f;
         float textWidth = width - 36f - closeWidth;
