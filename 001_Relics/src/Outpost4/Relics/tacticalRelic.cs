@@ -158,8 +158,8 @@ namespace Outpost4.Relics
             for (int i = 0; i < blades.Length; i++)
             {
                 float angle = i * Mathf.PI * 2 / blades.Length; Vector3 diameter = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0);
-                // Blades ease out quadratically, and their tips stay at least 0 from the centre
-                // even while the blade is still short.
+                // Blades ease out quadratically; the inner end and the barb are clamped so they
+                // never cross the centre while the blade is still short.
                 float blade = radius * (1 - Mathf.Pow(1 - a, 2));
                 blades[i].SetPosition(0, BaseGroundVfx.ClipLocal(diameter * Mathf.Max(0, blade - 1.3f), transform.position));
                 blades[i].SetPosition(1, BaseGroundVfx.ClipLocal(diameter * blade, transform.position));
