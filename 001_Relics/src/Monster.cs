@@ -399,7 +399,7 @@ public class Monster : MonoBehaviour
             damage = damage * (1 + TempDataManager.instance.recycleDamageBonus);
         }
 
-        float damageOrigin = lifeCurrent;
+        float lifeBeforeHit = lifeCurrent;
         lifeCurrent = lifeCurrent - damage;
         if (lifeCurrent < 0)
             lifeCurrent = 0;
@@ -426,7 +426,7 @@ public class Monster : MonoBehaviour
 
         // The report counts only the health actually removed, clamped at zero; overkill is not
         // counted.
-        WaveReportFlow.Damage(Mathf.Max(0f, damageOrigin - Mathf.Max(0f, lifeCurrent)));
+        WaveReportFlow.Damage(Mathf.Max(0f, lifeBeforeHit - Mathf.Max(0f, lifeCurrent)));
 
         if (lifeCurrent <= 0)
         {
@@ -736,7 +736,7 @@ public class Monster : MonoBehaviour
                     int currentLineCount = 1;
 
                     Vector2 layoutOffsetDir = Vector3.Cross(Vector3.forward, rightDir);
-                    Vector2 spawnCircleOffset = (Vector2)rightDir;
+                    Vector2 rowStepDir = (Vector2)rightDir;
 
                     float stepDistance = 0.5f;
 
@@ -744,7 +744,7 @@ public class Monster : MonoBehaviour
                     {
                         // Triangle rows: row n holds n+1 monsters, centred sideways and stepped
                         // away from the base by 0.5 units.
-                        Vector3 finalPos = (indexStart - (currentLineCount - 1) * 0.5f) * layoutOffsetDir + lineIndex * spawnCircleOffset;
+                        Vector3 finalPos = (indexStart - (currentLineCount - 1) * 0.5f) * layoutOffsetDir + lineIndex * rowStepDir;
 
                         finalPos *= stepDistance;
                         monster.transform.position = originPos + finalPos;
