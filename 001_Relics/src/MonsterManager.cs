@@ -259,24 +259,24 @@ public class MonsterManager : MonoBehaviour
         if (monsterList.Count == 0)
             return null;
 
-        List<Monster> noMonsterList = new List<Monster>();
-        noMonsterList.AddRange(monsterList);
+        List<Monster> remainingMonsters = new List<Monster>();
+        remainingMonsters.AddRange(monsterList);
 
         foreach(Monster i in monsters)
         {
-            if (noMonsterList.Contains(i))
+            if (remainingMonsters.Contains(i))
             {
-                noMonsterList.Remove(i);
+                remainingMonsters.Remove(i);
             }
         }
-        if(noMonsterList.Count == 0)
+        if(remainingMonsters.Count == 0)
         {
             return null;
         }
 
-        Monster closestMonster = noMonsterList[0];
+        Monster closestMonster = remainingMonsters[0];
 
-        foreach (Monster i in noMonsterList)
+        foreach (Monster i in remainingMonsters)
         {
             if ((i.MonsterCenterPos() - pos).sqrMagnitude < (closestMonster.MonsterCenterPos() - pos).sqrMagnitude)
             {
