@@ -70,13 +70,13 @@ namespace Outpost4.Relics
                 clone.gameObject.SetActive(false);
                 clone.name = "Mining mule";
                 clone.transform.position = TheBase.instance.transform.position;
-                MiningMuleAgent id = clone.gameObject.AddComponent<MiningMuleAgent>();
-                id.relic = relic;
-                id.serial = serial;
+                MiningMuleAgent agent = clone.gameObject.AddComponent<MiningMuleAgent>();
+                agent.relic = relic;
+                agent.serial = serial;
                 clone.transform.localScale *= 1.2f;
                 foreach (SpriteRenderer r in clone.GetComponentsInChildren<SpriteRenderer>(true))
                     r.color = new Color(1f, .74f, .28f, r.color.a);
-                id.BeginArrival(clone);
+                agent.BeginArrival(clone);
                 clone.gameObject.SetActive(true);
             }
         }
