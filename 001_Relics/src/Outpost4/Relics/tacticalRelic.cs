@@ -157,13 +157,13 @@ namespace Outpost4.Relics
             float a = Mathf.Clamp01(age / .65f);
             for (int i = 0; i < blades.Length; i++)
             {
-                float angle = i * Mathf.PI * 2 / blades.Length; Vector3 diameter = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0);
+                float angle = i * Mathf.PI * 2 / blades.Length; Vector3 direction = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0);
                 // Blades ease out quadratically; the inner end and the barb are clamped so they
                 // never cross the centre while the blade is still short.
                 float blade = radius * (1 - Mathf.Pow(1 - a, 2));
-                blades[i].SetPosition(0, BaseGroundVfx.ClipLocal(diameter * Mathf.Max(0, blade - 1.3f), transform.position));
-                blades[i].SetPosition(1, BaseGroundVfx.ClipLocal(diameter * blade, transform.position));
-                blades[i].SetPosition(2, BaseGroundVfx.ClipLocal(diameter * Mathf.Max(0, blade - .45f) + new Vector3(-diameter.y, diameter.x, 0) * .22f, transform.position));
+                blades[i].SetPosition(0, BaseGroundVfx.ClipLocal(direction * Mathf.Max(0, blade - 1.3f), transform.position));
+                blades[i].SetPosition(1, BaseGroundVfx.ClipLocal(direction * blade, transform.position));
+                blades[i].SetPosition(2, BaseGroundVfx.ClipLocal(direction * Mathf.Max(0, blade - .45f) + new Vector3(-direction.y, direction.x, 0) * .22f, transform.position));
                 blades[i].startWidth = .14f * (1 - a); blades[i].endWidth = .015f;
                 blades[i].startColor = new Color(1, .18f, .04f, 1 - a); blades[i].endColor = new Color(1, .93f, .76f, 1 - a);
             }
