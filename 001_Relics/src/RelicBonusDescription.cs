@@ -427,8 +427,8 @@ public static class RelicBonusDescription
                 effectText = $"{T("relicTooltipCritChance")} +{Percent(crit.increase.Evaluate(context, relic))}";
             else if (effect is ReduceIncomingDamageEffect reduction)
                 effectText = $"{T("damage")} −{Percent(reduction.GetReduction(context, relic))}";
-            else if (effect is AddRicochetEffect resonance)
-                effectText = string.Format(T("relicTooltipRicochet"), resonance.amount);
+            else if (effect is AddRicochetEffect ricochet)
+                effectText = string.Format(T("relicTooltipRicochet"), ricochet.amount);
             else if (effect is AreaDamageEffect areaDamage)
                 effectText = string.Format(T(areaDamage.useTargetMaxHealth ? "relicTooltipCorpseExplosion" : "relicTooltipExplosion"),
                     Percent(areaDamage.damageFraction), areaDamage.radius.ToString("0.#", CultureInfo.InvariantCulture));
