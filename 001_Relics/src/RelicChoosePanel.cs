@@ -207,13 +207,13 @@ public class RelicChoosePanel : MonoBehaviour {
         }
         // Myth relics are rolled apart from the others, through a small
         // separate chance, unless nothing else is left.
-        bool first = myth == candidates.Count ||
+        bool pickMyth = myth == candidates.Count ||
                      (myth > 0 && UnityEngine.Random.value < MythOfferChance);
         // With 1 myth among 5 candidates and a failed 2% roll, target falls in 0..3 and indexes
         // the four non-myth relics in list order.
-        int target = UnityEngine.Random.Range(0, first ? myth : candidates.Count - myth);
+        int target = UnityEngine.Random.Range(0, pickMyth ? myth : candidates.Count - myth);
         foreach (RelicDataSO candidate in candidates) {
-            if ((candidate.thisStuffRarity == StuffRarity.myth) != first) continue;
+            if ((candidate.thisStuffRarity == StuffRarity.myth) != pickMyth) continue;
             if (target-- == 0) return candidate;
         }
         // This is only a fallback; the target index always lands inside the chosen group.
