@@ -208,7 +208,7 @@ namespace Outpost4.Relics
                     // counted as a separate response.
                     if (type != RelicEventType.AfterRelicTriggered)
                         RelicWaveTelemetry.Response(item.relic.Data, type);
-                    bool hadEffect = false, changedState = false;
+                    bool anyEligibleSecondary = false, changedState = false;
                     foreach (var effect in item.trigger.effects)
                     {
                         if (effect == null) continue;
@@ -237,11 +237,11 @@ namespace Outpost4.Relics
                             context.hitMultiplier += Mathf.Max(0, context.hitMultiplier - multiplier) * damageAmplification;
                             context.critMultiplier += Mathf.Max(0, context.critMultiplier - critical) * damageAmplification;
                         }
-                        hadEffect |= eligibleSecondary;
+                        anyEligibleSecondary |= eligibleSecondary;
                     }
                     if (changedState)
                         RelicDisplayPanel.NotifyTriggered(item.relic);
-                    if (hadEffect && secondaryDepth == 0)
+                    if (anyEligibleSecondary && secondaryDepth == 0)
                     {
                         // 回声只追加一次，不能落入自己的触发事件形成循环。
                         var secondary = context;
