@@ -106,8 +106,8 @@ public class RelicSelectionFeedback : MonoBehaviour
             // Starts at 40% of the final scale and pops up to chosenScale with OutBack when
             // revealed.
             slot.localScale = Vector3.one * chosenScale * .4f;
-            var group2 = slotObject.GetComponent<CanvasGroup>();
-            group2.alpha = 0;
+            var slotGroup = slotObject.GetComponent<CanvasGroup>();
+            slotGroup.alpha = 0;
             var plate = slotObject.GetComponent<Image>();
             plate.color = new Color(.055f, .035f, .11f, .98f);
             plate.raycastTarget = false;
@@ -121,7 +121,7 @@ public class RelicSelectionFeedback : MonoBehaviour
             BlessingLabel(slot, "Reward name", LocalizationManager.Instance.Get(reward.relicName), font, 27, Color.white, new Vector2(0, -72), new Vector2(220, 64));
             BlessingLabel(slot, "Reward count", "+1", font, 28, color, new Vector2(0, -119), new Vector2(180, 34));
 
-            timeline.Insert(reveal, group2.DOFade(1, .06f));
+            timeline.Insert(reveal, slotGroup.DOFade(1, .06f));
             timeline.Insert(reveal, slot.DOScale(chosenScale, .3f).SetEase(Ease.OutBack));
             var impactObject = new GameObject("Reveal impact flash", typeof(RectTransform), typeof(Image));
             var impactRect = (RectTransform)impactObject.transform;
@@ -140,9 +140,9 @@ public class RelicSelectionFeedback : MonoBehaviour
                 var sparkRect = (RectTransform)sparkObject.transform;
                 sparkRect.SetParent(slot, false); sparkRect.anchoredPosition = new Vector2(direction.x * 125, direction.y * 145);
                 sparkRect.sizeDelta = new Vector2(18, 5); sparkRect.localRotation = Quaternion.Euler(0, 0, angle * Mathf.Rad2Deg);
-                var spark2 = sparkObject.GetComponent<Image>(); spark2.color = color; spark2.raycastTarget = false;
+                var sparkImage = sparkObject.GetComponent<Image>(); sparkImage.color = color; sparkImage.raycastTarget = false;
                 timeline.Insert(reveal, sparkRect.DOAnchorPos(sparkRect.anchoredPosition + direction * 65, .32f).SetEase(Ease.OutCubic));
-                timeline.Insert(reveal, spark2.DOFade(0, .32f));
+                timeline.Insert(reveal, sparkImage.DOFade(0, .32f));
             }
             // Groups reveals into 0.1-second buckets and plays one click per bucket, so close
             // reveals do not stack sounds. With a 0.21 step the buckets are 0, 2, 4…, each getting
