@@ -736,7 +736,7 @@ public class Monster : MonoBehaviour
                     int currentLineCount = 1;
 
                     Vector2 layoutOffsetDir = Vector3.Cross(Vector3.forward, rightDir);
-                    Vector2 rowStepDir = (Vector2)rightDir;
+                    Vector2 rowStepDir = rightDir;
 
                     float stepDistance = 0.5f;
 
