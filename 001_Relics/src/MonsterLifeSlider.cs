@@ -40,7 +40,7 @@ public class MonsterLifeSlider : MonoBehaviour
             StartCoroutine(DestroySliderIE());
             Destroy(gameObject, 0.5f);
         }
-        if ((bool)currentMonster)
+        if (currentMonster)
         {
             // At full life the bar stays hidden; it appears only after damage.
             if (currentMonster.LifePercent() >= 1f)
@@ -188,7 +188,7 @@ public class MonsterLifeSlider : MonoBehaviour
 
     public void UpdatePos()
     {
-        if ((bool)currentMonster)
+        if (currentMonster)
         {
             var vector = currentMonster.transform.position + new Vector3(0f, 1f, 0f);
             // Flying monsters get their bar half a unit lower than the others.
@@ -196,8 +196,7 @@ public class MonsterLifeSlider : MonoBehaviour
             {
                 vector += new Vector3(0f, -0.5f, 0f);
             }
-            var vector2 = Camera.main.WorldToScreenPoint(vector);
-            transform.position = vector2;
+            transform.position = Camera.main.WorldToScreenPoint(vector);
         }
     }
 
