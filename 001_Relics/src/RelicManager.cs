@@ -258,8 +258,7 @@ public class RelicManager : MonoBehaviour
         amount = Mathf.Min(amount, _relicDataSO.maxCount - GetRelicCount(_relicDataSO.relicName));
         // Int fields named after a relic mirror its count; this class declares only float fields,
         // so this loop touches only int fields that subclasses may add.
-        var toDoEventDatas = GetType().GetFields();
-        foreach (var toDoEventData in toDoEventDatas)
+        foreach (var toDoEventData in GetType().GetFields())
         {
             if (toDoEventData.FieldType == typeof(int))
             {
@@ -304,8 +303,7 @@ public class RelicManager : MonoBehaviour
         TheBase.instance.LoadData();
         // Each public float field is recomputed by relic name after the counts change; every such
         // field name must match a relicName, or GetRelicValue fails on a null relic.
-        var _toDoEventDatas = GetType().GetFields();
-        foreach (var toDoEventData in _toDoEventDatas)
+        foreach (var toDoEventData in GetType().GetFields())
         {
             if (toDoEventData.FieldType == typeof(float))
             {
