@@ -258,14 +258,14 @@ public class RelicManager : MonoBehaviour
         amount = Mathf.Min(amount, _relicDataSO.maxCount - GetRelicCount(_relicDataSO.relicName));
         // Int fields named after a relic mirror its count; this class declares only float fields,
         // so this loop touches only int fields that subclasses may add.
-        foreach (var toDoEventData in GetType().GetFields())
+        foreach (var relicField in GetType().GetFields())
         {
-            if (toDoEventData.FieldType == typeof(int))
+            if (relicField.FieldType == typeof(int))
             {
-                if (toDoEventData.Name == _relicDataSO.relicName)
+                if (relicField.Name == _relicDataSO.relicName)
                 {
-                    int count = (int)(toDoEventData.GetValue(this));
-                    toDoEventData.SetValue(this, count + amount);
+                    int count = (int)(relicField.GetValue(this));
+                    relicField.SetValue(this, count + amount);
                     continue;
                 }
             }
@@ -303,11 +303,11 @@ public class RelicManager : MonoBehaviour
         TheBase.instance.LoadData();
         // Each public float field is recomputed by relic name after the counts change; every such
         // field name must match a relicName, or GetRelicValue fails on a null relic.
-        foreach (var toDoEventData in GetType().GetFields())
+        foreach (var relicField in GetType().GetFields())
         {
-            if (toDoEventData.FieldType == typeof(float))
+            if (relicField.FieldType == typeof(float))
             {
-                toDoEventData.SetValue(this, GetRelicValue(toDoEventData.Name));
+                relicField.SetValue(this, GetRelicValue(relicField.Name));
             }
         }
         WeaponManager.instance.CheckWeapons();
