@@ -775,7 +775,7 @@ public class RelicManager : MonoBehaviour
     public static StuffRarity ReassembledRarity(StuffRarity oldRarity, float roll, float chance)
     {
         // Rarity rises by one tier when the roll beats the clamped chance, capped at enum value 4.
-        return (StuffRarity)Mathf.Min(4, (int)oldRarity + (roll < Mathf.Clamp01(chance) ? 1 : 0));
+        return (StuffRarity)Mathf.Min((int)StuffRarity.legend, (int)oldRarity + (roll < Mathf.Clamp01(chance) ? 1 : 0));
     }
 
     List<RelicDataSO> ExchangeCatalog()
