@@ -157,7 +157,7 @@ public class CoinFlyEffect : MonoBehaviour
     public static CoinFlyEffect NewCoinFlyEffect()
     {
         var pooled = GameObjectPoolManager.instance.GetFromPool(GameObjectPoolManager.instance.coinFlyEffectPool);
-        if ((bool)pooled)
+        if (pooled)
         {
             return pooled.GetComponent<CoinFlyEffect>();
         }

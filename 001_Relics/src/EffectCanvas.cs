@@ -163,7 +163,7 @@ public class EffectCanvas : MonoBehaviour
     public CoinFlyEffect SpawnCoinFlyEffect(Vector2 pos)
     {
         var coinFlyEffect = CoinFlyEffect.NewCoinFlyEffect();
-        if ((bool)coinFlyEffect)
+        if (coinFlyEffect)
         {
             coinFlyEffect.gameObject.SetActive(true);
             coinFlyEffect.transform.position = pos;
