@@ -45,7 +45,7 @@ public static partial class BaseRetrofit {
         float elapsed, float lastLoss) {
         if (!fighting) return 1f;
         // Ballistic bonus applies only in the first 8 combat seconds of each wave.
-        if (id == Ballistic && (int)category == (int)Bullet.BulletType.Bullet && elapsed < 8f) return 1.15f;
+        if (id == Ballistic && category == Bullet.BulletType.Bullet && elapsed < 8f) return 1.15f;
         if (id == Energy && category == Bullet.BulletType.Energy && elapsed - lastLoss >= 5f) return 1.1f;
         return 1f;
     }
