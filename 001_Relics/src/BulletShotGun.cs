@@ -22,8 +22,7 @@ public class BulletShotGun : Bullet {
         Vector2 effectSize = new Vector2(fromWeapon.bulletLength, fromWeapon.bulletWidth);
         // Half the length forward puts the near edge of the box at the muzzle.
         Vector3 center = transform.position + transform.right * effectSize.x * 0.5f;
-        Quaternion rotation = transform.rotation;
-        foreach (Monster monster in DamageTargetsInBox(center, effectSize, rotation.eulerAngles.z)) {
+        foreach (Monster monster in DamageTargetsInBox(center, effectSize, transform.rotation.eulerAngles.z)) {
             DealDamageToMonster(monster);
         }
 
