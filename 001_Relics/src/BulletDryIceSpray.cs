@@ -14,8 +14,7 @@ public class BulletDryIceSpray : Bullet
 
         // damageSpeed is the number of ticks per second, for example 4 gives one tick every 0.25
         // s. A value of zero makes the interval infinite.
-        float t = 1 / fromWeapon.damageSpeed;
-        InvokeRepeating("DealDamage",0,t);
+        InvokeRepeating("DealDamage",0,1 / fromWeapon.damageSpeed);
 
         moveSpeed = 0;
 
