@@ -51,9 +51,9 @@ public abstract class BulletGuidedRocket : Bullet
                 // would be meaningless.
                 if (direction.sqrMagnitude > 0.0001f)
                 {
-                    float desired = Mathf.Atan2(moveDir.y, moveDir.x) * Mathf.Rad2Deg;
+                    float heading = Mathf.Atan2(moveDir.y, moveDir.x) * Mathf.Rad2Deg;
                     float targetAngle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
-                    float difference = Mathf.DeltaAngle(desired, targetAngle);
+                    float difference = Mathf.DeltaAngle(heading, targetAngle);
                     // Turning is capped at 300 degrees per second. With a 0.02 s step, that is 6
                     // degrees per tick.
                     float maximumTurn = TurnSpeed * Time.fixedDeltaTime;
