@@ -344,16 +344,16 @@ public sealed class BaseRetrofitConstructionFx : MaskableGraphic
         // as they grow.
         if (progress > 0.66f)
         {
-            float browse = Mathf.Clamp01((progress - 0.66f) / 0.34f), handoff = 1f - browse;
+            float expand = Mathf.Clamp01((progress - 0.66f) / 0.34f), handoff = 1f - expand;
             Arc(mesh, Vector2.zero, new Vector2(width * 0.7f, height * 0.6f)
-                * Mathf.Lerp(0.35f, 1.5f, browse), 0f, Mathf.PI * 2f, 3f, handoff * 0.85f);
+                * Mathf.Lerp(0.35f, 1.5f, expand), 0f, Mathf.PI * 2f, 3f, handoff * 0.85f);
             for (int ray = 0; ray < 20; ++ray)
             {
                 float ang = ray * Mathf.PI * 2f / 20f;
                 var direction = new Vector2(Mathf.Cos(ang), Mathf.Sin(ang));
                 var end = Vector2.Scale(direction, new Vector2(width * 0.6f, height * 0.5f))
-                          * Mathf.Lerp(0.2f, 1.45f, browse);
-                Line(mesh, end, end + direction * (9f + 18f * browse), 2f, handoff);
+                          * Mathf.Lerp(0.2f, 1.45f, expand);
+                Line(mesh, end, end + direction * (9f + 18f * expand), 2f, handoff);
             }
         }
     }
