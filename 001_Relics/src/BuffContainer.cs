@@ -164,15 +164,15 @@ public class BuffContainer : MonoBehaviour
                 ShowText(_catalystString + _catalystPercent + "%");
                 break;
             case BuffType.SharpeningStone:
-                string _derivativeText = "";
+                string _sharpeningStoneText = "";
                 foreach (WeaponBase _weaponBase in WeaponManager.instance.weaponsList)
                 {
                     // Only weapons with at least 15 kills this round get the bonus; with none the
                     // text is empty.
                     if (_weaponBase.killMonstersCountThisRound >= 15)
-                        _derivativeText += Trans(GameEngine.FirstCharacterLow(_weaponBase.currentWeaponType.ToString())) + " +" + RelicManager.instance.sharpeningStone * 100 + "% ";
+                        _sharpeningStoneText += Trans(GameEngine.FirstCharacterLow(_weaponBase.currentWeaponType.ToString())) + " +" + RelicManager.instance.sharpeningStone * 100 + "% ";
                 }
-                ShowText(_derivativeText);
+                ShowText(_sharpeningStoneText);
                 break;
             case BuffType.Battery:
                 // The 10% attack speed and 10% energy base are fixed in this text; only the energy
