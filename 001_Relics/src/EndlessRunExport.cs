@@ -375,29 +375,29 @@ public static class EndlessRunExport
         // Reuses the wave opened by BeginWave when the numbers match; otherwise a bare wave with
         // startCaptured false is made, so start fields, spawns and start snapshots stay at their
         // defaults.
-        Wave wall = current != null && current.wave == wave
+        Wave finished = current != null && current.wave == wave
             ? current : new Wave { wave = wave, startCaptured = false };
         if (run.firstCapturedWave == 0) run.firstCapturedWave = wave;
-        wall.outcome = outcome;
-        wall.combatSeconds = GameManager.instance.fightningTimer;
-        wall.goldCollected = values[0];
-        wall.damageDealt = values[1];
-        wall.kills = values[2];
-        wall.baseDamageTaken = values[3];
+        finished.outcome = outcome;
+        finished.combatSeconds = GameManager.instance.fightningTimer;
+        finished.goldCollected = values[0];
+        finished.damageDealt = values[1];
+        finished.kills = values[2];
+        finished.baseDamageTaken = values[3];
         // The streak is kept only for a "cleared" outcome; every other outcome stores 0.
-        wall.consecutiveClearedWavesWithoutDamage = outcome == "cleared" ? streak : 0;
+        finished.consecutiveClearedWavesWithoutDamage = outcome == "cleared" ? streak : 0;
         if (TheBase.instance)
         {
             // Clamps end health at zero so a base driven below zero reports 0 rather than a
             // negative value.
-            wall.baseHealthEnd = Mathf.Max(0f, TheBase.instance.lifeCurrent);
-            wall.baseMaxHealth = TheBase.instance.lifeMax;
-            wall.shieldEnd = TheBase.instance.shieldValue;
+            finished.baseHealthEnd = Mathf.Max(0f, TheBase.instance.lifeCurrent);
+            finished.baseMaxHealth = TheBase.instance.lifeMax;
+            finished.shieldEnd = TheBase.instance.shieldValue;
         }
-        wall.weaponsAtEnd = Weapons();
-        wall.relicsAtEnd = Relics();
-        wall.stateAtEnd = CaptureDecisionState();
-        run.waves.Add(wall);
+        finished.weaponsAtEnd = Weapons();
+        finished.relicsAtEnd = Relics();
+        finished.stateAtEnd = CaptureDecisionState();
+        run.waves.Add(finished);
         // Clearing current makes the next wave's decisions look up their owner in run.waves or go
         // unattached until BeginWave runs again.
         current = null;
