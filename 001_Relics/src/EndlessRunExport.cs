@@ -501,9 +501,9 @@ public static class EndlessRunExport
         RectTransform buttonRect = (RectTransform)button.transform;
         // Anchors at the bottom right of the heading, and the top-right pivot with a -6 offset
         // hangs the button just below the heading.
-        Vector2 topRightAnchor = new Vector2(1f, 0f);
-        buttonRect.anchorMax = topRightAnchor;
-        buttonRect.anchorMin = topRightAnchor;
+        Vector2 bottomRightAnchor = new Vector2(1f, 0f);
+        buttonRect.anchorMax = bottomRightAnchor;
+        buttonRect.anchorMin = bottomRightAnchor;
         buttonRect.pivot = new Vector2(1f, 1f);
         buttonRect.anchoredPosition = new Vector2(0f, -6f);
     }
