@@ -31,7 +31,7 @@ public sealed class ExplosiveWeaponVfx : MonoBehaviour
     }
 
     private readonly List<ExplosiveProjectileVfx> projectiles = new List<ExplosiveProjectileVfx>();
-    private readonly Burst[] bursts = new Burst[48];
+    private readonly Burst[] bursts = new Burst[MaxBursts];
     private int cursor;
     private const int MaxBursts = 48;
     private readonly List<Vector3> vertices = new List<Vector3>(16000);
