@@ -255,7 +255,7 @@ public sealed class ExplosiveWeaponVfx : MonoBehaviour
         Segment(strike.center - Vector3.up * 1.8f, strike.center + Vector3.up * 1.8f, 0.025f, Tint(Gold, 0.65f));
 
         int first = vertices.Count;
-        Add(center, new Color(1f, 0.97f, 0.76f));
+        Add(center, Hot);
         Add(center + tail * 0.55f + side * 0.25f, Orange);
         Add(center + tail * 0.55f - side * 0.25f, Orange);
         Triangle(first, first + 1, first + 2);
