@@ -219,7 +219,7 @@ public sealed class BaseRetrofitView : MonoBehaviour
         // Style 7 shows a live counter: +2% per completed wave, up to 20%, and a supply count that
         // cycles every 10 waves until 20 waves, when it shows as complete. For example, 13 waves
         // gives +20% and 3/10.
-        if (progress && displayed == 7
+        if (progress && displayed == BaseRetrofit.Evolution
             && TempDataManager.instance)
         {
             int victories = TempDataManager.instance.retrofitCompletedWaves;
