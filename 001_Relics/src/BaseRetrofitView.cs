@@ -431,13 +431,13 @@ public static class BaseRetrofitResearch
     /// Styles 4 and 6 come free with the feature, and every other valid style needs its own node.
     /// </summary>
     public static bool IsStyleUnlocked(int id) => FeatureUnlocked && BaseRetrofit.ValidId(id)
-        && (id == 4 || id == 6
+        && (id == BaseRetrofit.Ballistic || id == BaseRetrofit.Energy
             || GameFileManager.instance.GetUpgradeTreeLevel(NodeName(id)) > 0);
     public static HashSet<int> UnlockedIds()
     {
         var result = new HashSet<int>();
         if (!FeatureUnlocked) return result;
-        result.Add(4); result.Add(6);
+        result.Add(BaseRetrofit.Ballistic); result.Add(BaseRetrofit.Energy);
         foreach (var id in ExtraIds) if (GameFileManager.instance.GetUpgradeTreeLevel(NodeName(id)) > 0) result.Add(id);
         return result;
     }
