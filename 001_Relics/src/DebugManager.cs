@@ -150,9 +150,8 @@ public class DebugManager : MonoBehaviour
     [Tooltip("在关卡选择页面显示靶场入口")]
     public bool enableTrainingRange;
     /// <summary>
-    /// Static fields are skipped by the instance reflection below only if GetFields returns them;
-    /// GetFields with no flags returns public static fields too, so this bool is read from and
-    /// written to PlayerPrefs like the others.
+    /// The reflection below does not skip static fields: GetFields with no flags returns public
+    /// static fields too, so this bool is read from and written to PlayerPrefs like the others.
     /// </summary>
     public static bool useLocalSaveFile;
 
