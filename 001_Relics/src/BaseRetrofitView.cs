@@ -219,7 +219,7 @@ public sealed class BaseRetrofitView : MonoBehaviour
         // Style 7 shows a live counter: +2% per completed wave, up to 20%, and a supply count that
         // cycles every 10 waves until 20 waves, when it shows as complete. For example, 13 waves
         // gives +20% and 3/10.
-        if (progress && displayed == 7
+        if (progress && displayed == BaseRetrofit.Evolution
             && TempDataManager.instance)
         {
             int victories = TempDataManager.instance.retrofitCompletedWaves;
@@ -344,16 +344,16 @@ public sealed class BaseRetrofitConstructionFx : MaskableGraphic
         // as they grow.
         if (progress > 0.66f)
         {
-            float browse = Mathf.Clamp01((progress - 0.66f) / 0.34f), handoff = 1f - browse;
+            float expand = Mathf.Clamp01((progress - 0.66f) / 0.34f), handoff = 1f - expand;
             Arc(mesh, Vector2.zero, new Vector2(width * 0.7f, height * 0.6f)
-                * Mathf.Lerp(0.35f, 1.5f, browse), 0f, Mathf.PI * 2f, 3f, handoff * 0.85f);
+                * Mathf.Lerp(0.35f, 1.5f, expand), 0f, Mathf.PI * 2f, 3f, handoff * 0.85f);
             for (int ray = 0; ray < 20; ++ray)
             {
                 float ang = ray * Mathf.PI * 2f / 20f;
                 var direction = new Vector2(Mathf.Cos(ang), Mathf.Sin(ang));
                 var end = Vector2.Scale(direction, new Vector2(width * 0.6f, height * 0.5f))
-                          * Mathf.Lerp(0.2f, 1.45f, browse);
-                Line(mesh, end, end + direction * (9f + 18f * browse), 2f, handoff);
+                          * Mathf.Lerp(0.2f, 1.45f, expand);
+                Line(mesh, end, end + direction * (9f + 18f * expand), 2f, handoff);
             }
         }
     }
@@ -431,13 +431,13 @@ public static class BaseRetrofitResearch
     /// Styles 4 and 6 come free with the feature, and every other valid style needs its own node.
     /// </summary>
     public static bool IsStyleUnlocked(int id) => FeatureUnlocked && BaseRetrofit.ValidId(id)
-        && (id == 4 || id == 6
+        && (id == BaseRetrofit.Ballistic || id == BaseRetrofit.Energy
             || GameFileManager.instance.GetUpgradeTreeLevel(NodeName(id)) > 0);
     public static HashSet<int> UnlockedIds()
     {
         var result = new HashSet<int>();
         if (!FeatureUnlocked) return result;
-        result.Add(4); result.Add(6);
+        result.Add(BaseRetrofit.Ballistic); result.Add(BaseRetrofit.Energy);
         foreach (var id in ExtraIds) if (GameFileManager.instance.GetUpgradeTreeLevel(NodeName(id)) > 0) result.Add(id);
         return result;
     }

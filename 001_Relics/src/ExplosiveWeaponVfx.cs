@@ -31,7 +31,7 @@ public sealed class ExplosiveWeaponVfx : MonoBehaviour
     }
 
     private readonly List<ExplosiveProjectileVfx> projectiles = new List<ExplosiveProjectileVfx>();
-    private readonly Burst[] bursts = new Burst[48];
+    private readonly Burst[] bursts = new Burst[MaxBursts];
     private int cursor;
     private const int MaxBursts = 48;
     private readonly List<Vector3> vertices = new List<Vector3>(16000);
@@ -255,7 +255,7 @@ public sealed class ExplosiveWeaponVfx : MonoBehaviour
         Segment(strike.center - Vector3.up * 1.8f, strike.center + Vector3.up * 1.8f, 0.025f, Tint(Gold, 0.65f));
 
         int first = vertices.Count;
-        Add(center, new Color(1f, 0.97f, 0.76f));
+        Add(center, Hot);
         Add(center + tail * 0.55f + side * 0.25f, Orange);
         Add(center + tail * 0.55f - side * 0.25f, Orange);
         Triangle(first, first + 1, first + 2);
