@@ -156,7 +156,7 @@ public class SceneChangeCanvas : MonoBehaviour {
         Image c = Instantiate(cloudPrefab, cloudPrefab.transform.parent);//我在“夜空”下创造 
         c.gameObject.SetActive(true);
 
-        // Ten columns spread across x from -1200 to 1200; cloud 5 sits at x 0. Clouds start 1500
+        // Ten columns 240 apart, from x -1200 to 960; cloud 5 sits at x 0. Clouds start 1500
         // below when moving up, above when moving down.
         c.transform.localPosition = new Vector3(Mathf.Lerp(-1200, 1200, cloudIndex/10.0f), 1500 * (cloudMovingUp?-1:1), 0);  //初始化云朵的位置
 
