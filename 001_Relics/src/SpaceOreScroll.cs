@@ -135,8 +135,8 @@ public class SpaceOreScroll : MonoBehaviour {
         root.localScale = new Vector3 (canvasScale.x / parentScale.x, canvasScale.y / parentScale.y, 1f);
         root.pivot = Vector2.one;
         // 64 px per row plus 20 padding, at least 84, plus 48 for the toggle in play. Three rows
-        // in play give 212. The height is then capped so 190 px of canvas stays free, with a floor
-        // of 80.
+        // give 212, or 260 in play. The height is then capped so 190 px of canvas stays free, with
+        // a floor of 80.
         float rows = Mathf.Max (84, visibleRows * 64 + 20) + (inGame ? 48 : 0);
         float maximum = Mathf.Max (80f, canvasRect.rect.height - 190f);
         root.sizeDelta = new Vector2 (230f, Mathf.Min (maximum, rows));
