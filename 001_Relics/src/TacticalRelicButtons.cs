@@ -370,7 +370,7 @@ public sealed class TacticalRelicButtons : MonoBehaviour
         bool showCrowbarRange = visible && TheBase.instance && RelicManager.instance
             && (RelicManager.instance.GetRelicCount("crowbar") > 0
                 || (copied != null && copied.Data.relicName == "crowbar"));
-        // Radius 3 with an alpha pulse of 0.70-0.85, three radians per second of unscaled time.
+        // Radius 3 with an alpha pulse of 0.55-0.85, three radians per second of unscaled time.
         ShowRing(ref crowbarRing, showCrowbarRange, BaseGroundVfx.Center, 3f,
             new Color(1f, 0.58f, 0.12f, 0.7f + 0.15f * Mathf.Sin(Time.unscaledTime * 3f)));
         if (crowbarRing) crowbarRing.startWidth = crowbarRing.endWidth = 0.065f;
