@@ -246,7 +246,7 @@ public sealed class TrainingRange : MonoBehaviour
 		}
 		else if (relicKey) OpenRelicTest();
 		else if (Input.GetKeyDown(KeyCode.Escape)) SetPaused(!paused);
-		// Dead targets are replaced every 0.6 seconds of unscaled game time; while paused no new
+		// Dead targets are replaced every 0.6 seconds of scaled game time; while paused no new
 		// targets spawn.
 		if (!paused && Time.time >= refillAt) { refillAt = Time.time + .6f; Refill(); }
 		if (status) { double total = WeaponManager.instance.weaponsList.Where(w => w).Sum(w => w.damageTotal); status.text = L("靶场  ·  基地无敌  ·  H 获取遗物  ·  不计入进度", "FIRING RANGE · INVULNERABLE · H: GET RELIC · NO PROGRESSION") + "\n" + L("已装备 ", "Weapons ") + Equipped.Count + "/6    " + L("击杀 ", "Kills ") + kills + "    " + L("总伤害 ", "Damage ") + total.ToString("0") + (paused ? L("  ·  已暂停", " · PAUSED") : "") + "\n" + notice; }
