@@ -150,7 +150,7 @@ public class UpgradeDataContainer : ContainerBase
         if (levelPointList.Count == 0)
             return;
         // The points share a 280-unit width, with spacing set to a seventh of each point's width.
-        // With 7 points each is 40 wide and spacing is 5.
+        // With 7 points each is 40 wide and spacing is about 5.7.
         Vector2 sizeDelta = new Vector2(280f / levelPointList.Count, 10);
         horizontalLayoutGroup.spacing = sizeDelta.x / 7;
         for (int i = 0; i < levelPointList.Count; i++)
@@ -696,8 +696,8 @@ public class UpgradePanel : MonoBehaviour
         ShowPageMarks();
 
         // The detail button is reset again 0.25 s later so the layout has settled first; Invoke
-        // still fires while the game is paused because it is not tied to timeScale, so a timeScale
-        // of zero does not stop it.
+        // counts scaled time, so while the game is paused (timeScale 0) the call waits until play
+        // resumes.
         Invoke(nameof(FixShowOrHideDetailButtonPos), 0.25f);
     }
 
@@ -746,8 +746,8 @@ public class UpgradePanel : MonoBehaviour
         }
 
         // Each mark is at most 200 wide and the row fits 1500 with 14 spacing; e.g. 10 marks give
-        // (1500 - 126) / 10 = 137.4. Max(1, ...) avoids dividing by zero when no branch is
-        // unlocked.
+        // (1500 - 126) / 10 = 137 in integer division. Max(1, ...) avoids dividing by zero when no
+        // branch is unlocked.
         float markWidth = Mathf.Min(200, (1500 - 14 * Mathf.Max(0, markList.Count - 1)) / Mathf.Max(1, markList.Count));
         Vector2 markSize = new Vector2(markWidth, 100);
         foreach (var mark in markList)
