@@ -59,7 +59,7 @@ public class WaveReportFlow : MonoBehaviour
     public static void Gold(int amount) { stats.AddGold(amount); }
     public static void Damage(float amount) { stats.AddDamage(amount); }
     public static void BaseDamage(float amount) {
-        // Architect upkeep and construction are day-phase work. This report measures combat pressure only.
+        // Base damage taken outside a fight is not counted. This report measures combat pressure only.
         if (GameManager.instance && GameManager.instance.fightning) stats.AddBaseDamage(amount);
     }
     public static void Kill() { stats.AddKill(); }
@@ -80,7 +80,7 @@ public class WaveReportFlow : MonoBehaviour
         double[] values = stats.Finish(wave);
         if (values == null) return;
         EndlessRunExport.FinishWave(wave, values, stats.NoDamageStreak, "cleared");
-        // Elite enforcement observes fresh damage, not the whole cumulative run.
+        // Auto play's threat check reads this wave's fresh damage, not the whole cumulative run.
         RunAutoPlay.recentDamageFraction = TheBase.instance ? (float)values[3] / Mathf.Max(1f, TheBase.instance.lifeMax) : 0f;
         RelicWaveTelemetry.EndWave();
         // The report gets its own copy of the statistics, taken before Continue clears the current
