@@ -321,9 +321,9 @@ public class TempDataManager : MonoBehaviour
 
         // The purchase event fires only after the count is updated, so listeners see the new
         // total.
-        var unityTableContext = Outpost4.Relics.RelicContext.Capture();
-        unityTableContext.upgradeName = _upgrade;
-        Outpost4.Relics.GameEvents.Raise(Outpost4.Relics.RelicEventType.AfterUpgradePurchased, ref unityTableContext);
+        var context = Outpost4.Relics.RelicContext.Capture();
+        context.upgradeName = _upgrade;
+        Outpost4.Relics.GameEvents.Raise(Outpost4.Relics.RelicEventType.AfterUpgradePurchased, ref context);
     }
 
     public void WaveBegin()
