@@ -232,12 +232,12 @@ public class StoryCanvas : MonoBehaviour
         turningSheet.name = "Turning notebook page";
         turningSheet.pivot = new Vector2(0, .5f);
         turningSheet.anchoredPosition = new Vector2(-540 * paper.localScale.x, 0);
-        var a = NotebookBlock(turningSheet, "Page fold shading", Vector2.zero, new Vector2(1080, 660), new Color(.16f, .13f, .09f, 0));
+        var foldShading = NotebookBlock(turningSheet, "Page fold shading", Vector2.zero, new Vector2(1080, 660), new Color(.16f, .13f, .09f, 0));
         ShowNotebookPage(notebookPage + 1);
         pageShadow = NotebookBlock(paper, "Turning page shadow", Vector2.zero, new Vector2(1080, 660), new Color(.12f, .1f, .07f, .22f));
         pageTurn = DOTween.Sequence().SetUpdate(true);
         pageTurn.Append(turningSheet.DOLocalRotate(new Vector3(0, -90, 0), .72f).SetEase(Ease.InOutCubic));
-        pageTurn.Join(a.DOFade(.16f, .72f).SetEase(Ease.InOutCubic));
+        pageTurn.Join(foldShading.DOFade(.16f, .72f).SetEase(Ease.InOutCubic));
         pageTurn.Join(pageShadow.DOFade(0, .72f).SetEase(Ease.InOutCubic));
         // The short delay after the turn stops a repeated press from skipping a page right away.
         pageTurn.OnComplete(() => { Destroy(turningSheet.gameObject); turningSheet = null; Destroy(pageShadow.gameObject); pageShadow = null; turningPage = false; acceptAfter = Time.unscaledTime + .12f; });
