@@ -204,10 +204,10 @@ public sealed class TitleStartPlate : MaskableGraphic
 		}
 
 		// Three dark grip lines near the left end.
-		Color letters = new Color(0.32f, 0.12f, 0f, 0.55f);
-		float midY = body.center.y, letterS = Mathf.Min(34f, body.height * .38f);
+		Color grip = new Color(0.32f, 0.12f, 0f, 0.55f);
+		float midY = body.center.y, gripHeight = Mathf.Min(34f, body.height * .38f);
 		for (int i = 0; i < 3; i++)
-			Quad(mesh, new Rect(body.xMin + 22f + i * 8, midY - letterS * .5f, 3f, letterS), letters);
+			Quad(mesh, new Rect(body.xMin + 22f + i * 8, midY - gripHeight * .5f, 3f, gripHeight), grip);
 
 		// Three chevrons near the right end pulse in turn; hover speeds up the pulse.
 		float tick = 3.2f + hover * 3f;
