@@ -77,13 +77,13 @@ public class UpgradeDamageReadout : MonoBehaviour
     {
         if (!owner || !label || !WeaponManager.instance) return;
         double own = 0, total = 0;
-        foreach (var value in WeaponManager.instance.weaponsList)
+        foreach (var weapon in WeaponManager.instance.weaponsList)
         {
-            if (!value) continue;
+            if (!weapon) continue;
             // Negative wave damage counts as zero, so the share stays between 0 and 1.
-            double damage = Math.Max(0, value.damageThisWave);
+            double damage = Math.Max(0, weapon.damageThisWave);
             total += damage;
-            if (value.currentWeaponType == owner.currentUpgradeBranchDataSO.thisWeaponType) own += damage;
+            if (weapon.currentWeaponType == owner.currentUpgradeBranchDataSO.thisWeaponType) own += damage;
         }
         // With no total damage the share is 0, not NaN. E.g. own 250 of total 1000 shows 25%.
         float share = total > 0 ? (float)(own / total) : 0;
