@@ -221,8 +221,8 @@ public class WaveReportFlow : MonoBehaviour
             GameObject obj = new GameObject("Wave history", typeof(RectTransform), typeof(CanvasRenderer), typeof(WaveHistoryGraph));
             RectTransform graph = (RectTransform)obj.transform; graph.SetParent(panel.surface, false);
             graph.anchoredPosition = new Vector2(x, -168); graph.sizeDelta = new Vector2(215, 145);
-            WaveHistoryGraph science = obj.GetComponent<WaveHistoryGraph>(); science.samples = snapshot.History; science.metric = metric;
-            science.color = metricTint[metric]; science.raycastTarget = false;
+            WaveHistoryGraph chart = obj.GetComponent<WaveHistoryGraph>(); chart.samples = snapshot.History; chart.metric = metric;
+            chart.color = metricTint[metric]; chart.raycastTarget = false;
             // The axis caption assumes History is never empty; Waves[0] would throw if the
             // snapshot held no waves.
             panel.Label(snapshot.Waves[0] + "                                      " + wave, new Vector2(x, -259), new Vector2(220, 28), 18, Color.gray);
