@@ -40,19 +40,19 @@ public class WaveTimerPanel : MonoBehaviour
         parent.anchorMin = parent.anchorMax = new Vector2(0.5f, 1f);
         parent.anchoredPosition = new Vector2(0f, -58f);
 
-        var panelRect = (RectTransform)waveTimerSlider.transform;
-        panelRect.SetParent(parent, false);
-        panelRect.anchorMin = panelRect.anchorMax = new Vector2(0.5f, 0.5f);
-        panelRect.pivot = new Vector2(0.5f, 0.5f);
-        panelRect.anchoredPosition = new Vector2(0f, -15f);
-        panelRect.sizeDelta = new Vector2(400f, 18f);
+        var sliderRect = (RectTransform)waveTimerSlider.transform;
+        sliderRect.SetParent(parent, false);
+        sliderRect.anchorMin = sliderRect.anchorMax = new Vector2(0.5f, 0.5f);
+        sliderRect.pivot = new Vector2(0.5f, 0.5f);
+        sliderRect.anchoredPosition = new Vector2(0f, -15f);
+        sliderRect.sizeDelta = new Vector2(400f, 18f);
 
         var textRect = waveIndexText.rectTransform;
         textRect.SetParent(parent, false);
         textRect.anchorMin = textRect.anchorMax = new Vector2(0.5f, 0.5f);
         textRect.pivot = new Vector2(0.5f, 0.5f);
         // Text shares the slider's position and is moved last so it draws over the bar.
-        textRect.anchoredPosition = panelRect.anchoredPosition;
+        textRect.anchoredPosition = sliderRect.anchoredPosition;
         textRect.sizeDelta = new Vector2(400f, 38f);
         textRect.localScale = Vector3.one;
         textRect.localRotation = Quaternion.identity;
@@ -77,8 +77,8 @@ public class WaveTimerPanel : MonoBehaviour
         detailsRect.pivot = new Vector2(1f, 0.5f);
         // With the right-edge pivot, the button ends 12 units left of the slider, whose half-width
         // is 200.
-        detailsRect.anchoredPosition = panelRect.anchoredPosition -
-            new Vector2(panelRect.sizeDelta.x * 0.5f + 12f, 0f);
+        detailsRect.anchoredPosition = sliderRect.anchoredPosition -
+            new Vector2(sliderRect.sizeDelta.x * 0.5f + 12f, 0f);
         detailsRect.sizeDelta = new Vector2(110f, 38f);
         var background = detailsObject.GetComponent<Image>();
         background.color = new Color(.04f, .32f, .42f, .95f);
