@@ -168,12 +168,12 @@ public class WeaponBase : MonoBehaviour
         if (SharedAmmoActive)
             return;
 
-        float attackInterval = EffectiveAttackSpeed();
+        float attackRate = EffectiveAttackSpeed();
         // The timer fills from 0 to 1 at the effective attack speed per second. A speed of 0.3
         // fires about every 3.3 s. It stops growing once past 1, so a weapon with no target holds
         // a ready charge without overflowing.
         if (timer <= 1.0f)
-            timer += Time.deltaTime * attackInterval;
+            timer += Time.deltaTime * attackRate;
 
 
         if (GameManager.instance.thisGameState == GameManager.GameState.Mining)
