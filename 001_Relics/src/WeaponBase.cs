@@ -669,11 +669,11 @@ public class WeaponBase : MonoBehaviour
         var bullet = SpawnNewBullet("bulletExplosiveDrone").GetComponent<BulletExplosiveDrone>();
         bulletExplosiveDroneList.Add(bullet);
         bullet.transform.parent = transform;
-        var monsterAmount = bulletExplosiveDroneList.Count;
+        var droneCount = bulletExplosiveDroneList.Count;
         // The drones are spread evenly over a half circle above the base. With 3 drones they sit
         // at 45, 90 and 135 degrees, 3 units out.
-        var deltaAngle = Mathf.PI / (monsterAmount + 1);
-        for (int i = 0; i < monsterAmount; i++)
+        var deltaAngle = Mathf.PI / (droneCount + 1);
+        for (int i = 0; i < droneCount; i++)
         {
             var forwardAngle = deltaAngle * (i + 1);
             Vector3 dir = new Vector2(Mathf.Cos(forwardAngle), Mathf.Sin(forwardAngle));
