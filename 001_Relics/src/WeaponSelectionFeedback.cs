@@ -14,7 +14,7 @@ public class WeaponSelectionFeedback : MonoBehaviour
     private RectTransform card;
     private RectTransform flightSpace;
     private Image icon;
-    private WeaponDataSO relic;
+    private WeaponDataSO weapon;
     private Color tint;
     private Vector3 departure;
     private Vector3 destination;
@@ -28,7 +28,7 @@ public class WeaponSelectionFeedback : MonoBehaviour
     {
         // Play must run before any tween callback, since every other method reads these fields.
         icon = selectedIcon;
-        relic = data;
+        weapon = data;
         card = transform as RectTransform;
         flightSpace = transform.parent as RectTransform;
 
@@ -125,11 +125,11 @@ public class WeaponSelectionFeedback : MonoBehaviour
     /// </summary>
     private UpgradePageMark FindTarget()
     {
-        if (!relic || !UpgradePanel.instance || UpgradePanel.instance.markList == null) return null;
+        if (!weapon || !UpgradePanel.instance || UpgradePanel.instance.markList == null) return null;
         foreach (var mark in UpgradePanel.instance.markList)
         {
             if (mark && mark.isActiveAndEnabled && mark.currentUpgradeBranchDataSO &&
-                mark.currentUpgradeBranchDataSO.thisWeaponType == relic.thisWeaponType) return mark;
+                mark.currentUpgradeBranchDataSO.thisWeaponType == weapon.thisWeaponType) return mark;
         }
         return null;
     }
