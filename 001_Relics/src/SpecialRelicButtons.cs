@@ -80,7 +80,7 @@ public sealed class SpecialRelicButtons : MonoBehaviour
 
         for (int i = 0; i < keys.Length; i++)
         {
-            if (!(bool)buttons[i]) continue;
+            if (!buttons[i]) continue;
             var relic = Relic(i);
             buttons[i].gameObject.SetActive(playing && relic != null);
             if (!playing || relic == null) continue;

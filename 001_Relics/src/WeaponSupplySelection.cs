@@ -30,7 +30,7 @@ public static class WeaponSupplySelection
             options.Exists(delegate (WeaponDataSO w) { return canUse(w); }))
             return options;
         List<WeaponDataSO> usable = fallback.FindAll(
-            delegate (WeaponDataSO w) { return (bool)w && canUse(w); });
+            delegate (WeaponDataSO w) { return w && canUse(w); });
         if (usable.Count == 0)
         {
             options.Clear();
