@@ -248,9 +248,9 @@ public sealed class TitleStartPlate : MaskableGraphic
 		// The base index is read before adding, so the indices stay valid when several shapes
 		// share one mesh.
 		int fan = mesh.currentVertCount;
-		mesh.AddVert(r.center, (Color32)Color.Lerp(bottom, top, 0.5f), Vector2.zero);
+		mesh.AddVert(r.center, Color.Lerp(bottom, top, 0.5f), Vector2.zero);
 		foreach (Vector2 p in outline)
-			mesh.AddVert(p, (Color32)Color.Lerp(bottom, top, Mathf.InverseLerp(r.yMin, r.yMax, p.y)), Vector2.zero);
+			mesh.AddVert(p, Color.Lerp(bottom, top, Mathf.InverseLerp(r.yMin, r.yMax, p.y)), Vector2.zero);
 		for (int i = 0; i < outline.Length; i++)
 			mesh.AddTriangle(fan, fan + 1 + i, fan + 1 + (i + 1) % outline.Length);
 	}
@@ -266,7 +266,7 @@ public sealed class TitleStartPlate : MaskableGraphic
 		if (poly.Count < 3) return;
 		int fan = mesh.currentVertCount;
 		foreach (Vector2 p in poly)
-			mesh.AddVert(p, (Color32)Color.Lerp(bottom, top, Mathf.InverseLerp(band.yMin, band.yMax, p.y)), Vector2.zero);
+			mesh.AddVert(p, Color.Lerp(bottom, top, Mathf.InverseLerp(band.yMin, band.yMax, p.y)), Vector2.zero);
 		// A triangle fan from the first vertex; this is valid because clipping a convex outline
 		// leaves it convex.
 		for (int i = 1; i < poly.Count - 1; i++)
@@ -300,10 +300,10 @@ public sealed class TitleStartPlate : MaskableGraphic
 		// degenerate quads.
 		if (xB - xA < .5f && xD - xC < .5f) return;
 		int start = mesh.currentVertCount;
-		mesh.AddVert(new Vector2(xA, y0), (Color32)color, Vector2.zero);
-		mesh.AddVert(new Vector2(xC, y1), (Color32)color, Vector2.zero);
-		mesh.AddVert(new Vector2(xD, y1), (Color32)color, Vector2.zero);
-		mesh.AddVert(new Vector2(xB, y0), (Color32)color, Vector2.zero);
+		mesh.AddVert(new Vector2(xA, y0), color, Vector2.zero);
+		mesh.AddVert(new Vector2(xC, y1), color, Vector2.zero);
+		mesh.AddVert(new Vector2(xD, y1), color, Vector2.zero);
+		mesh.AddVert(new Vector2(xB, y0), color, Vector2.zero);
 		mesh.AddTriangle(start, start + 1, start + 2);
 		mesh.AddTriangle(start, start + 2, start + 3);
 	}
@@ -315,18 +315,18 @@ public sealed class TitleStartPlate : MaskableGraphic
 		Vector2 tip = c + new Vector2(s * .55f, 0), lo = c + new Vector2(-s * .45f, s), li = c + new Vector2(-s * .45f + t * 1.6f, s);
 		// upper arm
 		int a = mesh.currentVertCount;
-		mesh.AddVert(lo, (Color32)color, Vector2.zero);
-		mesh.AddVert(li, (Color32)color, Vector2.zero);
-		mesh.AddVert(tip + new Vector2(t * 1.6f, 0), (Color32)color, Vector2.zero);
-		mesh.AddVert(tip, (Color32)color, Vector2.zero);
+		mesh.AddVert(lo, color, Vector2.zero);
+		mesh.AddVert(li, color, Vector2.zero);
+		mesh.AddVert(tip + new Vector2(t * 1.6f, 0), color, Vector2.zero);
+		mesh.AddVert(tip, color, Vector2.zero);
 		mesh.AddTriangle(a, a + 1, a + 2);
 		mesh.AddTriangle(a, a + 2, a + 3);
 		// lower arm
 		a = mesh.currentVertCount;
-		mesh.AddVert(tip, (Color32)color, Vector2.zero);
-		mesh.AddVert(tip + new Vector2(t * 1.6f, 0), (Color32)color, Vector2.zero);
-		mesh.AddVert(c + new Vector2(-s * .45f + t * 1.6f, -s), (Color32)color, Vector2.zero);
-		mesh.AddVert(c + new Vector2(-s * .45f, -s), (Color32)color, Vector2.zero);
+		mesh.AddVert(tip, color, Vector2.zero);
+		mesh.AddVert(tip + new Vector2(t * 1.6f, 0), color, Vector2.zero);
+		mesh.AddVert(c + new Vector2(-s * .45f + t * 1.6f, -s), color, Vector2.zero);
+		mesh.AddVert(c + new Vector2(-s * .45f, -s), color, Vector2.zero);
 		mesh.AddTriangle(a, a + 1, a + 2);
 		mesh.AddTriangle(a, a + 2, a + 3);
 	}
@@ -335,10 +335,10 @@ public sealed class TitleStartPlate : MaskableGraphic
 	{
 		if (r.width <= 0 || r.height <= 0) return;
 		int start = mesh.currentVertCount;
-		mesh.AddVert(new Vector2(r.xMin, r.yMin), (Color32)color, Vector2.zero);
-		mesh.AddVert(new Vector2(r.xMin, r.yMax), (Color32)color, Vector2.zero);
-		mesh.AddVert(new Vector2(r.xMax, r.yMax), (Color32)color, Vector2.zero);
-		mesh.AddVert(new Vector2(r.xMax, r.yMin), (Color32)color, Vector2.zero);
+		mesh.AddVert(new Vector2(r.xMin, r.yMin), color, Vector2.zero);
+		mesh.AddVert(new Vector2(r.xMin, r.yMax), color, Vector2.zero);
+		mesh.AddVert(new Vector2(r.xMax, r.yMax), color, Vector2.zero);
+		mesh.AddVert(new Vector2(r.xMax, r.yMin), color, Vector2.zero);
 		mesh.AddTriangle(start, start + 1, start + 2);
 		mesh.AddTriangle(start, start + 2, start + 3);
 	}
