@@ -193,7 +193,7 @@ public class UpgradeCardFeedback : MonoBehaviour
         var image = RelicRarityOutline.Create(ring, Accent);
         ring.localScale = Vector3.one * 0.55f;
         ring.DOScale(1.45f, 0.45f).SetEase(Ease.OutCubic).SetUpdate(true).SetLink(root);
-        ((Graphic)image).DOFade(0f, 0.45f).SetUpdate(true).SetLink(root)
+        image.DOFade(0f, 0.45f).SetUpdate(true).SetLink(root)
             .OnComplete(() => { if (root) Destroy(root); });
     }
 
