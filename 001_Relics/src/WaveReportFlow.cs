@@ -59,7 +59,7 @@ public class WaveReportFlow : MonoBehaviour
     public static void Gold(int amount) { stats.AddGold(amount); }
     public static void Damage(float amount) { stats.AddDamage(amount); }
     public static void BaseDamage(float amount) {
-        // Architect upkeep and construction are day-phase work. This report measures combat pressure only.
+        // Base damage taken outside a fight is not counted. This report measures combat pressure only.
         if (GameManager.instance && GameManager.instance.fightning) stats.AddBaseDamage(amount);
     }
     public static void Kill() { stats.AddKill(); }
@@ -80,7 +80,7 @@ public class WaveReportFlow : MonoBehaviour
         double[] values = stats.Finish(wave);
         if (values == null) return;
         EndlessRunExport.FinishWave(wave, values, stats.NoDamageStreak, "cleared");
-        // Elite enforcement observes fresh damage, not the whole cumulative run.
+        // Auto play's threat check reads this wave's fresh damage, not the whole cumulative run.
         RunAutoPlay.recentDamageFraction = TheBase.instance ? (float)values[3] / Mathf.Max(1f, TheBase.instance.lifeMax) : 0f;
         RelicWaveTelemetry.EndWave();
         // The report gets its own copy of the statistics, taken before Continue clears the current
@@ -221,8 +221,8 @@ public class WaveReportFlow : MonoBehaviour
             GameObject obj = new GameObject("Wave history", typeof(RectTransform), typeof(CanvasRenderer), typeof(WaveHistoryGraph));
             RectTransform graph = (RectTransform)obj.transform; graph.SetParent(panel.surface, false);
             graph.anchoredPosition = new Vector2(x, -168); graph.sizeDelta = new Vector2(215, 145);
-            WaveHistoryGraph science = obj.GetComponent<WaveHistoryGraph>(); science.samples = snapshot.History; science.metric = metric;
-            science.color = metricTint[metric]; science.raycastTarget = false;
+            WaveHistoryGraph chart = obj.GetComponent<WaveHistoryGraph>(); chart.samples = snapshot.History; chart.metric = metric;
+            chart.color = metricTint[metric]; chart.raycastTarget = false;
             // The axis caption assumes History is never empty; Waves[0] would throw if the
             // snapshot held no waves.
             panel.Label(snapshot.Waves[0] + "                                      " + wave, new Vector2(x, -259), new Vector2(220, 28), 18, Color.gray);
