@@ -73,15 +73,18 @@ public class TextEffect : MonoBehaviour
         textMesh.fontStyle = FontStyle.Normal;
         textMesh.color = Color.white;
         timer = 0;
-        moveSpeed = baseMoveSpeed;
-        lastTime = defaultLastTime;
-        GetComponent<PoolObject>().lastTime = defaultLastTime;
-        GetComponent<PoolObject>().ReStart();
         MoveUp();
     }
+    /// <summary>
+    /// Per-use speed and lifetimes go back to their defaults on return to the pool, so the pool
+    /// timer started on the next enable already counts the plain lifetime.
+    /// </summary>
     private void OnDisable()
     {
         animationSpeed = 1;
+        moveSpeed = baseMoveSpeed;
+        lastTime = defaultLastTime;
+        GetComponent<PoolObject>().lastTime = defaultLastTime;
     }
 
     public void ShowText(string _string)
@@ -156,7 +159,7 @@ public class TextEffect : MonoBehaviour
             transform.rotation = Quaternion.Euler(0, 0, -20f * Random.Range(0.5f, 1.5f));
             rotateSpeed = 3f * Random.Range(0.5f, 1.5f);
         }
-        // The multiplier applies to the speed restored when the object is enabled.
+        // The multiplier applies to the speed restored when the object went back to its pool.
         moveSpeed *= speedMultiplier;
     }
 
