@@ -66,10 +66,11 @@ public class TitleJobsTests : World
         GameFileManager.instance.currentOptionsFile.noAudio = true;
         GameFileManager.instance.SaveGameFile();
         Assert.True(File.Exists(SavePath + ".bak"));
+        GameFileManager.instance.LevelUpWithString("commanderLevel");
 
         StandInLoop.Clear();
         Boot();
-        Assert.Equal(5, Current.redCount);
+        Assert.Equal((5, 1), (Current.redCount, Current.commanderLevel));
         Assert.True(GameFileManager.instance.currentOptionsFile.noAudio);
     }
 
@@ -83,9 +84,23 @@ public class TitleJobsTests : World
 
         File.WriteAllText(SavePath, "{ broken");
         files.LoadGameFile();
-        Assert.Equal(1, files.currentGameFile.redCount);
+        Assert.Equal(2, files.currentGameFile.redCount); // the backup is older than the PlayerPrefs copy
 
         File.Delete(SavePath); File.Delete(SavePath + ".bak");
+        files.LoadGameFile();
+        Assert.Equal(2, files.currentGameFile.redCount);
+
+        files.SaveGameFile();
+        Directory.CreateDirectory(SavePath + ".tmp"); // the next disk write fails
+        files.currentGameFile.redCount = 3;
+        Assert.ThrowsAny<Exception>(files.SaveGameFile);
+        files.LoadGameFile();
+        Assert.Equal(3, files.currentGameFile.redCount);
+
+        Directory.Delete(SavePath + ".tmp");
+        files.SaveGameFile();
+        PlayerPrefs.DeleteKey("gameFile3"); // with no PlayerPrefs copy, the backup
+        File.WriteAllText(SavePath, "{ broken");
         files.LoadGameFile();
         Assert.Equal(2, files.currentGameFile.redCount);
     }

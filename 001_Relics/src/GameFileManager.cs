@@ -151,7 +151,9 @@ public class GameFileManager : MonoBehaviour
         {
             // The JSON file is tried first, then its ".bak" copy; a missing file, an empty file, a
             // null parse or a read exception moves on to the next candidate, and only a non-null
-            // parse is taken.
+            // parse is taken. SaveGameFile writes "gameFile3" before the disk file, so a disk copy
+            // that differs from a "gameFile3" copy is older (its write failed) and is passed over.
+            string newest = PlayerPrefs.GetString("gameFile3");
             string[] diskCandidates = { JsonSavePath(), JsonSavePath() + ".bak" };
             foreach (var pth in diskCandidates)
             {
@@ -161,7 +163,7 @@ public class GameFileManager : MonoBehaviour
                     string json = System.IO.File.ReadAllText(pth);
                     if (string.IsNullOrEmpty(json)) continue;
                     var loaded = JsonUtility.FromJson<GameFile>(json);
-                    if (loaded != null)
+                    if (loaded != null && (string.IsNullOrEmpty(newest) || JsonUtility.ToJson(loaded) == newest))
                     {
                         currentGameFile = loaded;
                         return;
@@ -173,7 +175,7 @@ public class GameFileManager : MonoBehaviour
                 }
             }
 
-            // When neither disk file yields a save, progress falls back to the copy kept in
+            // When neither disk file yields the newest save, progress falls back to the copy kept in
             // PlayerPrefs under "gameFile3", which SaveGameFile always writes before the disk
             // file.
             file = PlayerPrefs.GetString("gameFile3");
@@ -368,18 +370,18 @@ public class GameFileManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only fields of this manager are searched, not the game file, and the matched field must hold
-    /// an int or the cast throws. An unknown name changes nothing but still saves.
+    /// Raises an int level of the game file, found by exact field name as GetLevelByString finds
+    /// it, and saves. An unknown name changes nothing but still saves.
     /// </summary>
     public void LevelUpWithString(String _string)
     {
-        FieldInfo[] thisFields = GetType().GetFields();
-        foreach (var field in thisFields)
+        FieldInfo[] fields = currentGameFile.GetType().GetFields();
+        foreach (var field in fields)
         {
             if (field.Name == _string)
             {
-                int value = (int)field.GetValue(this);
-                field.SetValue(this, value + 1);
+                int value = (int)field.GetValue(currentGameFile);
+                field.SetValue(currentGameFile, value + 1);
             }
         }
         SaveGameFile();
