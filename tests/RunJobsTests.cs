@@ -75,6 +75,8 @@ public class RunJobsTests : World
         Frames(310);
         Assert.Equal(new[] { ToDoEventType.miningDeviceChoose, ToDoEventType.weaponChoose }, Gm.toDoEventList);
         Assert.Equal(new[] { "robot", "goldRush", "missileDrone" }, MiningDeviceChoosePanel.instance.containerList.Select(c => c.miningDeviceDataSO.deviceKey));
+        var card = MiningDeviceChoosePanel.instance.containerList[1];
+        Assert.Equal(("Gold rush", "Sand is drawn and washed; the gold is packed into boxes."), (card.titleText.text, card.descText.text));
         Assert.False(WeaponChoosePanel.instance);
         Assert.True(Gm.paused);
     }
@@ -287,6 +289,14 @@ public class RunJobsTests : World
     }
 
     // ---- mining devices ----
+    [Fact]
+    public void TheChosenDeviceWorksWithoutItsResearch()
+    {
+        Mine(device: 1);
+        Assert.False(MiningDeviceManager.instance.missileDroneMiningController.isActiveAndEnabled);
+        Until(() => MiningDeviceManager.instance.goldRushController.boxValue > 0);
+    }
+
     [Fact]
     public void RobotGoldRushAndMissileDronesDeliverGold()
     {

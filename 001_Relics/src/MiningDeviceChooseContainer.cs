@@ -19,10 +19,8 @@ public class MiningDeviceChooseContainer : ContainerBase
 
     private void ShowContainer()
     {
-        // Shows deviceNameCH whatever the current language is; the description is not localized
-        // here either.
-        titleText.text = miningDeviceDataSO.deviceNameCH;
-        descText.text = miningDeviceDataSO.deviceDesc;
+        titleText.text = LocalizationManager.Instance.Get(miningDeviceDataSO.deviceKey);
+        descText.text = LocalizationManager.Instance.Get(miningDeviceDataSO.deviceKey + "Desc");
         iconImage.sprite = miningDeviceDataSO.deviceIcon;
         GameEngine.FixImageWithSize(iconImage, 200f);
     }

@@ -30,8 +30,8 @@ public class MiningDeviceManager : MonoBehaviour
 
 
     /// <summary>
-    /// The robot device is always enabled; gold rush and missile drone devices are enabled only
-    /// when their save-file flags are above zero.
+    /// The robot device is always enabled; gold rush and missile drone devices are enabled when
+    /// they are the chosen device or their save-file flags are above zero.
     /// </summary>
     public void GetDevice()
     {
@@ -39,13 +39,13 @@ public class MiningDeviceManager : MonoBehaviour
         UpgradeManager.instance.AddMiningDevice(WeaponType.Mining);
         robotManager.CheckRobots();
 
-        if (GameFileManager.instance.goldRushDeviceActive>0)
+        if (GameFileManager.instance.goldRushDeviceActive>0 || thisDeviceType == DeviceType.goldRush)
         {
             goldRushController.gameObject.SetActive(true);
             UpgradeManager.instance.AddMiningDevice(WeaponType.GoldRush);
             goldRushController.LoadData(); 
         }
-        if (GameFileManager.instance.missileMiningDeviceActive > 0)
+        if (GameFileManager.instance.missileMiningDeviceActive > 0 || thisDeviceType == DeviceType.missileDrone)
         {
             missileDroneMiningController.gameObject.SetActive(true);
             UpgradeManager.instance.AddMiningDevice(WeaponType.MissileDrone);
