@@ -167,7 +167,7 @@ public class WeaponManager : MonoBehaviour
         }
         foreach (WeaponDisplayContainer WeaponDisplayContainer in WeaponDisplayPanel.instance.containerList)
         {
-            WeaponDisplayContainer.weaponBase.weaponDisplayContainer = WeaponDisplayContainer;
+            if (WeaponDisplayContainer.weaponBase) WeaponDisplayContainer.weaponBase.weaponDisplayContainer = WeaponDisplayContainer;
             
         }
     }
