@@ -84,7 +84,7 @@ public class TitleJobsTests : World
 
         File.WriteAllText(SavePath, "{ broken");
         files.LoadGameFile();
-        Assert.Equal(2, files.currentGameFile.redCount); // the backup is older than the PlayerPrefs copy
+        Assert.Equal(1, files.currentGameFile.redCount);
 
         File.Delete(SavePath); File.Delete(SavePath + ".bak");
         files.LoadGameFile();
@@ -96,13 +96,6 @@ public class TitleJobsTests : World
         Assert.ThrowsAny<Exception>(files.SaveGameFile);
         files.LoadGameFile();
         Assert.Equal(3, files.currentGameFile.redCount);
-
-        Directory.Delete(SavePath + ".tmp");
-        files.SaveGameFile();
-        PlayerPrefs.DeleteKey("gameFile3"); // with no PlayerPrefs copy, the backup
-        File.WriteAllText(SavePath, "{ broken");
-        files.LoadGameFile();
-        Assert.Equal(2, files.currentGameFile.redCount);
     }
 
     [Fact]

@@ -151,19 +151,18 @@ public class GameFileManager : MonoBehaviour
         {
             // The JSON file is tried first, then its ".bak" copy; a missing file, an empty file, a
             // null parse or a read exception moves on to the next candidate, and only a non-null
-            // parse is taken. SaveGameFile writes "gameFile3" before the disk file, so a disk copy
-            // that differs from a "gameFile3" copy is older (its write failed) and is passed over.
-            string newest = PlayerPrefs.GetString("gameFile3");
+            // parse is taken. Both are skipped while "gameFile3Newer" is set: the last disk write
+            // failed after "gameFile3" took the save, so the disk copies are older.
             string[] diskCandidates = { JsonSavePath(), JsonSavePath() + ".bak" };
             foreach (var pth in diskCandidates)
             {
-                if (!System.IO.File.Exists(pth)) continue;
+                if (!System.IO.File.Exists(pth) || PlayerPrefs.GetInt("gameFile3Newer") == 1) continue;
                 try
                 {
                     string json = System.IO.File.ReadAllText(pth);
                     if (string.IsNullOrEmpty(json)) continue;
                     var loaded = JsonUtility.FromJson<GameFile>(json);
-                    if (loaded != null && (string.IsNullOrEmpty(newest) || JsonUtility.ToJson(loaded) == newest))
+                    if (loaded != null)
                     {
                         currentGameFile = loaded;
                         return;
@@ -175,7 +174,7 @@ public class GameFileManager : MonoBehaviour
                 }
             }
 
-            // When neither disk file yields the newest save, progress falls back to the copy kept in
+            // When neither disk file yields a save, progress falls back to the copy kept in
             // PlayerPrefs under "gameFile3", which SaveGameFile always writes before the disk
             // file.
             file = PlayerPrefs.GetString("gameFile3");
@@ -209,15 +208,18 @@ public class GameFileManager : MonoBehaviour
         else
         {
             // PlayerPrefs is written before the disk file, so if the disk write fails the
-            // "gameFile3" copy still holds this state for LoadGameFile to fall back on.
+            // "gameFile3" copy still holds this state, and "gameFile3Newer" stays set for
+            // LoadGameFile to take that copy.
             string file = JsonUtility.ToJson(currentGameFile);
             PlayerPrefs.SetString("gameFile3", file);
+            PlayerPrefs.SetInt("gameFile3Newer", 1);
             PlayerPrefs.Save();
 
             // The disk copy is pretty-printed and goes through RunRecoveryStore.WriteAtomic;
             // LoadGameFile reads both this path and the same path with ".bak" appended.
             string diskJson = JsonUtility.ToJson(currentGameFile, true);
             RunRecoveryStore.WriteAtomic(JsonSavePath(), diskJson, true);
+            PlayerPrefs.SetInt("gameFile3Newer", 0);
 
             // Options are stored only on this branch; the local-save branch above leaves
             // "optionsFile" unchanged.
