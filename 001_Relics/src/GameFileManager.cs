@@ -153,10 +153,11 @@ public class GameFileManager : MonoBehaviour
             // null parse or a read exception moves on to the next candidate, and only a non-null
             // parse is taken. Both are skipped while "gameFile3Newer" is set: the last disk write
             // failed after "gameFile3" took the save, so the disk copies are older.
+            bool diskBehind = PlayerPrefs.GetInt("gameFile3Newer") == 1;
             string[] diskCandidates = { JsonSavePath(), JsonSavePath() + ".bak" };
             foreach (var pth in diskCandidates)
             {
-                if (!System.IO.File.Exists(pth) || PlayerPrefs.GetInt("gameFile3Newer") == 1) continue;
+                if (diskBehind || !System.IO.File.Exists(pth)) continue;
                 try
                 {
                     string json = System.IO.File.ReadAllText(pth);
